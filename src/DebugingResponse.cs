@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public struct debugingResponse
+{
+    public string degub;
+}

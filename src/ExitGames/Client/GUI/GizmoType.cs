@@ -1,0 +1,10 @@
+namespace ExitGames.Client.GUI
+{
+    public enum GizmoType
+    {
+        WireSphere,
+        Sphere,
+        WireCube,
+        Cube
+    }
+}

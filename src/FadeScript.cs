@@ -1,0 +1,128 @@
+using System.Collections;
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// Fades every child Graphic between zero and its alpha as captured in Awake.
+/// </summary>
+public class FadeScript : MonoBehaviour
+{
+    UnityEngine.UI.Graphic[] grap;
+    float[] ori;
+
+    [Header("Fade Script")]
+    public bool disableOnOut = true; //we desactivate the ganeobject if is fadeOut to save drawcalls
+
+    protected virtual void Awake()
+    {
+        // Includes inactive children, so the alphas are saved even for graphics that start hidden.
+        grap = GetComponentsInChildren<Graphic>(true);
+        ori = new float[grap.Length];
+        for (int i = 0; i < grap.Length; i++)
+        {
+            ori[i] = grap[i].color.a;
+        }
+    }
+
+    /// <summary>
+    /// Progress reaches 1 after 1/speed seconds; at the default speed of 4 that takes a quarter of
+    /// a second.
+    /// </summary>
+    IEnumerator Fad(bool fadeIn, float speed)
+    {
+        float startTime = Time.time;
+        float start = 0f;
+        float end = 1f;
+        float progress = 0f;
+
+        if (!fadeIn)
+        {
+            start = 1f;
+            end = 0f;
+        }
+
+        Color c;
+        for (int i = 0; i < grap.Length; i++)
+        {
+            c = grap[i].color;
+            if (!fadeIn)
+            {
+                c.a = ori[i]; //we need to set to ori in out because if object is disabled we need to init with ori opacity
+            }
+            else { c.a = start; }
+            grap[i].color = c;
+        }
+
+        while (true)
+        {
+            // Uses Time.time, so the fade stalls while timeScale is zero.
+            progress = (Time.time - startTime) * speed;
+            for (int i = 0; i < grap.Length; i++)
+            {
+                c = grap[i].color;
+                if (fadeIn)
+                {
+                    // Each graphic fades to or from its own saved alpha, not to full opacity.
+                    end = ori[i];
+                }
+                else { start = ori[i]; }
+                c.a = Mathf.Lerp(start, end, progress);
+                grap[i].color = c;
+            }
+
+            if (progress >= 1f)
+            {
+                if (!fadeIn && disableOnOut)
+                    gameObject.SetActive(false);
+                yield break;
+            }
+            else
+            {
+                yield return null;
+            }
+        }
+    }
+
+    /// <summary>
+    /// Does nothing on an inactive object because coroutines cannot start there; callers must
+    /// activate it first to fade in.
+    /// </summary>
+    public void Fade(bool fadeIn, float speed = 4f)
+    {
+        if (gameObject.activeSelf)
+        {
+            // Stops any running fade so two fades never fight over the same alphas.
+            StopAllCoroutines();
+            StartCoroutine(Fad(fadeIn, speed));
+        }
+    }
+
+    /// <summary>
+    /// Shows the force except when fadeIn is off, it keeps the instance alpha
+    /// </summary>
+    /// <param name="fadeIn">If set to <c>true</c> fade in.</param>
+    public void ShowForce(bool fadeIn)
+    {
+        // Only a show cancels a running fade; hiding leaves it running, so a fade in progress can
+        // overwrite the zero alpha.
+        if (fadeIn && gameObject.activeSelf)
+        {
+            StopAllCoroutines();
+        }
+
+        Color c;
+        for (int i = 0; i < grap.Length; i++)
+        {
+            c = grap[i].color;
+            if (fadeIn)
+            {
+                c.a = ori[i];
+            }
+            else
+            {
+                c.a = 0f;
+            }
+            grap[i].color = c;
+        }
+    }
+}

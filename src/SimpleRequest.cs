@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public struct SimpleRequest
+{
+    public bool success;
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public enum SpecialOfferPayment
+{
+    dm,
+    mn,
+    rm,
+    none
+}

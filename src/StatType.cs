@@ -1,0 +1,10 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public enum StatType
+{
+    Attack,
+    Armor,
+    FireSpeed,
+    Movement
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public enum TargetType
+{
+    pickup,
+    tank,
+    random,
+    run
+}

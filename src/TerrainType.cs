@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public enum TerrainType
+{
+    none,
+    water,
+    grass,
+    mud,
+    concrete,
+    snow,
+    puddles,
+    sand,
+    debris
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public enum Track
+{
+    none,
+    home,
+    game,
+    end,
+    victory,
+    defeat,
+    levelUp
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public struct mbGifts
+{
+    public MailBoxGifts[] gifts;
+}
