@@ -216,7 +216,7 @@ public class HomingMissile : MonoBehaviour {
 					tank.photonView.RPC("AddDamage", PhotonTargets.All, 
 											(short)(bulletDamage * bonus),
 											(byte)shooterId,
-											(byte)weaponType.homing,
+											(byte)WeaponType.homingMissile,
 											Utils.ByteAngle(tank.transform.position, point));
 					
 				}
@@ -233,7 +233,7 @@ public class HomingMissile : MonoBehaviour {
 				int turretOwner = turret.owner;
 				if(turretOwner != shooterId && !NetworkRoomManager.Instance.SameTeam(turretOwner, shooterId))
 					turret.photonView.RPC("AddTurretDamage", PhotonTargets.All, (short)bulletDamage,
-					(byte)shooterId, (byte)weaponType.homing);
+					(byte)shooterId, (byte)WeaponType.homingMissile);
 				
 			}
 			#endregion
@@ -244,7 +244,7 @@ public class HomingMissile : MonoBehaviour {
 				int monsterOwner = monster.owner;
 				if(monsterOwner != shooterId && !NetworkRoomManager.Instance.SameTeam(monsterOwner, shooterId))
 					monster.photonView.RPC("AddMonsterDamage", PhotonTargets.All, (short)bulletDamage, 
-					(byte)shooterId, (byte)weaponType.homing);
+					(byte)shooterId, (byte)WeaponType.homingMissile);
 			}
 
 			#endregion

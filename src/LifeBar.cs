@@ -204,7 +204,7 @@ public class LifeBar : MonoBehaviour
 		{
 			SetColor(ColorManager.Instance.mine);
 		}
-		else if (team == Team.NeutralTeam || team != NetworkManager.team)
+		else if (team == Team.none || team != NetworkManager.team)
 		{
 			SetColor(ColorManager.Instance.redTeam);
 		}

@@ -207,7 +207,7 @@ public class NetworkRoomManager : Photon.MonoBehaviour
         MyProfile.Instance.inGameData.money = Mathf.RoundToInt((CashCounter.cash) * (1 + extraMn));
         MyProfile.Instance.inGameData.diamond = Mathf.RoundToInt((DiamondCounter.diamond) * (1 + extraDm));
         MyProfile.Instance.inGameData.money += Mathf.RoundToInt((1 + extraMn) * TitleData.bonus[(int)MyProfile.Instance.profile.division]);
-        if (MyProfile.Instance.inGameData.result == MatchResult.won)
+        if (MyProfile.Instance.inGameData.result == MatchResult.win)
         {
             RewardType rewardType;
             var eventReward = TitleData.GetEventReward(out rewardType);

@@ -378,7 +378,7 @@ public class PickupsManager : Photon.MonoBehaviour
                             closestPickup = pick.transform.position;
                         }
 
-                        if (!water && tankController.vehicleType == VehicleType.tank)
+                        if (!water && tankController.vehicleType == VehicleType.ground)
                         {
                             distance = squareDist;
                             closestPickup = pick.transform.position;

@@ -199,7 +199,7 @@ public class QuickMatchManager : MonoBehaviour
         var val = Random.Range(0, randomModeOptions.Count);
         matchType = randomModeOptions[val].matchType;
         eventId = randomModeOptions[val].eventId;
-        mapType = eventId == -1 ? MapType.quick : MapType.events;
+        mapType = eventId == -1 ? MapType.Normal : MapType.Event;
         mapName = randomModeOptions[val].map;
         randomModeOptions.RemoveAt(val);
         

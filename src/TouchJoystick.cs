@@ -185,7 +185,7 @@ public class TouchJoystick : MonoBehaviour {
 
 						if (leftAxis.sqrMagnitude > 1)
 							leftAxis.Normalize ();
-						joystickLeftImage.transform.position = dragCenterLeft + leftAxis * (diagonal * 0.08f);
+						joystickLeftImage.transform.position = (Vector3)dragCenterLeft + leftAxis * (diagonal * 0.08f);
 					}
 					//----------------
 
@@ -213,7 +213,7 @@ public class TouchJoystick : MonoBehaviour {
 							if (rightAxis.sqrMagnitude > 1)
 								rightAxis.Normalize ();
 
-							joystickRightImage.transform.position = dragCenterRight + rightAxis * (diagonal * 0.08f);
+							joystickRightImage.transform.position = (Vector3)dragCenterRight + rightAxis * (diagonal * 0.08f);
 						}
 					//-------------------
 

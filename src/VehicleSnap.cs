@@ -192,7 +192,7 @@ public class VehicleSnap : MonoBehaviour {
 				{
 					snapPoint[i].localPosition = originPosition[i] - Vector3.up * noiseImpact;
 				}
-				else if(tankController.vehicleType == VehicleType.land){
+				else if(tankController.vehicleType == VehicleType.ground){
 					// Perlin noise is 0..1, so land points shift within ±noise.
 					snapPoint[i].localPosition = originPosition[i] + Vector3.up * ((1.0f - 2.0f * Mathf.PerlinNoise(snapPoint[i].position.x, snapPoint[i].position.z)) * noise);
 				}

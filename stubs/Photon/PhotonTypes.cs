@@ -1,0 +1,212 @@
+// Stand-in for Photon PUN classic: players, rooms, options, lobbies, streams and enums of the loopback server.
+using System;
+using System.Collections.Generic;
+using Hashtable = ExitGames.Client.Photon.Hashtable;
+
+public enum CloudRegionCode { eu = 0, us = 1, asia = 2, jp = 3, none = 4, au = 5, usw = 6, sa = 7, cae = 8, kr = 9, @in = 10, ru = 11, rue = 12 }
+
+public enum DisconnectCause
+{
+    DisconnectByServerUserLimit = 1042,
+    ExceptionOnConnect = 1023,
+    DisconnectByServerTimeout = 1041,
+    DisconnectByServerLogic = 1043,
+    Exception = 1026,
+    InvalidAuthentication = 32767,
+    MaxCcuReached = 32757,
+    InvalidRegion = 32756,
+    SecurityExceptionOnConnect = 1022,
+    DisconnectByClientTimeout = 1040,
+    InternalReceiveException = 1039,
+    AuthenticationTicketExpired = 32753
+}
+
+[AttributeUsage(AttributeTargets.Method)]
+public class PunRPC : Attribute { }
+
+public class TypedLobby
+{
+    public static readonly TypedLobby Default = new TypedLobby();
+    public string Name;
+    public LobbyType Type;
+
+    public TypedLobby() { Name = string.Empty; Type = LobbyType.Default; }
+    public TypedLobby(string name, LobbyType type) { Name = name; Type = type; }
+
+    public bool IsDefault { get { return Type == LobbyType.Default && string.IsNullOrEmpty(Name); } }
+    internal bool Same(TypedLobby other) { return other != null && (Name ?? "") == (other.Name ?? "") && Type == other.Type; }
+    public override string ToString() { return "lobby '" + Name + "'[" + Type + "]"; }
+}
+
+public class RoomOptions
+{
+    public bool IsVisible = true;
+    public bool IsOpen = true;
+    public byte MaxPlayers;
+    public int PlayerTtl;
+    public int EmptyRoomTtl;
+    public Hashtable CustomRoomProperties;
+    public string[] CustomRoomPropertiesForLobby = new string[0];
+}
+
+public class PhotonPlayer
+{
+    public readonly bool IsLocal;
+    public int ID { get; internal set; }
+    public string NickName { get; set; }
+    public bool IsInactive { get; internal set; }
+    public Hashtable CustomProperties { get; internal set; }
+    public bool IsMasterClient { get { return PhotonNetwork.masterClient == this; } }
+
+    public PhotonPlayer(bool isLocal, int actorID, string name)
+    {
+        IsLocal = isLocal;
+        ID = actorID;
+        NickName = name;
+        CustomProperties = new Hashtable();
+    }
+
+    public void SetCustomProperties(Hashtable propertiesToSet, Hashtable expectedValues = null, bool webForward = false)
+    {
+        if (propertiesToSet == null || !PhotonNetwork.Matches(CustomProperties, expectedValues)) return;
+        PhotonNetwork.Merge(CustomProperties, propertiesToSet);
+        if (PhotonNetwork.inRoom) PhotonNetwork.Notify("OnPhotonPlayerPropertiesChanged", (object)new object[] { this, propertiesToSet });
+    }
+
+    public static PhotonPlayer Find(int ID) { return PhotonNetwork.FindPlayer(ID); }
+
+    public override string ToString() { return "#" + ID.ToString("00") + " '" + NickName + "'" + (IsInactive ? " (inactive)" : ""); }
+}
+
+public class Room
+{
+    internal readonly List<PhotonPlayer> players = new List<PhotonPlayer>();
+    internal readonly List<PhotonNetwork.NetInst> cache = new List<PhotonNetwork.NetInst>();
+    internal readonly List<PhotonNetwork.BufferedRpc> buffered = new List<PhotonNetwork.BufferedRpc>();
+    internal readonly TypedLobby lobby;
+    internal bool offline;
+    internal int masterId, nextActor = 1, localId;
+    internal float emptySince = -1f, localLeftAt = -1f;
+
+    internal Room(string name, RoomOptions options, TypedLobby lobby)
+    {
+        Name = name;
+        this.lobby = lobby;
+        IsOpen = options.IsOpen;
+        IsVisible = options.IsVisible;
+        MaxPlayers = options.MaxPlayers;
+        PlayerTtl = options.PlayerTtl;
+        EmptyRoomTtl = options.EmptyRoomTtl;
+        CustomProperties = new Hashtable();
+        if (options.CustomRoomProperties != null) PhotonNetwork.Merge(CustomProperties, options.CustomRoomProperties);
+        PropertiesListedInLobby = options.CustomRoomPropertiesForLobby ?? new string[0];
+    }
+
+    public string Name { get; private set; }
+    public bool IsOpen { get; set; }
+    public bool IsVisible { get; set; }
+    public byte MaxPlayers { get; set; }
+    public int PlayerTtl { get; set; }
+    public int EmptyRoomTtl { get; set; }
+    public int PlayerCount { get { return players.Count; } }
+    public string[] PropertiesListedInLobby { get; private set; }
+    public Hashtable CustomProperties { get; private set; }
+
+    public void SetCustomProperties(Hashtable propertiesToSet, Hashtable expectedValues = null, bool webForward = false)
+    {
+        if (propertiesToSet == null || !PhotonNetwork.Matches(CustomProperties, expectedValues)) return;
+        PhotonNetwork.Merge(CustomProperties, propertiesToSet);
+        if (PhotonNetwork.room == this) PhotonNetwork.Notify("OnPhotonCustomRoomPropertiesChanged", propertiesToSet);
+    }
+
+    internal bool IsFull { get { return MaxPlayers != 0 && players.Count >= MaxPlayers; } }
+    internal PhotonPlayer Master { get { return players.Find(p => p.ID == masterId); } }
+
+    internal int ActiveCount { get { int n = 0; foreach (var p in players) if (!p.IsInactive) n++; return n; } }
+
+    internal PhotonPlayer AddPlayer(string nickName, Hashtable properties)
+    {
+        var p = new PhotonPlayer(false, nextActor++, nickName);
+        if (properties != null) PhotonNetwork.Merge(p.CustomProperties, properties);
+        players.Add(p);
+        PickMaster();
+        return p;
+    }
+
+    // Keeps the master if still active, else hands it to the active player with the lowest id (0 if none).
+    internal bool PickMaster()
+    {
+        var m = Master;
+        if (m != null && !m.IsInactive) return false;
+        int old = masterId;
+        masterId = 0;
+        foreach (var p in players) if (!p.IsInactive && (masterId == 0 || p.ID < masterId)) masterId = p.ID;
+        return masterId != old && masterId != 0;
+    }
+
+    // Lobby view of a property: only the keys listed for the lobby are visible to matchmaking.
+    internal object LobbyValue(string key)
+    {
+        return Array.IndexOf(PropertiesListedInLobby, key) >= 0 ? CustomProperties[key] : null;
+    }
+
+    public override string ToString() { return "Room: '" + Name + "' " + (IsVisible ? "visible" : "hidden") + "," + (IsOpen ? "open" : "closed") + " " + PlayerCount + "/" + MaxPlayers; }
+}
+
+public class PhotonStream
+{
+    readonly bool write;
+    readonly List<object> data;
+    int index;
+
+    public PhotonStream(bool write, object[] incomingData)
+    {
+        this.write = write;
+        data = incomingData == null ? new List<object>() : new List<object>(incomingData);
+    }
+
+    public bool isWriting { get { return write; } }
+    public bool isReading { get { return !write; } }
+    public int Count { get { return data.Count; } }
+
+    public void SendNext(object obj)
+    {
+        if (!write) { UnityEngine.Debug.LogError("Error: you cannot write/send to a stream that is in 'reading' mode!"); return; }
+        data.Add(obj);
+    }
+
+    public object ReceiveNext()
+    {
+        if (write) { UnityEngine.Debug.LogError("Error: you cannot read this stream for you are writing!"); return null; }
+        return data[index++];
+    }
+
+    public object PeekNext() { return write ? null : data[index]; }
+
+    // Writes the value, or reads the next one into it, in the same order on both sides.
+    public void Serialize<T>(ref T value)
+    {
+        if (write) data.Add(value);
+        else if (index < data.Count) value = (T)data[index++];
+    }
+
+    public object[] ToArray() { return data.ToArray(); }
+}
+
+public struct PhotonMessageInfo
+{
+    readonly int timeInt;
+    public readonly PhotonPlayer sender;
+    public readonly PhotonView photonView;
+
+    public PhotonMessageInfo(PhotonPlayer player, int timestamp, PhotonView view)
+    {
+        sender = player;
+        timeInt = timestamp;
+        photonView = view;
+    }
+
+    public double timestamp { get { return (uint)timeInt / 1000.0; } }
+
+    public override string ToString() { return string.Format("[PhotonMessageInfo: Sender='{1}' Senttime={0}]", timestamp, sender); }
+}

@@ -1,0 +1,116 @@
+// Stand-in for UnityEngine.AI: NavMeshAgent moving straight toward its destination on a flat, open NavMesh.
+namespace UnityEngine.AI
+{
+    public enum NavMeshPathStatus { PathComplete = 0, PathPartial = 1, PathInvalid = 2 }
+
+    public struct NavMeshHit
+    {
+        public Vector3 position;
+        public float distance;
+        public bool hit;
+    }
+
+    public class NavMeshPath
+    {
+        public Vector3[] corners = new Vector3[0];
+        public NavMeshPathStatus status = NavMeshPathStatus.PathInvalid;
+    }
+
+    // Every point is on the mesh and every path is the straight line.
+    public static class NavMesh
+    {
+        public const int AllAreas = -1;
+
+        public static bool SamplePosition(Vector3 sourcePosition, out NavMeshHit hit, float maxDistance, int areaMask)
+        {
+            hit = new NavMeshHit { position = sourcePosition, distance = 0f, hit = true };
+            return true;
+        }
+
+        public static bool CalculatePath(Vector3 sourcePosition, Vector3 targetPosition, int areaMask, NavMeshPath path)
+        {
+            path.corners = new[] { sourcePosition, targetPosition };
+            path.status = NavMeshPathStatus.PathComplete;
+            return true;
+        }
+    }
+
+    public class NavMeshAgent : Behaviour
+    {
+        public float speed = 3.5f;
+        public float acceleration = 8f;
+        public float angularSpeed = 120f;
+        public float radius = 0.5f;
+        public float height = 2f;
+        public float baseOffset;
+        public float stoppingDistance;
+        public bool autoTraverseOffMeshLink = true;
+        public bool autoRepath = true;
+        public int areaMask = NavMesh.AllAreas;
+        public bool isStopped;
+
+        Vector3 m_Destination;
+        Vector3 m_Velocity;
+        bool m_HasPath;
+
+        public bool hasPath => m_HasPath;
+        public bool pathPending => false;
+        public bool isOnNavMesh => isActiveAndEnabled;
+        public Vector3 velocity { get { return m_Velocity; } set { m_Velocity = value; } }
+        public Vector3 destination { get { return m_Destination; } set { SetDestination(value); } }
+
+        // The agent's position on the mesh: the transform lowered by baseOffset.
+        public Vector3 nextPosition
+        {
+            get { return transform.position - Vector3.up * baseOffset; }
+            set { transform.position = value + Vector3.up * baseOffset; }
+        }
+
+        public float remainingDistance
+        {
+            get
+            {
+                if (!m_HasPath) return 0f;
+                Vector3 d = m_Destination - nextPosition;
+                d.y = 0f;
+                return d.magnitude;
+            }
+        }
+
+        public bool SetDestination(Vector3 target)
+        {
+            if (!isOnNavMesh) return false;
+            m_Destination = target;
+            m_HasPath = true;
+            return true;
+        }
+
+        public void Stop() { isStopped = true; m_Velocity = Vector3.zero; }
+        public void Resume() { isStopped = false; }
+        public void ResetPath() { m_HasPath = false; m_Velocity = Vector3.zero; }
+
+        public bool Warp(Vector3 newPosition)
+        {
+            nextPosition = newPosition;
+            ResetPath();
+            return true;
+        }
+
+        internal override void EngineUpdate()
+        {
+            float dt = Time.deltaTime;
+            if (!m_HasPath || isStopped || dt <= 0f) { m_Velocity = Vector3.zero; return; }
+            Vector3 to = m_Destination - nextPosition;
+            to.y = 0f;
+            float left = to.magnitude - stoppingDistance;
+            if (left <= 1e-4f) { m_Velocity = Vector3.zero; return; }
+            Vector3 dir = to / to.magnitude;
+            float v = acceleration > 0f ? Mathf.MoveTowards(m_Velocity.magnitude, speed, acceleration * dt) : speed;
+            float step = Mathf.Min(v * dt, left);
+            m_Velocity = dir * (step / dt);
+            nextPosition += dir * step;
+            if (angularSpeed > 0f)
+                transform.rotation = Quaternion.RotateTowards(transform.rotation, Quaternion.LookRotation(dir), angularSpeed * dt);
+        }
+    }
+}

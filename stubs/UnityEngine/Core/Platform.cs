@@ -1,0 +1,170 @@
+// Stand-in for UnityEngine (platform services): Input fed by the host, Screen, Debug, Application, PlayerPrefs in memory.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum TouchPhase { Began = 0, Moved = 1, Stationary = 2, Ended = 3, Canceled = 4 }
+
+    public struct Touch
+    {
+        public int fingerId;
+        public TouchPhase phase;
+        public Vector2 position;
+        public Vector2 deltaPosition;
+        public float deltaTime;
+        public int tapCount;
+    }
+
+    public enum KeyCode
+    {
+        None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32,
+        Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
+        A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
+        Delete = 127, UpArrow = 273, DownArrow = 274, RightArrow = 275, LeftArrow = 276,
+        F1 = 282, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12,
+        RightShift = 303, LeftShift = 304, RightControl = 305, LeftControl = 306, RightAlt = 307, LeftAlt = 308,
+        Mouse0 = 323, Mouse1 = 324, Mouse2 = 325
+    }
+
+    public static class Input
+    {
+        static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
+        static readonly HashSet<string> buttonsNext = new HashSet<string>(), buttonsNow = new HashSet<string>(), buttonsUp = new HashSet<string>();
+        static readonly HashSet<KeyCode> keysNext = new HashSet<KeyCode>(), keysNow = new HashSet<KeyCode>(), keysUp = new HashSet<KeyCode>();
+        static Touch[] touchList = new Touch[0];
+
+        public static Vector3 mousePosition { get; set; }
+        public static bool multiTouchEnabled { get; set; } = true;
+
+        // ---- host setters (not Unity API) ----
+        public static void SetAxis(string axisName, float value) { axes[axisName] = value; }
+        // Down during the next frame only, up the frame after.
+        public static void SetButtonDown(string buttonName) { buttonsNext.Add(buttonName); }
+        public static void SetKeyDown(KeyCode key) { keysNext.Add(key); }
+        public static void SetMouseButtonDown(int button) { keysNext.Add(KeyCode.Mouse0 + button); }
+        public static void SetTouches(params Touch[] touches) { touchList = touches ?? new Touch[0]; }
+
+        internal static void BeginFrame()
+        {
+            buttonsUp.Clear(); buttonsUp.UnionWith(buttonsNow); buttonsNow.Clear(); buttonsNow.UnionWith(buttonsNext); buttonsNext.Clear();
+            keysUp.Clear(); keysUp.UnionWith(keysNow); keysNow.Clear(); keysNow.UnionWith(keysNext); keysNext.Clear();
+        }
+        internal static void ResetAll()
+        {
+            axes.Clear(); buttonsNext.Clear(); buttonsNow.Clear(); buttonsUp.Clear();
+            keysNext.Clear(); keysNow.Clear(); keysUp.Clear();
+            touchList = new Touch[0];
+            mousePosition = Vector3.zero;
+        }
+
+        // ---- Unity API ----
+        public static float GetAxis(string axisName) { return axes.TryGetValue(axisName, out float v) ? v : 0f; }
+        public static float GetAxisRaw(string axisName) { float v = GetAxis(axisName); return v > 0f ? 1f : v < 0f ? -1f : 0f; }
+        public static bool GetButton(string buttonName) { return buttonsNow.Contains(buttonName); }
+        public static bool GetButtonDown(string buttonName) { return buttonsNow.Contains(buttonName); }
+        public static bool GetButtonUp(string buttonName) { return buttonsUp.Contains(buttonName); }
+        public static bool GetKey(KeyCode key) { return keysNow.Contains(key); }
+        public static bool GetKeyDown(KeyCode key) { return keysNow.Contains(key); }
+        public static bool GetKeyUp(KeyCode key) { return keysUp.Contains(key); }
+        public static bool GetMouseButton(int button) { return keysNow.Contains(KeyCode.Mouse0 + button); }
+        public static bool GetMouseButtonDown(int button) { return keysNow.Contains(KeyCode.Mouse0 + button); }
+        public static bool GetMouseButtonUp(int button) { return keysUp.Contains(KeyCode.Mouse0 + button); }
+        public static int touchCount { get { return touchList.Length; } }
+        public static Touch[] touches { get { return (Touch[])touchList.Clone(); } }
+        public static Touch GetTouch(int index) { return touchList[index]; }
+    }
+
+    public static class Screen
+    {
+        public static int width { get; set; } = 1280;
+        public static int height { get; set; } = 720;
+        public static float dpi { get; set; } = 160f;
+        public static int sleepTimeout { get; set; }
+    }
+
+    public static class SleepTimeout { public const int NeverSleep = -1; public const int SystemSetting = -2; }
+
+    public static class Debug
+    {
+        public static bool isDebugBuild { get { return true; } }
+        static void Write(string level, object message)
+        {
+            if (Engine.logToConsole) Console.WriteLine(level + (message == null ? "Null" : message.ToString()));
+        }
+        public static void Log(object message) { Write("", message); }
+        public static void Log(object message, Object context) { Write("", message); }
+        public static void LogFormat(string format, params object[] args) { Write("", string.Format(format, args)); }
+        public static void LogWarning(object message) { Write("Warning: ", message); }
+        public static void LogWarning(object message, Object context) { Write("Warning: ", message); }
+        public static void LogError(object message) { Write("Error: ", message); }
+        public static void LogError(object message, Object context) { Write("Error: ", message); }
+        public static void LogErrorFormat(string format, params object[] args) { Write("Error: ", string.Format(format, args)); }
+        public static void LogException(Exception exception) { Write("Exception: ", exception); }
+        public static void LogException(Exception exception, Object context) { Write("Exception: ", exception); }
+        public static void DrawLine(Vector3 start, Vector3 end, Color color = default(Color), float duration = 0f, bool depthTest = true) { }
+        public static void DrawRay(Vector3 start, Vector3 dir, Color color = default(Color), float duration = 0f, bool depthTest = true) { }
+        public static void Assert(bool condition) { if (!condition) Write("Assertion failed", null); }
+        public static void Assert(bool condition, object message) { if (!condition) Write("Assertion failed: ", message); }
+    }
+
+    public enum RuntimePlatform
+    {
+        OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11,
+        LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17
+    }
+
+    public enum SystemLanguage
+    {
+        Afrikaans = 0, Arabic = 1, Basque = 2, Belarusian = 3, Bulgarian = 4, Catalan = 5, Chinese = 6, Czech = 7,
+        Danish = 8, Dutch = 9, English = 10, Estonian = 11, Faroese = 12, Finnish = 13, French = 14, German = 15,
+        Greek = 16, Hebrew = 17, Hugarian = 18, Icelandic = 19, Indonesian = 20, Italian = 21, Japanese = 22,
+        Korean = 23, Latvian = 24, Lithuanian = 25, Norwegian = 26, Polish = 27, Portuguese = 28, Romanian = 29,
+        Russian = 30, SerboCroatian = 31, Slovak = 32, Slovenian = 33, Spanish = 34, Swedish = 35, Thai = 36,
+        Turkish = 37, Ukrainian = 38, Vietnamese = 39, ChineseSimplified = 40, ChineseTraditional = 41, Unknown = 42,
+        Hungarian = 18
+    }
+
+    public enum NetworkReachability { NotReachable = 0, ReachableViaCarrierDataNetwork = 1, ReachableViaLocalAreaNetwork = 2 }
+
+    public static class Application
+    {
+        public static bool isEditor { get { return false; } }
+        public static bool isPlaying { get { return true; } }
+        public static bool isMobilePlatform { get { return platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer; } }
+        public static string productName { get; set; } = "Game";
+        public static string version { get; set; } = "1.0";
+        public static string identifier { get; set; } = "com.game.app";
+        public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
+        public static RuntimePlatform platform { get; set; } = RuntimePlatform.Android;
+        public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
+        public static string persistentDataPath { get; set; } = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "game-data");
+        public static int targetFrameRate { get; set; } = -1;
+        public static bool runInBackground { get; set; }
+
+        // Host side: what the game asked for (not Unity API).
+        public static bool quitRequested { get; private set; }
+        public static readonly List<string> openedURLs = new List<string>();
+
+        public static void Quit() { quitRequested = true; Engine.Quit(); }
+        public static void OpenURL(string url) { openedURLs.Add(url); }
+
+        internal static void ResetAll() { quitRequested = false; openedURLs.Clear(); }
+    }
+
+    public static class PlayerPrefs
+    {
+        static readonly Dictionary<string, object> values = new Dictionary<string, object>();
+
+        public static void SetInt(string key, int value) { values[key] = value; }
+        public static void SetFloat(string key, float value) { values[key] = value; }
+        public static void SetString(string key, string value) { values[key] = value ?? ""; }
+        public static int GetInt(string key, int defaultValue = 0) { return values.TryGetValue(key, out object v) && v is int i ? i : defaultValue; }
+        public static float GetFloat(string key, float defaultValue = 0f) { return values.TryGetValue(key, out object v) && v is float f ? f : defaultValue; }
+        public static string GetString(string key, string defaultValue = "") { return values.TryGetValue(key, out object v) && v is string s ? s : defaultValue; }
+        public static bool HasKey(string key) { return values.ContainsKey(key); }
+        public static void DeleteKey(string key) { values.Remove(key); }
+        public static void DeleteAll() { values.Clear(); }
+        public static void Save() { }
+    }
+}

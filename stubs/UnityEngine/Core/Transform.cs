@@ -1,0 +1,249 @@
+// Stand-in for UnityEngine (engine core): Transform hierarchy (local/world TRS), RectTransform.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum Space { World = 0, Self = 1 }
+
+    public class Transform : Component, IEnumerable
+    {
+        internal Vector3 lp;
+        internal Quaternion lr = Quaternion.identity;
+        internal Vector3 ls = Vector3.one;
+        internal Transform parentT;
+        internal readonly List<Transform> children = new List<Transform>();
+
+        public Vector3 localPosition { get { return lp; } set { lp = value; } }
+        public Quaternion localRotation { get { return lr; } set { lr = Norm(value); } }
+        public Vector3 localScale { get { return ls; } set { ls = value; } }
+        public Vector3 localEulerAngles { get { return lr.eulerAngles; } set { lr = Quaternion.Euler(value); } }
+
+        public Vector3 position
+        {
+            get { return parentT == null ? lp : parentT.TransformPoint(lp); }
+            set { lp = parentT == null ? value : parentT.InverseTransformPoint(value); }
+        }
+        public Quaternion rotation
+        {
+            get { return parentT == null ? lr : parentT.rotation * lr; }
+            set { lr = Norm(parentT == null ? value : Quaternion.Inverse(parentT.rotation) * value); }
+        }
+        public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
+        public Vector3 lossyScale { get { return parentT == null ? ls : Vector3.Scale(parentT.lossyScale, ls); } }
+
+        public Vector3 forward { get { return rotation * Vector3.forward; } set { rotation = Quaternion.LookRotation(value); } }
+        public Vector3 up { get { return rotation * Vector3.up; } set { rotation = Quaternion.FromToRotation(Vector3.up, value); } }
+        public Vector3 right { get { return rotation * Vector3.right; } set { rotation = Quaternion.FromToRotation(Vector3.right, value); } }
+
+        static Quaternion Norm(Quaternion q)
+        {
+            float m = (float)Math.Sqrt(q.x * q.x + q.y * q.y + q.z * q.z + q.w * q.w);
+            return m < 1e-6f ? Quaternion.identity : new Quaternion(q.x / m, q.y / m, q.z / m, q.w / m);
+        }
+        static Vector3 Div(Vector3 a, Vector3 b)
+        {
+            return new Vector3(b.x == 0f ? 0f : a.x / b.x, b.y == 0f ? 0f : a.y / b.y, b.z == 0f ? 0f : a.z / b.z);
+        }
+
+        public Vector3 TransformPoint(Vector3 p)
+        {
+            Vector3 v = lp + lr * Vector3.Scale(ls, p);
+            return parentT == null ? v : parentT.TransformPoint(v);
+        }
+        public Vector3 TransformPoint(float x, float y, float z) { return TransformPoint(new Vector3(x, y, z)); }
+        public Vector3 InverseTransformPoint(Vector3 p)
+        {
+            Vector3 v = parentT == null ? p : parentT.InverseTransformPoint(p);
+            return Div(Quaternion.Inverse(lr) * (v - lp), ls);
+        }
+        public Vector3 InverseTransformPoint(float x, float y, float z) { return InverseTransformPoint(new Vector3(x, y, z)); }
+        public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
+        public Vector3 TransformDirection(float x, float y, float z) { return TransformDirection(new Vector3(x, y, z)); }
+        public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
+        public Vector3 InverseTransformDirection(float x, float y, float z) { return InverseTransformDirection(new Vector3(x, y, z)); }
+        public Vector3 TransformVector(Vector3 v) { return TransformPoint(v) - TransformPoint(Vector3.zero); }
+        public Vector3 InverseTransformVector(Vector3 v) { return InverseTransformPoint(v) - InverseTransformPoint(Vector3.zero); }
+
+        public Transform parent { get { return parentT; } set { SetParent(value, true); } }
+        public Transform root { get { Transform t = this; while (t.parentT != null) t = t.parentT; return t; } }
+        public int childCount { get { return children.Count; } }
+        public Transform GetChild(int index) { return children[index]; }
+        public IEnumerator GetEnumerator() { return new List<Transform>(children).GetEnumerator(); }
+        public bool IsChildOf(Transform p) { for (Transform t = this; t != null; t = t.parentT) if (t == p) return true; return false; }
+
+        public void SetParent(Transform p) { SetParent(p, true); }
+        public void SetParent(Transform p, bool worldPositionStays)
+        {
+            if (p == parentT || (p != null && p.IsChildOf(this))) return;
+            Vector3 wp = position, ws = lossyScale;
+            Quaternion wr = rotation;
+            parentT?.children.Remove(this);
+            parentT = p;
+            p?.children.Add(this);
+            if (worldPositionStays)
+            {
+                position = wp;
+                rotation = wr;
+                ls = p == null ? ws : Div(ws, p.lossyScale);
+            }
+            Engine.Refresh(go);
+        }
+        public void DetachChildren() { foreach (Transform c in new List<Transform>(children)) c.SetParent(null, true); }
+
+        public int GetSiblingIndex() { return parentT == null ? 0 : parentT.children.IndexOf(this); }
+        public void SetSiblingIndex(int index)
+        {
+            if (parentT == null) return;
+            parentT.children.Remove(this);
+            parentT.children.Insert(Math.Max(0, Math.Min(index, parentT.children.Count)), this);
+        }
+        public void SetAsFirstSibling() { SetSiblingIndex(0); }
+        public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
+
+        public Transform Find(string n)
+        {
+            Transform t = this;
+            foreach (string part in n.Split('/'))
+            {
+                Transform next = null;
+                foreach (Transform c in t.children) if (c.gameObject.name == part) { next = c; break; }
+                if (next == null) return null;
+                t = next;
+            }
+            return t;
+        }
+        public Transform FindChild(string n) { return Find(n); }
+
+        public void SetPositionAndRotation(Vector3 p, Quaternion r) { position = p; rotation = r; }
+        public void LookAt(Transform target) { LookAt(target.position, Vector3.up); }
+        public void LookAt(Transform target, Vector3 worldUp) { LookAt(target.position, worldUp); }
+        public void LookAt(Vector3 worldPosition) { LookAt(worldPosition, Vector3.up); }
+        public void LookAt(Vector3 worldPosition, Vector3 worldUp)
+        {
+            Vector3 d = worldPosition - position;
+            if (d.sqrMagnitude > 1e-10f) rotation = Quaternion.LookRotation(d, worldUp);
+        }
+
+        public void Rotate(Vector3 eulers) { Rotate(eulers, Space.Self); }
+        public void Rotate(Vector3 eulers, Space relativeTo)
+        {
+            Quaternion q = Quaternion.Euler(eulers);
+            if (relativeTo == Space.Self) localRotation = lr * q;
+            else rotation = q * rotation;
+        }
+        public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z), Space.Self); }
+        public void Rotate(float x, float y, float z, Space relativeTo) { Rotate(new Vector3(x, y, z), relativeTo); }
+        public void Rotate(Vector3 axis, float angle) { Rotate(axis, angle, Space.Self); }
+        public void Rotate(Vector3 axis, float angle, Space relativeTo)
+        {
+            if (relativeTo == Space.Self) localRotation = lr * Quaternion.AngleAxis(angle, axis);
+            else rotation = Quaternion.AngleAxis(angle, axis) * rotation;
+        }
+        public void RotateAround(Vector3 point, Vector3 axis, float angle)
+        {
+            Quaternion q = Quaternion.AngleAxis(angle, axis);
+            position = point + q * (position - point);
+            rotation = q * rotation;
+        }
+
+        public void Translate(Vector3 translation) { Translate(translation, Space.Self); }
+        public void Translate(Vector3 translation, Space relativeTo)
+        {
+            position += relativeTo == Space.Self ? TransformDirection(translation) : translation;
+        }
+        public void Translate(float x, float y, float z) { Translate(new Vector3(x, y, z), Space.Self); }
+        public void Translate(float x, float y, float z, Space relativeTo) { Translate(new Vector3(x, y, z), relativeTo); }
+        public void Translate(Vector3 translation, Transform relativeTo)
+        {
+            position += relativeTo != null ? relativeTo.TransformDirection(translation) : translation;
+        }
+
+        internal virtual void CopyFrom(Transform src) { lp = src.lp; lr = src.lr; ls = src.ls; }
+
+        // Turns this plain Transform into the given RectTransform (AddComponent<RectTransform>()).
+        internal void ReplaceWith(RectTransform rt)
+        {
+            go.components.Remove(rt);
+            go.components[go.components.IndexOf(this)] = rt;
+            rt.CopyFrom(this);
+            rt.parentT = parentT;
+            if (parentT != null) parentT.children[parentT.children.IndexOf(this)] = rt;
+            rt.children.AddRange(children);
+            foreach (Transform c in children) c.parentT = rt;
+            children.Clear();
+            parentT = null;
+            go.tr = rt;
+            destroyed = true;
+        }
+    }
+
+    public sealed class RectTransform : Transform
+    {
+        Vector2 anchorMinValue = new Vector2(0.5f, 0.5f), anchorMaxValue = new Vector2(0.5f, 0.5f);
+        public Vector2 sizeDelta = new Vector2(100f, 100f);
+        public Vector2 pivot = new Vector2(0.5f, 0.5f);
+
+        public Vector2 anchorMin { get { return anchorMinValue; } set { Vector2 a = anchoredPosition; anchorMinValue = value; anchoredPosition = a; } }
+        public Vector2 anchorMax { get { return anchorMaxValue; } set { Vector2 a = anchoredPosition; anchorMaxValue = value; anchoredPosition = a; } }
+
+        Rect ParentRect { get { return parentT is RectTransform p ? p.rect : new Rect(0f, 0f, 0f, 0f); } }
+        Vector2 AnchorReference
+        {
+            get
+            {
+                Rect r = ParentRect;
+                float ax = anchorMinValue.x + (anchorMaxValue.x - anchorMinValue.x) * pivot.x;
+                float ay = anchorMinValue.y + (anchorMaxValue.y - anchorMinValue.y) * pivot.y;
+                return new Vector2(r.x + r.width * ax, r.y + r.height * ay);
+            }
+        }
+        public Vector2 anchoredPosition
+        {
+            get { Vector2 a = AnchorReference; return new Vector2(lp.x - a.x, lp.y - a.y); }
+            set { Vector2 a = AnchorReference; lp = new Vector3(value.x + a.x, value.y + a.y, lp.z); }
+        }
+        public Rect rect
+        {
+            get
+            {
+                Rect r = ParentRect;
+                float w = sizeDelta.x + r.width * (anchorMaxValue.x - anchorMinValue.x);
+                float h = sizeDelta.y + r.height * (anchorMaxValue.y - anchorMinValue.y);
+                return new Rect(-pivot.x * w, -pivot.y * h, w, h);
+            }
+        }
+        public void SetSizeWithCurrentAnchors(RectTransform.Axis axis, float size)
+        {
+            Rect r = ParentRect;
+            if (axis == Axis.Horizontal) sizeDelta = new Vector2(size - r.width * (anchorMaxValue.x - anchorMinValue.x), sizeDelta.y);
+            else sizeDelta = new Vector2(sizeDelta.x, size - r.height * (anchorMaxValue.y - anchorMinValue.y));
+        }
+        public enum Axis { Horizontal = 0, Vertical = 1 }
+
+        internal override void CopyFrom(Transform src)
+        {
+            base.CopyFrom(src);
+            if (src is RectTransform r)
+            {
+                anchorMinValue = r.anchorMinValue; anchorMaxValue = r.anchorMaxValue;
+                sizeDelta = r.sizeDelta; pivot = r.pivot;
+            }
+        }
+    }
+
+    public static class RectTransformUtility
+    {
+        public static Ray ScreenPointToRay(Camera cam, Vector2 screenPos)
+        {
+            if (cam != null) return cam.ScreenPointToRay(screenPos);
+            return new Ray(new Vector3(screenPos.x, screenPos.y, -100f), Vector3.forward);
+        }
+        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint)
+        {
+            Vector3 p = rect.InverseTransformPoint(screenPoint);
+            return rect.rect.Contains(p);
+        }
+    }
+}

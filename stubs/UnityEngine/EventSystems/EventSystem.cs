@@ -1,0 +1,33 @@
+// Stand-in for UnityEngine.EventSystems: EventSystem (pointer-over flag set by the host), pointer handler interfaces.
+namespace UnityEngine.EventSystems
+{
+    public abstract class UIBehaviour : MonoBehaviour { }
+
+    public class EventSystem : UIBehaviour
+    {
+        // Host flag: the pointer is over a UI object.
+        public static bool pointerOverGameObject;
+
+        public static EventSystem current => FindObjectOfType<EventSystem>();
+
+        public bool IsPointerOverGameObject() { return pointerOverGameObject; }
+        public bool IsPointerOverGameObject(int pointerId) { return pointerOverGameObject; }
+    }
+
+    public class BaseEventData
+    {
+        public BaseEventData(EventSystem eventSystem) { }
+    }
+
+    public class PointerEventData : BaseEventData
+    {
+        public Vector2 position;
+        public int pointerId;
+
+        public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
+    }
+
+    public interface IEventSystemHandler { }
+    public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
+    public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
+}

@@ -1,0 +1,68 @@
+// Stand-in for UnityEngine (math): AnimationCurve and Keyframe (Hermite segments, clamped ends).
+using System;
+
+namespace UnityEngine
+{
+    [Serializable]
+    public struct Keyframe
+    {
+        public float time { get; set; }
+        public float value { get; set; }
+        public float inTangent { get; set; }
+        public float outTangent { get; set; }
+
+        public Keyframe(float time, float value) : this(time, value, 0f, 0f) { }
+
+        public Keyframe(float time, float value, float inTangent, float outTangent)
+        {
+            this.time = time; this.value = value; this.inTangent = inTangent; this.outTangent = outTangent;
+        }
+    }
+
+    [Serializable]
+    public class AnimationCurve
+    {
+        [SerializeField] Keyframe[] m_Keys;
+
+        public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
+        public AnimationCurve() : this(new Keyframe[0]) { }
+
+        public Keyframe[] keys
+        {
+            get => (Keyframe[])m_Keys.Clone();
+            set
+            {
+                m_Keys = (Keyframe[])(value ?? new Keyframe[0]).Clone();
+                Array.Sort(m_Keys, (p, q) => p.time.CompareTo(q.time));
+            }
+        }
+
+        public int length => m_Keys.Length;
+
+        public static AnimationCurve Linear(float t0, float v0, float t1, float v1)
+        {
+            float s = t1 != t0 ? (v1 - v0) / (t1 - t0) : 0f;
+            return new AnimationCurve(new Keyframe(t0, v0, 0f, s), new Keyframe(t1, v1, s, 0f));
+        }
+
+        public static AnimationCurve EaseInOut(float t0, float v0, float t1, float v1) =>
+            new AnimationCurve(new Keyframe(t0, v0), new Keyframe(t1, v1));
+
+        public float Evaluate(float time)
+        {
+            Keyframe[] k = m_Keys;
+            if (k.Length == 0) return 0f;
+            if (time <= k[0].time) return k[0].value;
+            if (time >= k[k.Length - 1].time) return k[k.Length - 1].value;
+            int i = 1;
+            while (k[i].time < time) i++;
+            Keyframe a = k[i - 1], b = k[i];
+            float dt = b.time - a.time;
+            if (dt <= 0f) return b.value;
+            if (float.IsInfinity(a.outTangent) || float.IsInfinity(b.inTangent)) return a.value;
+            float t = (time - a.time) / dt, t2 = t * t, t3 = t2 * t;
+            return (2f * t3 - 3f * t2 + 1f) * a.value + (t3 - 2f * t2 + t) * dt * a.outTangent
+                + (-2f * t3 + 3f * t2) * b.value + (t3 - t2) * dt * b.inTangent;
+        }
+    }
+}

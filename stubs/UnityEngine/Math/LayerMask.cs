@@ -1,0 +1,33 @@
+// Stand-in for UnityEngine (math): LayerMask over a fixed layer table.
+using System;
+
+namespace UnityEngine
+{
+    [Serializable]
+    public struct LayerMask
+    {
+        [SerializeField] int m_Mask;
+
+        static readonly string[] names = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI" };
+
+        public int value { get => m_Mask; set => m_Mask = value; }
+
+        public static implicit operator int(LayerMask m) => m.m_Mask;
+        public static implicit operator LayerMask(int v) => new LayerMask { m_Mask = v };
+
+        public static int NameToLayer(string name) => string.IsNullOrEmpty(name) ? -1 : Array.IndexOf(names, name);
+
+        public static string LayerToName(int layer) => layer >= 0 && layer < names.Length ? names[layer] : "";
+
+        public static int GetMask(params string[] layerNames)
+        {
+            int m = 0;
+            foreach (string n in layerNames)
+            {
+                int l = NameToLayer(n);
+                if (l >= 0) m |= 1 << l;
+            }
+            return m;
+        }
+    }
+}
