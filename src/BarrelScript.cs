@@ -37,8 +37,6 @@ public class BarrelScript : Photon.MonoBehaviour
     {
         if (exploded) return;
         exploded = true;
-        // Out of the pool at once, so auto-aim and chained blasts skip it.
-        GamePool.Instance.barrels.Remove(gameObject);
         Collider[] cols = GetComponentsInChildren<Collider>();
         for (int i = 0; i < cols.Length; i++) cols[i].enabled = false;
         if (body) body.SetActive(false);

@@ -47,6 +47,17 @@ public class DefenseTurret : Photon.MonoBehaviour
 		ActiveState(0);
 		GamePool.Instance.superWeapons.Add(gameObject);
 
+		TechData data = Catalog.Instance.GetTech((int)techType);
+		stats.attack = data.attack;
+		stats.armor = data.armor;
+		stats.fireSpeed = data.fireSpeed;
+		stats.movement = data.movement;
+		lifeTime = (int)data.lifeTime;
+
+		VehicleStat fixedStats = VehicleUpgradeTransform.Instance.GetTransformedStats(stats);
+		hp = (int) fixedStats.hp;
+		maxHp = hp;
+
 		if (NetworkRoomManager.matchInfo.ContainsKey(owner))
 		{
 			for (int i = 0; i < GamePool.Instance.lifeBars.Length; i++)
@@ -72,16 +83,6 @@ public class DefenseTurret : Photon.MonoBehaviour
 		GetComponentInChildren<SuperWeaponMachineGunCollision>(true).SetCollisionLayer();
 
 
-		TechData data = Catalog.Instance.GetTech((int)techType);
-		stats.attack = data.attack;
-		stats.armor = data.armor;
-		stats.fireSpeed = data.fireSpeed;
-		stats.movement = data.movement;
-		lifeTime = (int)data.lifeTime;
-
-		VehicleStat fixedStats = VehicleUpgradeTransform.Instance.GetTransformedStats(stats);
-		hp = (int) fixedStats.hp;
-		maxHp = hp;
 
 		
 		machineGun.weaponBase = (WeaponType)(int)data.baseWeapon;

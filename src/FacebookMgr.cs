@@ -260,7 +260,9 @@ public class FacebookMgr : MonoBehaviour
 
                 CheckRewards();
                 GetPlayerInfo();
+                Friends = null;
                 GetFriends();
+                GetInvitableFriends();
                 GetAppLink();
             }
         }
@@ -294,8 +296,8 @@ public class FacebookMgr : MonoBehaviour
                 {
                     Debug.Log("permission: " + permission);
                 }
-                MyAnalytics.TrackConnect(DravaRio.DravaRioSDK.ConnectedNetworks.Facebook);
             }
+            MyAnalytics.TrackConnect(DravaRio.DravaRioSDK.ConnectedNetworks.Facebook);
             FBInitCallback();
         }
         else if (debug) Debug.Log("FB is not logged in");

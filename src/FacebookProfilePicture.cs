@@ -6,7 +6,7 @@ using UnityEngine.UI;
 public class FacebookProfilePicture : MonoBehaviour
 {
     RawImage img;
-    static bool imgSet = false;
+    bool imgSet = false;
 
     void Awake()
     {

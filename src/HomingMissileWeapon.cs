@@ -108,6 +108,9 @@ public class HomingMissileWeapon : WeaponBase
 			bulletScript.hitMask = GameParams.Instance.bulletGroundMask;
 		}
 
+		bulletScript.steeringStart = weapon.minError;
+		bulletScript.steeringEnd = weapon.maxError;
+		bulletScript.steeringAcceleration = weapon.errorTime;
 		bullet.SetActive(true);
 		bulletScript.SetState(tankController.weaponLevel, weaponsController.PowerUpState());
 		bulletScript.underBridge = tankController.underBridge;
@@ -124,9 +127,6 @@ public class HomingMissileWeapon : WeaponBase
 		bulletScript.GetComponent<Collider>().isTrigger = !photonView.isMine;
 		bulletScript.target = target2;
 
-		bulletScript.steeringStart = weapon.minError;
-		bulletScript.steeringEnd = weapon.maxError;
-		bulletScript.steeringAcceleration = weapon.errorTime;
 		bulletScript.prevPos = pos;
 
 		BoxCollider[] cols = GetComponents<BoxCollider>();
@@ -179,7 +179,7 @@ public class HomingMissileWeapon : WeaponBase
 	                if (Mathf.Abs(angle) < weapon.autoAimRange && RayCastOtherPlayer(tank))
 	                {
 						NetworkTank tankScript = tank.GetComponent<NetworkTank>();
-						if(NetworkRoomManager.Instance.SameTeam(networkTank.MyId(), tankScript.MyId()) == false)
+						if(NetworkManager.tutorial || NetworkRoomManager.Instance.SameTeam(networkTank.MyId(), tankScript.MyId()) == false)
 						{
 							dist = d;
 							closest = (byte)tankScript.MyId();

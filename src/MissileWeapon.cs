@@ -35,9 +35,8 @@ public class MissileWeapon : WeaponBase
                 if (!tankController.npc) {
                     MissileAim.Instance.CanShoot (false);
                     MyProfile.Instance.inGameData.shot++;
+                    CanvasScript.Instance.tapOnScreen.SetActive (false);
                 }
-
-                CanvasScript.Instance.tapOnScreen.SetActive (false);
             }
         } else if (tankController.underBridge && tankController.npc && onRelease) {
             tankController.npcVehicle.SetWeapon (true);
@@ -196,9 +195,6 @@ public class MissileWeapon : WeaponBase
 
             // Each axis is drawn in [-maxError, maxError).
             Vector2 error = new Vector2 (weapon.maxError * ((float)rand.NextDouble () - 0.5f) * 2f, weapon.maxError * ((float)rand.NextDouble () - 0.5f) * 2f);
-            // Normalizing scales the offset to length 1, so every missile lands exactly one unit
-            // from the target whatever maxError is; a zero vector stays zero.
-            error.Normalize ();
             Vector3 tar = new Vector3 (target.x + error.x, 0f, target.y + error.y);
 
             // Casting down from 2 units above the target finds the floor height and whether the

@@ -491,7 +491,7 @@ public class NPCMonster : Photon.MonoBehaviour {
 								machineGun.Shoot();
 							}
 						}else{
-							if(isDead || targetSqrtDistance > (range + 3) * (range + 3) || Time.time - lastTimeSeeTarget > 4 || followTimeOut > Time.time){
+							if(isDead || targetSqrtDistance > (range + 3) * (range + 3) || Time.time - lastTimeSeeTarget > 4 || Time.time > followTimeOut){
 								if(myLifeBar){
 									myLifeBar.DebugText("dead/outofrange");
 								}

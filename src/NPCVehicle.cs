@@ -974,7 +974,7 @@ public class NPCVehicle : Photon.MonoBehaviour {
             return;
 
         //update bot skill
-        float myPosPercent = GameLeaderboard.Instance.GetMyPosPercent(networkTank.MyId());
+        float myPosPercent = 1 - GameLeaderboard.Instance.GetMyPosPercent(networkTank.MyId());
         // Lower-ranked bots get stronger and top-ranked ones weaker by 0.1 skill, nudging
         // standings toward the middle.
         if (myPosPercent < 0.5f)

@@ -529,7 +529,7 @@ public class NetworkManager : MonoBehaviour {
     //FillRoom fail
     void OnPhotonJoinRoomFailed(object[] codeAndMsg)
     {
-        if (string.IsNullOrEmpty(quickMatchRoomName))
+        if (!string.IsNullOrEmpty(quickMatchRoomName))
         {
             quickMatchRoomName = null;
         }
@@ -544,11 +544,11 @@ public class NetworkManager : MonoBehaviour {
 
     void JoinLeaderMatch()
     {
-        // After the 20 s limit the user is sent back, but the join attempt below still runs in the
-        // same call.
+        // After the 20 s limit the user is sent back.
         if (Time.time - invitedTimeOut > 20f)
         {
             DisconnectUser(true, DisconectReason.legionInviteTimeout, "N/A");
+            return;
         }
 
         if (!PhotonNetwork.inRoom)
@@ -681,15 +681,13 @@ public class NetworkManager : MonoBehaviour {
             return;
         }
 
-        if (cause == DisconnectCause.DisconnectByClientTimeout)
-        {
-            // This value is always overwritten by the assignment below, so kickedCode ends as 1
-            // for every cause.
-            kickedCode = 6234324;
-        }
-
         kicked = true;
         kickedCode = 1;
+
+        if (cause == DisconnectCause.DisconnectByClientTimeout)
+        {
+            kickedCode = 6234324;
+        }
 
         DisconnectUser(true, DisconectReason.connectionFail, cause.ToString());
     }

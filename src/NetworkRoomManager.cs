@@ -623,7 +623,7 @@ public class NetworkRoomManager : Photon.MonoBehaviour
     #endregion
     public void UserDisconnected(PhotonPlayer p)
     {
-        for (int i = 0; i < GamePool.Instance.vehicles.Count; i++)
+        for (int i = 0; i < GamePool.Instance.networkTank.Count; i++)
         {
             var t = GamePool.Instance.networkTank[i];
 

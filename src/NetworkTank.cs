@@ -299,8 +299,6 @@ public class NetworkTank : Photon.MonoBehaviour {
                     bullet.Impact();
                 }
             } else if (coll.CompareTag("missile")) {
-				coll.gameObject.GetComponent<HomingMissile>().Impact();
-
 				HomingMissile missile = coll.gameObject.GetComponent<HomingMissile>();
 				if (!missile.isMine) {
 					missile.Impact();
@@ -521,7 +519,7 @@ public class NetworkTank : Photon.MonoBehaviour {
                         MyProfile.Instance.inGameData.firstBlood = true;
                         CashCounter.Instance.Add(300);
                     } else {
-                        KillMessage.Instance.FirstBlood(I2.Loc.LocalizationManager.GetTermTranslation("Network/You"), NetworkRoomManager.GetPlayer(MyId()).name, weapon);
+                        KillMessage.Instance.FirstBlood(I2.Loc.LocalizationManager.GetTermTranslation("Network/You"), NetworkRoomManager.GetPlayer(MyId()).name, weapon, false);
                     }
                 }
             }
@@ -709,7 +707,7 @@ public class NetworkTank : Photon.MonoBehaviour {
 
     void SlowUpdate() {
         slowUpdate = true;
-        if (Time.time + 0.5f > slowUpdateTimer) {
+        if (Time.time - slowUpdateTimer > 0.5f) {
             slowUpdateTimer = Time.time;
         } else {
             return;

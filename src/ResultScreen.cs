@@ -209,6 +209,7 @@ public class ResultScreen : MonoBehaviour
         streakCurrent = 0;
         suicideCurrent = 0;
         paybackCurrent = 0;
+        totalCurrent = 0;
 
         if (MyProfile.Instance)
         {

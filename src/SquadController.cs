@@ -58,6 +58,7 @@ public class SquadController : Photon.MonoBehaviour {
 		while (true) {
 			if (GamePool.Instance == null || GamePool.Instance.vehicles.Count == 0) {
 				yield return null;
+				continue;
 			}
 
 			if (NetworkManager.matchOver) {

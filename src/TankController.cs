@@ -46,6 +46,9 @@ public class TankController : Photon.MonoBehaviour
 
     void Awake()
     {
+        // The model of the spawned vehicle (slot 5 of the spawn data) goes under it first: NetworkTank
+        // and WeaponsController find its InGameVehicleData when they wake up.
+        AssetsDownloader.Instance.LoadGameVehicle(Catalog.Instance.GetVehicleName((byte)photonView.instantiationData[5]), transform);
         Cache();
         if (GamePool.Instance) GamePool.Instance.AddVehicle(networkTank);
     }
@@ -340,14 +343,6 @@ public class TankController : Photon.MonoBehaviour
     {
         UnityEngine.AI.NavMeshAgent agent = GetComponent<UnityEngine.AI.NavMeshAgent>();
         if (agent) agent.speed = tankSpeed * speedMulti;
-    }
-
-    /// <summary>An EMP hit slows this vehicle's fire rate for a while.</summary>
-    [PunRPC]
-    public void EMPHit(float amount, float duration)
-    {
-        weaponsController.EMPAffect(amount, duration);
-        PlayerVFXPool.Instance.StartVFX(networkTank, PlayerState.empAffect, duration);
     }
 
     /// <summary>Called by NetworkTank.Dead: the vehicle stops, its body is hidden and it explodes.</summary>

@@ -38,7 +38,7 @@ public class WeaponsData : MonoBehaviour {
 	/// </summary>
 	public WeaponSettings GetSetting(WeaponType weaponType, UIStats stat) {
 		WeaponSettings setting;
-		setting = new WeaponSettings();
+		setting = new WeaponSettings() { delayCurve = new AnimationCurve(), burstCurve = new AnimationCurve(), waitCurve = new AnimationCurve() };
 		for (int i = 0; i < settings.Length; i++) {
 			if (settings[i].type == weaponType) {
 				setting = settings[i];

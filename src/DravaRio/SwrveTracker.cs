@@ -242,9 +242,9 @@ namespace DravaRio
 			foreach (var wrapper in econChange) {
 				if (wrapper.Amount < 0){
 					// A negative amount is recorded as a Purchase of quantity 1 that costs
-					// (int)Amount in that currency. customData must contain "product_id", or the
+					// -Amount in that currency. customData must contain "product_id", or the
 					// lookup throws KeyNotFoundException.
-					SwrveComponent.Instance.SDK.Purchase (customData["product_id"], wrapper.CurrencyName, (int)wrapper.Amount, 1);
+					SwrveComponent.Instance.SDK.Purchase (customData["product_id"], wrapper.CurrencyName, (int)-wrapper.Amount, 1);
 				} else if (wrapper.Amount > 0) {
 					SwrveComponent.Instance.SDK.CurrencyGiven (wrapper.CurrencyName, wrapper.Amount);
 				}

@@ -32,6 +32,8 @@ namespace Facebook.Unity
         public static readonly List<Uri> SharedLinks = new List<Uri>();
         /// <summary>Host extra: the app link GetAppLink answers.</summary>
         public static string AppLinkUrl = "https://fb.me/app";
+        /// <summary>Host extra: ids of the friends who play the game (/me/friends lists them, /me/invitable_friends the others).</summary>
+        public static readonly HashSet<string> AppUsers = new HashSet<string>();
 
         public static bool IsInitialized { get; private set; }
 
@@ -53,6 +55,7 @@ namespace Facebook.Unity
             AccessToken.CurrentAccessToken = null;
             ActivateAppCount = 0;
             SharedLinks.Clear();
+            AppUsers.Clear();
             Mobile.AppInvites.Clear();
         }
 
@@ -134,7 +137,9 @@ namespace Facebook.Unity
             if (path == "/me/friends" || path == "/me/invitable_friends" || path == "me/friends" || path == "me/invitable_friends")
             {
                 var data = new List<object>();
-                foreach (var friend in localFriends) data.Add(User(friend.id, friend.firstName));
+                bool invitable = path.EndsWith("invitable_friends");
+                foreach (var friend in localFriends)
+                    if (AppUsers.Contains(friend.id) != invitable) data.Add(User(friend.id, friend.firstName));
                 return FacebookResult.Of(new Dictionary<string, object> { { "data", data } });
             }
             return FacebookResult.Fail("Unsupported get request: " + query);

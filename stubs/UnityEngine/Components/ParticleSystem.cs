@@ -121,6 +121,15 @@ namespace UnityEngine
             public bool sendCollisionMessages { get => ps.m_SendCollisionMessages; set => ps.m_SendCollisionMessages = value; }
         }
 
+        public struct ShapeModule
+        {
+            readonly ParticleSystem ps;
+            internal ShapeModule(ParticleSystem ps) { this.ps = ps; }
+
+            public Vector3 rotation { get => ps.m_ShapeRotation; set => ps.m_ShapeRotation = value; }
+        }
+
+        [SerializeField] Vector3 m_ShapeRotation;
         [SerializeField] MinMaxCurve m_StartLifetime = 5f, m_StartSpeed = 5f, m_StartSize = 1f, m_StartRotation = 0f;
         [SerializeField] MinMaxGradient m_StartColor = Color.white;
         [SerializeField] int m_MaxParticles = 1000;
@@ -143,6 +152,7 @@ namespace UnityEngine
         public MainModule main => new MainModule(this);
         public EmissionModule emission => new EmissionModule(this);
         public CollisionModule collision => new CollisionModule(this);
+        public ShapeModule shape => new ShapeModule(this);
 
         public bool isPlaying { get { Wake(); return !paused && (emitting || count > 0); } }
         public bool isStopped { get { Wake(); return !paused && !emitting && count == 0; } }
@@ -201,7 +211,7 @@ namespace UnityEngine
             for (int i = 0; i < n; i++) Spawn(emitParams);
         }
 
-        // Particles start at the emitter (or the given position) moving along its forward axis.
+        // Particles start at the emitter (or the given position) moving along its forward axis turned by the shape's rotation.
         void Spawn(EmitParams e)
         {
             if (count >= m_MaxParticles) return;
@@ -210,10 +220,11 @@ namespace UnityEngine
             Transform t = transform;
             float life = e.hasLifetime ? e.startLifetime : m_StartLifetime.Evaluate();
             float speed = m_StartSpeed.Evaluate();
+            Vector3 dir = Quaternion.Euler(m_ShapeRotation) * Vector3.forward;
             parts[count++] = new Particle
             {
                 position = e.hasPosition ? e.position : local ? Vector3.zero : t.position,
-                velocity = e.hasVelocity ? e.velocity : (local ? Vector3.forward : t.forward) * speed,
+                velocity = e.hasVelocity ? e.velocity : (local ? dir : t.TransformDirection(dir)) * speed,
                 startLifetime = life,
                 remainingLifetime = life,
                 startSize = e.hasSize ? e.startSize : m_StartSize.Evaluate(),

@@ -119,7 +119,7 @@ namespace UnityEngine
             foreach (GameObject g in made) if (!g.destroyed) Refresh(g);
         }
 
-        public static void Pause(bool paused) { Broadcast("OnApplicationPause", paused); }
+        public static void Pause(bool paused) { Broadcast("OnApplicationFocus", !paused); Broadcast("OnApplicationPause", paused); }
         public static void Quit() { Broadcast("OnApplicationQuit"); }
 
         // A particle of the system on particleSystemObject hit other: both sides get OnParticleCollision (called by ParticleSystem).

@@ -1,0 +1,379 @@
+using System;
+using System.Collections.Generic;
+using DravaRio;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+/// <summary>
+/// The host's part of Unity's scene loading: builds the objects the game's scenes hold, with blank
+/// placeholders for art. Scenes 0 to 2 are the menu; any other name is a battle map.
+/// </summary>
+public static class Scenes
+{
+    /// <summary>Makes SceneManager.LoadScene build these scenes.</summary>
+    public static void Hook()
+    {
+        SceneManager.sceneBuilder = Load;
+    }
+
+    public static void Load(string scene)
+    {
+        if (scene == "0" || scene == "1" || scene == "2") MenuScene.Build();
+        else BattleScene.Build(scene);
+    }
+
+    // ---- the Inspector's part ----
+
+    /// <summary>The objects kept across scenes (DontDestroyOnLoad), made once by whichever scene loads first.</summary>
+    public static void Persistent()
+    {
+        if (!MyProfile.Instance) Add<MyProfile>("MyProfile", null);
+        if (!NetworkSetup.Instance) Add<NetworkSetup>("NetworkSetup", null);
+        if (!ConnectionStatus.Instance) Add<ConnectionStatus>("ConnectionStatus", null);
+        if (!LoaderScreen.Instance) Add<LoaderScreen>("LoaderScreen", null);
+        if (!FlagsDictionary.Instance) Add<FlagsDictionary>("FlagsDictionary", null);
+        if (!WeaponsData.Instance) Add<WeaponsData>("WeaponsData", null);
+        if (!DravaRioSDK.Instance) Add<DravaRioSDK>("DravaRioSDK", null);
+        if (!FacebookMgr.Instance) Add<FacebookMgr>("FacebookMgr", null);
+    }
+
+    internal static GameObject Obj(string name, Transform parent = null, bool active = true)
+    {
+        var go = new GameObject(name);
+        if (parent != null) go.transform.SetParent(parent, false);
+        if (!active) go.SetActive(false);
+        return go;
+    }
+
+    internal static T Add<T>(string name, Transform parent, bool active = true) where T : Component
+    {
+        return Obj(name, parent, active).AddComponent<T>();
+    }
+
+    internal static T Set<T>(this T target, string field, object value) where T : Component
+    {
+        return Prefab.Set(target, field, value);
+    }
+
+    static readonly Type[] placeholders =
+    {
+        typeof(GameObject), typeof(Transform), typeof(RectTransform), typeof(Text), typeof(Image), typeof(RawImage),
+        typeof(Button), typeof(Camera), typeof(Canvas), typeof(AudioSource), typeof(ParticleSystem)
+    };
+
+    /// <summary>
+    /// Gives every empty serialised field of an engine or UI type a blank child object of that type,
+    /// named after the field (the art the Inspector would hold); runtimeFields stay empty.
+    /// </summary>
+    internal static T Fill<T>(this T c, params string[] runtimeFields) where T : Component
+    {
+        const System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public
+            | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly;
+        for (Type t = c.GetType(); t != null && t.Assembly == typeof(GamePool).Assembly; t = t.BaseType)
+            foreach (var f in t.GetFields(flags))
+            {
+                if (!(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || Array.IndexOf(placeholders, f.FieldType) < 0
+                    || Array.IndexOf(runtimeFields, f.Name) >= 0) continue;
+                if (f.GetValue(c) is UnityEngine.Object o && o != null) continue;
+                GameObject go = Obj(f.Name, c.transform);
+                if (f.FieldType == typeof(Button)) Add<Text>("Text", go.transform);
+                f.SetValue(c, f.FieldType == typeof(GameObject) ? go : f.FieldType == typeof(Transform) ? go.transform : (object)go.AddComponent(f.FieldType));
+            }
+        return c;
+    }
+
+    /// <summary>A fill bar inside its background image.</summary>
+    internal static Image Bar(string name, Transform parent)
+    {
+        return Add<Image>("Fill", Add<Image>(name, parent).transform);
+    }
+
+    internal static T[] Many<T>(string name, Transform parent, int count, Action<T> setup = null) where T : Component
+    {
+        var items = new T[count];
+        for (int i = 0; i < count; i++)
+        {
+            items[i] = Add<T>(name + i, parent);
+            setup?.Invoke(items[i]);
+        }
+        return items;
+    }
+
+    internal static GameObject WithChildren(GameObject go, params Type[] children)
+    {
+        for (int i = 0; i < children.Length; i++) Obj(children[i].Name + i, go.transform).AddComponent(children[i]);
+        return go;
+    }
+}
+
+/// <summary>The menu scene (scene 2) with the objects that live on across scenes.</summary>
+public class MenuScene
+{
+    public UIManager ui;
+    /// <summary>The game-mode screen: showing it starts a quick match.</summary>
+    public QuickMatchManager quickMatch;
+
+    public static MenuScene Build()
+    {
+        var scene = new MenuScene();
+        Scenes.Persistent();
+        Scenes.Add<SoundManager>("SoundManager", null).Set("sounds", BattleScene.Sounds());
+        Scenes.Add<EventSystem>("EventSystem", null);
+
+        Transform canvas = Scenes.Add<Canvas>("Canvas", null).transform;
+        GameObject main = Scenes.Obj("MainMenu", canvas);
+        scene.quickMatch = Scenes.Add<QuickMatchManager>("GameMode", canvas, false);
+        scene.ui = Scenes.Add<UIManager>("UIManager", canvas).Fill().Set("screens", new[]
+        {
+            new UIScreenInfo { screenType = ScreenType.MainMenu, screenGO = main, isFullScreen = true },
+            new UIScreenInfo { screenType = ScreenType.GameMode, screenGO = scene.quickMatch.gameObject, isFullScreen = true }
+        });
+        return scene;
+    }
+}
+
+/// <summary>A battle map scene: the match's managers, the map and the HUD.</summary>
+public class BattleScene
+{
+    public NetworkManager network;
+    public MapSettings map;
+    public Camera camera;
+    public CanvasScript canvas;
+    public GameLeaderboard leaderboard;
+    public ResultScreen result;
+
+    public const float MapSize = 60f;
+
+    public static BattleScene Build(string mapName)
+    {
+        var s = new BattleScene();
+        Scenes.Persistent();
+        s.network = Scenes.Add<NetworkManager>("NetworkManager", null);
+        s.network.gameObject.AddComponent<InRoomTime>();
+        Scenes.Add<EventSystem>("EventSystem", null);
+        Scenes.Add<SoundManager>("SoundManager", null).Set("sounds", Sounds());
+        var clips = new AudioClip[Enum.GetValues(typeof(Track)).Length];
+        for (int i = 0; i < clips.Length; i++) clips[i] = AudioClip.Create(((Track)i).ToString(), 44100, 1, 44100, false);
+        Scenes.Add<MusicScript>("Music", null).Set("tracks", clips).gameObject.AddComponent<AudioSource>();
+
+        var follow = Scenes.Add<CameraSmoothFollow>("CameraRig", null);
+        s.camera = Scenes.Add<Camera>("Main Camera", follow.transform);
+        s.camera.tag = "MainCamera";
+        follow.cam = s.camera;
+
+        s.map = BuildMap(mapName);
+        BuildHud(s);
+
+        var pool = Scenes.Add<GamePool>("GamePool", null);
+        Scenes.Many<LifeBar>("LifeBar", pool.transform, 12, bar =>
+        {
+            bar.gameObject.SetActive(false);
+            bar.Set("bar", Scenes.Bar("Back", bar.transform)).Fill("player").cam = s.camera;
+            bar.player = null;
+            Scenes.Add<Image>("Flag", bar.Get<Text>("nameText").transform);
+        });
+        return s;
+    }
+
+    /// <summary>A clip for every sound name.</summary>
+    public static SoundManager.Sound[] Sounds()
+    {
+        var names = (SoundName[])Enum.GetValues(typeof(SoundName));
+        var sounds = new SoundManager.Sound[names.Length];
+        for (int i = 0; i < names.Length; i++)
+            sounds[i] = new SoundManager.Sound { name = names[i], clip = AudioClip.Create(names[i].ToString(), 4410, 1, 44100, false) };
+        return sounds;
+    }
+
+    /// <summary>
+    /// A square of ground (floor layer) with a strip of water along its east side, spawn points for
+    /// each vehicle type, barrel spots and three domination points.
+    /// </summary>
+    static MapSettings BuildMap(string mapName)
+    {
+        var map = Scenes.Add<MapSettings>(mapName, null);
+        Transform root = map.transform;
+        float h = MapSize / 2f;
+
+        var ground = Scenes.Add<BoxCollider>("Ground", root);
+        ground.gameObject.layer = 17;
+        ground.tag = "floor";
+        ground.size = new Vector3(MapSize, 1f, MapSize);
+        ground.transform.position = new Vector3(0f, -0.5f, 0f);
+        var water = Scenes.Add<BoxCollider>("Water", root);
+        water.gameObject.layer = Utils.WaterLayer;
+        water.size = new Vector3(10f, 1f, MapSize);
+        water.transform.position = new Vector3(h + 5f, -0.5f, 0f);
+
+        Transform[] Points(string name, params Vector3[] at)
+        {
+            var points = new Transform[at.Length];
+            for (int i = 0; i < at.Length; i++) (points[i] = Scenes.Obj(name + i, root).transform).position = at[i];
+            return points;
+        }
+        float q = h / 2f;
+        map.tankSpawn = Points("TankSpawn", new Vector3(-q, 0f, -q), new Vector3(q, 0f, q), new Vector3(-q, 0f, q), new Vector3(q, 0f, -q), new Vector3(0f, 0f, -q), new Vector3(0f, 0f, q));
+        map.boatSpawn = Points("BoatSpawn", new Vector3(h + 5f, 0f, -q), new Vector3(h + 5f, 0f, q));
+        map.heliSpawn = Points("HeliSpawn", new Vector3(-q, 3f, 0f), new Vector3(q, 3f, 0f));
+        map.barrelSpawn = new[] { new Vector3(-5f, 0f, 5f), new Vector3(5f, 0f, -5f), new Vector3(10f, 0f, 10f), new Vector3(-10f, 0f, -10f) };
+        map.barrelAmount = 2;
+        map.dominationPoints = new DominationPoint[3];
+        for (int i = 0; i < 3; i++)
+        {
+            map.dominationPoints[i] = Scenes.Add<DominationPoint>("DominationPoint" + i, root);
+            map.dominationPoints[i].transform.position = new Vector3((i - 1) * q, 0f, 0f);
+        }
+        map.terrainTypeSky = TerrainType.grass;
+        Scenes.Add<PropsManager>("Props", root);
+        return map;
+    }
+
+    static void BuildHud(BattleScene s)
+    {
+        var canvasC = Scenes.Add<Canvas>("Canvas", null);
+        Transform c = canvasC.transform;
+        s.canvas = canvasC.gameObject.AddComponent<CanvasScript>();
+        s.canvas.Fill();
+        s.canvas.matchOverScreen = Scenes.Add<MatchOverScreen>("MatchOverScreen", c, false).Fill();
+        s.canvas.airstrikeAlert.SetActive(false);
+        s.canvas.finalCamera.SetActive(false);
+        s.canvas.tapOnScreen.SetActive(false);
+        s.canvas.hurryButton.AddComponent<HurryButton>();
+        s.canvas.hurryButton.SetActive(false);
+
+        var top = Scenes.Add<TopBar>("TopBar", c);
+        var boss = top.gameObject.AddComponent<BossLifeBar>().Set("bar", Scenes.Bar("BossBar", top.transform));
+        Scenes.Add<Image>("Icon", boss.Fill().Get<Text>("bossName").transform);
+        top.Set("matchEndCountDown", Scenes.Add<MatchEndCountDown>("MatchEndCountDown", top.transform, false).Fill());
+        top.matchTypeTitle = Scenes.Add<GlitchText>("MatchType", top.transform);
+        Scenes.Add<Text>("Text", top.matchTypeTitle.transform);
+        top.Fill().Get<GameObject>("menu").SetActive(false);
+
+        var over = Scenes.Add<GameOverScript>("GameOver", c);
+        Scenes.WithChildren(Scenes.Obj("RespawnNow", over.transform), typeof(Text), typeof(Image), typeof(Image));
+        over.Set("respawnNowBtn", over.transform.Find("RespawnNow").gameObject.AddComponent<Button>());
+        Scenes.WithChildren(Scenes.Obj("KillYou", over.transform), typeof(Text), typeof(Text)).AddComponent<Text>();
+        over.Set("killYouTxt", over.transform.Find("KillYou").GetComponent<Text>());
+        over.Set("personalRanking", Scenes.Add<Text>("Ranking", Scenes.Obj("RankingPanel", over.transform).transform));
+        over.Fill().gameOverScreen.SetActive(false);
+
+        var kill = Scenes.Add<Image>("KillMessage", c).gameObject.AddComponent<KillMessage>();
+        Scenes.WithChildren(Scenes.Obj("FirstBlood", kill.transform, false), typeof(Text), typeof(Image), typeof(Text));
+        kill.Set("img", new Sprite[Enum.GetValues(typeof(Strikes)).Length]);
+
+        Scenes.Add<CashCounter>("Cash", c).Fill();
+        Scenes.Add<DiamondCounter>("Diamonds", c).Fill();
+        Scenes.Add<FuelCounter>("Fuel", c).Fill();
+        Scenes.Add<VipCounter>("Vip", c).Fill();
+        Scenes.Add<XPCounter>("XP", c).Fill();
+
+        var weapons = Scenes.Add<WeaponButtons>("WeaponButtons", c);
+        weapons.primaryCoolDownBar = Scenes.Add<CoolDownBar>("PrimaryCoolDown", weapons.transform);
+        weapons.secondayCoolDownBar = Scenes.Add<CoolDownBar>("SecondaryCoolDown", weapons.transform);
+        weapons.Fill();
+
+        var joystick = Scenes.Add<TouchJoystick>("TouchJoystick", c).Fill();
+        Vector2 left = new Vector2(200f, 200f), right = new Vector2(Screen.width - 200f, 200f);
+        joystick.Get<Image>("centerLeftImage").transform.position = left;
+        joystick.Get<Image>("centerRightImage").transform.position = right;
+
+        var powerUps = Scenes.Add<PowerUpUI>("PowerUps", c);
+        for (int i = 0; i < 4; i++)
+        {
+            GameObject slot = Scenes.WithChildren(Scenes.Obj("Slot" + i, powerUps.transform), typeof(Image));
+            Scenes.Add<Image>("Fill", Scenes.Obj("Bar", slot.transform).transform);
+        }
+        powerUps.Set("glitchText", Scenes.Add<GlitchText>("Glitch", c));
+        int states = Enum.GetValues(typeof(PlayerState)).Length;
+        powerUps.Set("normal", new Sprite[states]).Set("inverted", new Sprite[states]);
+
+        s.leaderboard = Scenes.Add<GameLeaderboard>("Leaderboard", c);
+        Transform table = Scenes.Obj("Table", s.leaderboard.transform).transform;
+        for (int i = 0; i < 10; i++)
+        {
+            GameObject row = Scenes.Obj("Row" + i, Scenes.Obj("Slot" + i, table).transform);
+            row.AddComponent<Image>();
+            Scenes.WithChildren(row, typeof(Image), typeof(Text), typeof(Image), typeof(Image), typeof(Text), typeof(Text), typeof(Text), typeof(Text));
+        }
+        s.leaderboard.Set("table", table).Fill();
+        s.leaderboard.Get<GameObject>("continueButton").AddComponent<GameOverContinueBtn>();
+
+        s.result = Scenes.Add<ResultScreen>("ResultScreen", c);
+        var rows = new List<ResultScreenRow>();
+        foreach (ResultRowType type in Enum.GetValues(typeof(ResultRowType)))
+            rows.Add(Scenes.Add<ResultScreenRow>(type + "Row", s.result.transform).Set("type", type).Fill());
+        s.result.Set("rightGridRows", rows.ToArray())
+            .Set("rewardsGrid", new[] { Scenes.Obj("RewardMoney", s.result.transform), Scenes.Obj("RewardDiamonds", s.result.transform), Scenes.Obj("RewardFuel", s.result.transform) })
+            .Set("vipGos", new[] { Scenes.WithChildren(Scenes.Obj("Vip", s.result.transform), typeof(Text)) })
+            .Set("divisionIcon", Scenes.Add<UIMedalItem>("Division", s.result.transform).Fill())
+            .Set("rankIcon", Scenes.Add<UIRankIcon>("Rank", s.result.transform).Fill())
+            .Set("sound", SoundName.tallyScreen).Set("addSpeed", 2f).Set("delayBetween", 0.2f)
+            .Fill();
+
+        var notes = Scenes.Add<MatchNotification>("MatchNotification", c);
+        notes.Set("lineTemplate", Scenes.WithChildren(Scenes.Obj("Line", notes.transform, false), typeof(Text), typeof(Image), typeof(Text)));
+        notes.Set("notificationTemplate", Scenes.WithChildren(Scenes.Obj("Notification", notes.transform, false), typeof(Text)));
+        notes.Fill();
+
+        var emojiButtons = Scenes.Add<EmojiButtons>("EmojiButtons", c);
+        emojiButtons.Set("buttons", Scenes.Many<Button>("Emoji", emojiButtons.transform, 4));
+        var emojis = Scenes.Add<EmojiManager>("EmojiManager", c);
+        emojis.Set("emojiPrefab", Scenes.WithChildren(Scenes.Obj("Emoji", emojis.transform, false), typeof(Image)));
+        emojis.Get<GameObject>("emojiPrefab").AddComponent<Image>();
+        emojis.Set("emojis", new Sprite[4]);
+
+        Scenes.Add<UISpriteManager>("UISpriteManager", c);
+        Scenes.Add<FlagsManager>("FlagsManager", c);
+        Scenes.Add<HitSpark>("HitSpark", null).gameObject.AddComponent<ParticleSystem>();
+        Scenes.Add<HitSparkVehicle>("HitSparkVehicle", null).gameObject.AddComponent<ParticleSystem>();
+
+        var vfx = Scenes.Add<PlayerVFXPool>("PlayerVFXPool", null);
+        var prefabs = new GameObject[Enum.GetValues(typeof(PlayerState)).Length];
+        for (int i = 0; i < prefabs.Length; i++)
+        {
+            prefabs[i] = Scenes.Obj(((PlayerState)i).ToString(), vfx.transform, false);
+            prefabs[i].AddComponent<ParticleSystem>();
+        }
+        vfx.Set("prefabs", prefabs);
+
+        var air = Scenes.Add<AirStrikeCamera>("AirStrikeCamera", null);
+        air.canvas = canvasC;
+        air.Set("airTarget", Scenes.Add<AirstrikeTarget>("AirTarget", c, false).Fill());
+        air.Set("raycastMask", (LayerMask)(1 << 17));
+        air.Fill();
+        // Looks straight down on the map from above.
+        air.transform.SetPositionAndRotation(new Vector3(0f, 30f, 0f), Quaternion.Euler(90f, 0f, 0f));
+        air.cam.orthographic = true;
+        air.cam.orthographicSize = MapSize / 2f;
+        air.cam.enabled = false;
+        air.airStrikeCanvas.gameObject.SetActive(false);
+        air.enabled = false;
+
+        var flags = Scenes.Add<DominationFlags>("DominationFlags", c);
+        for (int i = 0; i < 3; i++) Scenes.WithChildren(Scenes.Obj("Flag" + i, flags.transform), typeof(Image));
+        flags.Set("barBackGround", Scenes.Add<Image>("DominationBar", c)).Set("barFill", Scenes.Add<Image>("DominationFill", c));
+
+        Scenes.Add<PlayersIndicators>("PlayersIndicators", c).Set("arrowPrefab", Scenes.Obj("Arrow", c, false).AddComponent<RectTransform>());
+        Scenes.Add<MissileAim>("MissileAim", null).Fill();
+        Scenes.Add<WeaponIndicator>("WeaponIndicator", null).Fill();
+        Scenes.Add<AirDropScript>("AirDrop", null);
+        Scenes.Add<MuzzleFireManager>("MuzzleFire", null).Set("muzzleFire", new MuzzleStruct[0]);
+    }
+}
+
+static class ComponentFields
+{
+    /// <summary>Reads a serialised field (tests and the scene builder reach the built objects).</summary>
+    public static T Get<T>(this Component c, string field)
+    {
+        for (Type t = c.GetType(); t != null; t = t.BaseType)
+        {
+            var f = t.GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public
+                | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly);
+            if (f != null) return (T)f.GetValue(c);
+        }
+        throw new ArgumentException(field);
+    }
+}

@@ -1,0 +1,241 @@
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>The death, result and level-up screens and the small UI pieces.</summary>
+public class HudScreenTests
+{
+    public HudScreenTests()
+    {
+        Scene.Fresh();
+        NetworkManager.matchType = MatchType.freeForAll;
+        NetworkManager.tutorial = false;
+        ResultScreen.data = null;
+        ResultScreen.leagueXP = 0;
+        UILevelUp.data = new LevelUpResponse();
+        UIRewardPopup.pending.Clear();
+    }
+
+    [Fact]
+    public void DeathScreenCountsDownThenPaidRespawnsCostOneMoreEachTime()
+    {
+        NetworkTank me = null;
+        Engine.BuildScene(() =>
+        {
+            HudScene.Match();
+            Scene.Add<MapSettings>("Map").tankSpawn = new[] { Scene.Add<Transform>("Spawn") };
+            var tank = new GameObject("Me");
+            tank.SetActive(false);
+            tank.AddComponent<PhotonView>();
+            me = tank.AddComponent<NetworkTank>();
+            me.tankController = tank.AddComponent<TankController>();
+        });
+        Engine.Step();
+        GameOverScript over = GameOverScript.Instance;
+        over.player = me;
+        NetworkRoomManager.matchInfo[2] = new Player { name = "Ann", team = Team.none, iKilled = 1, killedMe = 2 };
+        Button respawn = over.Get<Button>("respawnNowBtn");
+        Text timer = over.Get<Text>("timer");
+
+        over.Show(2, 3);
+        Assert.True(over.gameOverScreen.activeSelf);
+        Assert.StartsWith("Ann ", over.Get<Text>("killYouTxt").text);
+        Assert.Equal("1 - 2", over.Get<Text>("personalRanking").text);
+        Assert.True(respawn.interactable);
+        Engine.Run(3.05f);
+        Assert.Equal("7", timer.text);
+        Engine.Run(8.5f);
+        Assert.False(over.gameOverScreen.activeSelf);
+
+        DiamondCounter.Instance.Add(3);
+        MyProfile.Instance.profile.diamond = 0;
+        over.Show(2, 3);
+        respawn.onClick.Invoke();
+        Assert.False(over.gameOverScreen.activeSelf);
+        Assert.Equal(2, (int)DiamondCounter.diamond);
+        over.Show(2, 3);
+        respawn.onClick.Invoke();
+        Assert.Equal(0, (int)DiamondCounter.diamond);
+        Assert.EndsWith("-3", respawn.GetComponentInChildren<Text>().text);
+        over.Show(2, 3);
+        Assert.False(respawn.interactable);
+        respawn.onClick.Invoke();
+        Assert.True(over.gameOverScreen.activeSelf);
+        Scene.NoExceptions();
+    }
+
+    [Fact]
+    public void PaidRespawnTakesTheShortfallFromTheProfile()
+    {
+        NetworkTank me = null;
+        Engine.BuildScene(() =>
+        {
+            HudScene.Match();
+            Scene.Add<MapSettings>("Map").tankSpawn = new[] { Scene.Add<Transform>("Spawn") };
+            var tank = new GameObject("Me");
+            tank.SetActive(false);
+            tank.AddComponent<PhotonView>();
+            me = tank.AddComponent<NetworkTank>();
+            me.tankController = tank.AddComponent<TankController>();
+        });
+        Engine.Step();
+        GameOverScript.Instance.player = me;
+        GameOverScript.Instance.Set("reviveCost", (CodeStage.AntiCheat.ObscuredTypes.ObscuredInt)5);
+        DiamondCounter.Instance.Add(2);
+        GameOverScript.Instance.Show(Const.EnviromentPhotonId, (int)WeaponType.nuke);
+        GameOverScript.Instance.Get<Button>("respawnNowBtn").onClick.Invoke();
+        Assert.Equal(0, (int)DiamondCounter.diamond);
+        Assert.Equal(17UL, (ulong)MyProfile.Instance.profile.diamond);
+        Assert.False(GameOverScript.Instance.gameOverScreen.activeSelf);
+        Scene.NoExceptions();
+    }
+
+    static Text Xp(ResultRowType t) => System.Array.Find(ResultScreen.Instance.Get<ResultScreenRow[]>("rightGridRows"), r => r.type == t).resultXp;
+
+    /// <summary>The match end as NetworkRoomManager.MatchEnded hands it on, then the board's continue button.</summary>
+    static void EndMatchAndContinue()
+    {
+        NetworkManager.matchOver = true;
+        GameLeaderboard.Instance.ShowLeaderBoardInfo(true);
+        ResultScreen.data = MyProfile.Instance.inGameData.Clone();
+        MyProfile.Instance.MatchOverCall();
+        GameLeaderboard.Instance.ShowLeaderBoardInfo(false);
+        GameLeaderboard.Instance.Get<GameObject>("continueButton").GetComponent<Button>().onClick.Invoke();
+    }
+
+    [Fact]
+    public void ResultScreenTalliesTheMatchFillsTheBarsAndOffersVip()
+    {
+        Engine.BuildScene(() => { HudScene.Match(); Scene.Add<FacebookMgr>("Facebook"); });
+        Engine.Step();
+        ResultScreen result = ResultScreen.Instance;
+        result.Set("addSpeed", 2f);
+        NetworkRoomManager.matchInfo[1] = new Player { name = "Me", xp = 170, rank = 1 };
+        InGameData d = MyProfile.Instance.inGameData;
+        d.kill = 3; d.dobleKill = 1; d.money = 120; d.diamond = 4;
+
+        EndMatchAndContinue();
+        Assert.True(result.gameObject.activeSelf);
+        Assert.Equal("+30", result.Get<Text>("rewardDivision").text);
+        Assert.Contains("VICTORY", result.Get<Text>("resultTitle").text);
+        Assert.Contains("You finished 1st", result.Get<Text>("resultTitle").text);
+        Assert.Equal(("120", "4", "132"), (result.Get<Text>("rewardMoney").text, result.Get<Text>("rewardDiamonds").text, result.Get<Text>("rewardMoneyVip").text));
+        GameObject totalRow = Xp(ResultRowType.total).transform.parent.gameObject;
+        Engine.Run(1.25f);
+        Assert.True(totalRow.activeSelf);
+        Assert.NotEqual("+170", Xp(ResultRowType.total).text);
+        Engine.Run(4f);
+        Assert.Equal(("+150", "+20", "+170"), (Xp(ResultRowType.kills).text, Xp(ResultRowType.streaks).text, Xp(ResultRowType.total).text));
+        Assert.Equal(0.3f, result.Get<Image>("myLeagueBar").fillAmount, 2);
+        Assert.Equal(0.85f, result.Get<Image>("myLevelBar").fillAmount, 2);
+        Assert.True(result.Get<GameObject[]>("vipGos")[0].activeSelf);
+
+        // A second showing counts its rows up again.
+        result.gameObject.SetActive(false);
+        ResultScreen.data = new InGameData { kill = 3, dobleKill = 1 };
+        result.gameObject.SetActive(true);
+        Engine.Run(1.25f);
+        Assert.NotEqual("+170", Xp(ResultRowType.total).text);
+        Engine.Run(1f);
+        Assert.Equal(("+150", "+170"), (Xp(ResultRowType.kills).text, Xp(ResultRowType.total).text));
+
+        Facebook.Unity.FB.SharedLinks.Clear();
+        result.OnClickShare();
+        Assert.Single(Facebook.Unity.FB.SharedLinks);
+        string loaded = null;
+        UnityEngine.SceneManagement.SceneManager.sceneBuilder = s => loaded = s;
+        result.OnClickVIP();
+        Engine.Step();
+        Assert.Equal("2", loaded);
+        Assert.Equal(2, MyProfile.Instance.actionQueue.Count);
+        Scene.NoExceptions();
+    }
+
+    /// <summary>The menu's level-up popup as the menu scene holds it.</summary>
+    static UILevelUp LevelUpPopup()
+    {
+        UILevelUp popup = null;
+        Engine.BuildScene(() =>
+        {
+            Scene.Add<UIManager>("UIManager").Set("screens", new UIScreenInfo[0]);
+            Scene.Add<UISpriteManager>("Sprites").sprites = new UISpriteLibrary { ranks = HudScene.Sprites(8) };
+            Scene.Add<AudioSource>("Music").gameObject.AddComponent<MusicScript>().Set("tracks", new AudioClip[10]);
+            var reward = Scene.Add<UIRewardPopup>("RewardPopup");
+            HudScene.Fill(reward);
+            popup = Scene.Add<UILevelUp>("LevelUp");
+            var item = Scene.Add<UILevelUpItem>("Item", popup.transform);
+            HudScene.Fill(item).gameObject.SetActive(false);
+            popup.Set("itemPrefab", item.gameObject).Set("mapPrefab", item.gameObject);
+            foreach (string s in new[] { "scrollRewards", "scrollUnlocks" })
+            {
+                var scroll = Scene.Add<ScrollRect>(s, popup.transform);
+                scroll.GetComponent<RectTransform>().sizeDelta = new Vector2(600, 100);
+                scroll.content = Scene.Add<RectTransform>("Content", scroll.transform);
+                scroll.content.sizeDelta = new Vector2(1000, 100);
+                popup.Set(s, scroll);
+            }
+            HudScene.Fill(popup);
+        });
+        Engine.Step();
+        return popup;
+    }
+
+    static int Rows(UILevelUp popup, string scroll) => popup.Get<ScrollRect>(scroll).content.GetComponentsInChildren<UILevelUpItem>().Length;
+
+    [Fact]
+    public void RankUpAtMatchEndOpensThePopupInTheMenuWithTheUnlocks()
+    {
+        Engine.BuildScene(HudScene.Match);
+        Engine.Step();
+        MyProfile.Instance.inGameData.kill = 4;
+        MyProfile.Instance.MatchOverCall();
+        Assert.True(UILevelUp.isRankUp);
+        Assert.Equal((2, 2), (UILevelUp.data.level, UILevelUp.data.rank));
+
+        UILevelUp popup = LevelUpPopup();
+        Engine.Step();
+        Assert.True(MyProfile.Instance.queueActionIsActive);
+        Assert.Equal("Private", popup.Get<Text>("rankText").text);
+        Assert.True(popup.Get<Image>("rankIcon").gameObject.activeSelf);
+        Assert.Equal(5, Rows(popup, "scrollUnlocks"));
+        Assert.True(popup.Get<GameObject>("containerUnlocks").activeSelf);
+        Assert.False(popup.Get<GameObject>("containerRewards").activeSelf);
+
+        popup.gameObject.SetActive(false);
+        Assert.False(MyProfile.Instance.queueActionIsActive);
+        Assert.Equal(0, UILevelUp.data.rank);
+        Scene.NoExceptions();
+    }
+
+    [Fact]
+    public void LevelUpRewardsAreListedPushedAndShownByTheRewardPopup()
+    {
+        UILevelUp.data = new LevelUpResponse { levelUp = true, level = 3, levelRewards = new CurrencyResponse { dm = 5, mn = 1000, fl = 1 } };
+        UILevelUp.isRankUp = false;
+        Engine.BuildScene(() => Scene.Add<MyProfile>("MyProfile"));
+        UILevelUp popup = LevelUpPopup();
+        Assert.Equal("3", popup.Get<Text>("levelText").text);
+        Assert.Equal(3, Rows(popup, "scrollRewards"));
+        Assert.Equal(1, Rows(popup, "scrollUnlocks"));
+        Assert.Equal(3, UIRewardPopup.pending.Count);
+        Engine.Run(1.1f);
+        Assert.Equal(1f, popup.Get<Image>("levelFiller").fillAmount);
+
+        popup.OnClickArrowR_Rewards();
+        Engine.Run(0.3f);
+        Assert.Equal(-400f, popup.Get<ScrollRect>("scrollRewards").content.anchoredPosition.x);
+        popup.OnClickArrowL_Rewards();
+        Engine.Run(0.3f);
+        Assert.Equal(0f, popup.Get<ScrollRect>("scrollRewards").content.anchoredPosition.x);
+
+        popup.gameObject.SetActive(false);
+        UIManager.Instance.ShowScreen(ScreenType.MainMenu);
+        Text text = UIRewardPopup.Instance.Get<Text>("text");
+        Assert.Equal("5 Diamond", text.text.Replace("Diamonds", "Diamond"));
+        UIRewardPopup.Instance.Get<Button>("okButton").onClick.Invoke();
+        UIRewardPopup.Instance.Get<Button>("okButton").onClick.Invoke();
+        UIRewardPopup.Instance.Get<Button>("okButton").onClick.Invoke();
+        Assert.False(UIRewardPopup.Instance.gameObject.activeSelf);
+        Scene.NoExceptions();
+    }
+}

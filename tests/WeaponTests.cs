@@ -1,0 +1,474 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+
+/// <summary>Driving and the weapons, in the example's battle scene on the Photon loopback.</summary>
+public class WeaponTests
+{
+    public WeaponTests()
+    {
+        Scene.Fresh();
+        NetworkManager.tutorial = false;
+        NetworkManager.matchType = MatchType.freeForAll;
+        NetworkManager.team = Team.none;
+        NetworkManager.mapName = "map_harbor";
+        NetworkManager.joined = false;
+        NetworkManager.leader = null;
+        NetworkManager.isCreator = NetworkManager.isFollowing = false;
+        NetworkManager.quickMatchRoomName = null;
+        EventSystem.pointerOverGameObject = false;
+        Scenes.Hook();
+    }
+
+    /// <summary>The match with the player in catalogue vehicle <paramref name="vehicle"/>, placed at pos facing +z.</summary>
+    static NetworkTank Me(int vehicle, Vector3 pos = default(Vector3))
+    {
+        Engine.BuildScene(() => BattleScene.Build("map_harbor"));
+        MyProfile.Instance.profile.activeVehicle = (uint)vehicle;
+        Engine.Run(1.5f);
+        NetworkTank me = NetworkManager.Instance.currentVehicle.GetComponent<NetworkTank>();
+        me.transform.position = pos;
+        me.transform.rotation = Quaternion.identity;
+        Engine.Step();
+        return me;
+    }
+
+    static WeaponsController Weapons(NetworkTank t) { return t.tankController.weaponsController; }
+
+    /// <summary>A remote player's vehicle standing at pos (revived there, as its owner does).</summary>
+    static NetworkTank Enemy(Vector3 pos, int vehicle = 0)
+    {
+        PhotonPlayer p = PhotonNetwork.AddRemotePlayer("Enemy" + PhotonNetwork.playerList.Length);
+        object[] data = { "US", false, (byte)0, (byte)0, (byte)0, (byte)vehicle, (byte)0, (byte)0, (byte)0, (byte)0, (byte)0, (byte)0, (byte)0 };
+        string prefab = Catalog.Instance.GetVehicleType(vehicle).ToString();
+        NetworkTank t = PhotonNetwork.InstantiateRemote(p, prefab, pos, Quaternion.identity, data).GetComponent<NetworkTank>();
+        Engine.Step();
+        PhotonNetwork.ReceiveRpc(t.photonView, "Revive", p, pos, false);
+        return t;
+    }
+
+    static int Sent(string rpc) { return PhotonNetwork.sentRpcs.Count(r => r.methodName == rpc); }
+
+    static void Switch()
+    {
+        WeaponButtons.Instance.SwitchWeapon();
+        Engine.Step();
+    }
+
+    static void Touch(int finger, TouchPhase phase, float x, float y)
+    {
+        Input.SetTouches(new Touch { fingerId = finger, phase = phase, position = new Vector2(x, y) });
+        Engine.Step();
+    }
+
+    // ---- driving and input ----
+
+    [Fact]
+    public void LeftStickAndKeyboardDriveTheTankWhichLeavesItsTerrainTrailAndDipsWhenItFires()
+    {
+        NetworkTank me = Me(0);
+        Touch(0, TouchPhase.Began, 200f, 200f);
+        Touch(0, TouchPhase.Moved, 200f, 311f);
+        Engine.Run(1f);
+        System.Console.WriteLine("DBG pos " + me.transform.position + " axis " + TouchJoystick.leftAxis + " vel " + me.tankController.playerVelocity + " speed " + me.tankController.tankSpeed + " rig " + me.GetComponent<Rigidbody>().isKinematic+ " " + me.GetComponent<Rigidbody>().velocity);
+        Assert.True(me.transform.position.z > 2f);
+        Assert.Equal(0f, me.transform.position.x, 2);
+        Input.SetTouches();
+        Input.SetAxis("Horizontal", 1f);
+        Engine.Run(1f);
+        Input.SetAxis("Horizontal", 0f);
+        Assert.Equal(90f, me.transform.eulerAngles.y, 1);
+        Assert.True(me.transform.position.x > 1f);
+
+        TrailsList trails = me.GetComponentInChildren<TrailsList>();
+        Trails[] list = trails.Get<Trails[]>("trails");
+        Assert.True(list.Single(t => t.type == TerrainType.grass).m_trail.activeSelf);
+        Assert.All(list.Where(t => t.type != TerrainType.grass), t => Assert.Null(t.m_trail));
+
+        Transform snap = me.transform.Find("SnapFront");
+        Switch();
+        Input.SetButtonDown("Fire3");
+        Engine.Step();
+        Engine.Step();
+        Assert.True(snap.localPosition.y < -0.05f);
+        Engine.Run(0.5f);
+        Assert.True(Mathf.Abs(snap.localPosition.y) <= 0.06f);
+        Scene.NoExceptions();
+    }
+
+    [Fact]
+    public void AmphibianEnteringWaterBecomesABoatWithWaterTrailAndShootLayers()
+    {
+        NetworkTank me = Me(3, new Vector3(35f, 0f, 0f));
+        Engine.Run(0.5f);
+        Assert.Equal(VehicleType.water, me.tankController.vehicleType);
+        Assert.Equal(15, me.gameObject.layer);
+        Assert.Equal(GameParams.Instance.waterShootMask.value, Weapons(me).weaponShootLayers.value);
+        Trails[] list = me.GetComponentInChildren<TrailsList>().Get<Trails[]>("trails");
+        Assert.True(list.Single(t => t.type == TerrainType.water).pe[0].enabled);
+        Assert.Equal(1, Sent("ChangeVehicleType"));
+        Scene.NoExceptions();
+    }
+
+    [Fact]
+    public void RightStickAimsAndFiresOnReleaseWhileATapGivesItsPositionForOneFrameUnlessOverUI()
+    {
+        Me(0);
+        float rx = Screen.width - 200f;
+        Touch(1, TouchPhase.Began, rx, 200f);
+        Touch(1, TouchPhase.Moved, rx + 50f, 200f);
+        Assert.Equal(0.45f, TouchJoystick.rightAxis.x, 3);
+        Touch(1, TouchPhase.Ended, rx + 50f, 200f);
+        Assert.True(TouchJoystick.fire);
+        Assert.Equal(Vector3.zero, TouchJoystick.rightAxis);
+        Input.SetTouches();
+        Engine.Step();
+        Assert.False(TouchJoystick.fire);
+
+        Touch(2, TouchPhase.Began, 700f, 500f);
+        Assert.Equal(new Vector2(700f, 500f), TouchJoystick.touchPos);
+        Touch(2, TouchPhase.Ended, 700f, 500f);
+        Assert.True(TouchJoystick.touchFire);
+        Assert.Equal(new Vector3(60f, 0f, 140f), TouchJoystick.touchDelta);
+        Input.SetTouches();
+        Engine.Step();
+        Assert.Equal(Vector2.zero, TouchJoystick.touchPos);
+
+        EventSystem.pointerOverGameObject = true;
+        Touch(3, TouchPhase.Began, 700f, 500f);
+        Touch(3, TouchPhase.Ended, 700f, 500f);
+        Assert.False(TouchJoystick.touchFire);
+        Assert.Equal(Vector2.zero, TouchJoystick.touchPos);
+        Scene.NoExceptions();
+    }
+
+    // ---- loadout, switch, stats, aim ----
+
+    [Fact]
+    public void LoadoutComesFromTheCatalogAndTheSwitchButtonTogglesTheWeaponsOnEveryClient()
+    {
+        NetworkTank me = Me(4);
+        WeaponsController wc = Weapons(me);
+        WeaponBase[] w = me.GetComponents<WeaponBase>();
+        Assert.Equal(2, w.Length);
+        MachineGunWeapon flak = Assert.IsType<MachineGunWeapon>(w[0]);
+        MissileWeapon missile = Assert.IsType<MissileWeapon>(w[1]);
+        Assert.Equal((WeaponType.flakCannon, WeaponType.missile), (flak.type, missile.type));
+        Assert.Same(flak, wc.activeWeapon);
+        InGameVehicleData ig = me.GetComponentInChildren<InGameVehicleData>();
+        Assert.Same(ig.primaryWeapon.turret, flak.turret);
+        Assert.Same(ig.secondaryWeapon.bulletSpawnPoint, missile.bulletSpawnPoint);
+        Assert.Same(flak.turret, flak.GetComponentInChildren<MachineGunCollision>().transform.parent);
+        Assert.Equal(GameParams.Instance.groundShootMask.value, wc.weaponShootLayers.value);
+        Assert.Same(wc, WeaponIndicator.Instance.weaponController);
+        Assert.Equal((4, 6), (MyProfile.epValues.primary_weapon, MyProfile.epValues.secondary_weapon));
+        Assert.True(MissileAim.Instance.Get<GameObject>("normal").activeSelf);
+        Assert.Equal(WeaponsData.Instance.GetSetting(WeaponType.missile, me.tankController.stats).burst, missile.weapon.burst);
+
+        Switch();
+        Assert.Same(missile, wc.activeWeapon);
+        Assert.False(flak.active);
+        Assert.True(CanvasScript.Instance.tapOnScreen.activeSelf);
+        Switch();
+        Assert.Same(flak, wc.activeWeapon);
+        Assert.False(CanvasScript.Instance.tapOnScreen.activeSelf);
+
+        NetworkTank enemy = Enemy(new Vector3(0f, 0f, 20f), 5);
+        Assert.IsType<ShieldWeapon>(Weapons(enemy).activeWeapon);
+        Assert.Equal(GameParams.Instance.waterShootMask.value, Weapons(enemy).weaponShootLayers.value);
+        PhotonNetwork.ReceiveRpc(enemy.photonView, "ChangeWeapon", enemy.photonView.owner);
+        Assert.Equal(WeaponType.lightMissile, Weapons(enemy).activeWeapon.type);
+        Scene.NoExceptions();
+    }
+
+    [Fact]
+    public void WeaponStatsScaleDamageByAttackAndReadCurvesAtFireSpeedOverItsMaximum()
+    {
+        Me(0);
+        UIStats stats = new UIStats { attack = 10f, fireSpeed = 15f };
+        WeaponSettings mmg = WeaponsData.Instance.GetSetting(WeaponType.MMG, stats);
+        Assert.Equal(3.5f, (float)mmg.damage, 3);
+        Assert.Equal(25, (int)mmg.burst);
+        Assert.Equal(0.095f, (float)mmg.delay, 3);
+        Assert.Equal(1.45f, (float)mmg.wait, 3);
+        Assert.Equal(45f, (float)mmg.speed);
+
+        WeaponSettings unknown = WeaponsData.Instance.GetSetting((WeaponType)50, stats);
+        Assert.Equal((0f, 0, 0f), ((float)unknown.damage, (int)unknown.burst, (float)unknown.wait));
+        Scene.NoExceptions();
+    }
+
+    [Fact]
+    public void RightStickTurnsTheTurretAndAutoAimTakesTheNearestVisibleEnemyInItsCone()
+    {
+        NetworkTank me = Me(0);
+        WeaponBase mg = Weapons(me).activeWeapon;
+        Input.SetAxis("Horizontal2", 1f);
+        Engine.Run(0.2f);
+        Input.SetAxis("Horizontal2", 0f);
+        Assert.Equal(90f, mg.turret.eulerAngles.y, 1);
+        Assert.True(mg.aiming);
+        Engine.Step();
+        Assert.False(mg.aiming);
+
+        Switch();
+        WeaponBase cannon = Weapons(me).activeWeapon;
+        cannon.turret.rotation = Quaternion.identity;
+        Enemy(new Vector3(2f, 0f, 20f));
+        Enemy(new Vector3(-1f, 0f, 10f));
+        Enemy(new Vector3(6f, 0f, 6f));
+        Enemy(new Vector3(0f, 0f, -5f));
+        Assert.Equal(360f - 5.71f, cannon.AutoAimAngle(), 1);
+
+        BoxCollider wall = Scene.Add<BoxCollider>("Wall");
+        wall.transform.position = new Vector3(-0.5f, 0.5f, 5f);
+        Engine.Step();
+        Assert.Equal(5.71f, cannon.AutoAimAngle(), 1);
+        wall.transform.position = new Vector3(0f, 0.5f, 5f);
+        wall.size = new Vector3(10f, 1f, 1f);
+        Engine.Step();
+        Assert.Equal(0f, cannon.AutoAimAngle(), 1);
+        Scene.NoExceptions();
+    }
+
+    // ---- the weapons ----
+
+    [Fact]
+    public void CannonShellFlysToTheEnemyDamagesItAndGoesBackToThePool()
+    {
+        NetworkTank me = Me(0);
+        NetworkTank enemy = Enemy(new Vector3(0f, 0f, 8f));
+        Switch();
+        Assert.IsType<CannonWeapon>(Weapons(me).activeWeapon);
+
+        Input.SetButtonDown("Fire3");
+        Engine.Run(0.5f);
+        Assert.Equal(1, Sent("CannonShoot"));
+        Assert.Equal(enemy.playerHp - 30, (int)enemy.hp);
+        Assert.Equal(1, (int)MyProfile.Instance.inGameData.shot);
+        Assert.True(WeaponButtons.Instance.secondayCoolDownBar.coolingDown);
+        Assert.False(Weapons(me).activeWeapon.canShoot);
+        Engine.Run(3f);
+        Assert.Empty(Object.FindObjectsOfType<BulletScript>());
+        Assert.True(Weapons(me).activeWeapon.canShoot);
+        Scene.NoExceptions();
+    }
+
+    [Fact]
+    public void MachineGunParticlesDamageTheEnemyInPowerUpColourAndTheBurstEmptiesTheBar()
+    {
+        NetworkTank me = Me(0);
+        NetworkTank enemy = Enemy(new Vector3(0f, 0f, 8f));
+        Weapons(me).DamageBoostPicked();
+        Input.SetAxis("Vertical2", 1f);
+        Engine.Run(1f);
+        Assert.Equal(1, Sent("MachineGunShoot"));
+        Assert.True(enemy.hp < enemy.playerHp);
+        Assert.Equal(ColorManager.Instance.bulletDamage, me.GetComponentInChildren<MachineGunCollision>().pSystem.main.startColor.color);
+        Assert.True(WeaponButtons.Instance.primaryCoolDownBar.GetComponent<UnityEngine.UI.Image>().fillAmount < 1f);
+        Input.SetAxis("Vertical2", 0f);
+        Engine.Step();
+        Engine.Step();
+        Assert.Equal(1, Sent("StopMachineGun"));
+        Assert.False(me.GetComponentInChildren<MachineGunCollision>().pSystemEmission.enabled);
+        Scene.NoExceptions();
+    }
+
+    [Fact]
+    public void MissileTapShowsTheMarkerAndTheBarrageLandsAroundTheAimPoint()
+    {
+        NetworkTank me = Me(4);
+        Switch();
+        Touch(5, TouchPhase.Began, Screen.width / 2f, Screen.height / 2f + 40f);
+        Assert.True(MissileAim.Instance.gameObject.activeSelf);
+        Touch(5, TouchPhase.Ended, Screen.width / 2f, Screen.height / 2f + 40f);
+        Ray ray = RectTransformUtility.ScreenPointToRay(CameraSmoothFollow.Instance.cam, TouchJoystick.touchPos);
+        System.Console.WriteLine("DBG ray " + ray.origin + " " + ray.direction + " cam " + CameraSmoothFollow.Instance.cam.transform.position + " fire " + TouchJoystick.touchFire + " act " + Weapons(me).activeWeapon + " can " + Weapons(me).activeWeapon.canShoot + " hit " + Physics.Raycast(ray, out RaycastHit hh, Mathf.Infinity, 131072) + " " + hh.point + " tf " + TouchJoystick.touchFire + " en " + Weapons(me).activeWeapon.enabled + " ub " + me.tankController.underBridge);
+        Input.SetTouches();
+        Engine.Step();
+        System.Console.WriteLine("DBG2 " + string.Join("\n", Engine.exceptions) + Weapons(me).activeWeapon.canShoot + " " + TouchJoystick.touchFire + " " + string.Join(",", PhotonNetwork.sentRpcs.Select(r => r.methodName)));
+        Engine.Step();
+        Assert.Equal(1, Sent("MissileShoot"));
+        Assert.False(CanvasScript.Instance.tapOnScreen.activeSelf);
+        Vector2 aim = (Vector2)PhotonNetwork.sentRpcs.First(r => r.methodName == "MissileShoot").args[0];
+        NetworkTank enemy = Enemy(new Vector3(aim.x, 0f, aim.y));
+        Engine.Run(1f);
+        Vector3[] targets = Object.FindObjectsOfType<MissileScript>().Select(m => m.target).ToArray();
+        Assert.Equal((int)Weapons(me).activeWeapon.weapon.burst, targets.Length);
+        Assert.All(targets, t => Assert.True(Mathf.Abs(t.x - aim.x) <= 3f && Mathf.Abs(t.z - aim.y) <= 3f));
+        Assert.True(targets.Select(t => (new Vector2(t.x, t.z) - aim).magnitude).Distinct().Count() > 1);
+        Engine.Run(2f);
+        Assert.True(enemy.hp < enemy.playerHp);
+        Scene.NoExceptions();
+    }
+
+    [Fact]
+    public void HomingMissileSteersOntoTheEnemyInItsConeOrExpiresAfterFiveSeconds()
+    {
+        NetworkTank me = Me(2);
+        Switch();
+        NetworkTank enemy = Enemy(new Vector3(8f, 0f, 12f));
+        Input.SetButtonDown("Fire3");
+        Engine.Step();
+        Engine.Step();
+        HomingMissile m = Object.FindObjectsOfType<HomingMissile>().Single();
+        Assert.Same(enemy.transform, m.target);
+        Assert.Equal(1f, m.Get<float>("steering"), 1);
+        Engine.Run(1.5f);
+        Assert.Equal(enemy.playerHp - 48, (int)enemy.hp);
+
+        me.transform.rotation = Quaternion.Euler(0f, 180f, 0f);
+        Engine.Run(3f);
+        Input.SetButtonDown("Fire3");
+        Engine.Step();
+        Engine.Step();
+        m = Object.FindObjectsOfType<HomingMissile>().Single(h => h.enabled);
+        Assert.Null(m.target);
+        Engine.Run(4.8f);
+        Assert.True(m.enabled);
+        Engine.Run(0.3f);
+        Assert.False(m.enabled);
+        Scene.NoExceptions();
+    }
+
+    [Fact]
+    public void GrenadeArcsOverToTheEnemyAndBlastsItWhenPassingAbove()
+    {
+        NetworkTank me = Me(3);
+        Switch();
+        NetworkTank enemy = Enemy(new Vector3(0f, 0f, 6f));
+        Input.SetButtonDown("Fire3");
+        Engine.Step();
+        GrenadeScript g = Object.FindObjectsOfType<GrenadeScript>().Single();
+        Engine.Run(0.2f);
+        Assert.True(g.transform.position.y > 1f);
+        Engine.Run(0.5f);
+        Assert.True(g.exploded);
+        Assert.Equal(enemy.playerHp - 26, (int)enemy.hp);
+        Assert.Equal(1, Sent("GrenadeShoot"));
+        Scene.NoExceptions();
+    }
+
+    [Fact]
+    public void ShieldDashCarriesTheBoatAndHitsEachTankOncePerDash()
+    {
+        NetworkTank me = Me(5, new Vector3(35f, 0f, -10f));
+        NetworkTank enemy = Enemy(new Vector3(35f, 0f, -5f), 5);
+        Input.SetButtonDown("Fire3");
+        Engine.Run(1f);
+        Assert.Equal(1, Sent("ShieldDash"));
+        Assert.True(me.transform.position.z > -4f);
+        Assert.Equal(enemy.playerHp - 28, (int)enemy.hp);
+        Assert.True(me.tankController.enabled);
+        Assert.True(WeaponButtons.Instance.primaryCoolDownBar.coolingDown);
+        Scene.NoExceptions();
+    }
+
+    // ---- power-ups, HUD effects, death and bridges ----
+
+    [Fact]
+    public void DamageAndHastePickupsRaiseTheWeaponsShowTheirSlotsAndWearOff()
+    {
+        NetworkTank me = Me(0);
+        WeaponsController wc = Weapons(me);
+        PickupsManager.Instance.AddPickup(PickUpList.bulletDelayMulti, me.transform.position);
+        Engine.Run(0.2f);
+        Assert.Equal(CurrentPowerUp.haste, wc.PowerUpState());
+        Assert.Equal(0.5f, (float)wc.bulletDelayMod);
+        PickupsManager.Instance.AddPickup(PickUpList.damageMulti, me.transform.position);
+        Engine.Run(0.2f);
+        Assert.Equal(CurrentPowerUp.damage, wc.PowerUpState());
+        Assert.Equal(1.5f, (float)wc.damageMultiMod);
+        Transform slots = PowerUpUI.Instance.transform;
+        Assert.True(slots.GetChild(0).gameObject.activeSelf && slots.GetChild(2).gameObject.activeSelf);
+        GameObject vfx = GameObject.Find(PlayerState.damageMulti + "(Clone)");
+        Assert.True(vfx.activeSelf);
+
+        Engine.Run(15f);
+        Assert.Equal(CurrentPowerUp.none, wc.PowerUpState());
+        Assert.False(slots.GetChild(0).gameObject.activeSelf);
+        Assert.False(vfx.activeSelf);
+        Scene.NoExceptions();
+    }
+
+    [Fact]
+    public void CannonShotFlashesItsMuzzleAndTheAimLineShowsOnlyForTheOwner()
+    {
+        NetworkTank me = Me(0);
+        GameObject flash = new GameObject("Flash");
+        MuzzleFireManager.Instance.Set("muzzleFire", new[] { new MuzzleStruct { type = WeaponType.cannon, powerUp = CurrentPowerUp.none, level = 0, pSystem = flash } });
+        Switch();
+        Input.SetButtonDown("Fire3");
+        Engine.Step();
+        WeaponBase cannon = Weapons(me).activeWeapon;
+        Assert.Same(cannon.muzzleFire, GameObject.Find("Flash(Clone)").transform.parent);
+
+        NetworkTank enemy = Enemy(new Vector3(0f, 0f, 10f));
+        AimLine mine = Scene.Add<AimLine>("AimLine", me.transform).Set("machineGun", cannon.muzzleFire);
+        AimLine theirs = Scene.Add<AimLine>("AimLine", enemy.transform).Set("machineGun", enemy.transform);
+        Engine.Step();
+        LineRenderer line = mine.GetComponent<LineRenderer>();
+        Assert.Equal(cannon.muzzleFire.position + Vector3.forward * 20f, line.GetPosition(1));
+        Assert.False(theirs.enabled || theirs.GetComponent<LineRenderer>().enabled);
+        Scene.NoExceptions();
+    }
+
+    [Fact]
+    public void DeathResetsWeaponsAndBoostsReviveReenablesThemAndBridgesLimitTheShootLayers()
+    {
+        NetworkTank me = Me(0);
+        WeaponsController wc = Weapons(me);
+        NetworkTank enemy = Enemy(new Vector3(0f, 0f, 20f));
+        Switch();
+        wc.DamageBoostPicked();
+        Input.SetButtonDown("Fire3");
+        Engine.Step();
+        PhotonNetwork.ReceiveRpc(me.photonView, "AddDamage", enemy.photonView.owner, (short)10000, (byte)enemy.MyId(), (byte)WeaponType.cannon, (byte)0);
+        Assert.True((bool)me.dead);
+        Assert.False(wc.enabled);
+        Assert.All(me.GetComponents<WeaponBase>(), w => Assert.False(w.enabled));
+        Assert.IsType<MachineGunWeapon>(wc.activeWeapon);
+        Assert.Equal(CurrentPowerUp.none, wc.PowerUpState());
+        Assert.False(WeaponButtons.Instance.secondayCoolDownBar.coolingDown);
+        Assert.True(me.GetComponent<CannonWeapon>().canShoot);
+
+        me.photonView.RPC("Revive", PhotonTargets.All, Vector3.zero, false);
+        Assert.True(wc.enabled);
+        Assert.All(me.GetComponents<WeaponBase>(), w => Assert.True(w.enabled));
+
+        BoxCollider bridge = Scene.Add<BoxCollider>("Bridge");
+        bridge.isTrigger = true;
+        bridge.size = new Vector3(4f, 2f, 4f);
+        bridge.tag = "underBridge";
+        bridge.transform.position = me.transform.position;
+        Engine.Step();
+        Assert.True(me.tankController.underBridge);
+        Assert.Equal(GameParams.Instance.waterUnderBridge.value, wc.weaponShootLayers.value);
+        bridge.transform.position = new Vector3(0f, 0f, 50f);
+        Engine.Step();
+        Assert.False(me.tankController.underBridge);
+        Assert.Equal(GameParams.Instance.groundShootMask.value, wc.weaponShootLayers.value);
+        Scene.NoExceptions();
+    }
+
+    // ---- rules the jobs rest on ----
+
+    [Fact]
+    public void ABotFiringMissilesLeavesThePlayersTapHint()
+    {
+        NetworkTank me = Me(4);
+        Switch();
+        Assert.True(CanvasScript.Instance.tapOnScreen.activeSelf);
+        NetworkManager.Instance.Set("npcForceId", 4);
+        NetworkManager.Instance.AddNpc();
+        Engine.Step();
+        NetworkTank bot = GamePool.Instance.networkTank.Last();
+        MissileWeapon botMissile = bot.GetComponent<MissileWeapon>();
+        botMissile.active = true;
+        botMissile.Shoot(0f, new Ray(new Vector3(0f, 10f, 5f), Vector3.down), true);
+        Assert.False(botMissile.canShoot);
+        Assert.True(CanvasScript.Instance.tapOnScreen.activeSelf);
+        Scene.NoExceptions();
+    }
+}
