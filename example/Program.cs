@@ -15,7 +15,7 @@ static class Program
 
     static int Main(string[] args)
     {
-        UnityEngine.Random.InitState(args.Length > 0 ? int.Parse(args[0]) : 7);
+        UnityEngine.Random.InitState(args.Length > 0 ? int.Parse(args[0]) : 8);
         Scenes.Hook();
         Engine.BuildScene(() => MenuScene.Build());
         Engine.Step(Dt);
@@ -236,7 +236,8 @@ static class Program
                         Say("pickup: " + who + " takes " + (PickUpList)Convert.ToInt32(a[1]));
                         break;
                     case "AddPickupInternal":
-                        Say("pickup appears: " + string.Join(", ", Array.ConvertAll(a, x => x is Vector3 v ? Flat(v) : Convert.ToString(x))));
+                        Vector2 at = (Vector2)a[2];
+                        Say("pickup appears: " + (PickUpList)Convert.ToInt32(a[1]) + " at (" + at.x.ToString("0") + ", " + at.y.ToString("0") + ")");
                         break;
                     case "Explode":
                         Say("barrel explodes: " + who);

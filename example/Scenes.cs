@@ -203,7 +203,8 @@ public class BattleScene
         ground.size = new Vector3(MapSize, 1f, MapSize);
         ground.transform.position = new Vector3(0f, -0.5f, 0f);
         var water = Scenes.Add<BoxCollider>("Water", root);
-        water.gameObject.layer = Utils.WaterLayer;
+        water.gameObject.layer = 17;
+        water.tag = "water";
         water.size = new Vector3(10f, 1f, MapSize);
         water.transform.position = new Vector3(h + 5f, -0.5f, 0f);
 
@@ -237,6 +238,7 @@ public class BattleScene
         s.canvas = canvasC.gameObject.AddComponent<CanvasScript>();
         s.canvas.Fill();
         s.canvas.matchOverScreen = Scenes.Add<MatchOverScreen>("MatchOverScreen", c, false).Fill();
+        s.canvas.airstrikeAlert.AddComponent<SoundPlayer>();
         s.canvas.airstrikeAlert.SetActive(false);
         s.canvas.finalCamera.SetActive(false);
         s.canvas.tapOnScreen.SetActive(false);
@@ -348,6 +350,7 @@ public class BattleScene
         air.cam.orthographic = true;
         air.cam.orthographicSize = MapSize / 2f;
         air.cam.enabled = false;
+        air.airStrikeCanvas.gameObject.AddComponent<RectTransform>();
         air.airStrikeCanvas.gameObject.SetActive(false);
         air.enabled = false;
 
@@ -356,7 +359,7 @@ public class BattleScene
         flags.Set("barBackGround", Scenes.Add<Image>("DominationBar", c)).Set("barFill", Scenes.Add<Image>("DominationFill", c));
 
         Scenes.Add<PlayersIndicators>("PlayersIndicators", c).Set("arrowPrefab", Scenes.Obj("Arrow", c, false).AddComponent<RectTransform>());
-        Scenes.Add<MissileAim>("MissileAim", null).Fill();
+        Scenes.Add<MissileAim>("MissileAim", null).Fill().Set("mat", new Material((Shader)null));
         Scenes.Add<WeaponIndicator>("WeaponIndicator", null).Fill();
         Scenes.Add<AirDropScript>("AirDrop", null);
         Scenes.Add<MuzzleFireManager>("MuzzleFire", null).Set("muzzleFire", new MuzzleStruct[0]);

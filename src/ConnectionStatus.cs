@@ -19,8 +19,6 @@ public class ConnectionStatus : MonoBehaviour
 
     public void Restart()
     {
-        NetworkManager.joined = false;
-        NetworkManager.quickMatchRoomName = null;
         if (PhotonNetwork.connected) PhotonNetwork.Disconnect();
         SceneManager.LoadScene(0);
     }

@@ -2,9 +2,10 @@ using CodeStage.AntiCheat.ObscuredTypes;
 using UnityEngine;
 
 /// <summary>
-/// Physics layers and caps shared by the weapons. Layers: 0 default obstacles, 4 water surface,
-/// 8 ground bullets, 9 ground vehicles, 10 sky vehicles, 11 props, 15 water vehicles, 17 floor,
-/// 18 bridges, 22 bullets under a bridge, 25 ramps, 26 water bullets.
+/// Physics layers and caps shared by the weapons. Layers: 0 default obstacles, 8 ground bullets,
+/// 9 ground vehicles, 10 sky vehicles, 11 props, 15 water vehicles, 17 floor (the ground tagged
+/// "floor", the water surface tagged "water"), 18 bridges, 22 bullets under a bridge, 25 ramps,
+/// 26 water bullets.
 /// </summary>
 public class GameParams
 {

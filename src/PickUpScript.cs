@@ -32,9 +32,11 @@ public class PickUpScript : MonoBehaviour
         onWater = Utils.OnWater(pos, 1f);
         reported = false;
         gameObject.SetActive(true);
-        // The spawn point under a timed pickup shows its countdown ring until the pickup appears.
+        // The spawn point under a timed pickup shows its countdown ring until the pickup appears;
+        // one under a pickup already there (a late joiner's) is held at once.
         spawnPoint = PickupsManager.Instance.GetClosestSpawnPoint(pos);
         if (spawnPoint && enableTime > RoomTime) spawnPoint.SetNewTime(enableTime);
+        else if (spawnPoint) spawnPoint.Ready();
         SetReady(RoomTime >= enableTime);
     }
 

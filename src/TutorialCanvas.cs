@@ -530,6 +530,7 @@ public class TutorialCanvas : MonoBehaviour
             objectiveCont.gameObject.SetActive(true);
         }
         textMoveTimer = 0;
+        CancelInvoke("TextOff");
         objectiveCont.ShowText(s, ticket, nuke);
     }
 

@@ -4,9 +4,6 @@ using UnityEngine.UI;
 
 public static class Utils
 {
-    /// <summary>Physics layer of the water surface colliders (Unity's built-in "Water" layer).</summary>
-    public const int WaterLayer = 4;
-
     /// <summary>Characters of a link code: no 0/O or 1/I, so a code read aloud is not mistaken.</summary>
     public const string CustomIdAlphabet = "ABCDEFGHJKLMNPQRSTUVWXYZ23456789";
 
@@ -30,10 +27,12 @@ public static class Utils
         return new Vector3(Mathf.Sin(rad), 0f, Mathf.Cos(rad));
     }
 
-    /// <summary>True when a water surface collider lies within radius of pos.</summary>
+    /// <summary>True when a water surface (a floor collider tagged "water") lies within radius of pos.</summary>
     public static bool OnWater(Vector3 pos, float radius = 1f)
     {
-        return Physics.OverlapSphere(pos, radius, 1 << WaterLayer).Length > 0;
+        foreach (Collider c in Physics.OverlapSphere(pos, radius, GameParams.Instance.floor.value))
+            if (c.CompareTag("water")) return true;
+        return false;
     }
 
     /// <summary>Player level (1-based) for the xp, from TitleData's level table.</summary>

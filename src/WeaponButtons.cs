@@ -37,6 +37,7 @@ public class WeaponButtons : MonoBehaviour
     {
         changeWeapon = true;
         SoundManager.Instance.Play(SoundName.changeWeapon);
+        if (NetworkManager.tutorial && TutorialCanvas.Instance) TutorialCanvas.Instance.StopStateHud(TutorialHudState.secondarySelect);
     }
 
     void LaunchOffensive()
@@ -45,6 +46,7 @@ public class WeaponButtons : MonoBehaviour
         Tech tech = (Tech)(int)MyProfile.Instance.profile.activeOffensive;
         offensiveBtn.interactable = false;
         SoundManager.Instance.Play(SoundName.superweapon_tap);
+        if (NetworkManager.tutorial && TutorialCanvas.Instance) TutorialCanvas.Instance.StopStateHud(TutorialHudState.superWeaponSelect);
         AirStrikeCamera.Instance.Activate(PhotonNetwork.player.ID, tech);
         if (!NetworkManager.tutorial) Invoke("OffensiveReady", (uint)Catalog.Instance.GetTech((int)tech).coolDown);
     }

@@ -57,6 +57,16 @@ public class HudMatchTests
         Engine.Step();
         Assert.Equal(Vector3.one * 2000, life.transform.position);
 
+        life.ChangeTeam(Team.blue, true);
+        Assert.Equal(ColorManager.Instance.mine, fill.color);
+        NetworkManager.team = Team.blue;
+        life.ChangeTeam(Team.blue, false);
+        Assert.Equal(ColorManager.Instance.blueTeam, fill.color);
+        life.UnderBridge(true, 0.3f);
+        Assert.Equal(0.3f, fill.color.a, 3);
+        life.Dead(true);
+        Assert.False(bg.gameObject.activeSelf);
+
         prop.AddDamage(40, false);
         Assert.Equal(0.6f, fill.fillAmount, 3);
         prop.AddDamage(60, false);
@@ -152,7 +162,7 @@ public class HudMatchFlowTests
     }
 
     [Fact]
-    public void TopBarClockCountsDownPingColoursAndLeaveMenuDisconnects()
+    public void TopBarClockCountsDownPingColoursBossBarAndLeaveMenuDisconnects()
     {
         TopBar top = TopBar.Instance;
         var end = top.Get<MatchEndCountDown>("matchEndCountDown");
@@ -170,6 +180,11 @@ public class HudMatchFlowTests
         Assert.Equal(new Color(40f / 150, 1, 0), top.Get<Image>("quality").color);
         top.CheckConnection(350);
         Assert.Equal(new Color(1, 0, 0), top.Get<Image>("quality").color);
+
+        top.bossLifeBar.Activate("Kaiju", 200, 150, WeaponType.godzilla);
+        Assert.Equal(0.75f, top.bossLifeBar.Get<Image>("bar").fillAmount);
+        top.bossLifeBar.UpdateBar(50);
+        Assert.Equal(0.25f, top.bossLifeBar.Get<Image>("bar").fillAmount);
 
         string loaded = null;
         UnityEngine.SceneManagement.SceneManager.sceneBuilder = s => loaded = s;

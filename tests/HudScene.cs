@@ -64,7 +64,9 @@ static class HudScene
         Scene.Add<TouchJoystick>("Joystick", c).enabled = false;
 
         var top = Scene.Add<TopBar>("TopBar", c);
-        top.gameObject.AddComponent<BossLifeBar>().Fill();
+        var boss = top.gameObject.AddComponent<BossLifeBar>();
+        boss.Set("bar", Scene.Add<Image>("Bar", Scene.Add<Image>("BossBar", top.transform).transform)).Fill();
+        Scene.Add<Image>("Icon", boss.Get<Text>("bossName").transform);
         top.Set("matchEndCountDown", Scene.Add<MatchEndCountDown>("EndCountDown", top.transform).Fill());
         top.matchEndCountDown().gameObject.SetActive(false);
         top.matchTypeTitle = Scene.Add<GlitchText>("MatchType", top.transform);

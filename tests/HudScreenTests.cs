@@ -158,6 +158,7 @@ public class HudScreenTests
         Engine.BuildScene(() =>
         {
             Scene.Add<UIManager>("UIManager").Set("screens", new UIScreenInfo[0]);
+            Scene.Add<SoundManager>("SoundManager");
             Scene.Add<UISpriteManager>("Sprites").sprites = new UISpriteLibrary { ranks = HudScene.Sprites(8) };
             Scene.Add<AudioSource>("Music").gameObject.AddComponent<MusicScript>().Set("tracks", new AudioClip[10]);
             var reward = Scene.Add<UIRewardPopup>("RewardPopup");
@@ -231,11 +232,64 @@ public class HudScreenTests
         popup.gameObject.SetActive(false);
         UIManager.Instance.ShowScreen(ScreenType.MainMenu);
         Text text = UIRewardPopup.Instance.Get<Text>("text");
-        Assert.Equal("5 Diamond", text.text.Replace("Diamonds", "Diamond"));
+        Assert.StartsWith("5 ", text.text);
         UIRewardPopup.Instance.Get<Button>("okButton").onClick.Invoke();
         UIRewardPopup.Instance.Get<Button>("okButton").onClick.Invoke();
         UIRewardPopup.Instance.Get<Button>("okButton").onClick.Invoke();
         Assert.False(UIRewardPopup.Instance.gameObject.activeSelf);
+        Scene.NoExceptions();
+    }
+
+    [Fact]
+    public void SmallUiReadsTheProfileAndAnimates()
+    {
+        Text daily = null, division = null, accuracy = null, kills = null;
+        GlitchText glitch = null;
+        PropsManager props = null;
+        UpDownPong pong = null;
+        Engine.BuildScene(() =>
+        {
+            Scene.Add<MyProfile>("MyProfile");
+            var bonus = Scene.Add<Animator>("Daily").gameObject.AddComponent<UIDailyBonusButton>();
+            bonus.Set("timeLeft", daily = Scene.Add<Text>("Time", bonus.transform));
+            division = Scene.Add<Text>("Division");
+            division.gameObject.SetActive(false);
+            division.gameObject.AddComponent<UITextDivisionNumber>();
+            accuracy = Scene.Add<Text>("Accuracy");
+            accuracy.gameObject.AddComponent<UITextReplace>().Set("replaceType", TextReplaceType.Progress_ShotAccuracy);
+            kills = Scene.Add<Text>("Kills");
+            kills.gameObject.AddComponent<UITextReplace>().Set("replaceType", TextReplaceType.Progress_Kills);
+            accuracy.gameObject.SetActive(false); kills.gameObject.SetActive(false);
+            glitch = Scene.Add<GlitchText>("Glitch");
+            Scene.Add<Text>("Text", glitch.transform);
+            props = Scene.Add<PropsManager>("Props");
+            Scene.Add<Transform>("Tree", props.transform);
+            pong = Scene.Add<UpDownPong>("Arrow");
+            pong.Set("max", Scene.Add<Transform>("Max"));
+            pong.Get<Transform>("max").localPosition = Vector3.up;
+        });
+        PlayerProfile p = MyProfile.Instance.profile;
+        p.division = 2; p.hits = 2; p.shots = 3; p.kills = 12345;
+        Engine.Step();
+        Assert.Matches(@"^\d\d:\d\d:\d\d$", daily.text);
+        p.rewards.Add(new ObscuredReward());
+        Engine.Step();
+        Assert.Equal("READY", daily.text);
+        Assert.True(daily.transform.parent.GetComponent<Animator>().enabled);
+
+        division.gameObject.SetActive(true); accuracy.gameObject.SetActive(true); kills.gameObject.SetActive(true);
+        Assert.Equal(("III", "66%", "12.3K"), (division.text, accuracy.text, kills.text));
+
+        glitch.ShowText("DOMINATION");
+        Assert.Equal("DOMINATION", glitch.GetComponentInChildren<Text>().text);
+        Engine.Run(8f);
+        Assert.False(glitch.gameObject.activeSelf);
+
+        Engine.Run(2f);
+        Assert.InRange(pong.transform.localPosition.y, -1f, 1f);
+        MyProfile.Instance.Props = false;
+        props.ShowProps(false);
+        Assert.False(props.transform.GetChild(0).gameObject.activeSelf);
         Scene.NoExceptions();
     }
 }

@@ -38,9 +38,9 @@ public class MatchTests
 
     static NetworkTank Mine { get { return NetworkManager.Instance.currentVehicle.GetComponent<NetworkTank>(); } }
 
-    static object[] Data(Team team, bool npc = false, byte npcId = 0)
+    static object[] Data(Team team)
     {
-        return new object[] { "DE", npc, (byte)team, npcId, (byte)0, (byte)Catalog.Instance.GetFirstVehicle(), (byte)0, (byte)0, (byte)0, (byte)0, (byte)0, (byte)0, (byte)0 };
+        return new object[] { "DE", false, (byte)team, (byte)0, (byte)0, (byte)Catalog.Instance.GetFirstVehicle(), (byte)0, (byte)0, (byte)0, (byte)0, (byte)0, (byte)0, (byte)0 };
     }
 
     /// <summary>Another player joins and spawns a vehicle; their client announces it with AddPlayer.</summary>
@@ -92,7 +92,7 @@ public class MatchTests
     }
 
     [Fact]
-    public void QuickMatchWithNoOpenRoomTriesEveryModeThenLoadsAMapToCreateOne()
+    public void QuickMatchWithNoOpenRoomLoadsAnUnlockedMapWhereTheMatchCreatesTheRoom()
     {
         Engine.BuildScene(() => MenuScene.Build());
         Engine.Step();
@@ -102,7 +102,7 @@ public class MatchTests
         Assert.Null(NetworkManager.quickMatchRoomName);
         Assert.Contains(SceneManager.GetActiveScene().name, new[] { "map_harbor", "map_desert" });
         Assert.Equal(SceneManager.GetActiveScene().name, NetworkManager.mapName);
-        Assert.Empty(Object.FindObjectOfType<QuickMatchManager>() ? new[] { 1 } : new int[0]);
+        Assert.True(Object.FindObjectOfType<QuickMatchManager>() == null);
         Engine.Run(1f);
         Assert.True(PhotonNetwork.inRoom && PhotonNetwork.isMasterClient);
         Assert.Equal(NetworkManager.mapName, PhotonNetwork.room.CustomProperties[RoomProperties.map]);
@@ -270,10 +270,16 @@ public class MatchTests
     }
 
     [Fact]
-    public void BotsFillTheRoomToEightAndOneLeavesForAJoiningPlayer()
+    public void BotsFillTheRoomToEightAtTheRoomsStrengthAndOneLeavesForAJoiningPlayer()
     {
-        Battle(MatchType.freeForAll, 16f);
+        Battle(MatchType.freeForAll);
+        MyProfile.Instance.profile.xp = 600UL;
+        NetworkManager.Instance.Set("npcForceId", 0);
+        var level2 = new PlayerVehicle { firePower = 2, supply = 2, hull = 2, engine = 2, mobility = 2 };
+        PhotonNetwork.room.SetCustomProperties(new Hashtable { { RoomProperties.strength, MyProfile.Instance.GetCombatStrength(0, -1, -1, level2) + 100 } });
+        Engine.Run(15f);
         Assert.Equal(8, GamePool.Instance.vehicles.Count);
+        Assert.All(GamePool.Instance.npcs, n => Assert.Equal(Enumerable.Repeat((object)(byte)2, 5), n.photonView.instantiationData.Skip(7).Take(5)));
         Assert.Equal(Enumerable.Range(101, 7), GamePool.Instance.npcIds.Select(i => (int)i).OrderBy(i => i));
         Assert.All(Enumerable.Range(101, 7), id => Assert.True(NetworkRoomManager.matchInfo.ContainsKey(id)));
         Assert.All(GamePool.Instance.npcs, n => Assert.True(n.GetComponent<TankController>().npc));
@@ -359,7 +365,7 @@ public class MatchTests
         Battle(MatchType.freeForAll);
         NetworkTank ann = Remote("Ann", Team.none, new Vector3(-5f, 0f, 0f));
         PhotonNetwork.ping = 200;
-        PhotonNetwork.ReceiveRpc(NetworkRoomManager.Instance.photonView, "GetPing", ann.photonView.owner, (byte)ann.photonView.ownerId, (short)100);
+        PhotonNetwork.ReceiveRpc(NetworkRoomManager.Instance.photonView, "GetPing", ann.photonView.owner, (byte)ann.photonView.ownerId, (short)160);
         Engine.Run(10.5f);
         Assert.True(PhotonNetwork.isMasterClient);
         PhotonNetwork.ReceiveRpc(NetworkRoomManager.Instance.photonView, "GetPing", ann.photonView.owner, (byte)ann.photonView.ownerId, (short)20);
@@ -377,6 +383,7 @@ public class MatchTests
         Assert.False(room.IsOpen || room.IsVisible);
         Engine.Run(2f);
         Engine.Pause(false);
+        Engine.Step();
         Assert.True(room.IsOpen && room.IsVisible);
         Assert.Equal(2, PhotonNetwork.sentRpcs.Count(r => r.methodName == "UserPaused"));
 
@@ -517,7 +524,7 @@ public class MatchTests
         Battle(MatchType.teamDeathMatch);
         EmojiButtons.Instance.emojiId = 2;
         EmojiButtons.Instance.chatPress = true;
-        Engine.Step();
+        Engine.Run(0.04f);
         Assert.False(EmojiButtons.Instance.chatPress);
         Assert.True(Sent("SendMsg"));
         Assert.True(Mine.myLifeBar.Get<Transform>("emojiCont").childCount > 0);
@@ -545,8 +552,8 @@ public class MatchTests
 
         DominationManager.redScore = 30;
         DominationManager.blueScore = 10;
-        Engine.Run(0.5f);
-        Assert.InRange(flags.Get<Image>("barFill").fillAmount, 0.7f, 0.75f);
+        Engine.Run(1.5f);
+        Assert.InRange(flags.Get<Image>("barFill").fillAmount, 0.74f, 0.76f);
         Scene.NoExceptions();
     }
 
@@ -560,9 +567,9 @@ public class MatchTests
             Scene.Add<SoundManager>("Sound").Set("sounds", BattleScene.Sounds());
             Scene.Add<UISpriteManager>("Sprites");
             btn = Scene.Add<SwitchVehicleBtn>("Switch").Fill();
-            ObscuredPlayerVehicle v = MyProfile.Instance.profile.GetVehicleData(-1);
-            for (uint id = 1; id <= 2; id++) { v.id = id; MyProfile.Instance.profile.vehicles.Add(v); }
         });
+        ObscuredPlayerVehicle v = MyProfile.Instance.profile.GetVehicleData(-1);
+        for (uint id = 1; id <= 2; id++) { v.id = id; MyProfile.Instance.profile.vehicles.Add(v); }
         Engine.Step();
         var left = btn.Get<UnityEngine.UI.Button>("leftBtn");
         var right = btn.Get<UnityEngine.UI.Button>("rightBtn");

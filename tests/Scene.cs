@@ -8,10 +8,24 @@ using Xunit;
 /// <summary>Test helpers: a fresh engine per test and the Inspector's part (serialised fields).</summary>
 static class Scene
 {
+    /// <summary>A new start of the game: the engine, the loopback and the game's own statics as at launch.</summary>
     public static void Fresh()
     {
         Engine.Reset();
         PhotonNetwork.ResetLoopback();
+        foreach (var s in launch) s.Key.SetValue(null, s.Value);
+    }
+
+    static readonly System.Collections.Generic.Dictionary<FieldInfo, object> launch = Launch();
+
+    static System.Collections.Generic.Dictionary<FieldInfo, object> Launch()
+    {
+        var values = new System.Collections.Generic.Dictionary<FieldInfo, object>();
+        foreach (Type t in typeof(NetworkManager).Assembly.GetTypes())
+            if ((t.Namespace == null || t.Namespace == "DravaRio") && !t.ContainsGenericParameters)
+                foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    if (!f.IsInitOnly && !f.IsLiteral) values[f] = f.GetValue(null);
+        return values;
     }
 
     /// <summary>Sets a serialised field, as the Inspector does, on the type or a base type.</summary>

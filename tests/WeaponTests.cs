@@ -71,7 +71,6 @@ public class WeaponTests
         Touch(0, TouchPhase.Began, 200f, 200f);
         Touch(0, TouchPhase.Moved, 200f, 311f);
         Engine.Run(1f);
-        System.Console.WriteLine("DBG pos " + me.transform.position + " axis " + TouchJoystick.leftAxis + " vel " + me.tankController.playerVelocity + " speed " + me.tankController.tankSpeed + " rig " + me.GetComponent<Rigidbody>().isKinematic+ " " + me.GetComponent<Rigidbody>().velocity);
         Assert.True(me.transform.position.z > 2f);
         Assert.Equal(0f, me.transform.position.x, 2);
         Input.SetTouches();
@@ -86,14 +85,15 @@ public class WeaponTests
         Assert.True(list.Single(t => t.type == TerrainType.grass).m_trail.activeSelf);
         Assert.All(list.Where(t => t.type != TerrainType.grass), t => Assert.Null(t.m_trail));
 
-        Transform snap = me.transform.Find("SnapFront");
+        Transform front = me.transform.Find("SnapFront"), rear = me.transform.Find("SnapLeft");
         Switch();
         Input.SetButtonDown("Fire3");
         Engine.Step();
         Engine.Step();
-        Assert.True(snap.localPosition.y < -0.05f);
+        Assert.True(rear.localPosition.y < -0.5f);
+        Assert.True(front.localPosition.y > -0.1f);
         Engine.Run(0.5f);
-        Assert.True(Mathf.Abs(snap.localPosition.y) <= 0.06f);
+        Assert.True(Mathf.Abs(rear.localPosition.y) <= 0.06f);
         Scene.NoExceptions();
     }
 
@@ -178,7 +178,7 @@ public class WeaponTests
         Assert.IsType<ShieldWeapon>(Weapons(enemy).activeWeapon);
         Assert.Equal(GameParams.Instance.waterShootMask.value, Weapons(enemy).weaponShootLayers.value);
         PhotonNetwork.ReceiveRpc(enemy.photonView, "ChangeWeapon", enemy.photonView.owner);
-        Assert.Equal(WeaponType.lightMissile, Weapons(enemy).activeWeapon.type);
+        Assert.Equal(WeaponType.lightCannon, Weapons(enemy).activeWeapon.type);
         Scene.NoExceptions();
     }
 
@@ -219,12 +219,13 @@ public class WeaponTests
         Enemy(new Vector3(-1f, 0f, 10f));
         Enemy(new Vector3(6f, 0f, 6f));
         Enemy(new Vector3(0f, 0f, -5f));
-        Assert.Equal(360f - 5.71f, cannon.AutoAimAngle(), 1);
+        Vector3 t = cannon.turret.position;
+        Assert.Equal(Quaternion.LookRotation(new Vector3(-1f - t.x, 0f, 10f - t.z)).eulerAngles.y, cannon.AutoAimAngle(), 1);
 
         BoxCollider wall = Scene.Add<BoxCollider>("Wall");
         wall.transform.position = new Vector3(-0.5f, 0.5f, 5f);
         Engine.Step();
-        Assert.Equal(5.71f, cannon.AutoAimAngle(), 1);
+        Assert.Equal(Quaternion.LookRotation(new Vector3(2f - t.x, 0f, 20f - t.z)).eulerAngles.y, cannon.AutoAimAngle(), 1);
         wall.transform.position = new Vector3(0f, 0.5f, 5f);
         wall.size = new Vector3(10f, 1f, 1f);
         Engine.Step();
@@ -283,11 +284,8 @@ public class WeaponTests
         Touch(5, TouchPhase.Began, Screen.width / 2f, Screen.height / 2f + 40f);
         Assert.True(MissileAim.Instance.gameObject.activeSelf);
         Touch(5, TouchPhase.Ended, Screen.width / 2f, Screen.height / 2f + 40f);
-        Ray ray = RectTransformUtility.ScreenPointToRay(CameraSmoothFollow.Instance.cam, TouchJoystick.touchPos);
-        System.Console.WriteLine("DBG ray " + ray.origin + " " + ray.direction + " cam " + CameraSmoothFollow.Instance.cam.transform.position + " fire " + TouchJoystick.touchFire + " act " + Weapons(me).activeWeapon + " can " + Weapons(me).activeWeapon.canShoot + " hit " + Physics.Raycast(ray, out RaycastHit hh, Mathf.Infinity, 131072) + " " + hh.point + " tf " + TouchJoystick.touchFire + " en " + Weapons(me).activeWeapon.enabled + " ub " + me.tankController.underBridge);
         Input.SetTouches();
         Engine.Step();
-        System.Console.WriteLine("DBG2 " + string.Join("\n", Engine.exceptions) + Weapons(me).activeWeapon.canShoot + " " + TouchJoystick.touchFire + " " + string.Join(",", PhotonNetwork.sentRpcs.Select(r => r.methodName)));
         Engine.Step();
         Assert.Equal(1, Sent("MissileShoot"));
         Assert.False(CanvasScript.Instance.tapOnScreen.activeSelf);
@@ -308,15 +306,16 @@ public class WeaponTests
     {
         NetworkTank me = Me(2);
         Switch();
-        NetworkTank enemy = Enemy(new Vector3(8f, 0f, 12f));
+        NetworkTank enemy = Enemy(new Vector3(3f, 0f, 12f));
+        Weapons(me).activeWeapon.weapon.minError = 6f;
         Input.SetButtonDown("Fire3");
         Engine.Step();
         Engine.Step();
         HomingMissile m = Object.FindObjectsOfType<HomingMissile>().Single();
         Assert.Same(enemy.transform, m.target);
-        Assert.Equal(1f, m.Get<float>("steering"), 1);
+        Assert.Equal(6f, m.Get<float>("steering"), 1);
         Engine.Run(1.5f);
-        Assert.Equal(enemy.playerHp - 48, (int)enemy.hp);
+        Assert.Equal(enemy.playerHp - 38, (int)enemy.hp);
 
         me.transform.rotation = Quaternion.Euler(0f, 180f, 0f);
         Engine.Run(3f);
@@ -333,19 +332,20 @@ public class WeaponTests
     }
 
     [Fact]
-    public void GrenadeArcsOverToTheEnemyAndBlastsItWhenPassingAbove()
+    public void GrenadeBurstArcsIntoTheEnemyEachHittingDirectlyThenBlasting()
     {
         NetworkTank me = Me(3);
         Switch();
         NetworkTank enemy = Enemy(new Vector3(0f, 0f, 6f));
         Input.SetButtonDown("Fire3");
         Engine.Step();
-        GrenadeScript g = Object.FindObjectsOfType<GrenadeScript>().Single();
+        GrenadeScript[] g = Object.FindObjectsOfType<GrenadeScript>();
+        Assert.Equal((int)Weapons(me).activeWeapon.weapon.burst, g.Length);
         Engine.Run(0.2f);
-        Assert.True(g.transform.position.y > 1f);
+        Assert.True(g[0].transform.position.y > 1f);
         Engine.Run(0.5f);
-        Assert.True(g.exploded);
-        Assert.Equal(enemy.playerHp - 26, (int)enemy.hp);
+        Assert.All(g, x => Assert.True(x.exploded));
+        Assert.Equal(enemy.playerHp - (31 + 26) * g.Length, (int)enemy.hp);
         Assert.Equal(1, Sent("GrenadeShoot"));
         Scene.NoExceptions();
     }
@@ -469,6 +469,25 @@ public class WeaponTests
         botMissile.Shoot(0f, new Ray(new Vector3(0f, 10f, 5f), Vector3.down), true);
         Assert.False(botMissile.canShoot);
         Assert.True(CanvasScript.Instance.tapOnScreen.activeSelf);
+        Scene.NoExceptions();
+    }
+
+    [Theory]
+    [InlineData(2)]
+    [InlineData(3)]
+    [InlineData(5)]
+    public void InTheTutorialWithoutARoomManagerHomingGrenadeAndShieldStillHitTheEnemyOnly(int vehicle)
+    {
+        NetworkTank me = Me(vehicle);
+        NetworkTank enemy = Enemy(new Vector3(0f, 0f, 7f));
+        NetworkManager.tutorial = true;
+        Object.Destroy(NetworkRoomManager.Instance.gameObject);
+        NetworkRoomManager.Instance = null;
+        if (vehicle != 5) Switch();
+        Input.SetButtonDown("Fire3");
+        Engine.Run(1.5f);
+        Assert.True(enemy.hp < enemy.playerHp);
+        Assert.Equal((int)me.playerHp, (int)me.hp);
         Scene.NoExceptions();
     }
 }

@@ -37,9 +37,13 @@ public static class ManagerPrefabs
         var manager = Prefab.Add<PickupsManager>(go);
         Prefab.Set(manager, "maxPickupsCount", new PickupsCount { fireRate = 2, damage = 2, speed = 2, medkit = 2 });
 
-        // The collectable: a trigger with one blank model per PickUpList member, in enum order.
+        // The collectable: a trigger with one blank model per PickUpList member, in enum order. The
+        // trigger reaches up to the helicopters flying over it.
         GameObject pickup = Prefab.Root("Pickup");
-        Prefab.Add<SphereCollider>(pickup).isTrigger = true;
+        BoxCollider trigger = Prefab.Add<BoxCollider>(pickup);
+        trigger.isTrigger = true;
+        trigger.center = new Vector3(0f, 2f, 0f);
+        trigger.size = new Vector3(1f, 5f, 1f);
         string[] types = Enum.GetNames(typeof(PickUpList));
         var models = new GameObject[types.Length];
         for (int i = 0; i < types.Length; i++)
@@ -77,8 +81,10 @@ public static class ManagerPrefabs
         Transform t = go.transform;
         var tm = Prefab.Add<TutorialManager>(go);
         tm.playerSpawnPoint = Prefab.Child(t, "PlayerSpawn", new Vector3(0f, 0f, -20f)).transform;
-        tm.npcSpawnPoint = Points(t, "NpcSpawn", new Vector3(-10f, 0f, 20f), new Vector3(10f, 0f, 20f));
-        tm.npcTargetPoint = Prefab.Child(t, "NpcTarget", new Vector3(0f, 0f, 5f)).transform;
+        // One bot per objective, ids 101 to 105 in this order: 101 waits on the right and flees to the
+        // target point, 102 to 104 guard the nuke target, 105 stands by the left barrel.
+        tm.npcSpawnPoint = Points(t, "NpcSpawn", new Vector3(6f, 0f, -1f), new Vector3(0f, 0f, 20f), new Vector3(-4f, 0f, 22f), new Vector3(4f, 0f, 22f), new Vector3(-7f, 0f, 8f));
+        tm.npcTargetPoint = Prefab.Child(t, "NpcTarget", new Vector3(10f, 0f, 8f)).transform;
         tm.cashPoints = Points(t, "Cash", new Vector3(-4f, 0f, -14f), new Vector3(4f, 0f, -14f), new Vector3(0f, 0f, -8f));
         tm.diamondPoints = Points(t, "Diamond", new Vector3(-8f, 0f, -2f), new Vector3(8f, 0f, -2f));
         tm.barrels = Points(t, "Barrel", new Vector3(-5f, 0f, 8f), new Vector3(5f, 0f, 8f));

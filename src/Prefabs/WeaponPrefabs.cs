@@ -97,7 +97,7 @@ public static class WeaponPrefabs
         GameObject go = Prefab.Root(name);
         go.tag = tag;
         Prefab.Add<Rigidbody>(go);
-        Prefab.Add<SphereCollider>(go).radius = 0.15f;
+        Prefab.Add<SphereCollider>(go).radius = 0.08f; // under the 0.1 flight height above the ground
         Prefab.Set(Prefab.Add<T>(go), "states", States(go.transform, levels));
         return go;
     }

@@ -1,0 +1,240 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>Super weapons in a match: air strikes, the defense turret, the monsters, drones and squads.</summary>
+public class TechTests
+{
+    public TechTests() { Scene.Fresh(); }
+
+    static T Spawn<T>(string prefab, Vector3 at, params object[] data) where T : Component
+    {
+        return PhotonNetwork.Instantiate(prefab, at, Quaternion.identity, 0, data).GetComponent<T>();
+    }
+
+    static float HpPercent(NetworkTank t) { return (int)t.hp / (float)(int)t.playerHp; }
+
+    [Fact]
+    public void AirStrikeViewTargetsByTapOrAfterThirtySecondsAndBotsFireAtOnce()
+    {
+        NpcMatch.Start(2, 1);
+        AirStrikeCamera air = AirStrikeCamera.Instance;
+        air.Activate(101, Tech.abaddon);
+        Assert.Equal("Strike_Abaddon(Clone)", Object.FindObjectOfType<AirStrike>().name);
+        Assert.False(air.cam.enabled);
+
+        air.Activate(1, Tech.nuke);
+        Assert.True(air.cam.enabled);
+        Assert.False(air.canvas.enabled);
+        Input.mousePosition = new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
+        Input.SetButtonDown("Fire1");
+        Engine.Step(0.05f);
+        AirStrike nuke = Object.FindObjectsOfType<AirStrike>().Single(a => a.name == "Strike_Nuke(Clone)");
+        Assert.Equal(air.transform.position.x, nuke.transform.position.x, 2);
+        Engine.Run(1f, 0.05f);
+        Assert.False(air.cam.enabled);
+        Assert.True(air.canvas.enabled);
+
+        air.Activate(1, Tech.ignis);
+        Engine.Run(29f, 0.05f);
+        Assert.DoesNotContain(Object.FindObjectsOfType<AirStrike>(), a => a.name == "Strike_Ignis(Clone)");
+        Engine.Run(1.5f, 0.05f);
+        Assert.Contains(Object.FindObjectsOfType<AirStrike>(), a => a.name == "Strike_Ignis(Clone)");
+
+        Scene.NoExceptions();
+    }
+
+    [Fact]
+    public void NukeDropsFromThePlaneHitsHarderAtTheCentreAndIsRemovedAfter()
+    {
+        NpcMatch.Start(2, 3);
+        Vector3 p = new Vector3(10f, 0f, 10f);
+        NpcMatch.Park(p, p + Vector3.right * 8f, p + Vector3.right * 14f);
+        NetworkTank centre = NpcMatch.Bot(0), edge = NpcMatch.Bot(1), outside = NpcMatch.Bot(2);
+
+        AirStrike nuke = Spawn<AirStrike>("Tech/Strike_Nuke", p + Vector3.up * 0.2f, (byte)1);
+        Engine.Run(2f, 0.05f);
+        Assert.True(CanvasScript.Instance.airstrikeAlert.activeSelf);
+        Assert.Equal(1f, HpPercent(centre));
+        NpcMatch.RunUntil(() => HpPercent(centre) < 1f, 6f);
+
+        Assert.Equal(0.1f, HpPercent(centre), 2);
+        Assert.Equal(0.5f, HpPercent(edge), 2);
+        Assert.Equal(1f, HpPercent(outside));
+        Assert.False(CanvasScript.Instance.airstrikeAlert.activeSelf);
+        Engine.Run(11f, 0.05f);
+        Assert.True(nuke == null);
+        Scene.NoExceptions();
+    }
+
+    [Fact]
+    public void DefenseTurretDeploysShootsShowsDamageAndPaysItsKiller()
+    {
+        NpcMatch.Start(2, 1);
+        NpcMatch.Park(new Vector3(6f, 0f, 0f));
+        NetworkTank bot = NpcMatch.Bot(0);
+        DefenseTurret turret = Spawn<DefenseTurret>("Tech/Strike_DefenseTurret", Vector3.zero, (byte)1);
+        DefenseTurret old = Spawn<DefenseTurret>("Tech/Strike_DefenseTurret", new Vector3(-20f, 0f, 20f), (byte)1);
+        GameObject[] states = turret.Get<GameObject[]>("states");
+        Image bar = GamePool.Instance.lifeBars.First(l => l.player == turret.transform).Get<Image>("bar");
+        SuperWeaponMachineGun gun = turret.GetComponent<SuperWeaponMachineGun>();
+
+        Engine.Run(1f, 0.05f);
+        Assert.True(states[0].activeSelf);
+        NpcMatch.RunUntil(() => gun.shooting, 5f);
+        Assert.True(states[1].activeSelf);
+        Assert.True(gun.shooting);
+        NpcMatch.RunUntil(() => bot.hp < bot.playerHp, 5f);
+        Assert.True(bot.hp < bot.playerHp);
+
+        turret.photonView.RPC("AddTurretDamage", PhotonTargets.All, (short)-40, (byte)bot.MyId(), (byte)WeaponType.cannon);
+        Assert.True(states[2].activeSelf);
+        Assert.Equal(0.6f, bar.fillAmount, 3);
+        turret.photonView.RPC("AddTurretDamage", PhotonTargets.All, (short)-30, (byte)bot.MyId(), (byte)WeaponType.cannon);
+        Assert.True(states[3].activeSelf);
+        int cash = CashCounter.cash;
+        turret.photonView.RPC("AddTurretDamage", PhotonTargets.All, (short)-40, (byte)1, (byte)WeaponType.cannon);
+        Assert.True(turret.dead);
+        Assert.True(states[4].activeSelf);
+        Assert.Equal(cash + 100, (int)CashCounter.cash);
+
+        Engine.Run(8f, 0.05f);
+        Assert.True(turret == null);
+        Engine.Run(20f, 0.05f);
+        Assert.True(old == null);
+        Scene.NoExceptions();
+    }
+
+    [Fact]
+    public void KaijuJoinsTheBossMatchAndItsDeathDropsDiamondsAndEndsTheMatch()
+    {
+        NpcMatch.Start(3, 1);
+        Engine.Run(8f, 0.05f);
+        NpcMatch.Park();
+        NpcMatch.Me.transform.position = new Vector3(25f, 0f, -25f);
+        NPCMonster kaiju = Object.FindObjectOfType<NPCMonster>();
+        Assert.Equal(Const.KaijuId, kaiju.owner);
+        Assert.True(NetworkRoomManager.matchInfo.ContainsKey(Const.KaijuId));
+        Image bossBar = TopBar.Instance.bossLifeBar.Get<Image>("bar");
+        float full = bossBar.fillAmount;
+        Assert.InRange(full, 0.9f, 1f);
+
+        kaiju.photonView.RPC("AddMonsterDamage", PhotonTargets.All, (short)-50, (byte)1, (byte)WeaponType.cannon);
+        Assert.Equal(full - 0.25f, bossBar.fillAmount, 2);
+        int cash = CashCounter.cash;
+        kaiju.photonView.RPC("AddMonsterDamage", PhotonTargets.All, (short)-100, (byte)1, (byte)WeaponType.cannon);
+        kaiju.photonView.RPC("AddMonsterDamage", PhotonTargets.All, (short)-100, (byte)1, (byte)WeaponType.cannon);
+        Assert.True(kaiju.dead);
+        Assert.Equal(cash + 100, (int)CashCounter.cash);
+
+        Engine.Run(3f, 0.05f);
+        Assert.True(kaiju == null);
+        Assert.Equal(TitleData.kaijuGoldDrop, Object.FindObjectsOfType<PickUpScript>().Count(p => p.type == PickUpList.diamond));
+        NpcMatch.RunUntil(() => NetworkManager.matchOver, 25f);
+        Assert.True(NetworkManager.matchOver);
+        Scene.NoExceptions();
+    }
+
+    [Fact]
+    public void MonsterChasesATargetThatSlipsOutOfRangeInsteadOfDroppingIt()
+    {
+        NpcMatch.Start(3, 1);
+        NpcMatch.Park();
+        NPCMonster kaiju = Object.FindObjectOfType<NPCMonster>();
+        NetworkTank me = NpcMatch.Me;
+        NpcMatch.RunUntil(() => kaiju.targetPlayer == null, 10f);
+        me.transform.position = kaiju.transform.position + kaiju.transform.forward * 6f;
+        kaiju.SetFavEnemy(me.MyId());
+        Engine.Run(1.5f, 0.05f);
+        Assert.Equal(me.transform, kaiju.targetPlayer);
+        Scene.NoExceptions();
+    }
+
+    /// <summary>The drones are loaded by no name in the game: a plain one, as a prefab would hold it.</summary>
+    static GameObject Drone(Tech type)
+    {
+        var go = new GameObject("Drone" + type) { tag = "drone" };
+        go.AddComponent<PhotonView>();
+        go.AddComponent<SphereCollider>().radius = 0.3f;
+        var drone = go.AddComponent<DroneScript>();
+        drone.type = type;
+        foreach (string part in new[] { "body", "effect", "death" })
+        {
+            var child = new GameObject(part);
+            child.transform.SetParent(go.transform, false);
+            child.SetActive(part == "body");
+            drone.Set(part, child);
+        }
+        return go;
+    }
+
+    [Fact]
+    public void MedicDroneHealsItsOwnerAndSuicideDroneBlowsUpHisKiller()
+    {
+        Resources.Register("Test/DroneMedic", () => Drone(Tech.droneMedic));
+        Resources.Register("Test/DroneSuicide", () => Drone(Tech.droneSuicide));
+        NpcMatch.Start(2, 1);
+        NetworkTank me = NpcMatch.Me, killer = NpcMatch.Bot(0);
+        NpcMatch.Park(me.transform.position + new Vector3(6f, 0f, 0f));
+        DroneScript medic = Spawn<DroneScript>("Test/DroneMedic", me.transform.position, null, PhotonNetwork.time);
+        DroneScript suicide = Spawn<DroneScript>("Test/DroneSuicide", me.transform.position, null, PhotonNetwork.time);
+        Engine.Run(1f, 0.05f);
+        Vector3 orbit = medic.transform.position - me.transform.position;
+        Assert.InRange(new Vector2(orbit.x, orbit.z).magnitude, 1f, 1.6f);
+
+        NpcMatch.Hit(me, -50, killer.MyId());
+        Engine.Run(1.6f, 0.05f);
+        Assert.Equal(0.7f, HpPercent(me), 2);
+
+        NpcMatch.Hit(me, -100, killer.MyId());
+        NpcMatch.RunUntil(() => killer.hp < killer.playerHp, 5f);
+        Assert.Equal(0.6f, HpPercent(killer), 2);
+        Assert.True(medic.dead && suicide.dead);
+        Engine.Run(3.5f, 0.05f);
+        Assert.True(medic == null && suicide == null);
+        Scene.NoExceptions();
+    }
+
+    [Fact]
+    public void SquadSpawnsFromItsSeedHuntsThePlayerExplodesOnContactAndSyncsJoiners()
+    {
+        NpcMatch.Start(2, 1);
+        NpcMatch.Park();
+        SquadController squad = null;
+        Engine.BuildScene(() =>
+        {
+            squad = Scene.Add<SquadController>("Squad");
+            squad.gameObject.AddComponent<PhotonView>().viewID = 900;
+            var units = new SquadUnit[3];
+            for (int i = 0; i < units.Length; i++)
+            {
+                units[i] = Scene.Add<SquadUnit>("Unit" + i, squad.transform);
+                units[i].gameObject.AddComponent<SphereCollider>().radius = 0.3f;
+                units[i].Set("body", Scene.Add<Transform>("Body", units[i].transform).gameObject);
+                units[i].Set("explosion", Scene.Add<Transform>("Explosion", units[i].transform).gameObject);
+            }
+            squad.Set("unit", units);
+        });
+        NpcMatch.RunUntil(() => squad.unit[0].alive, 4f);
+        NetworkTank me = NpcMatch.Me;
+        Vector3[] first = squad.unit.Select(u => u.transform.position).ToArray();
+        PhotonNetwork.ReceiveRpc(squad.photonView, "SpawnSquad", PhotonNetwork.player, new Vector2(3f, 4f), (short)77);
+        Vector3[] seeded = squad.unit.Select(u => u.transform.position).ToArray();
+        PhotonNetwork.ReceiveRpc(squad.photonView, "SpawnSquad", PhotonNetwork.player, new Vector2(3f, 4f), (short)77);
+        Assert.Equal(seeded, squad.unit.Select(u => u.transform.position).ToArray());
+        Assert.NotEqual(first, seeded);
+
+        NpcMatch.RunUntil(() => me.hp < me.playerHp, 40f);
+        Assert.Equal(me.transform, squad.target);
+        Assert.Equal(0.95f, HpPercent(me), 2);
+        Assert.Contains(squad.unit, u => !u.alive);
+
+        PhotonPlayer joiner = PhotonNetwork.AddRemotePlayer("Joiner");
+        Engine.Step(0.05f);
+        var sync = PhotonNetwork.sentRpcs.Last(r => r.methodName == "SyncAllUnits");
+        Assert.Equal(joiner, sync.targetPlayer);
+        Assert.Equal(squad.unit.Select(u => u.alive).ToArray(), (bool[])sync.args[1]);
+        Scene.NoExceptions();
+    }
+}
