@@ -39,7 +39,7 @@ public static class Scenes
         if (!FacebookMgr.Instance) Add<FacebookMgr>("FacebookMgr", null);
     }
 
-    internal static GameObject Obj(string name, Transform parent = null, bool active = true)
+    public static GameObject Obj(string name, Transform parent = null, bool active = true)
     {
         var go = new GameObject(name);
         if (parent != null) go.transform.SetParent(parent, false);
@@ -47,12 +47,12 @@ public static class Scenes
         return go;
     }
 
-    internal static T Add<T>(string name, Transform parent, bool active = true) where T : Component
+    public static T Add<T>(string name, Transform parent, bool active = true) where T : Component
     {
         return Obj(name, parent, active).AddComponent<T>();
     }
 
-    internal static T Set<T>(this T target, string field, object value) where T : Component
+    public static T Set<T>(this T target, string field, object value) where T : Component
     {
         return Prefab.Set(target, field, value);
     }
@@ -67,7 +67,7 @@ public static class Scenes
     /// Gives every empty serialised field of an engine or UI type a blank child object of that type,
     /// named after the field (the art the Inspector would hold); runtimeFields stay empty.
     /// </summary>
-    internal static T Fill<T>(this T c, params string[] runtimeFields) where T : Component
+    public static T Fill<T>(this T c, params string[] runtimeFields) where T : Component
     {
         const System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public
             | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly;
@@ -85,12 +85,12 @@ public static class Scenes
     }
 
     /// <summary>A fill bar inside its background image.</summary>
-    internal static Image Bar(string name, Transform parent)
+    public static Image Bar(string name, Transform parent)
     {
         return Add<Image>("Fill", Add<Image>(name, parent).transform);
     }
 
-    internal static T[] Many<T>(string name, Transform parent, int count, Action<T> setup = null) where T : Component
+    public static T[] Many<T>(string name, Transform parent, int count, Action<T> setup = null) where T : Component
     {
         var items = new T[count];
         for (int i = 0; i < count; i++)
@@ -101,7 +101,7 @@ public static class Scenes
         return items;
     }
 
-    internal static GameObject WithChildren(GameObject go, params Type[] children)
+    public static GameObject WithChildren(GameObject go, params Type[] children)
     {
         for (int i = 0; i < children.Length; i++) Obj(children[i].Name + i, go.transform).AddComponent(children[i]);
         return go;
@@ -366,7 +366,7 @@ public class BattleScene
     }
 }
 
-static class ComponentFields
+public static class ComponentFields
 {
     /// <summary>Reads a serialised field (tests and the scene builder reach the built objects).</summary>
     public static T Get<T>(this Component c, string field)

@@ -7,38 +7,6 @@ using UnityEngine.UI;
 /// <summary>The match HUD as the battle scene holds it, built through the real components.</summary>
 static class HudScene
 {
-    static readonly Type[] art = { typeof(GameObject), typeof(Transform), typeof(Text), typeof(Image), typeof(RawImage), typeof(Button) };
-
-    /// <summary>Gives each empty serialised field of an art type a blank child named after it.</summary>
-    public static T Fill<T>(this T c) where T : Component
-    {
-        for (Type t = c.GetType(); t.Assembly == typeof(GamePool).Assembly; t = t.BaseType)
-            foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-            {
-                if (!(f.IsPublic || f.IsDefined(typeof(SerializeField))) || Array.IndexOf(art, f.FieldType) < 0) continue;
-                if (f.GetValue(c) is UnityEngine.Object o && o != null) continue;
-                var go = new GameObject(f.Name);
-                go.transform.SetParent(c.transform, false);
-                if (f.FieldType == typeof(Button)) Scene.Add<Text>("Text", go.transform);
-                f.SetValue(c, f.FieldType == typeof(GameObject) ? go : f.FieldType == typeof(Transform) ? go.transform : (object)go.AddComponent(f.FieldType));
-            }
-        return c;
-    }
-
-    public static GameObject With(this GameObject go, params Type[] children)
-    {
-        for (int i = 0; i < children.Length; i++) Scene.Add<Transform>(children[i].Name + i, go.transform).gameObject.AddComponent(children[i]);
-        return go;
-    }
-
-    static GameObject Obj(string name, Transform parent, bool active = true)
-    {
-        var go = new GameObject(name);
-        go.transform.SetParent(parent, false);
-        go.SetActive(active);
-        return go;
-    }
-
     public static Sprite[] Sprites(int n)
     {
         var s = new Sprite[n];
@@ -74,24 +42,24 @@ static class HudScene
         Scene.Add<Button>("Hurry", c).gameObject.AddComponent<HurryButton>();
 
         var kill = Scene.Add<Image>("KillMessage", c).gameObject.AddComponent<KillMessage>();
-        Obj("FirstBlood", kill.transform, false).With(typeof(Text), typeof(Image), typeof(Text));
+        Scenes.WithChildren(Scenes.Obj("FirstBlood", kill.transform, false), typeof(Text), typeof(Image), typeof(Text));
         kill.Set("img", Sprites(5));
         Scene.Add<CashCounter>("Cash", c).Fill();
         Scene.Add<DiamondCounter>("Diamonds", c).Fill();
 
         var over = Scene.Add<GameOverScript>("GameOver", c);
-        over.Set("respawnNowBtn", Obj("RespawnNow", over.transform).With(typeof(Text), typeof(Image), typeof(Image)).AddComponent<Button>());
-        over.Set("killYouTxt", Obj("KillYou", over.transform).With(typeof(Text), typeof(Text)).AddComponent<Text>());
-        over.Set("personalRanking", Scene.Add<Text>("Ranking", Obj("RankingPanel", over.transform).transform));
+        over.Set("respawnNowBtn", Scenes.WithChildren(Scenes.Obj("RespawnNow", over.transform), typeof(Text), typeof(Image), typeof(Image)).AddComponent<Button>());
+        over.Set("killYouTxt", Scenes.WithChildren(Scenes.Obj("KillYou", over.transform), typeof(Text), typeof(Text)).AddComponent<Text>());
+        over.Set("personalRanking", Scene.Add<Text>("Ranking", Scenes.Obj("RankingPanel", over.transform).transform));
         over.Fill().gameOverScreen.SetActive(false);
 
         var board = Scene.Add<GameLeaderboard>("Leaderboard", c);
-        Transform table = Obj("Table", board.transform).transform;
+        Transform table = Scenes.Obj("Table", board.transform).transform;
         for (int i = 0; i < 10; i++)
         {
-            GameObject row = Obj("Row", Obj("Slot" + i, table).transform);
+            GameObject row = Scenes.Obj("Row", Scenes.Obj("Slot" + i, table).transform);
             row.AddComponent<Image>();
-            row.With(typeof(Image), typeof(Text), typeof(Image), typeof(Image), typeof(Text), typeof(Text), typeof(Text), typeof(Text));
+            Scenes.WithChildren(row, typeof(Image), typeof(Text), typeof(Image), typeof(Image), typeof(Text), typeof(Text), typeof(Text), typeof(Text));
         }
         board.Set("table", table).Fill().Get<GameObject>("continueButton").AddComponent<Button>().gameObject.AddComponent<GameOverContinueBtn>();
 
@@ -100,8 +68,8 @@ static class HudScene
         foreach (ResultRowType type in Enum.GetValues(typeof(ResultRowType)))
             rows.Add(Scene.Add<ResultScreenRow>(type + "Row", result.transform).Set("type", type).Fill());
         result.Set("rightGridRows", rows.ToArray())
-            .Set("rewardsGrid", new[] { Obj("RewardMoney", result.transform), Obj("RewardDiamonds", result.transform) })
-            .Set("vipGos", new[] { Obj("Vip", result.transform).With(typeof(Text)) })
+            .Set("rewardsGrid", new[] { Scenes.Obj("RewardMoney", result.transform), Scenes.Obj("RewardDiamonds", result.transform) })
+            .Set("vipGos", new[] { Scenes.WithChildren(Scenes.Obj("Vip", result.transform), typeof(Text)) })
             .Set("divisionIcon", Scene.Add<UIMedalItem>("Division", result.transform).Fill())
             .Set("rankIcon", Scene.Add<UIRankIcon>("Rank", result.transform).Fill())
             .Fill();

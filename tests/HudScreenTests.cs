@@ -162,10 +162,10 @@ public class HudScreenTests
             Scene.Add<UISpriteManager>("Sprites").sprites = new UISpriteLibrary { ranks = HudScene.Sprites(8) };
             Scene.Add<AudioSource>("Music").gameObject.AddComponent<MusicScript>().Set("tracks", new AudioClip[10]);
             var reward = Scene.Add<UIRewardPopup>("RewardPopup");
-            HudScene.Fill(reward);
+            reward.Fill();
             popup = Scene.Add<UILevelUp>("LevelUp");
             var item = Scene.Add<UILevelUpItem>("Item", popup.transform);
-            HudScene.Fill(item).gameObject.SetActive(false);
+            item.Fill().gameObject.SetActive(false);
             popup.Set("itemPrefab", item.gameObject).Set("mapPrefab", item.gameObject);
             foreach (string s in new[] { "scrollRewards", "scrollUnlocks" })
             {
@@ -175,7 +175,7 @@ public class HudScreenTests
                 scroll.content.sizeDelta = new Vector2(1000, 100);
                 popup.Set(s, scroll);
             }
-            HudScene.Fill(popup);
+            popup.Fill();
         });
         Engine.Step();
         return popup;

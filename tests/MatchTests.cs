@@ -15,17 +15,7 @@ public class MatchTests
     static void Fresh()
     {
         Scene.Fresh();
-        NetworkManager.tutorial = false;
-        NetworkManager.mapType = MapType.Normal;
-        NetworkManager.eventId = -1;
-        NetworkManager.leader = null;
-        NetworkManager.isCreator = NetworkManager.isFollowing = false;
-        NetworkManager.team = Team.none;
         NetworkManager.mapName = Map;
-        NetworkManager.region = CloudRegionCode.us;
-        NetworkManager.quickMatchRoomName = null;
-        NetworkManager.joined = false;
-        NetworkManager.kickedCode = 0;
         Scenes.Hook();
     }
 

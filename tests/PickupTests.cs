@@ -14,14 +14,7 @@ public class PickupTests
     public PickupTests()
     {
         Scene.Fresh();
-        NetworkManager.tutorial = false;
-        NetworkManager.matchType = MatchType.freeForAll;
-        NetworkManager.team = Team.none;
         NetworkManager.mapName = Map;
-        NetworkManager.joined = false;
-        NetworkManager.leader = null;
-        NetworkManager.isCreator = NetworkManager.isFollowing = false;
-        NetworkManager.quickMatchRoomName = null;
         Scenes.Hook();
         vehicle = 0;
     }

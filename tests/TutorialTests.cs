@@ -16,16 +16,6 @@ public class TutorialTests
     public TutorialTests()
     {
         Scene.Fresh();
-        NetworkManager.tutorial = false;
-        NetworkManager.matchType = MatchType.freeForAll;
-        NetworkManager.mapType = MapType.Normal;
-        NetworkManager.eventId = -1;
-        NetworkManager.leader = null;
-        NetworkManager.isCreator = NetworkManager.isFollowing = false;
-        NetworkManager.team = Team.none;
-        NetworkManager.region = CloudRegionCode.us;
-        NetworkManager.quickMatchRoomName = null;
-        NetworkManager.joined = false;
         Aws.RecordedEvents.Clear();
         SceneManager.sceneBuilder = s => { Scenes.Load(s); if (s != "2") Hud(); };
     }

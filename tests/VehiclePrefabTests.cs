@@ -8,9 +8,7 @@ public class VehiclePrefabTests
     public VehiclePrefabTests()
     {
         Scene.Fresh();
-        NetworkManager.tutorial = NetworkManager.joined = false;
         NetworkManager.mapName = "map_harbor";
-        NetworkManager.matchType = MatchType.freeForAll;
         Scenes.Hook();
     }
 

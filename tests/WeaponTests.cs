@@ -9,15 +9,7 @@ public class WeaponTests
     public WeaponTests()
     {
         Scene.Fresh();
-        NetworkManager.tutorial = false;
-        NetworkManager.matchType = MatchType.freeForAll;
-        NetworkManager.team = Team.none;
         NetworkManager.mapName = "map_harbor";
-        NetworkManager.joined = false;
-        NetworkManager.leader = null;
-        NetworkManager.isCreator = NetworkManager.isFollowing = false;
-        NetworkManager.quickMatchRoomName = null;
-        EventSystem.pointerOverGameObject = false;
         Scenes.Hook();
     }
 

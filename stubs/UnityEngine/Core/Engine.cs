@@ -103,6 +103,7 @@ namespace UnityEngine
             Physics.ResetAll();
             Resources.ClearCache();
             Application.ResetAll();
+            EventSystems.EventSystem.pointerOverGameObject = false;
         }
 
         // Objects created inside build get Awake/OnEnable only after it returns (as when Unity loads a scene).
