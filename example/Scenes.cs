@@ -143,6 +143,7 @@ public class BattleScene
     public CanvasScript canvas;
     public GameLeaderboard leaderboard;
     public ResultScreen result;
+    public PickupSpawnPoint[] pickupPoints;
 
     public const float MapSize = 60f;
 
@@ -164,6 +165,17 @@ public class BattleScene
         follow.cam = s.camera;
 
         s.map = BuildMap(mapName);
+        // Pickup spawn points offering the power-ups, and the rings that show their timers.
+        s.pickupPoints = new PickupSpawnPoint[4];
+        for (int i = 0; i < s.pickupPoints.Length; i++)
+        {
+            s.pickupPoints[i] = Scenes.Add<PickupSpawnPoint>("PickupSpawn" + i, s.map.transform);
+            s.pickupPoints[i].transform.position = new Vector3(i % 2 == 0 ? -8f : 8f, 0f, i < 2 ? -8f : 8f);
+            s.pickupPoints[i].minMaxTime = new Vector2(10f, 20f);
+            s.pickupPoints[i].pickups = new[] { PickUpList.bulletDelayMulti, PickUpList.damageMulti, PickUpList.shieldMulti, PickUpList.playerSpeedMulti, PickUpList.medkit };
+        }
+        var timers = Scenes.Add<PickupsTimers>("PickupsTimers", s.map.transform);
+        timers.Set("prefab", Scenes.Add<Image>("Ring", timers.transform).gameObject);
         BuildHud(s);
 
         var pool = Scenes.Add<GamePool>("GamePool", null);
@@ -280,6 +292,7 @@ public class BattleScene
         Vector2 left = new Vector2(200f, 200f), right = new Vector2(Screen.width - 200f, 200f);
         joystick.Get<Image>("centerLeftImage").transform.position = left;
         joystick.Get<Image>("centerRightImage").transform.position = right;
+        BuildTutorialCanvas(joystick, weapons);
 
         var powerUps = Scenes.Add<PowerUpUI>("PowerUps", c);
         for (int i = 0; i < 4; i++)
@@ -363,6 +376,44 @@ public class BattleScene
         Scenes.Add<WeaponIndicator>("WeaponIndicator", null).Fill();
         Scenes.Add<AirDropScript>("AirDrop", null);
         Scenes.Add<MuzzleFireManager>("MuzzleFire", null).Set("muzzleFire", new MuzzleStruct[0]);
+    }
+    /// <summary>
+    /// The tutorial's canvas over the HUD controls (it switches itself off outside the tutorial): per
+    /// stage the controls shown, and per HUD step its hint hand and the control it points at.
+    /// </summary>
+    static void BuildTutorialCanvas(TouchJoystick joystick, WeaponButtons weapons)
+    {
+        Transform c = Scenes.Add<Canvas>("TutorialCanvas", null).transform;
+        GameObject move = joystick.Get<Image>("centerLeftImage").gameObject, fire = joystick.Get<Image>("centerRightImage").gameObject;
+        GameObject swap = weapons.Get<Button>("switchBtn").gameObject, nuke = weapons.offensiveBtn.gameObject;
+        var hands = new GameObject[6];
+        for (int i = 0; i < hands.Length; i++) hands[i] = Scenes.Obj("Hand" + (TutorialHudState)i, c);
+        TutorialCanvasStates S(GameObject[] off = null, GameObject[] on = null, GameObject[] anim = null)
+        {
+            return new TutorialCanvasStates { turnOff = off ?? new GameObject[0], turnOn = on ?? new GameObject[0], animatedOn = anim ?? new GameObject[0] };
+        }
+        var tc = c.gameObject.AddComponent<TutorialCanvas>();
+        tc.Set("states", new[] { S(new[] { fire, swap, nuke }, null, new[] { move }), S(null, null, new[] { fire }), S(null, null, new[] { swap }), S(null, null, new[] { nuke }) });
+        tc.Set("tutorialHudStates", new[]
+        {
+            S(null, new[] { hands[0] }, new[] { move }), S(new[] { hands[0] }, new[] { hands[1] }, new[] { fire }), S(new[] { hands[1] }, new[] { hands[2] }, new[] { swap }),
+            S(null, new[] { hands[3] }, new[] { fire }), S(null, new[] { hands[4] }, new[] { nuke }), S(null, new[] { hands[5] })
+        });
+        tc.Set("aniCenter", Scenes.Add<RectTransform>("AniCenter", Scenes.Add<RectTransform>("AniPivot", c).transform));
+        GameObject msg = Scenes.Obj("Objective", c);
+        msg.AddComponent<Animator>();
+        var fade = Scenes.Add<FadeScript>("Fade", msg.transform);
+        tc.Set("objectiveCont", msg.AddComponent<TutorialMsg>().Set("toFade", fade).Set("nukeImage", Scenes.Obj("Nuke", msg.transform)).Set("ticketImage", Scenes.Obj("Ticket", msg.transform))
+            .Set("centered", Scenes.Add<Text>("Centered", fade.transform)).Set("left", Scenes.Add<Text>("Left", fade.transform)));
+        tc.eventSystem = Scenes.Obj("EventSystem", c);
+        tc.buttonBg = Scenes.Add<Animator>("ButtonBg", c);
+        Scenes.Add<Text>("Text", tc.buttonBg.transform);
+        var graphics = new Image[4];
+        GameObject[] controls = { move, fire, swap, nuke };
+        for (int i = 0; i < 4; i++) graphics[i] = controls[i].GetComponent<Image>() ?? controls[i].AddComponent<Image>();
+        tc.Set("toFade", graphics);
+        var npc = Scenes.Add<FadeScript>("Npc", c, false);
+        tc.Set("npcAnimator", npc).Set("npcText", Scenes.Add<Text>("NpcText", npc.transform));
     }
 }
 

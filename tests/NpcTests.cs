@@ -5,7 +5,7 @@ using Xunit;
 /// <summary>A quick match from the menu (the example's scenes), with the helpers the bot and tech tests share.</summary>
 static class NpcMatch
 {
-    /// <summary>Seed 2 gives free-for-all, 3 the boss match. profile runs on the menu's profile first.</summary>
+    /// <summary>Seed 2 gives free-for-all, 3 the boss match; the given number of bots join. profile runs on the menu's profile first.</summary>
     public static void Start(int seed, int bots, Action<PlayerProfile> profile = null)
     {
         UnityEngine.Random.InitState(seed);
@@ -15,6 +15,8 @@ static class NpcMatch
         profile?.Invoke(MyProfile.Instance.profile);
         UIManager.Instance.ShowScreen(ScreenType.GameMode);
         for (int i = 0; i < 4000 && (!GamePool.Instance || GamePool.Instance.npcs.Count < bots); i++) Engine.Step(0.05f);
+        // No more bots join.
+        NetworkRoomManager.Instance.Set("maxNpcCount", 0);
         Engine.Step(0.05f);
     }
 
@@ -51,7 +53,7 @@ public class NpcTests
     [Fact]
     public void BotsSpotThePlayerChaseItAndShootIt()
     {
-        NpcMatch.Start(2, 3);
+        NpcMatch.Start(2, 7);
         NetworkTank me = NpcMatch.Me;
         NpcMatch.RunUntil(() => me.hp < me.playerHp, 60f);
 

@@ -20,25 +20,28 @@ public class PickupTests
     }
 
     /// <summary>
-    /// The battle map plus pickup spawn points along z = 10 (x = -10, 0, 10 ...), each offering the
-    /// given pickups after 5 s, and the timer rings; only the given number of bots join, parked in a corner.
+    /// The battle map with its pickup spawn points moved along z = 10 (x = -10, 0, 10 ...), each offering
+    /// the given pickups after 5 s (the map's other points off); only the given number of bots join,
+    /// parked in a corner.
     /// </summary>
     static PickupSpawnPoint[] Battle(int bots, params PickUpList[][] points)
     {
         var spawn = new PickupSpawnPoint[points.Length];
         Engine.BuildScene(() =>
         {
-            BattleScene.Build(Map);
-            for (int i = 0; i < points.Length; i++)
+            PickupSpawnPoint[] map = BattleScene.Build(Map).pickupPoints;
+            for (int i = 0; i < map.Length; i++)
             {
-                spawn[i] = Scene.Add<PickupSpawnPoint>("PickupSpawn" + i);
+                if (i >= points.Length)
+                {
+                    map[i].gameObject.SetActive(false);
+                    continue;
+                }
+                spawn[i] = map[i];
                 spawn[i].transform.position = new Vector3(-10f + 10f * i, 0f, 10f);
                 spawn[i].minMaxTime = new Vector2(5f, 5f);
                 spawn[i].pickups = points[i];
             }
-            var ring = new GameObject("Ring");
-            ring.AddComponent<Image>();
-            Scene.Add<PickupsTimers>("PickupsTimers").Set("prefab", ring);
         });
         MyProfile.Instance.profile.activeVehicle = vehicle;
         Engine.Run(1.5f);

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Amazon.MobileAnalytics.MobileAnalyticsManager;
 using UnityEngine;
@@ -10,14 +11,18 @@ using Xunit;
 public class TutorialTests
 {
     const string Map = "map_tutorial";
-    static GameObject move, fire, swap, nuke;
-    static GameObject[] hands;
+    /// <summary>The HUD controls and the hint hands of the scene's tutorial canvas.</summary>
+    static GameObject move { get { return UnityEngine.Object.FindObjectOfType<TouchJoystick>().Get<Image>("centerLeftImage").gameObject; } }
+    static GameObject fire { get { return UnityEngine.Object.FindObjectOfType<TouchJoystick>().Get<Image>("centerRightImage").gameObject; } }
+    static GameObject swap { get { return WeaponButtons.Instance.Get<Button>("switchBtn").gameObject; } }
+    static GameObject nuke { get { return WeaponButtons.Instance.offensiveBtn.gameObject; } }
+    static GameObject[] hands { get { return Tc.Get<TutorialCanvasStates[]>("tutorialHudStates").Select(h => h.turnOn[0]).ToArray(); } }
 
     public TutorialTests()
     {
         Scene.Fresh();
         Aws.RecordedEvents.Clear();
-        SceneManager.sceneBuilder = s => { Scenes.Load(s); if (s != "2") Hud(); };
+        Scenes.Hook();
     }
 
     static MobileAnalyticsManager Aws { get { return MobileAnalyticsManager.GetOrCreateInstance(null, null, null); } }
@@ -33,49 +38,6 @@ public class TutorialTests
     {
         return Aws.RecordedEvents.Cast<CustomEvent>().Where(e => e.EventType == "ftue.step")
             .Select(e => e.Attributes["step_id"] + ":" + e.Attributes["step_name"]).ToArray();
-    }
-
-    /// <summary>The tutorial canvas a battle scene holds (the Inspector's part), over the scene's HUD controls.</summary>
-    static void Hud()
-    {
-        var canvas = new GameObject("TutorialCanvas").AddComponent<Canvas>();
-        GameObject Obj(string name, Transform parent = null)
-        {
-            var go = new GameObject(name);
-            go.transform.SetParent(parent ? parent : canvas.transform, false);
-            return go;
-        }
-        TutorialCanvasStates S(GameObject[] off = null, GameObject[] on = null, GameObject[] anim = null)
-        {
-            return new TutorialCanvasStates { turnOff = off ?? new GameObject[0], turnOn = on ?? new GameObject[0], animatedOn = anim ?? new GameObject[0] };
-        }
-        var wb = GameObject.Find("WeaponButtons").GetComponent<WeaponButtons>();
-        var joy = GameObject.Find("TouchJoystick").GetComponent<TouchJoystick>();
-        move = joy.Get<Image>("centerLeftImage").gameObject;
-        fire = joy.Get<Image>("centerRightImage").gameObject;
-        swap = wb.Get<Button>("switchBtn").gameObject;
-        nuke = wb.offensiveBtn.gameObject;
-        hands = Enumerable.Range(0, 6).Select(i => Obj("Hand" + (TutorialHudState)i)).ToArray();
-        var tc = canvas.gameObject.AddComponent<TutorialCanvas>();
-        tc.Set("states", new[] { S(new[] { fire, swap, nuke }, null, new[] { move }), S(null, null, new[] { fire }), S(null, null, new[] { swap }), S(null, null, new[] { nuke }) });
-        tc.Set("tutorialHudStates", new[]
-        {
-            S(null, new[] { hands[0] }, new[] { move }), S(new[] { hands[0] }, new[] { hands[1] }, new[] { fire }), S(new[] { hands[1] }, new[] { hands[2] }, new[] { swap }),
-            S(null, new[] { hands[3] }, new[] { fire }), S(null, new[] { hands[4] }, new[] { nuke }), S(null, new[] { hands[5] })
-        });
-        tc.Set("aniCenter", Obj("AniCenter", Obj("AniPivot").AddComponent<RectTransform>()).AddComponent<RectTransform>().transform);
-        var msg = Obj("Objective");
-        msg.AddComponent<Animator>();
-        var fade = Obj("Fade", msg.transform).AddComponent<FadeScript>();
-        tc.Set("objectiveCont", msg.AddComponent<TutorialMsg>().Set("toFade", fade).Set("nukeImage", Obj("Nuke", msg.transform)).Set("ticketImage", Obj("Ticket", msg.transform))
-            .Set("centered", Obj("Centered", fade.transform).AddComponent<Text>()).Set("left", Obj("Left", fade.transform).AddComponent<Text>()));
-        tc.eventSystem = Obj("EventSystem");
-        tc.buttonBg = Obj("ButtonBg").AddComponent<Animator>();
-        Obj("Text", tc.buttonBg.transform).AddComponent<Text>();
-        tc.Set("toFade", new[] { move, fire, swap, nuke }.Select(g => g.GetComponent<Image>() ?? g.AddComponent<Image>()).ToArray());
-        var npc = Obj("Npc").AddComponent<FadeScript>();
-        npc.gameObject.SetActive(false);
-        tc.Set("npcAnimator", npc).Set("npcText", Obj("NpcText", npc.transform).AddComponent<Text>());
     }
 
     /// <summary>A new player (tutorial step 0) leaves the menu for the tutorial map.</summary>
@@ -157,7 +119,8 @@ public class TutorialTests
         Assert.Equal(Tm.playerSpawnPoint.position, Me.transform.position);
         Assert.Equal(new[] { 101, 102, 103, 104, 105 }, GamePool.Instance.networkTank.Skip(1).Select(t => (int)t.npcId));
         Assert.Equal(Tm.npcSpawnPoint.Select(p => p.position), GamePool.Instance.networkTank.Skip(1).Select(t => t.transform.position));
-        var pickups = UnityEngine.Object.FindObjectsOfType<PickUpScript>();
+        // All placed, whether or not a bot has driven over one since.
+        var pickups = PickupsManager.Instance.Get<List<PickUpScript>>("pickups");
         Assert.Equal(Tm.cashPoints.Select(p => p.position.x + 100 * p.position.z).OrderBy(v => v), pickups.Where(p => p.type == PickUpList.money).Select(p => p.transform.position.x + 100 * p.transform.position.z).OrderBy(v => v));
         Assert.Equal(Tm.diamondPoints.Select(p => p.position.x + 100 * p.position.z).OrderBy(v => v), pickups.Where(p => p.type == PickUpList.diamond).Select(p => p.transform.position.x + 100 * p.transform.position.z).OrderBy(v => v));
         Assert.Equal(Tm.barrels.Select(b => b.position), GamePool.Instance.barrels.Select(b => b.transform.position));

@@ -104,6 +104,7 @@ namespace UnityEngine
             Resources.ClearCache();
             Application.ResetAll();
             EventSystems.EventSystem.pointerOverGameObject = false;
+            Random.InitState(0);
         }
 
         // Objects created inside build get Awake/OnEnable only after it returns (as when Unity loads a scene).
