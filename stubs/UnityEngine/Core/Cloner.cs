@@ -14,7 +14,7 @@ namespace UnityEngine
         // Public or [SerializeField], not static, const, readonly or [NonSerialized].
         internal static bool IsSerialized(FieldInfo f)
         {
-            if (f.IsStatic || f.IsLiteral || f.IsInitOnly || (f.Attributes & FieldAttributes.NotSerialized) != 0) return false;
+            if (f.IsStatic || f.IsLiteral || f.IsInitOnly || f.IsNotSerialized) return false;
             return f.IsPublic || f.IsDefined(typeof(SerializeField), false);
         }
 
