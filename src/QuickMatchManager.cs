@@ -160,6 +160,7 @@ public class QuickMatchManager : MonoBehaviour
                 map = map,
             });
             SetRandomMode();
+            NetworkManager.quickMatchRoomName = null;
             LoadGame();
         }
     }

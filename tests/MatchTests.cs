@@ -84,6 +84,8 @@ public class MatchTests
     [Fact]
     public void QuickMatchWithNoOpenRoomLoadsAnUnlockedMapWhereTheMatchCreatesTheRoom()
     {
+        // The room of an earlier quick match is gone.
+        NetworkManager.quickMatchRoomName = "room-old";
         Engine.BuildScene(() => MenuScene.Build());
         Engine.Step();
         UIManager.Instance.ShowScreen(ScreenType.GameMode);

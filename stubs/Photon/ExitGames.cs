@@ -18,11 +18,5 @@ namespace ExitGames.Client.Photon
         public object Clone() { var copy = new Hashtable(Count); foreach (var kv in this) copy.Add(kv.Key, kv.Value); return copy; }
     }
 
-    public class OperationResponse
-    {
-        public byte OperationCode;
-        public short ReturnCode;
-        public string DebugMessage;
-        public Dictionary<byte, object> Parameters = new Dictionary<byte, object>();
-    }
+    public class OperationResponse { }
 }

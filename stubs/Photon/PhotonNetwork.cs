@@ -26,7 +26,6 @@ public static partial class PhotonNetwork
     static Handler handler;
 
     public static bool autoJoinLobby = true;
-    public static int sendRate = 20;
     public static int sendRateOnSerialize = 10;
     public static PhotonPlayer player { get; private set; } = new PhotonPlayer(true, 1, string.Empty);
     public static string playerName { get { return player.NickName; } set { player.NickName = value; } }
@@ -39,18 +38,12 @@ public static partial class PhotonNetwork
     public static bool connected { get { return offline || state == State.Connected; } }
     public static bool connecting { get { return !offline && state == State.Connecting; } }
     public static bool inRoom { get { return currentRoom != null; } }
-    public static bool insideLobby { get { return currentLobby != null && currentRoom == null; } }
     public static TypedLobby lobby { get { return currentLobby; } }
     public static Room room { get { return currentRoom; } }
     public static PhotonPlayer masterClient { get { return currentRoom != null ? currentRoom.Master : (offline ? player : null); } }
     public static bool isMasterClient { get { return offline || (currentRoom != null && currentRoom.masterId == player.ID); } }
 
     public static PhotonPlayer[] playerList { get { return currentRoom == null ? new[] { player } : currentRoom.players.ToArray(); } }
-
-    public static PhotonPlayer[] otherPlayers
-    {
-        get { return currentRoom == null ? new PhotonPlayer[0] : currentRoom.players.FindAll(p => p != player).ToArray(); }
-    }
 
     public static int ServerTimestamp
     {
@@ -82,8 +75,6 @@ public static partial class PhotonNetwork
     }
 
     // ---- connection ----
-
-    public static bool ConnectUsingSettings(string gameVersion) { return ConnectToRegion(CloudRegionCode.eu, gameVersion); }
 
     public static bool ConnectToRegion(CloudRegionCode region, string gameVersion)
     {

@@ -33,7 +33,6 @@ public class TypedLobby
     public TypedLobby() { Name = string.Empty; Type = LobbyType.Default; }
     public TypedLobby(string name, LobbyType type) { Name = name; Type = type; }
 
-    public bool IsDefault { get { return Type == LobbyType.Default && string.IsNullOrEmpty(Name); } }
     internal bool Same(TypedLobby other) { return other != null && (Name ?? "") == (other.Name ?? "") && Type == other.Type; }
     public override string ToString() { return "lobby '" + Name + "'[" + Type + "]"; }
 }
@@ -56,7 +55,6 @@ public class PhotonPlayer
     public string NickName { get; set; }
     public bool IsInactive { get; internal set; }
     public Hashtable CustomProperties { get; internal set; }
-    public bool IsMasterClient { get { return PhotonNetwork.masterClient == this; } }
 
     public PhotonPlayer(bool isLocal, int actorID, string name)
     {
@@ -166,22 +164,7 @@ public class PhotonStream
     }
 
     public bool isWriting { get { return write; } }
-    public bool isReading { get { return !write; } }
     public int Count { get { return data.Count; } }
-
-    public void SendNext(object obj)
-    {
-        if (!write) { UnityEngine.Debug.LogError("Error: you cannot write/send to a stream that is in 'reading' mode!"); return; }
-        data.Add(obj);
-    }
-
-    public object ReceiveNext()
-    {
-        if (write) { UnityEngine.Debug.LogError("Error: you cannot read this stream for you are writing!"); return null; }
-        return data[index++];
-    }
-
-    public object PeekNext() { return write ? null : data[index]; }
 
     // Writes the value, or reads the next one into it, in the same order on both sides.
     public void Serialize<T>(ref T value)

@@ -16,7 +16,6 @@ namespace PlayFab.ClientModels
         public object FunctionParameter;
         public CloudScriptRevisionOption? RevisionSelection;
         public int? SpecificRevision;
-        public bool? GeneratePlayStreamEvent;
     }
 
     public class ExecuteCloudScriptResult

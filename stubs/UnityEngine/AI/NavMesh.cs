@@ -53,8 +53,6 @@ namespace UnityEngine.AI
         Vector3 m_Velocity;
         bool m_HasPath;
 
-        public bool hasPath => m_HasPath;
-        public bool pathPending => false;
         public bool isOnNavMesh => isActiveAndEnabled;
         public Vector3 velocity { get { return m_Velocity; } set { m_Velocity = value; } }
         public Vector3 destination { get { return m_Destination; } set { SetDestination(value); } }
@@ -64,17 +62,6 @@ namespace UnityEngine.AI
         {
             get { return transform.position - Vector3.up * baseOffset; }
             set { transform.position = value + Vector3.up * baseOffset; }
-        }
-
-        public float remainingDistance
-        {
-            get
-            {
-                if (!m_HasPath) return 0f;
-                Vector3 d = m_Destination - nextPosition;
-                d.y = 0f;
-                return d.magnitude;
-            }
         }
 
         public bool SetDestination(Vector3 target)
@@ -88,13 +75,6 @@ namespace UnityEngine.AI
         public void Stop() { isStopped = true; m_Velocity = Vector3.zero; }
         public void Resume() { isStopped = false; }
         public void ResetPath() { m_HasPath = false; m_Velocity = Vector3.zero; }
-
-        public bool Warp(Vector3 newPosition)
-        {
-            nextPosition = newPosition;
-            ResetPath();
-            return true;
-        }
 
         internal override void EngineUpdate()
         {

@@ -30,7 +30,6 @@ namespace UnityEngine
 
         public void Play() { Play(0f); }
         public void Play(ulong delaySamples) { Play(delaySamples / 44100f); }
-        public void PlayDelayed(float seconds) { Play(seconds); }
 
         void Play(float seconds)
         {
@@ -51,7 +50,6 @@ namespace UnityEngine
 
         public void Stop() { playing = paused = false; time = 0f; delay = 0f; }
         public void Pause() { paused = true; }
-        public void UnPause() { paused = false; }
 
         internal override void EngineUpdate()
         {

@@ -7,7 +7,6 @@ namespace UnityEngine
         public bool orthographic;
         public float orthographicSize = 5f;
         public float nearClipPlane = 0.3f;
-        public float farClipPlane = 1000f;
         [SerializeField] float m_Aspect = -1f;
 
         // Screen ratio unless set.

@@ -10,11 +10,9 @@ namespace UnityEngine
 
     public struct ParticleCollisionEvent
     {
-        internal Component m_Collider;
         public Vector3 intersection;
         public Vector3 normal;
         public Vector3 velocity;
-        public Component colliderComponent => m_Collider;
     }
 
     public static class ParticlePhysicsExtensions
@@ -97,7 +95,6 @@ namespace UnityEngine
             public MinMaxGradient startColor { get => ps.m_StartColor; set => ps.m_StartColor = value; }
             public int maxParticles { get => ps.m_MaxParticles; set => ps.m_MaxParticles = Math.Max(0, value); }
             public ParticleSystemSimulationSpace simulationSpace { get => ps.m_SimulationSpace; set => ps.m_SimulationSpace = value; }
-            public bool playOnAwake { get => ps.m_PlayOnAwake; set => ps.m_PlayOnAwake = value; }
         }
 
         public struct EmissionModule
@@ -280,7 +277,7 @@ namespace UnityEngine
                     {
                         Vector3 v = local ? t.TransformDirection(p.velocity) : p.velocity;
                         collisionEvents.Add((hit.collider.gameObject,
-                            new ParticleCollisionEvent { intersection = hit.point, normal = hit.normal, velocity = v, m_Collider = hit.collider }));
+                            new ParticleCollisionEvent { intersection = hit.point, normal = hit.normal, velocity = v }));
                         p.remainingLifetime -= m_LifetimeLoss.Evaluate() * p.startLifetime;
                         if (p.remainingLifetime <= 0f) continue;
                         v = Vector3.Reflect(v, hit.normal) * m_Bounce.Evaluate();

@@ -11,11 +11,9 @@ namespace UnityEngine
     {
         public static float deltaTime { get; internal set; }
         public static float unscaledDeltaTime { get; internal set; }
-        internal static double clock, unscaledClock, realClock;
+        internal static double clock, realClock;
         public static float time { get { return (float)clock; } }
-        public static float unscaledTime { get { return (float)unscaledClock; } }
         public static float realtimeSinceStartup { get { return (float)realClock; } }
-        public static float timeSinceLevelLoad { get { return time - Engine.levelLoadTime; } }
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; internal set; }
@@ -36,7 +34,6 @@ namespace UnityEngine
         static readonly List<KeyValuePair<Object, float>> pendingDestroy = new List<KeyValuePair<Object, float>>();
         static readonly Dictionary<Type, Dictionary<string, MethodInfo>> methodCache = new Dictionary<Type, Dictionary<string, MethodInfo>>();
         internal static int assetDepth, buildDepth;
-        internal static float levelLoadTime;
         internal static string pendingScene;
         static bool initialised;
 
@@ -50,7 +47,6 @@ namespace UnityEngine
             Time.unscaledDeltaTime = dt;
             Time.deltaTime = dt * Time.timeScale;
             Time.clock += Time.deltaTime;
-            Time.unscaledClock += dt;
             Time.realClock += dt;
             Input.BeginFrame();
 
@@ -92,8 +88,7 @@ namespace UnityEngine
             pendingDestroy.Clear(); exceptions.Clear();
             assetDepth = buildDepth = 0;
             pendingScene = null;
-            levelLoadTime = 0f;
-            Time.clock = Time.unscaledClock = Time.realClock = 0d;
+            Time.clock = Time.realClock = 0d;
             Time.deltaTime = Time.unscaledDeltaTime = 0f;
             Time.frameCount = 0;
             Time.timeScale = 1f;
@@ -460,7 +455,6 @@ namespace UnityEngine
             foreach (GameObject g in sceneObjects.ToArray())
                 if (!g.destroyed && g.tr.parentT == null && !g.dontDestroyOnLoad) DestroyNow(g);
             sceneObjects.RemoveAll(g => g.destroyed);
-            levelLoadTime = Time.time;
             SceneManager.SetActive(scene);
             if (SceneManager.sceneBuilder != null) BuildScene(() => SceneManager.sceneBuilder(scene));
         }

@@ -146,7 +146,6 @@ namespace UnityEngine
                 if (t == null || t.gameObject.name != parts[i]) return false;
             return !path.StartsWith("/") || t == null;
         }
-        public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
         public static GameObject FindGameObjectWithTag(string tag)
         {
             GameObject[] a = FindGameObjectsWithTag(tag);

@@ -87,19 +87,5 @@ namespace UnityEngine
             if (string.IsNullOrEmpty(json)) return null;
             return JsonSerializer.Deserialize(json, type, compact);
         }
-
-        public static void FromJsonOverwrite(string json, object objectToOverwrite)
-        {
-            if (string.IsNullOrEmpty(json) || objectToOverwrite == null) return;
-            Type type = objectToOverwrite.GetType();
-            object fresh = JsonSerializer.Deserialize(json, type, compact);
-            using (JsonDocument doc = JsonDocument.Parse(json))
-                foreach (JsonProperty jp in doc.RootElement.EnumerateObject())
-                    for (Type t = type; t != null; t = t.BaseType)
-                    {
-                        FieldInfo f = t.GetField(jp.Name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                        if (f != null && Cloner.IsSerialized(f)) { f.SetValue(objectToOverwrite, f.GetValue(fresh)); break; }
-                    }
-        }
     }
 }

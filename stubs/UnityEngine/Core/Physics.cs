@@ -5,7 +5,6 @@ using System.Collections.Generic;
 namespace UnityEngine
 {
     public enum QueryTriggerInteraction { UseGlobal = 0, Ignore = 1, Collide = 2 }
-    public enum ForceMode { Force = 0, Impulse = 1, VelocityChange = 2, Acceleration = 5 }
 
     public struct Ray
     {
@@ -13,7 +12,6 @@ namespace UnityEngine
         public Ray(Vector3 origin, Vector3 direction) { o = origin; d = direction.normalized; }
         public Vector3 origin { get { return o; } set { o = value; } }
         public Vector3 direction { get { return d; } set { d = value.normalized; } }
-        public Vector3 GetPoint(float distance) { return o + d * distance; }
         public override string ToString() { return "Origin: " + o + ", Dir: " + d; }
     }
 
@@ -30,26 +28,19 @@ namespace UnityEngine
 
     public struct ContactPoint
     {
-        internal Collider m_This, m_Other;
         public Vector3 point;
         public Vector3 normal;
-        public Collider thisCollider { get { return m_This; } }
-        public Collider otherCollider { get { return m_Other; } }
     }
 
     public class Collision
     {
         internal Collider m_Collider;
         internal ContactPoint[] m_Contacts;
-        internal Vector3 m_RelativeVelocity;
         public Collider collider { get { return m_Collider; } }
         public GameObject gameObject { get { return m_Collider != null ? m_Collider.gameObject : null; } }
         public Transform transform { get { return rigidbody != null ? rigidbody.transform : m_Collider != null ? m_Collider.transform : null; } }
         public Rigidbody rigidbody { get { return m_Collider != null ? m_Collider.attachedRigidbody : null; } }
         public ContactPoint[] contacts { get { return m_Contacts; } }
-        public Vector3 relativeVelocity { get { return m_RelativeVelocity; } }
-        public ContactPoint GetContact(int index) { return m_Contacts[index]; }
-        public int contactCount { get { return m_Contacts.Length; } }
     }
 
     public class Collider : Component
@@ -189,26 +180,9 @@ namespace UnityEngine
         public Vector3 velocity;
         public Vector3 angularVelocity;
         public bool isKinematic;
-        public bool useGravity = true;
-        public float mass = 1f;
-        public float drag;
-        public float angularDrag = 0.05f;
 
         public Vector3 position { get { return transform.position; } set { transform.position = value; } }
         public Quaternion rotation { get { return transform.rotation; } set { transform.rotation = value; } }
-        public void MovePosition(Vector3 p) { transform.position = p; }
-        public void MoveRotation(Quaternion r) { transform.rotation = r; }
-        public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
-        {
-            if (isKinematic) return;
-            float m = Math.Max(mass, 1e-6f);
-            velocity += mode == ForceMode.Force ? force * Time.fixedDeltaTime / m
-                : mode == ForceMode.Impulse ? force / m
-                : mode == ForceMode.Acceleration ? force * Time.fixedDeltaTime : force;
-        }
-        public bool IsSleeping() { return velocity.sqrMagnitude < 1e-8f && angularVelocity.sqrMagnitude < 1e-8f; }
-        public void Sleep() { velocity = angularVelocity = Vector3.zero; }
-        public void WakeUp() { }
 
         internal void Integrate(float dt)
         {
@@ -222,7 +196,6 @@ namespace UnityEngine
 
     public static class Physics
     {
-        public const int IgnoreRaycastLayer = 4;
         public const int DefaultRaycastLayers = -5;
         public const int AllLayers = -1;
         public static bool queriesHitTriggers = true;
@@ -243,7 +216,6 @@ namespace UnityEngine
             if (collider1 == null || collider2 == null) return;
             if (ignore) ignored.Add(Key(collider1, collider2)); else ignored.Remove(Key(collider1, collider2));
         }
-        public static bool GetIgnoreCollision(Collider collider1, Collider collider2) { return ignored.Contains(Key(collider1, collider2)); }
 
         static bool Usable(Collider c, int mask, QueryTriggerInteraction q)
         {
@@ -324,10 +296,6 @@ namespace UnityEngine
                 if (Usable(c, layerMask, queryTriggerInteraction) && (c.ClosestPoint(position) - position).sqrMagnitude <= radius * radius) list.Add(c);
             return list.ToArray();
         }
-        public static bool CheckSphere(Vector3 position, float radius, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            return OverlapSphere(position, radius, layerMask, queryTriggerInteraction).Length > 0;
-        }
 
         // One physics step: move rigidbodies, then send trigger/collision enter/stay/exit for pairs with a rigidbody.
         internal static void Simulate(float dt)
@@ -368,14 +336,12 @@ namespace UnityEngine
                 Deliver(b, "OnTrigger" + phase, a);
                 return;
             }
-            Vector3 va = a.attachedRigidbody != null ? a.attachedRigidbody.velocity : Vector3.zero;
-            Vector3 vb = b.attachedRigidbody != null ? b.attachedRigidbody.velocity : Vector3.zero;
             Vector3 p = b.ClosestPoint(a.WorldBounds().center);
             Vector3 n = (a.WorldBounds().center - p).normalized;
-            Deliver(a, "OnCollision" + phase, new Collision { m_Collider = b, m_RelativeVelocity = vb - va,
-                m_Contacts = new[] { new ContactPoint { point = p, normal = n, m_This = a, m_Other = b } } });
-            Deliver(b, "OnCollision" + phase, new Collision { m_Collider = a, m_RelativeVelocity = va - vb,
-                m_Contacts = new[] { new ContactPoint { point = p, normal = -n, m_This = b, m_Other = a } } });
+            Deliver(a, "OnCollision" + phase, new Collision { m_Collider = b,
+                m_Contacts = new[] { new ContactPoint { point = p, normal = n } } });
+            Deliver(b, "OnCollision" + phase, new Collision { m_Collider = a,
+                m_Contacts = new[] { new ContactPoint { point = p, normal = -n } } });
         }
 
         static void Deliver(Collider self, string message, object arg)

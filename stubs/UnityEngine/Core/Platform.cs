@@ -11,9 +11,7 @@ namespace UnityEngine
         public int fingerId;
         public TouchPhase phase;
         public Vector2 position;
-        public Vector2 deltaPosition;
         public float deltaTime;
-        public int tapCount;
     }
 
     public enum KeyCode
@@ -30,46 +28,36 @@ namespace UnityEngine
     public static class Input
     {
         static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
-        static readonly HashSet<string> buttonsNext = new HashSet<string>(), buttonsNow = new HashSet<string>(), buttonsUp = new HashSet<string>();
-        static readonly HashSet<KeyCode> keysNext = new HashSet<KeyCode>(), keysNow = new HashSet<KeyCode>(), keysUp = new HashSet<KeyCode>();
+        static readonly HashSet<string> buttonsNext = new HashSet<string>(), buttonsNow = new HashSet<string>();
+        static readonly HashSet<KeyCode> keysNext = new HashSet<KeyCode>(), keysNow = new HashSet<KeyCode>();
         static Touch[] touchList = new Touch[0];
 
         public static Vector3 mousePosition { get; set; }
-        public static bool multiTouchEnabled { get; set; } = true;
 
         // ---- host setters (not Unity API) ----
         public static void SetAxis(string axisName, float value) { axes[axisName] = value; }
         // Down during the next frame only, up the frame after.
         public static void SetButtonDown(string buttonName) { buttonsNext.Add(buttonName); }
         public static void SetKeyDown(KeyCode key) { keysNext.Add(key); }
-        public static void SetMouseButtonDown(int button) { keysNext.Add(KeyCode.Mouse0 + button); }
         public static void SetTouches(params Touch[] touches) { touchList = touches ?? new Touch[0]; }
 
         internal static void BeginFrame()
         {
-            buttonsUp.Clear(); buttonsUp.UnionWith(buttonsNow); buttonsNow.Clear(); buttonsNow.UnionWith(buttonsNext); buttonsNext.Clear();
-            keysUp.Clear(); keysUp.UnionWith(keysNow); keysNow.Clear(); keysNow.UnionWith(keysNext); keysNext.Clear();
+            buttonsNow.Clear(); buttonsNow.UnionWith(buttonsNext); buttonsNext.Clear();
+            keysNow.Clear(); keysNow.UnionWith(keysNext); keysNext.Clear();
         }
         internal static void ResetAll()
         {
-            axes.Clear(); buttonsNext.Clear(); buttonsNow.Clear(); buttonsUp.Clear();
-            keysNext.Clear(); keysNow.Clear(); keysUp.Clear();
+            axes.Clear(); buttonsNext.Clear(); buttonsNow.Clear();
+            keysNext.Clear(); keysNow.Clear();
             touchList = new Touch[0];
             mousePosition = Vector3.zero;
         }
 
         // ---- Unity API ----
         public static float GetAxis(string axisName) { return axes.TryGetValue(axisName, out float v) ? v : 0f; }
-        public static float GetAxisRaw(string axisName) { float v = GetAxis(axisName); return v > 0f ? 1f : v < 0f ? -1f : 0f; }
-        public static bool GetButton(string buttonName) { return buttonsNow.Contains(buttonName); }
         public static bool GetButtonDown(string buttonName) { return buttonsNow.Contains(buttonName); }
-        public static bool GetButtonUp(string buttonName) { return buttonsUp.Contains(buttonName); }
-        public static bool GetKey(KeyCode key) { return keysNow.Contains(key); }
         public static bool GetKeyDown(KeyCode key) { return keysNow.Contains(key); }
-        public static bool GetKeyUp(KeyCode key) { return keysUp.Contains(key); }
-        public static bool GetMouseButton(int button) { return keysNow.Contains(KeyCode.Mouse0 + button); }
-        public static bool GetMouseButtonDown(int button) { return keysNow.Contains(KeyCode.Mouse0 + button); }
-        public static bool GetMouseButtonUp(int button) { return keysUp.Contains(KeyCode.Mouse0 + button); }
         public static int touchCount { get { return touchList.Length; } }
         public static Touch[] touches { get { return (Touch[])touchList.Clone(); } }
         public static Touch GetTouch(int index) { return touchList[index]; }
@@ -79,31 +67,22 @@ namespace UnityEngine
     {
         public static int width { get; set; } = 1280;
         public static int height { get; set; } = 720;
-        public static float dpi { get; set; } = 160f;
-        public static int sleepTimeout { get; set; }
     }
-
-    public static class SleepTimeout { public const int NeverSleep = -1; public const int SystemSetting = -2; }
 
     public static class Debug
     {
-        public static bool isDebugBuild { get { return true; } }
         static void Write(string level, object message)
         {
             if (Engine.logToConsole) Console.WriteLine(level + (message == null ? "Null" : message.ToString()));
         }
         public static void Log(object message) { Write("", message); }
         public static void Log(object message, Object context) { Write("", message); }
-        public static void LogFormat(string format, params object[] args) { Write("", string.Format(format, args)); }
         public static void LogWarning(object message) { Write("Warning: ", message); }
         public static void LogWarning(object message, Object context) { Write("Warning: ", message); }
         public static void LogError(object message) { Write("Error: ", message); }
         public static void LogError(object message, Object context) { Write("Error: ", message); }
-        public static void LogErrorFormat(string format, params object[] args) { Write("Error: ", string.Format(format, args)); }
         public static void LogException(Exception exception) { Write("Exception: ", exception); }
         public static void LogException(Exception exception, Object context) { Write("Exception: ", exception); }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color = default(Color), float duration = 0f, bool depthTest = true) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color = default(Color), float duration = 0f, bool depthTest = true) { }
         public static void Assert(bool condition) { if (!condition) Write("Assertion failed", null); }
         public static void Assert(bool condition, object message) { if (!condition) Write("Assertion failed: ", message); }
     }
@@ -125,45 +104,33 @@ namespace UnityEngine
         Hungarian = 18
     }
 
-    public enum NetworkReachability { NotReachable = 0, ReachableViaCarrierDataNetwork = 1, ReachableViaLocalAreaNetwork = 2 }
-
     public static class Application
     {
         public static bool isEditor { get { return false; } }
         public static bool isPlaying { get { return true; } }
-        public static bool isMobilePlatform { get { return platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer; } }
         public static string productName { get; set; } = "Game";
         public static string version { get; set; } = "1.0";
         public static string identifier { get; set; } = "com.game.app";
         public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
         public static RuntimePlatform platform { get; set; } = RuntimePlatform.Android;
-        public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
-        public static string persistentDataPath { get; set; } = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "game-data");
-        public static int targetFrameRate { get; set; } = -1;
-        public static bool runInBackground { get; set; }
 
         // Host side: what the game asked for (not Unity API).
         public static bool quitRequested { get; private set; }
-        public static readonly List<string> openedURLs = new List<string>();
 
         public static void Quit() { quitRequested = true; Engine.Quit(); }
-        public static void OpenURL(string url) { openedURLs.Add(url); }
 
-        internal static void ResetAll() { quitRequested = false; openedURLs.Clear(); }
+        internal static void ResetAll() { quitRequested = false; }
     }
 
     public static class PlayerPrefs
     {
         static readonly Dictionary<string, object> values = new Dictionary<string, object>();
 
-        public static void SetInt(string key, int value) { values[key] = value; }
         public static void SetFloat(string key, float value) { values[key] = value; }
         public static void SetString(string key, string value) { values[key] = value ?? ""; }
         public static int GetInt(string key, int defaultValue = 0) { return values.TryGetValue(key, out object v) && v is int i ? i : defaultValue; }
         public static float GetFloat(string key, float defaultValue = 0f) { return values.TryGetValue(key, out object v) && v is float f ? f : defaultValue; }
         public static string GetString(string key, string defaultValue = "") { return values.TryGetValue(key, out object v) && v is string s ? s : defaultValue; }
-        public static bool HasKey(string key) { return values.ContainsKey(key); }
-        public static void DeleteKey(string key) { values.Remove(key); }
         public static void DeleteAll() { values.Clear(); }
         public static void Save() { }
     }

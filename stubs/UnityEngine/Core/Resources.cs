@@ -58,8 +58,6 @@ namespace UnityEngine
             return list.ToArray();
         }
 
-        public static void UnloadAsset(Object assetToUnload) { }
-
         static Object Pick(Object asset, Type type)
         {
             if (asset == null) return null;
@@ -110,8 +108,6 @@ namespace UnityEngine.SceneManagement
     {
         public string name { get; internal set; }
         public int buildIndex { get; internal set; }
-        public bool isLoaded { get { return name != null; } }
-        public bool IsValid() { return name != null; }
     }
 
     public enum LoadSceneMode { Single = 0, Additive = 1 }
