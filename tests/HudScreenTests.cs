@@ -16,8 +16,8 @@ public class HudScreenTests
         UIRewardPopup.pending.Clear();
     }
 
-    [Fact]
-    public void DeathScreenCountsDownThenPaidRespawnsCostOneMoreEachTime()
+    /// <summary>The battle HUD with the player's (inactive) vehicle and a spawn point.</summary>
+    static NetworkTank DeathScreenScene()
     {
         NetworkTank me = null;
         Engine.BuildScene(() =>
@@ -31,6 +31,13 @@ public class HudScreenTests
             me.tankController = tank.AddComponent<TankController>();
         });
         Engine.Step();
+        return me;
+    }
+
+    [Fact]
+    public void DeathScreenCountsDownThenPaidRespawnsCostOneMoreEachTime()
+    {
+        NetworkTank me = DeathScreenScene();
         GameOverScript over = GameOverScript.Instance;
         over.player = me;
         NetworkRoomManager.matchInfo[2] = new Player { name = "Ann", team = Team.none, iKilled = 1, killedMe = 2 };
@@ -67,18 +74,7 @@ public class HudScreenTests
     [Fact]
     public void PaidRespawnTakesTheShortfallFromTheProfile()
     {
-        NetworkTank me = null;
-        Engine.BuildScene(() =>
-        {
-            HudScene.Match();
-            Scene.Add<MapSettings>("Map").tankSpawn = new[] { Scene.Add<Transform>("Spawn") };
-            var tank = new GameObject("Me");
-            tank.SetActive(false);
-            tank.AddComponent<PhotonView>();
-            me = tank.AddComponent<NetworkTank>();
-            me.tankController = tank.AddComponent<TankController>();
-        });
-        Engine.Step();
+        NetworkTank me = DeathScreenScene();
         GameOverScript.Instance.player = me;
         GameOverScript.Instance.Set("reviveCost", (CodeStage.AntiCheat.ObscuredTypes.ObscuredInt)5);
         DiamondCounter.Instance.Add(2);
