@@ -364,6 +364,9 @@ public class BattleScene
         air.cam.orthographicSize = MapSize / 2f;
         air.cam.enabled = false;
         air.airStrikeCanvas.gameObject.AddComponent<RectTransform>();
+        // A name label (with its flag) per vehicle over the strike view.
+        var names = Scenes.Add<AirstrikePlayersName>("PlayersName", air.airStrikeCanvas.transform).Set("cam", air.cam);
+        for (int i = 0; i < 8; i++) Scenes.Add<Image>("Flag", Scenes.Add<Text>("Name" + i, names.transform).transform);
         air.airStrikeCanvas.gameObject.SetActive(false);
         air.enabled = false;
 

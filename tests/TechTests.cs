@@ -27,6 +27,9 @@ public class TechTests
         air.Activate(1, Tech.nuke);
         Assert.True(air.cam.enabled);
         Assert.False(air.canvas.enabled);
+        // Each vehicle's name over it in the strike view.
+        Text[] names = air.airStrikeCanvas.GetComponentsInChildren<AirstrikePlayersName>()[0].GetComponentsInChildren<Text>();
+        Assert.Equal(GamePool.Instance.networkTank.Select(t => t.playerName), names.Select(n => n.text));
         Input.mousePosition = new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
         Input.SetButtonDown("Fire1");
         Engine.Step(0.05f);
