@@ -17,26 +17,24 @@ static class Program
     {
         UnityEngine.Random.InitState(args.Length > 0 ? int.Parse(args[0]) : 8);
         Scenes.Hook();
-        Engine.BuildScene(() => MenuScene.Build());
+        Engine.BuildScene(MenuScene.Build);
         Engine.Step(Dt);
         Say("menu scene built; " + MyProfile.Instance.profile.name + " taps Quick Match");
         UIManager.Instance.ShowScreen(ScreenType.GameMode);
 
         var watch = new Watch();
         var pilot = new Pilot();
-        bool leftMatch = false;
-        for (float t = 0f; t < 900f && !leftMatch; t += Dt)
+        for (float t = 0f; t < 900f && !watch.BackInMenu; t += Dt)
         {
             pilot.Fly();
             Engine.Step(Dt);
             watch.Poll();
-            leftMatch = watch.BackInMenu;
             if (NetworkManager.matchOver) pilot.PressEndButtons();
         }
 
         foreach (Exception e in Engine.exceptions) Console.WriteLine("exception: " + e);
-        if (!leftMatch) Console.WriteLine("the match did not finish");
-        return Engine.exceptions.Count == 0 && leftMatch ? 0 : 1;
+        if (!watch.BackInMenu) Console.WriteLine("the match did not finish");
+        return Engine.exceptions.Count == 0 && watch.BackInMenu ? 0 : 1;
     }
 
     static string Clock { get { return Time.time.ToString("000.0") + "s "; } }
@@ -88,7 +86,7 @@ static class Program
             }
             if (Time.time >= nextSwitch)
             {
-                WeaponButtons.Instance.SwitchWeapon();
+                WeaponButtons.Instance.Get<UnityEngine.UI.Button>("switchBtn").onClick.Invoke();
                 nextSwitch = Time.time + 20f;
             }
         }

@@ -18,7 +18,7 @@ public static class Scenes
         SceneManager.sceneBuilder = Load;
     }
 
-    public static void Load(string scene)
+    static void Load(string scene)
     {
         if (scene == "0" || scene == "1" || scene == "2") MenuScene.Build();
         else BattleScene.Build(scene);
@@ -41,8 +41,7 @@ public static class Scenes
 
     public static GameObject Obj(string name, Transform parent = null, bool active = true)
     {
-        var go = new GameObject(name);
-        if (parent != null) go.transform.SetParent(parent, false);
+        GameObject go = Prefab.Child(parent, name);
         if (!active) go.SetActive(false);
         return go;
     }
@@ -106,53 +105,49 @@ public static class Scenes
         for (int i = 0; i < children.Length; i++) Obj(children[i].Name + i, go.transform).AddComponent(children[i]);
         return go;
     }
+
+    /// <summary>Blank sprites (art placeholders).</summary>
+    public static Sprite[] Sprites(int n)
+    {
+        var s = new Sprite[n];
+        for (int i = 0; i < n; i++) s[i] = Sprite.Create(null, new Rect(), Vector2.zero);
+        return s;
+    }
 }
 
 /// <summary>The menu scene (scene 2) with the objects that live on across scenes.</summary>
-public class MenuScene
+public static class MenuScene
 {
-    public UIManager ui;
-    /// <summary>The game-mode screen: showing it starts a quick match.</summary>
-    public QuickMatchManager quickMatch;
-
-    public static MenuScene Build()
+    public static void Build()
     {
-        var scene = new MenuScene();
         Scenes.Persistent();
         Scenes.Add<SoundManager>("SoundManager", null).Set("sounds", BattleScene.Sounds());
         Scenes.Add<EventSystem>("EventSystem", null);
 
         Transform canvas = Scenes.Add<Canvas>("Canvas", null).transform;
         GameObject main = Scenes.Obj("MainMenu", canvas);
-        scene.quickMatch = Scenes.Add<QuickMatchManager>("GameMode", canvas, false);
-        scene.ui = Scenes.Add<UIManager>("UIManager", canvas).Fill().Set("screens", new[]
+        // The game-mode screen: showing it starts a quick match.
+        GameObject quickMatch = Scenes.Add<QuickMatchManager>("GameMode", canvas, false).gameObject;
+        Scenes.Add<UIManager>("UIManager", canvas).Fill().Set("screens", new[]
         {
             new UIScreenInfo { screenType = ScreenType.MainMenu, screenGO = main, isFullScreen = true },
-            new UIScreenInfo { screenType = ScreenType.GameMode, screenGO = scene.quickMatch.gameObject, isFullScreen = true }
+            new UIScreenInfo { screenType = ScreenType.GameMode, screenGO = quickMatch, isFullScreen = true }
         });
-        return scene;
     }
 }
 
 /// <summary>A battle map scene: the match's managers, the map and the HUD.</summary>
 public class BattleScene
 {
-    public NetworkManager network;
-    public MapSettings map;
-    public Camera camera;
-    public CanvasScript canvas;
-    public GameLeaderboard leaderboard;
-    public ResultScreen result;
     public PickupSpawnPoint[] pickupPoints;
 
-    public const float MapSize = 60f;
+    const float MapSize = 60f;
 
     public static BattleScene Build(string mapName)
     {
         var s = new BattleScene();
         Scenes.Persistent();
-        s.network = Scenes.Add<NetworkManager>("NetworkManager", null);
-        s.network.gameObject.AddComponent<InRoomTime>();
+        Scenes.Add<NetworkManager>("NetworkManager", null).gameObject.AddComponent<InRoomTime>();
         Scenes.Add<EventSystem>("EventSystem", null);
         Scenes.Add<SoundManager>("SoundManager", null).Set("sounds", Sounds());
         var clips = new AudioClip[Enum.GetValues(typeof(Track)).Length];
@@ -160,29 +155,29 @@ public class BattleScene
         Scenes.Add<MusicScript>("Music", null).Set("tracks", clips).gameObject.AddComponent<AudioSource>();
 
         var follow = Scenes.Add<CameraSmoothFollow>("CameraRig", null);
-        s.camera = Scenes.Add<Camera>("Main Camera", follow.transform);
-        s.camera.tag = "MainCamera";
-        follow.cam = s.camera;
+        Camera camera = Scenes.Add<Camera>("Main Camera", follow.transform);
+        camera.tag = "MainCamera";
+        follow.cam = camera;
 
-        s.map = BuildMap(mapName);
+        MapSettings map = BuildMap(mapName);
         // Pickup spawn points offering the power-ups, and the rings that show their timers.
         s.pickupPoints = new PickupSpawnPoint[4];
         for (int i = 0; i < s.pickupPoints.Length; i++)
         {
-            s.pickupPoints[i] = Scenes.Add<PickupSpawnPoint>("PickupSpawn" + i, s.map.transform);
+            s.pickupPoints[i] = Scenes.Add<PickupSpawnPoint>("PickupSpawn" + i, map.transform);
             s.pickupPoints[i].transform.position = new Vector3(i % 2 == 0 ? -8f : 8f, 0f, i < 2 ? -8f : 8f);
             s.pickupPoints[i].minMaxTime = new Vector2(10f, 20f);
             s.pickupPoints[i].pickups = new[] { PickUpList.bulletDelayMulti, PickUpList.damageMulti, PickUpList.shieldMulti, PickUpList.playerSpeedMulti, PickUpList.medkit };
         }
-        var timers = Scenes.Add<PickupsTimers>("PickupsTimers", s.map.transform);
+        var timers = Scenes.Add<PickupsTimers>("PickupsTimers", map.transform);
         timers.Set("prefab", Scenes.Add<Image>("Ring", timers.transform).gameObject);
-        BuildHud(s);
+        BuildHud();
 
         var pool = Scenes.Add<GamePool>("GamePool", null);
         Scenes.Many<LifeBar>("LifeBar", pool.transform, 12, bar =>
         {
             bar.gameObject.SetActive(false);
-            bar.Set("bar", Scenes.Bar("Back", bar.transform)).Fill("player").cam = s.camera;
+            bar.Set("bar", Scenes.Bar("Back", bar.transform)).Fill("player").cam = camera;
             bar.player = null;
             Scenes.Add<Image>("Flag", bar.Get<Text>("nameText").transform);
         });
@@ -243,39 +238,22 @@ public class BattleScene
         return map;
     }
 
-    static void BuildHud(BattleScene s)
+    static void BuildHud()
     {
         var canvasC = Scenes.Add<Canvas>("Canvas", null);
         Transform c = canvasC.transform;
-        s.canvas = canvasC.gameObject.AddComponent<CanvasScript>();
-        s.canvas.Fill();
-        s.canvas.matchOverScreen = Scenes.Add<MatchOverScreen>("MatchOverScreen", c, false).Fill();
-        s.canvas.airstrikeAlert.AddComponent<SoundPlayer>();
-        s.canvas.airstrikeAlert.SetActive(false);
-        s.canvas.finalCamera.SetActive(false);
-        s.canvas.tapOnScreen.SetActive(false);
-        s.canvas.hurryButton.AddComponent<HurryButton>();
-        s.canvas.hurryButton.SetActive(false);
+        var canvas = canvasC.gameObject.AddComponent<CanvasScript>().Fill();
+        canvas.matchOverScreen = Scenes.Add<MatchOverScreen>("MatchOverScreen", c, false).Fill();
+        canvas.airstrikeAlert.AddComponent<SoundPlayer>();
+        canvas.airstrikeAlert.SetActive(false);
+        canvas.finalCamera.SetActive(false);
+        canvas.tapOnScreen.SetActive(false);
+        canvas.hurryButton.AddComponent<HurryButton>();
+        canvas.hurryButton.SetActive(false);
 
-        var top = Scenes.Add<TopBar>("TopBar", c);
-        var boss = top.gameObject.AddComponent<BossLifeBar>().Set("bar", Scenes.Bar("BossBar", top.transform));
-        Scenes.Add<Image>("Icon", boss.Fill().Get<Text>("bossName").transform);
-        top.Set("matchEndCountDown", Scenes.Add<MatchEndCountDown>("MatchEndCountDown", top.transform, false).Fill());
-        top.matchTypeTitle = Scenes.Add<GlitchText>("MatchType", top.transform);
-        Scenes.Add<Text>("Text", top.matchTypeTitle.transform);
-        top.Fill().Get<GameObject>("menu").SetActive(false);
-
-        var over = Scenes.Add<GameOverScript>("GameOver", c);
-        Scenes.WithChildren(Scenes.Obj("RespawnNow", over.transform), typeof(Text), typeof(Image), typeof(Image));
-        over.Set("respawnNowBtn", over.transform.Find("RespawnNow").gameObject.AddComponent<Button>());
-        Scenes.WithChildren(Scenes.Obj("KillYou", over.transform), typeof(Text), typeof(Text)).AddComponent<Text>();
-        over.Set("killYouTxt", over.transform.Find("KillYou").GetComponent<Text>());
-        over.Set("personalRanking", Scenes.Add<Text>("Ranking", Scenes.Obj("RankingPanel", over.transform).transform));
-        over.Fill().gameOverScreen.SetActive(false);
-
-        var kill = Scenes.Add<Image>("KillMessage", c).gameObject.AddComponent<KillMessage>();
-        Scenes.WithChildren(Scenes.Obj("FirstBlood", kill.transform, false), typeof(Text), typeof(Image), typeof(Text));
-        kill.Set("img", new Sprite[Enum.GetValues(typeof(Strikes)).Length]);
+        BuildTopBar(c);
+        BuildGameOver(c);
+        BuildKillMessage(c);
 
         Scenes.Add<CashCounter>("Cash", c).Fill();
         Scenes.Add<DiamondCounter>("Diamonds", c).Fill();
@@ -304,28 +282,8 @@ public class BattleScene
         int states = Enum.GetValues(typeof(PlayerState)).Length;
         powerUps.Set("normal", new Sprite[states]).Set("inverted", new Sprite[states]);
 
-        s.leaderboard = Scenes.Add<GameLeaderboard>("Leaderboard", c);
-        Transform table = Scenes.Obj("Table", s.leaderboard.transform).transform;
-        for (int i = 0; i < 10; i++)
-        {
-            GameObject row = Scenes.Obj("Row" + i, Scenes.Obj("Slot" + i, table).transform);
-            row.AddComponent<Image>();
-            Scenes.WithChildren(row, typeof(Image), typeof(Text), typeof(Image), typeof(Image), typeof(Text), typeof(Text), typeof(Text), typeof(Text));
-        }
-        s.leaderboard.Set("table", table).Fill();
-        s.leaderboard.Get<GameObject>("continueButton").AddComponent<GameOverContinueBtn>();
-
-        s.result = Scenes.Add<ResultScreen>("ResultScreen", c);
-        var rows = new List<ResultScreenRow>();
-        foreach (ResultRowType type in Enum.GetValues(typeof(ResultRowType)))
-            rows.Add(Scenes.Add<ResultScreenRow>(type + "Row", s.result.transform).Set("type", type).Fill());
-        s.result.Set("rightGridRows", rows.ToArray())
-            .Set("rewardsGrid", new[] { Scenes.Obj("RewardMoney", s.result.transform), Scenes.Obj("RewardDiamonds", s.result.transform), Scenes.Obj("RewardFuel", s.result.transform) })
-            .Set("vipGos", new[] { Scenes.WithChildren(Scenes.Obj("Vip", s.result.transform), typeof(Text)) })
-            .Set("divisionIcon", Scenes.Add<UIMedalItem>("Division", s.result.transform).Fill())
-            .Set("rankIcon", Scenes.Add<UIRankIcon>("Rank", s.result.transform).Fill())
-            .Set("sound", SoundName.tallyScreen).Set("addSpeed", 2f).Set("delayBetween", 0.2f)
-            .Fill();
+        BuildLeaderboard(c);
+        BuildResult(c);
 
         var notes = Scenes.Add<MatchNotification>("MatchNotification", c);
         notes.Set("lineTemplate", Scenes.WithChildren(Scenes.Obj("Line", notes.transform, false), typeof(Text), typeof(Image), typeof(Text)));
@@ -380,6 +338,67 @@ public class BattleScene
         Scenes.Add<AirDropScript>("AirDrop", null);
         Scenes.Add<MuzzleFireManager>("MuzzleFire", null).Set("muzzleFire", new MuzzleStruct[0]);
     }
+
+    /// <summary>The top bar: clock, ping, boss bar, end countdown and the (closed) leave menu.</summary>
+    public static void BuildTopBar(Transform c)
+    {
+        var top = Scenes.Add<TopBar>("TopBar", c);
+        var boss = top.gameObject.AddComponent<BossLifeBar>().Set("bar", Scenes.Bar("BossBar", top.transform));
+        Scenes.Add<Image>("Icon", boss.Fill().Get<Text>("bossName").transform);
+        top.Set("matchEndCountDown", Scenes.Add<MatchEndCountDown>("MatchEndCountDown", top.transform, false).Fill());
+        top.matchTypeTitle = Scenes.Add<GlitchText>("MatchType", top.transform);
+        Scenes.Add<Text>("Text", top.matchTypeTitle.transform);
+        top.Fill().Get<GameObject>("menu").SetActive(false);
+    }
+
+    /// <summary>The death screen (hidden).</summary>
+    public static void BuildGameOver(Transform c)
+    {
+        var over = Scenes.Add<GameOverScript>("GameOver", c);
+        over.Set("respawnNowBtn", Scenes.WithChildren(Scenes.Obj("RespawnNow", over.transform), typeof(Text), typeof(Image), typeof(Image)).AddComponent<Button>());
+        over.Set("killYouTxt", Scenes.WithChildren(Scenes.Obj("KillYou", over.transform), typeof(Text), typeof(Text)).AddComponent<Text>());
+        over.Set("personalRanking", Scenes.Add<Text>("Ranking", Scenes.Obj("RankingPanel", over.transform).transform));
+        over.Fill().gameOverScreen.SetActive(false);
+    }
+
+    /// <summary>The kill streak banner with a picture per strike and its first-blood row.</summary>
+    public static void BuildKillMessage(Transform c)
+    {
+        var kill = Scenes.Add<Image>("KillMessage", c).gameObject.AddComponent<KillMessage>();
+        Scenes.WithChildren(Scenes.Obj("FirstBlood", kill.transform, false), typeof(Text), typeof(Image), typeof(Text));
+        kill.Set("img", Scenes.Sprites(Enum.GetValues(typeof(Strikes)).Length));
+    }
+
+    /// <summary>The scoreboard: ten rows and the continue button of the match end.</summary>
+    public static void BuildLeaderboard(Transform c)
+    {
+        var board = Scenes.Add<GameLeaderboard>("Leaderboard", c);
+        Transform table = Scenes.Obj("Table", board.transform).transform;
+        for (int i = 0; i < 10; i++)
+        {
+            GameObject row = Scenes.Obj("Row" + i, Scenes.Obj("Slot" + i, table).transform);
+            row.AddComponent<Image>();
+            Scenes.WithChildren(row, typeof(Image), typeof(Text), typeof(Image), typeof(Image), typeof(Text), typeof(Text), typeof(Text), typeof(Text));
+        }
+        board.Set("table", table).Fill().Get<GameObject>("continueButton").AddComponent<GameOverContinueBtn>();
+    }
+
+    /// <summary>The result screen: a row per result type, the reward cells, VIP offer, league and rank.</summary>
+    public static void BuildResult(Transform c)
+    {
+        var result = Scenes.Add<ResultScreen>("ResultScreen", c);
+        var rows = new List<ResultScreenRow>();
+        foreach (ResultRowType type in Enum.GetValues(typeof(ResultRowType)))
+            rows.Add(Scenes.Add<ResultScreenRow>(type + "Row", result.transform).Set("type", type).Fill());
+        result.Set("rightGridRows", rows.ToArray())
+            .Set("rewardsGrid", new[] { Scenes.Obj("RewardMoney", result.transform), Scenes.Obj("RewardDiamonds", result.transform), Scenes.Obj("RewardFuel", result.transform) })
+            .Set("vipGos", new[] { Scenes.WithChildren(Scenes.Obj("Vip", result.transform), typeof(Text)) })
+            .Set("divisionIcon", Scenes.Add<UIMedalItem>("Division", result.transform).Fill())
+            .Set("rankIcon", Scenes.Add<UIRankIcon>("Rank", result.transform).Fill())
+            .Set("addSpeed", 2f)
+            .Fill();
+    }
+
     /// <summary>
     /// The tutorial's canvas over the HUD controls (it switches itself off outside the tutorial): per
     /// stage the controls shown, and per HUD step its hint hand and the control it points at.

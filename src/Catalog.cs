@@ -14,18 +14,7 @@ public class Catalog
     class VehicleItem
     {
         public string name;
-        public string description;
-        public string currency;
-        public uint price;
         public VehicleJsonData data;
-    }
-
-    class TechItemData
-    {
-        public string name;
-        public string currency;
-        public uint price;
-        public TechJsonData data;
     }
 
     class CosmeticItem
@@ -38,7 +27,7 @@ public class Catalog
     {
         public UpgradeData[] upgrades;
         public VehicleItem[] vehicles;
-        public TechItemData[] techs;
+        public TechJsonData[] techs;
         public CosmeticItem[] decals;
         public CosmeticItem[] patterns;
     }
@@ -77,43 +66,33 @@ public class Catalog
             vehicles[i] = new VehicleData
             {
                 name = item.name,
-                description = item.description,
-                currency = item.currency,
-                price = item.price,
                 vehicleType = (VehicleType)d.vehicleType,
                 amphibian = d.amphibian,
-                typePenalty = d.typePenalty,
                 primaryWeapon = (WeaponType)d.primaryWeapon,
                 secondaryWeapon = (WeaponType)d.secondaryWeapon,
-                location = d.location,
                 displayOrder = d.displayOrder,
                 tier = d.tier,
                 upgrades = upgrades,
-                attr = Array.ConvertAll(d.attr ?? new uint[0], v => (ObscuredUInt)v),
                 armor = d.armor,
                 attack = d.attack,
                 movement = d.movement,
-                fireSpeed = d.firespeed,
-                tracks = d.tracks
+                fireSpeed = d.firespeed
             };
         }
         techs = new TechData[file.techs.Length];
         for (int i = 0; i < techs.Length; i++)
         {
-            TechItemData t = file.techs[i];
+            TechJsonData t = file.techs[i];
             techs[i] = new TechData
             {
-                name = t.name,
-                currency = t.currency,
-                price = t.price,
-                tier = t.data.tier,
-                attack = t.data.attack,
-                fireSpeed = t.data.fireSpeed,
-                armor = t.data.armor,
-                movement = t.data.movement,
-                lifeTime = t.data.lifeTime,
-                baseWeapon = t.data.baseWeapon,
-                coolDown = t.data.coolDown
+                tier = t.tier,
+                attack = t.attack,
+                fireSpeed = t.fireSpeed,
+                armor = t.armor,
+                movement = t.movement,
+                lifeTime = t.lifeTime,
+                baseWeapon = t.baseWeapon,
+                coolDown = t.coolDown
             };
         }
         decals = file.decals ?? new CosmeticItem[0];
@@ -237,40 +216,31 @@ public class Catalog
 
     public int[] GetUnlockedVehicles(int rank)
     {
-        var list = new List<int>();
-        for (int i = 0; i < vehicles.Length; i++)
-        {
-            if ((uint)vehicles[i].tier == rank) list.Add(i);
-        }
-        return list.ToArray();
+        return Unlocked(vehicles.Length, i => (int)(uint)vehicles[i].tier, rank);
     }
 
     public int[] GetUnlockedTech(int rank)
     {
-        var list = new List<int>();
-        for (int i = 0; i < techs.Length; i++)
-        {
-            if ((uint)techs[i].tier == rank) list.Add(i);
-        }
-        return list.ToArray();
+        return Unlocked(techs.Length, i => (int)(uint)techs[i].tier, rank);
     }
 
     public int[] GetUnlockedDecals(int rank)
     {
-        return Unlocked(decals, rank);
+        return Unlocked(decals.Length, i => decals[i].tier, rank);
     }
 
     public int[] GetUnlockedPatterns(int rank)
     {
-        return Unlocked(patterns, rank);
+        return Unlocked(patterns.Length, i => patterns[i].tier, rank);
     }
 
-    static int[] Unlocked(CosmeticItem[] items, int rank)
+    // Ids of the items whose tier is this rank.
+    static int[] Unlocked(int count, Func<int, int> tier, int rank)
     {
         var list = new List<int>();
-        for (int i = 0; i < items.Length; i++)
+        for (int i = 0; i < count; i++)
         {
-            if (items[i].tier == rank) list.Add(i);
+            if (tier(i) == rank) list.Add(i);
         }
         return list.ToArray();
     }

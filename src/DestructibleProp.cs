@@ -57,12 +57,12 @@ public class DestructibleProp : MonoBehaviour
     }
 
     /// <summary>
-    /// force applies the state even over a dead prop; instant skips the state's timer. Hits only
+    /// A dead prop takes no state (every caller passes false for force and instant). Hits only
     /// flash their objects for the state's destroyTime and leave currentState as it was.
     /// </summary>
     public void SetState(PropState state, bool force, bool instant)
     {
-        if (currentState == PropState.dead && !force) return;
+        if (currentState == PropState.dead) return;
         bool hit = state == PropState.weakHit || state == PropState.strongHit;
         if (state == PropState.onFire && currentState == PropState.ranOver) state = PropState.ranOverOnFire;
         if (state == PropState.onFire && currentState == PropState.ranOverOnFire) return;
@@ -76,7 +76,7 @@ public class DestructibleProp : MonoBehaviour
             if (states[i].state != state) continue;
             Switch(states[i].turnOff, false);
             Switch(states[i].turnOn, true);
-            if (!instant && states[i].destroyTime > 0f && gameObject.activeInHierarchy)
+            if (states[i].destroyTime > 0f && gameObject.activeInHierarchy)
             {
                 StartCoroutine(EndState(states[i]));
             }
@@ -85,7 +85,6 @@ public class DestructibleProp : MonoBehaviour
         {
             if (lifeBar) lifeBar.player = null;
             lifeBar = null;
-            if (instant) gameObject.SetActive(false);
         }
     }
 

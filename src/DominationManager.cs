@@ -24,11 +24,6 @@ public class DominationManager : Photon.MonoBehaviour
         blueScore = 0;
     }
 
-    void OnDestroy()
-    {
-        if (Instance == this) Instance = null;
-    }
-
     static DominationPoint[] Points
     {
         get { return MapSettings.Instance ? MapSettings.Instance.dominationPoints : new DominationPoint[0]; }
@@ -51,7 +46,7 @@ public class DominationManager : Photon.MonoBehaviour
             if (points[i].currentState == Team.blue) blueScore += pointsPerInterval;
             else if (points[i].currentState == Team.red) redScore += pointsPerInterval;
         }
-        Send(PhotonTargets.Others, null);
+        Send(null);
     }
 
     void Capture(DominationPoint point, float dt)
@@ -75,7 +70,7 @@ public class DominationManager : Photon.MonoBehaviour
         else if ((point.currentState == Team.blue && point.scoring <= 0f) || (point.currentState == Team.red && point.scoring >= 0f)) point.currentState = Team.none;
     }
 
-    void Send(PhotonTargets targets, PhotonPlayer player)
+    void Send(PhotonPlayer player)
     {
         DominationPoint[] points = Points;
         float[] scoring = new float[points.Length];
@@ -86,7 +81,7 @@ public class DominationManager : Photon.MonoBehaviour
             states[i] = (byte)points[i].currentState;
         }
         if (player != null) photonView.RPC("SyncDomination", player, redScore, blueScore, scoring, states);
-        else photonView.RPC("SyncDomination", targets, redScore, blueScore, scoring, states);
+        else photonView.RPC("SyncDomination", PhotonTargets.Others, redScore, blueScore, scoring, states);
     }
 
     [PunRPC]
@@ -104,7 +99,7 @@ public class DominationManager : Photon.MonoBehaviour
 
     void OnPhotonPlayerConnected(PhotonPlayer newPlayer)
     {
-        if (PhotonNetwork.isMasterClient) Send(PhotonTargets.Others, newPlayer);
+        if (PhotonNetwork.isMasterClient) Send(newPlayer);
     }
 
     public int GetRandomGroundPoint()

@@ -7,13 +7,14 @@ public class HitSpark : MonoBehaviour
 {
     public static HitSpark Instance;
 
-    [SerializeField] private ParticleSystem particles;
     [SerializeField] private int count = 6;
+
+    private ParticleSystem particles;
 
     void Awake()
     {
         Instance = this;
-        if (!particles) particles = GetComponent<ParticleSystem>();
+        particles = GetComponent<ParticleSystem>();
     }
 
     public void Emit(Vector3 position, Vector3 direction)

@@ -7,13 +7,14 @@ public class HitSparkVehicle : MonoBehaviour
 {
     public static HitSparkVehicle Instance;
 
-    [SerializeField] private ParticleSystem particles;
     [SerializeField] private int count = 10;
+
+    private ParticleSystem particles;
 
     void Awake()
     {
         Instance = this;
-        if (!particles) particles = GetComponent<ParticleSystem>();
+        particles = GetComponent<ParticleSystem>();
     }
 
     public void Emit(Vector3 position)

@@ -16,16 +16,10 @@ public class InRoomTime : MonoBehaviour
 
     public bool IsRoomTimeSet { get; private set; }
 
-    /// <summary>Milliseconds since the room's start.</summary>
-    public int RoomTimestamp
-    {
-        get { return PhotonNetwork.inRoom ? PhotonNetwork.ServerTimestamp - roomStartTimestamp : 0; }
-    }
-
     /// <summary>Seconds since the room's start.</summary>
     public float RoomTime
     {
-        get { return (uint)RoomTimestamp / 1000f; }
+        get { return PhotonNetwork.inRoom ? (uint)(PhotonNetwork.ServerTimestamp - roomStartTimestamp) / 1000f : 0f; }
     }
 
     void OnJoinedRoom()

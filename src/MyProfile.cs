@@ -56,8 +56,6 @@ public class MyProfile : MonoBehaviour
         }
         Instance = this;
         DontDestroyOnLoad(gameObject);
-        Effects = PlayerPrefs.GetInt("Effects", 1) == 1;
-        Props = PlayerPrefs.GetInt("Props", 1) == 1;
         string saved = PlayerPrefs.GetString(ProfileKey, string.Empty);
         profile = string.IsNullOrEmpty(saved) ? NewProfile() : PlayerProfile.FromData(JsonSerializer.Deserialize<PlayerProfileData>(saved, TitleData.jsonOptions));
     }
@@ -85,7 +83,7 @@ public class MyProfile : MonoBehaviour
         return p;
     }
 
-    public void Save()
+    void Save()
     {
         PlayerPrefs.SetString(ProfileKey, JsonSerializer.Serialize(profile.ToData(), TitleData.jsonOptions));
         PlayerPrefs.Save();
@@ -165,7 +163,6 @@ public class MyProfile : MonoBehaviour
         profile.assistedKills = (ulong)profile.assistedKills + (ulong)(int)d.assistedKill;
         profile.hits = (ulong)profile.hits + (ulong)(int)d.hit;
         profile.shots = (ulong)profile.shots + (ulong)(int)d.shot;
-        if (d.result == MatchResult.win) profile.wins = (uint)profile.wins + 1u;
         for (int i = 0; i < profile.vehicles.Count; i++)
         {
             if (profile.vehicles[i].id == profile.activeVehicle)

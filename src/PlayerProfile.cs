@@ -27,7 +27,6 @@ public class PlayerProfile
     public ObscuredULong shots;
     public ObscuredULong hits;
     public ObscuredULong drivenDistance;
-    public ObscuredUInt wins;
     public uint activeVehicle;
     public ObscuredInt activeDecal;
     public ObscuredInt activePattern;
@@ -89,7 +88,6 @@ public class PlayerProfile
             shots = d.shots,
             hits = d.hits,
             drivenDistance = d.drivenDistance,
-            wins = d.wins,
             activeVehicle = d.activeVehicle,
             activeDecal = d.activeDecal,
             activePattern = d.activePattern,
@@ -147,7 +145,6 @@ public class PlayerProfile
             shots = shots,
             hits = hits,
             drivenDistance = drivenDistance,
-            wins = wins,
             activeVehicle = activeVehicle,
             activeDecal = activeDecal,
             activePattern = activePattern,

@@ -18,7 +18,8 @@ public class SoundManager : MonoBehaviour
     public static SoundManager Instance;
 
     [Header("Sound Manager")]
-    public Sound[] sounds;
+    [SerializeField]
+    private Sound[] sounds;
     [SerializeField]
     private int poolSize = 8;
 

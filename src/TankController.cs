@@ -32,7 +32,6 @@ public class TankController : Photon.MonoBehaviour
     [HideInInspector] public UIStats stats;
     [HideInInspector] public float tankSpeed = 5f;
     [HideInInspector] public float shieldMulti = 1f;
-    [HideInInspector] public float speedMulti = 1f;
     [HideInInspector] public Vector3 playerVelocity;
     [HideInInspector] public NPCVehicle npcVehicle;
     [HideInInspector] public VehicleSnap vehicleSnap;
@@ -43,6 +42,7 @@ public class TankController : Photon.MonoBehaviour
     private TrailsList trails;
     private bool setupDone;
     private float terrainTimer;
+    private float speedMulti = 1f;
 
     void Awake()
     {

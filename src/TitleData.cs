@@ -45,7 +45,6 @@ public static class TitleData
         public NotificationRewardsStruct[] facebookRewards;
         public GameEventsJson events;
         public MapsArray maps;
-        public JsonElement pickups;
         public int cloudScriptRevision;
     }
 
@@ -169,7 +168,6 @@ public static class TitleData
         events = d.events.events ?? new GameEventJson[0];
         titleDataMaps = d.maps.maps ?? new TitleDataMap[0];
         cloudScriptRevision = d.cloudScriptRevision;
-        if (d.pickups.ValueKind == JsonValueKind.Object) PickUps.Set(d.pickups.GetRawText());
     }
 
     /// <summary>
@@ -209,7 +207,7 @@ public static class TitleData
     /// <summary>
     /// A curve from "t:v,t:v,..." (a bare number is a flat curve), linear between the points.
     /// </summary>
-    public static AnimationCurve ParseCurve(string s)
+    static AnimationCurve ParseCurve(string s)
     {
         string[] parts = (s ?? "0").Split(',');
         var t = new float[parts.Length];
@@ -261,8 +259,6 @@ public static class TitleData
     public static bool NPCUseUpgrade { get { return NpcActive(npcParams.upgradesActivation); } }
     public static bool NPCUseAutoSkill { get { return NpcActive(npcParams.autoSkillActivation); } }
 
-    static long Now { get { return DateTimeOffset.UtcNow.ToUnixTimeSeconds(); } }
-
     // An event runs for duration seconds from start, then again after every cooldown.
     static bool IsActive(GameEventJson e, long now)
     {
@@ -281,7 +277,7 @@ public static class TitleData
             if (titleDataMaps[i].name == map) mapId = titleDataMaps[i].id;
         }
         var list = new List<int>();
-        long now = Now;
+        long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
         for (int i = 0; i < events.Length; i++)
         {
             if (events[i].map == mapId && IsActive(events[i], now)) list.Add(events[i].id);

@@ -15,9 +15,6 @@ public class UIManager : MonoBehaviour
     [SerializeField]
     private GameObject waitingOverlay;
 
-    [HideInInspector]
-    public ScreenType currentScreen = ScreenType.MainMenu;
-
     void Awake()
     {
         Instance = this;
@@ -38,7 +35,6 @@ public class UIManager : MonoBehaviour
             else if (fullScreen)
                 screens[i].screenGO.SetActive(false);
         }
-        currentScreen = type;
         ShowRewardPopup();
     }
 

@@ -11,9 +11,6 @@ public class UIStore : MonoBehaviour
     [SerializeField]
     private GameObject[] pages;
 
-    [HideInInspector]
-    public StorePage currentPage;
-
     void Awake()
     {
         Instance = this;
@@ -23,6 +20,5 @@ public class UIStore : MonoBehaviour
     {
         for (int i = 0; i < pages.Length; i++)
             pages[i].SetActive(i == (int)page);
-        currentPage = page;
     }
 }

@@ -33,7 +33,7 @@ public class WeaponButtons : MonoBehaviour
         }
     }
 
-    public void SwitchWeapon()
+    void SwitchWeapon()
     {
         changeWeapon = true;
         SoundManager.Instance.Play(SoundName.changeWeapon);

@@ -105,7 +105,6 @@ public class HudScreenTests
         Engine.BuildScene(() => { HudScene.Match(); Scene.Add<FacebookMgr>("Facebook"); });
         Engine.Step();
         ResultScreen result = ResultScreen.Instance;
-        result.Set("addSpeed", 2f);
         NetworkRoomManager.matchInfo[1] = new Player { name = "Me", xp = 170, rank = 1 };
         InGameData d = MyProfile.Instance.inGameData;
         d.kill = 3; d.dobleKill = 1; d.money = 120; d.diamond = 4;
@@ -155,7 +154,7 @@ public class HudScreenTests
         {
             Scene.Add<UIManager>("UIManager").Set("screens", new UIScreenInfo[0]);
             Scene.Add<SoundManager>("SoundManager");
-            Scene.Add<UISpriteManager>("Sprites").sprites = new UISpriteLibrary { ranks = HudScene.Sprites(8) };
+            Scene.Add<UISpriteManager>("Sprites").sprites = new UISpriteLibrary { ranks = Scenes.Sprites(8) };
             Scene.Add<AudioSource>("Music").gameObject.AddComponent<MusicScript>().Set("tracks", new AudioClip[10]);
             var reward = Scene.Add<UIRewardPopup>("RewardPopup");
             reward.Fill();

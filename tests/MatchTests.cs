@@ -10,14 +10,7 @@ public class MatchTests
 {
     const string Map = "map_harbor";
 
-    public MatchTests() { Fresh(); }
-
-    static void Fresh()
-    {
-        Scene.Fresh();
-        NetworkManager.mapName = Map;
-        Scenes.Hook();
-    }
+    public MatchTests() { Scene.Fresh(Map); }
 
     static void Battle(MatchType type = MatchType.freeForAll, float run = 1f)
     {
@@ -25,8 +18,6 @@ public class MatchTests
         SceneManager.LoadScene(Map);
         Engine.Run(run);
     }
-
-    static NetworkTank Mine { get { return NetworkManager.Instance.currentVehicle.GetComponent<NetworkTank>(); } }
 
     static object[] Data(Team team)
     {
@@ -49,15 +40,10 @@ public class MatchTests
         PhotonNetwork.ReceiveRpc(tank.photonView, "AddDamage", PhotonPlayer.Find(from), (short)damage, (byte)from, (byte)WeaponType.cannon, (byte)0);
     }
 
-    static bool Sent(string method, PhotonPlayer to = null)
-    {
-        return PhotonNetwork.sentRpcs.Any(r => r.methodName == method && (to == null || r.targetPlayer == to));
-    }
-
     [Fact]
     public void QuickMatchJoinsAnOpenRoomThenTheMapRejoinsIt()
     {
-        Engine.BuildScene(() => MenuScene.Build());
+        Engine.BuildScene(MenuScene.Build);
         Engine.Step();
         var props = new Hashtable
         {
@@ -86,7 +72,7 @@ public class MatchTests
     {
         // The room of an earlier quick match is gone.
         NetworkManager.quickMatchRoomName = "room-old";
-        Engine.BuildScene(() => MenuScene.Build());
+        Engine.BuildScene(MenuScene.Build);
         Engine.Step();
         UIManager.Instance.ShowScreen(ScreenType.GameMode);
         Engine.Run(0.3f);
@@ -117,7 +103,7 @@ public class MatchTests
         Assert.NotNull(NetworkRoomManager.Instance);
         Assert.NotNull(DominationManager.Instance);
 
-        NetworkTank me = Mine;
+        NetworkTank me = Scene.Me;
         object[] d = me.photonView.instantiationData;
         Assert.Equal(13, d.Length);
         Assert.Equal(new object[] { "US", false, (byte)Team.red, (byte)0, (byte)0, (byte)(uint)MyProfile.Instance.profile.activeVehicle, (byte)0 }, d.Take(7));
@@ -138,7 +124,7 @@ public class MatchTests
         Assert.Equal(CloudRegionCode.asia, NetworkManager.region);
         Assert.True(PhotonNetwork.inRoom);
 
-        Fresh();
+        Scene.Fresh(Map);
         foreach (CloudRegionCode r in System.Enum.GetValues(typeof(CloudRegionCode))) PhotonNetwork.unreachableRegions.Add(r);
         Battle();
         Assert.Equal("2", SceneManager.GetActiveScene().name);
@@ -155,7 +141,7 @@ public class MatchTests
         Assert.Equal(1, NetworkManager.kickedCode);
 
         // A stale quick-match room: the rejoin fails, and the name is dropped for the next match.
-        Fresh();
+        Scene.Fresh(Map);
         NetworkManager.quickMatchRoomName = "gone";
         Battle();
         Assert.Equal(DisconectReason.joinRoomFail, NetworkSetup.Instance.disconnectReason);
@@ -163,7 +149,7 @@ public class MatchTests
         Assert.Null(NetworkManager.quickMatchRoomName);
         Assert.Equal("2", SceneManager.GetActiveScene().name);
 
-        Fresh();
+        Scene.Fresh(Map);
         Battle();
         PhotonNetwork.DropConnection(DisconnectCause.DisconnectByClientTimeout);
         Engine.Step();
@@ -172,7 +158,7 @@ public class MatchTests
         Assert.True(NetworkManager.kicked);
 
         // An invited player whose leader's room never shows up gives up after 20 s.
-        Fresh();
+        Scene.Fresh(Map);
         NetworkManager.leader = "BossUS";
         NetworkManager.isFollowing = true;
         Battle(MatchType.teamDeathMatch, 19f);
@@ -204,7 +190,7 @@ public class MatchTests
         Assert.DoesNotContain(third, PhotonNetwork.playerList);
         Assert.Contains(follower, PhotonNetwork.playerList);
 
-        Fresh();
+        Scene.Fresh(Map);
         var props = new Hashtable
         {
             { RoomProperties.map, Map }, { RoomProperties.mode, (int)MatchType.teamDeathMatch }, { RoomProperties.TeamRed, "OtherUS" },
@@ -246,8 +232,8 @@ public class MatchTests
         Engine.Step();
         Assert.Equal(Team.blue, NetworkManager.team);
         Assert.Equal(Team.blue, NetworkRoomManager.matchInfo[PhotonNetwork.player.ID].team);
-        Assert.Equal((byte)Team.blue, Mine.photonView.instantiationData[2]);
-        Assert.Equal(new Vector3(15f, 0f, 15f), Mine.transform.position);
+        Assert.Equal((byte)Team.blue, Scene.Me.photonView.instantiationData[2]);
+        Assert.Equal(new Vector3(15f, 0f, 15f), Scene.Me.transform.position);
         Scene.NoExceptions();
     }
 
@@ -282,7 +268,7 @@ public class MatchTests
         Engine.Run(0.1f);
         Assert.Equal(7, GamePool.Instance.vehicles.Count);
         Assert.Equal(6, NetworkRoomManager.matchInfo.Keys.Count(k => k > 100));
-        Assert.True(Sent("UpdateInfo", ann));
+        Assert.True(Scene.Sent("UpdateInfo", ann) > 0);
         Scene.NoExceptions();
     }
 
@@ -314,8 +300,8 @@ public class MatchTests
         Battle(MatchType.teamDeathMatch);
         NetworkTank ann = Remote("Ann", Team.blue, new Vector3(-5f, 0f, 0f));
         PhotonPlayer annP = ann.photonView.owner;
-        Assert.True(Sent("UpdateInfo", annP));
-        Assert.True(Sent("UpdateHpAndPosition", annP));
+        Assert.True(Scene.Sent("UpdateInfo", annP) > 0);
+        Assert.True(Scene.Sent("UpdateHpAndPosition", annP) > 0);
         Assert.Equal("Ann", NetworkRoomManager.matchInfo[annP.ID].name);
         Assert.Contains(ann, GamePool.Instance.networkTank);
 
@@ -377,7 +363,7 @@ public class MatchTests
         Engine.Pause(false);
         Engine.Step();
         Assert.True(room.IsOpen && room.IsVisible);
-        Assert.Equal(2, PhotonNetwork.sentRpcs.Count(r => r.methodName == "UserPaused"));
+        Assert.Equal(2, Scene.Sent("UserPaused"));
 
         NetworkTank ann = Remote("Ann", Team.none, new Vector3(-5f, 0f, 0f));
         Engine.Pause(true);
@@ -389,7 +375,7 @@ public class MatchTests
         Assert.Equal(DisconectReason.pauseTimeout, NetworkSetup.Instance.disconnectReason);
         Assert.Equal("2", SceneManager.GetActiveScene().name);
 
-        Fresh();
+        Scene.Fresh(Map);
         Battle(MatchType.freeForAll);
         Engine.Pause(true);
         Engine.Run(111f);
@@ -427,9 +413,9 @@ public class MatchTests
     public void TankStateIsSentAndARemoteTankMovesToTheReceivedState()
     {
         Battle(MatchType.freeForAll);
-        Mine.transform.position = new Vector3(3f, 0f, 4f);
+        Scene.Me.transform.position = new Vector3(3f, 0f, 4f);
         Engine.Run(0.2f);
-        object[] sent = Mine.photonView.lastSerializedData;
+        object[] sent = Scene.Me.photonView.lastSerializedData;
         Assert.Equal(new Vector2(3f, 4f), (Vector2)sent[0]);
         Assert.Equal(3, sent.Length);
 
@@ -462,7 +448,7 @@ public class MatchTests
         Battle(MatchType.freeForAll);
         NetworkTank ann = Remote("Ann", Team.none, new Vector3(-5f, 0f, 0f));
         int annId = ann.photonView.ownerId, me = PhotonNetwork.player.ID;
-        NetworkTank mine = Mine;
+        NetworkTank mine = Scene.Me;
         int full = mine.playerHp;
 
         Damage(mine, 50, annId);
@@ -489,8 +475,7 @@ public class MatchTests
     public void FirstBloodIsShownOnceAndAHitBeforeAnotherKillCountsAsAnAssist()
     {
         Battle(MatchType.freeForAll);
-        Sprite[] strikes = HudScene.Sprites(System.Enum.GetValues(typeof(Strikes)).Length);
-        KillMessage.Instance.Set("img", strikes);
+        Sprite[] strikes = KillMessage.Instance.Get<Sprite[]>("img");
         Image strike = KillMessage.Instance.GetComponent<Image>();
         NetworkTank ann = Remote("Ann", Team.none, new Vector3(-5f, 0f, 0f));
         NetworkTank bob = Remote("Bob", Team.none, new Vector3(5f, 0f, 0f));
@@ -518,11 +503,11 @@ public class MatchTests
         EmojiButtons.Instance.chatPress = true;
         Engine.Run(0.04f);
         Assert.False(EmojiButtons.Instance.chatPress);
-        Assert.True(Sent("SendMsg"));
-        Assert.True(Mine.myLifeBar.Get<Transform>("emojiCont").childCount > 0);
+        Assert.True(Scene.Sent("SendMsg") > 0);
+        Assert.True(Scene.Me.myLifeBar.Get<Transform>("emojiCont").childCount > 0);
 
-        Mine.photonView.RPC("ChangeTeam", PhotonTargets.All, (byte)PhotonNetwork.player.ID, (byte)Team.blue);
-        Assert.Equal(Team.blue, Mine.team);
+        Scene.Me.photonView.RPC("ChangeTeam", PhotonTargets.All, (byte)PhotonNetwork.player.ID, (byte)Team.blue);
+        Assert.Equal(Team.blue, Scene.Me.team);
         Assert.Equal(Team.blue, NetworkManager.team);
         Assert.Equal(Team.blue, NetworkRoomManager.matchInfo[PhotonNetwork.player.ID].team);
         Scene.NoExceptions();
@@ -535,7 +520,7 @@ public class MatchTests
         DominationFlags flags = Object.FindObjectOfType<DominationFlags>();
         Assert.True(flags.gameObject.activeSelf);
         DominationPoint point = MapSettings.Instance.dominationPoints[0];
-        Mine.transform.position = point.transform.position;
+        Scene.Me.transform.position = point.transform.position;
         Engine.Run(5f);
         Image fill = flags.transform.GetChild(0).GetChild(0).GetComponent<Image>();
         Assert.InRange(point.scoring, -5.1f, -4.9f);

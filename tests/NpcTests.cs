@@ -9,8 +9,7 @@ static class NpcMatch
     public static void Start(int seed, int bots, Action<PlayerProfile> profile = null)
     {
         UnityEngine.Random.InitState(seed);
-        Scenes.Hook();
-        Engine.BuildScene(() => MenuScene.Build());
+        Engine.BuildScene(MenuScene.Build);
         Engine.Step(0.05f);
         profile?.Invoke(MyProfile.Instance.profile);
         UIManager.Instance.ShowScreen(ScreenType.GameMode);
@@ -19,8 +18,6 @@ static class NpcMatch
         NetworkRoomManager.Instance.Set("maxNpcCount", 0);
         Engine.Step(0.05f);
     }
-
-    public static NetworkTank Me { get { return NetworkManager.Instance.currentVehicle.GetComponent<NetworkTank>(); } }
 
     public static NetworkTank Bot(int i) { return GamePool.Instance.npcs[i].GetComponent<NetworkTank>(); }
 
@@ -39,11 +36,6 @@ static class NpcMatch
     {
         t.photonView.RPC("AddDamage", PhotonTargets.All, damage, (byte)from, (byte)WeaponType.cannon, (byte)0);
     }
-
-    public static void RunUntil(Func<bool> done, float seconds)
-    {
-        for (float t = 0f; t < seconds && !done(); t += 0.05f) Engine.Step(0.05f);
-    }
 }
 
 public class NpcTests
@@ -54,8 +46,8 @@ public class NpcTests
     public void BotsSpotThePlayerChaseItAndShootIt()
     {
         NpcMatch.Start(2, 7);
-        NetworkTank me = NpcMatch.Me;
-        NpcMatch.RunUntil(() => me.hp < me.playerHp, 60f);
+        NetworkTank me = Scene.Me;
+        Scene.RunUntil(() => me.hp < me.playerHp, 60f);
 
         Assert.True(me.hp < me.playerHp);
         Assert.Contains(GamePool.Instance.npcs, n => n.targetPlayer == me.transform);

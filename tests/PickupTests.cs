@@ -13,9 +13,7 @@ public class PickupTests
 
     public PickupTests()
     {
-        Scene.Fresh();
-        NetworkManager.mapName = Map;
-        Scenes.Hook();
+        Scene.Fresh(Map);
         vehicle = 0;
     }
 
@@ -46,7 +44,7 @@ public class PickupTests
         MyProfile.Instance.profile.activeVehicle = vehicle;
         Engine.Run(1.5f);
         NetworkRoomManager.Instance.Set("maxNpcCount", 1 + bots);
-        NpcMatch.RunUntil(() => GamePool.Instance.npcs.Count >= bots, 30f);
+        Scene.RunUntil(() => GamePool.Instance.npcs.Count >= bots, 30f);
         NpcMatch.Park();
         return spawn;
     }
@@ -54,7 +52,6 @@ public class PickupTests
     static PickupsManager Manager { get { return PickupsManager.Instance; } }
     static List<PickUpScript> Pickups { get { return Manager.Get<List<PickUpScript>>("pickups"); } }
     static PickUpScript Pickup(short id) { return Pickups.Single(p => p.id == id); }
-    static NetworkTank Me { get { return NetworkManager.Instance.currentVehicle.GetComponent<NetworkTank>(); } }
     static float RoomTime { get { return NetworkManager.Instance.roomTime.RoomTime; } }
     static float Ring(int i) { return Object.FindObjectOfType<PickupsTimers>().Get<Image[]>("img")[i].fillAmount; }
     static bool Shown(PickUpScript p) { return p.Get<GameObject[]>("models")[(int)p.type].activeSelf; }
@@ -109,12 +106,12 @@ public class PickupTests
     public void DrivingOntoADamagePickupBoostsTheWeaponsAndShowsThePowerUp()
     {
         Battle(0);
-        NetworkTank me = Me;
+        NetworkTank me = Scene.Me;
         me.transform.SetPositionAndRotation(Vector3.zero, Quaternion.identity);
         Manager.AddPickup(PickUpList.damageMulti, new Vector3(0f, 0f, 5f));
         PickUpScript p = Pickups.Single();
         Input.SetAxis("Vertical", 1f);
-        NpcMatch.RunUntil(() => !p.gameObject.activeSelf, 3f);
+        Scene.RunUntil(() => !p.gameObject.activeSelf, 3f);
         Input.SetAxis("Vertical", 0f);
 
         Assert.False(p.gameObject.activeSelf);
@@ -134,8 +131,8 @@ public class PickupTests
     {
         vehicle = 2;
         Battle(0);
-        Assert.Equal(VehicleType.sky, Me.tankController.vehicleType);
-        Assert.False(Drop(PickUpList.money, Me).gameObject.activeSelf);
+        Assert.Equal(VehicleType.sky, Scene.Me.tankController.vehicleType);
+        Assert.False(Drop(PickUpList.money, Scene.Me).gameObject.activeSelf);
         Scene.NoExceptions();
     }
 
@@ -143,7 +140,7 @@ public class PickupTests
     public void EachPickupGivesItsEffectOnceAndOnlyTheOwnPlayerCountsCurrencies()
     {
         Battle(1);
-        NetworkTank me = Me;
+        NetworkTank me = Scene.Me;
         NetworkTank bot = NpcMatch.Bot(0);
         int cash = CashCounter.cash;
 
@@ -170,7 +167,7 @@ public class PickupTests
         Drop(PickUpList.shieldMulti, me);
         Drop(PickUpList.playerSpeedMulti, me);
         Assert.Equal(2.5f * me.playerShieldMulti, me.tankController.shieldMulti, 4);
-        Assert.Equal(1.5f * me.playerSpeedMulti, me.tankController.speedMulti, 4);
+        Assert.Equal(1.5f * me.playerSpeedMulti, me.tankController.Get<float>("speedMulti"), 4);
 
         // A late report of a taken pickup gives nothing; a dead vehicle takes nothing.
         PhotonPlayer ann = PhotonNetwork.AddRemotePlayer("Ann");
@@ -243,10 +240,10 @@ public class PickupTests
         {
             Battle(1);
             TitleData.dropChance = new TitleData.DropChance { money = 0f, fuel = 1f, diamond = 0f, maxFuel = 1, maxDiamond = 1, maxVip = 1 };
-            NetworkTank bot = NpcMatch.Bot(0), me = Me;
+            NetworkTank bot = NpcMatch.Bot(0), me = Scene.Me;
             bot.transform.position = new Vector3(-20f, 0f, 20f);
             me.transform.position = new Vector3(-10f, 0f, 20f);
-            NpcMatch.Hit(bot, -100, Me.MyId());
+            NpcMatch.Hit(bot, -100, me.MyId());
             Engine.Step();
 
             PickUpScript drop = Pickups.Single();
@@ -288,7 +285,7 @@ public class PickupTests
     public void BotsSeeThePickupsTheirVehicleCanReachAndTheSpawnPointRightUnderAPosition()
     {
         PickupSpawnPoint[] points = Battle(0, new PickUpList[0], new PickUpList[0]);
-        TankController tank = Me.tankController;
+        TankController tank = Scene.Me.tankController;
         tank.transform.position = new Vector3(30f, 0f, 0f);
         Manager.AddPickup(PickUpList.medkit, new Vector3(35f, 0f, 0f));
         Manager.AddPickup(PickUpList.money, new Vector3(20f, 0f, 0f));
@@ -323,7 +320,7 @@ public class PickupTests
             Assert.Equal((0.25f, 11f), (PickUps.pickups[PickUpList.bulletDelayMulti].mod, PickUps.pickups[PickUpList.bulletDelayMulti].time));
 
             Battle(0);
-            NetworkTank me = Me;
+            NetworkTank me = Scene.Me;
             Drop(PickUpList.bulletDelayMulti, me);
             Assert.Equal(0.25f * me.playerDelayMulti, me.tankController.weaponsController.bulletDelayMod, 4);
             Engine.Run(11f);

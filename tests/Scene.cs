@@ -1,19 +1,25 @@
 using System;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-/// <summary>Test helpers: a fresh engine per test and the Inspector's part (serialised fields).</summary>
+/// <summary>Test helpers: a fresh engine per test, the Inspector's part, the player's vehicle and the RPCs sent.</summary>
 static class Scene
 {
-    /// <summary>A new start of the game: the engine, the loopback and the game's own statics as at launch.</summary>
-    public static void Fresh()
+    /// <summary>
+    /// A new start of the game: the engine, the loopback and the game's own statics as at launch, scenes
+    /// loaded by the example's builder; map is the battle map a match loads.
+    /// </summary>
+    public static void Fresh(string map = null)
     {
         Engine.Reset();
         PhotonNetwork.ResetLoopback();
         foreach (var s in launch) s.Key.SetValue(null, s.Value);
+        if (map != null) NetworkManager.mapName = map;
+        Scenes.Hook();
     }
 
     static readonly System.Collections.Generic.Dictionary<FieldInfo, object> launch = Launch();
@@ -30,9 +36,21 @@ static class Scene
 
     public static T Add<T>(string name, Transform parent = null) where T : Component
     {
-        var go = new GameObject(name);
-        if (parent != null) go.transform.SetParent(parent, false);
-        return go.AddComponent<T>();
+        return Scenes.Add<T>(name, parent);
+    }
+
+    /// <summary>The player's vehicle.</summary>
+    public static NetworkTank Me { get { return NetworkManager.Instance.currentVehicle.GetComponent<NetworkTank>(); } }
+
+    public static void RunUntil(Func<bool> done, float seconds)
+    {
+        for (float t = 0f; t < seconds && !done(); t += 0.05f) Engine.Step(0.05f);
+    }
+
+    /// <summary>How many times the game sent the RPC (to the given player only, if one is given).</summary>
+    public static int Sent(string method, PhotonPlayer to = null)
+    {
+        return PhotonNetwork.sentRpcs.Count(r => r.methodName == method && (to == null || r.targetPlayer == to));
     }
 
     public static void NoExceptions()

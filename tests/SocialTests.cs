@@ -186,7 +186,6 @@ public class SocialTests
         Engine.Step();
         Engine.Step();
         Assert.Same(fb.ProfilePic, UnityEngine.Object.FindObjectOfType<RawImage>().texture);
-        SceneManager.sceneBuilder = null;
         Scene.NoExceptions();
     }
 

@@ -60,7 +60,7 @@ public class TechTests
         Engine.Run(2f, 0.05f);
         Assert.True(CanvasScript.Instance.airstrikeAlert.activeSelf);
         Assert.Equal(1f, HpPercent(centre));
-        NpcMatch.RunUntil(() => HpPercent(centre) < 1f, 6f);
+        Scene.RunUntil(() => HpPercent(centre) < 1f, 6f);
 
         Assert.Equal(0.1f, HpPercent(centre), 2);
         Assert.Equal(0.5f, HpPercent(edge), 2);
@@ -85,10 +85,10 @@ public class TechTests
 
         Engine.Run(1f, 0.05f);
         Assert.True(states[0].activeSelf);
-        NpcMatch.RunUntil(() => gun.shooting, 5f);
+        Scene.RunUntil(() => gun.shooting, 5f);
         Assert.True(states[1].activeSelf);
         Assert.True(gun.shooting);
-        NpcMatch.RunUntil(() => bot.hp < bot.playerHp, 5f);
+        Scene.RunUntil(() => bot.hp < bot.playerHp, 5f);
         Assert.True(bot.hp < bot.playerHp);
 
         turret.photonView.RPC("AddTurretDamage", PhotonTargets.All, (short)-40, (byte)bot.MyId(), (byte)WeaponType.cannon);
@@ -115,7 +115,7 @@ public class TechTests
         NpcMatch.Start(3, 1);
         Engine.Run(8f, 0.05f);
         NpcMatch.Park();
-        NpcMatch.Me.transform.position = new Vector3(25f, 0f, -25f);
+        Scene.Me.transform.position = new Vector3(25f, 0f, -25f);
         NPCMonster kaiju = Object.FindObjectOfType<NPCMonster>();
         Assert.Equal(Const.KaijuId, kaiju.owner);
         Assert.True(NetworkRoomManager.matchInfo.ContainsKey(Const.KaijuId));
@@ -134,7 +134,7 @@ public class TechTests
         Engine.Run(3f, 0.05f);
         Assert.True(kaiju == null);
         Assert.Equal(TitleData.kaijuGoldDrop, Object.FindObjectsOfType<PickUpScript>().Count(p => p.type == PickUpList.diamond));
-        NpcMatch.RunUntil(() => NetworkManager.matchOver, 25f);
+        Scene.RunUntil(() => NetworkManager.matchOver, 25f);
         Assert.True(NetworkManager.matchOver);
         Scene.NoExceptions();
     }
@@ -145,8 +145,8 @@ public class TechTests
         NpcMatch.Start(3, 1);
         NpcMatch.Park();
         NPCMonster kaiju = Object.FindObjectOfType<NPCMonster>();
-        NetworkTank me = NpcMatch.Me;
-        NpcMatch.RunUntil(() => kaiju.targetPlayer == null, 10f);
+        NetworkTank me = Scene.Me;
+        Scene.RunUntil(() => kaiju.targetPlayer == null, 10f);
         me.transform.position = kaiju.transform.position + kaiju.transform.forward * 6f;
         kaiju.SetFavEnemy(me.MyId());
         Engine.Run(1.5f, 0.05f);
@@ -178,7 +178,7 @@ public class TechTests
         Resources.Register("Test/DroneMedic", () => Drone(Tech.droneMedic));
         Resources.Register("Test/DroneSuicide", () => Drone(Tech.droneSuicide));
         NpcMatch.Start(2, 1);
-        NetworkTank me = NpcMatch.Me, killer = NpcMatch.Bot(0);
+        NetworkTank me = Scene.Me, killer = NpcMatch.Bot(0);
         NpcMatch.Park(me.transform.position + new Vector3(6f, 0f, 0f));
         DroneScript medic = Spawn<DroneScript>("Test/DroneMedic", me.transform.position, null, PhotonNetwork.time);
         DroneScript suicide = Spawn<DroneScript>("Test/DroneSuicide", me.transform.position, null, PhotonNetwork.time);
@@ -191,7 +191,7 @@ public class TechTests
         Assert.Equal(0.7f, HpPercent(me), 2);
 
         NpcMatch.Hit(me, -100, killer.MyId());
-        NpcMatch.RunUntil(() => killer.hp < killer.playerHp, 5f);
+        Scene.RunUntil(() => killer.hp < killer.playerHp, 5f);
         Assert.Equal(0.6f, HpPercent(killer), 2);
         Assert.True(medic.dead && suicide.dead);
         Engine.Run(3.5f, 0.05f);
@@ -219,8 +219,8 @@ public class TechTests
             }
             squad.Set("unit", units);
         });
-        NpcMatch.RunUntil(() => squad.unit[0].alive, 4f);
-        NetworkTank me = NpcMatch.Me;
+        Scene.RunUntil(() => squad.unit[0].alive, 4f);
+        NetworkTank me = Scene.Me;
         Vector3[] first = squad.unit.Select(u => u.transform.position).ToArray();
         PhotonNetwork.ReceiveRpc(squad.photonView, "SpawnSquad", PhotonNetwork.player, new Vector2(3f, 4f), (short)77);
         Vector3[] seeded = squad.unit.Select(u => u.transform.position).ToArray();
@@ -228,7 +228,7 @@ public class TechTests
         Assert.Equal(seeded, squad.unit.Select(u => u.transform.position).ToArray());
         Assert.NotEqual(first, seeded);
 
-        NpcMatch.RunUntil(() => me.hp < me.playerHp, 40f);
+        Scene.RunUntil(() => me.hp < me.playerHp, 40f);
         Assert.Equal(me.transform, squad.target);
         Assert.Equal(0.95f, HpPercent(me), 2);
         Assert.Contains(squad.unit, u => !u.alive);

@@ -22,7 +22,6 @@ public class TutorialTests
     {
         Scene.Fresh();
         Aws.RecordedEvents.Clear();
-        Scenes.Hook();
     }
 
     static MobileAnalyticsManager Aws { get { return MobileAnalyticsManager.GetOrCreateInstance(null, null, null); } }
@@ -43,7 +42,7 @@ public class TutorialTests
     /// <summary>A new player (tutorial step 0) leaves the menu for the tutorial map.</summary>
     static void Start()
     {
-        Engine.BuildScene(() => MenuScene.Build());
+        Engine.BuildScene(MenuScene.Build);
         Engine.Step();
         NetworkManager.tutorial = (int)MyProfile.Instance.profile.tutorialStep == 0;
         NetworkManager.mapName = Map;

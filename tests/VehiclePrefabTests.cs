@@ -7,9 +7,7 @@ public class VehiclePrefabTests
 {
     public VehiclePrefabTests()
     {
-        Scene.Fresh();
-        NetworkManager.mapName = "map_harbor";
-        Scenes.Hook();
+        Scene.Fresh("map_harbor");
     }
 
     [Theory]

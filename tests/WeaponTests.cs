@@ -8,9 +8,7 @@ public class WeaponTests
 {
     public WeaponTests()
     {
-        Scene.Fresh();
-        NetworkManager.mapName = "map_harbor";
-        Scenes.Hook();
+        Scene.Fresh("map_harbor");
     }
 
     /// <summary>The match with the player in catalogue vehicle <paramref name="vehicle"/>, placed at pos facing +z.</summary>
@@ -19,7 +17,7 @@ public class WeaponTests
         Engine.BuildScene(() => BattleScene.Build("map_harbor"));
         MyProfile.Instance.profile.activeVehicle = (uint)vehicle;
         Engine.Run(1.5f);
-        NetworkTank me = NetworkManager.Instance.currentVehicle.GetComponent<NetworkTank>();
+        NetworkTank me = Scene.Me;
         me.transform.position = pos;
         me.transform.rotation = Quaternion.identity;
         Engine.Step();
@@ -40,11 +38,9 @@ public class WeaponTests
         return t;
     }
 
-    static int Sent(string rpc) { return PhotonNetwork.sentRpcs.Count(r => r.methodName == rpc); }
-
     static void Switch()
     {
-        WeaponButtons.Instance.SwitchWeapon();
+        WeaponButtons.Instance.Get<UnityEngine.UI.Button>("switchBtn").onClick.Invoke();
         Engine.Step();
     }
 
@@ -99,7 +95,7 @@ public class WeaponTests
         Assert.Equal(GameParams.Instance.waterShootMask.value, Weapons(me).weaponShootLayers.value);
         Trails[] list = me.GetComponentInChildren<TrailsList>().Get<Trails[]>("trails");
         Assert.True(list.Single(t => t.type == TerrainType.water).pe[0].enabled);
-        Assert.Equal(1, Sent("ChangeVehicleType"));
+        Assert.Equal(1, Scene.Sent("ChangeVehicleType"));
         Scene.NoExceptions();
     }
 
@@ -237,7 +233,7 @@ public class WeaponTests
 
         Input.SetButtonDown("Fire3");
         Engine.Run(0.5f);
-        Assert.Equal(1, Sent("CannonShoot"));
+        Assert.Equal(1, Scene.Sent("CannonShoot"));
         Assert.Equal(enemy.playerHp - 30, (int)enemy.hp);
         Assert.Equal(1, (int)MyProfile.Instance.inGameData.shot);
         Assert.True(WeaponButtons.Instance.secondayCoolDownBar.coolingDown);
@@ -256,14 +252,14 @@ public class WeaponTests
         Weapons(me).DamageBoostPicked();
         Input.SetAxis("Vertical2", 1f);
         Engine.Run(1f);
-        Assert.Equal(1, Sent("MachineGunShoot"));
+        Assert.Equal(1, Scene.Sent("MachineGunShoot"));
         Assert.True(enemy.hp < enemy.playerHp);
         Assert.Equal(ColorManager.Instance.bulletDamage, me.GetComponentInChildren<MachineGunCollision>().pSystem.main.startColor.color);
         Assert.True(WeaponButtons.Instance.primaryCoolDownBar.GetComponent<UnityEngine.UI.Image>().fillAmount < 1f);
         Input.SetAxis("Vertical2", 0f);
         Engine.Step();
         Engine.Step();
-        Assert.Equal(1, Sent("StopMachineGun"));
+        Assert.Equal(1, Scene.Sent("StopMachineGun"));
         Assert.False(me.GetComponentInChildren<MachineGunCollision>().pSystemEmission.enabled);
         Scene.NoExceptions();
     }
@@ -279,7 +275,7 @@ public class WeaponTests
         Input.SetTouches();
         Engine.Step();
         Engine.Step();
-        Assert.Equal(1, Sent("MissileShoot"));
+        Assert.Equal(1, Scene.Sent("MissileShoot"));
         Assert.False(CanvasScript.Instance.tapOnScreen.activeSelf);
         Vector2 aim = (Vector2)PhotonNetwork.sentRpcs.First(r => r.methodName == "MissileShoot").args[0];
         NetworkTank enemy = Enemy(new Vector3(aim.x, 0f, aim.y));
@@ -338,7 +334,7 @@ public class WeaponTests
         Engine.Run(0.5f);
         Assert.All(g, x => Assert.True(x.exploded));
         Assert.Equal(enemy.playerHp - (31 + 26) * g.Length, (int)enemy.hp);
-        Assert.Equal(1, Sent("GrenadeShoot"));
+        Assert.Equal(1, Scene.Sent("GrenadeShoot"));
         Scene.NoExceptions();
     }
 
@@ -349,7 +345,7 @@ public class WeaponTests
         NetworkTank enemy = Enemy(new Vector3(35f, 0f, -5f), 5);
         Input.SetButtonDown("Fire3");
         Engine.Run(1f);
-        Assert.Equal(1, Sent("ShieldDash"));
+        Assert.Equal(1, Scene.Sent("ShieldDash"));
         Assert.True(me.transform.position.z > -4f);
         Assert.Equal(enemy.playerHp - 28, (int)enemy.hp);
         Assert.True(me.tankController.enabled);

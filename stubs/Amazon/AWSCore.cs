@@ -5,13 +5,8 @@ namespace Amazon
 {
     public static class UnityInitializer
     {
-        /// <summary>The object the SDK was attached to (the SDK runs its main-thread work from it).</summary>
-        public static GameObject AttachedTo { get; private set; }
-
-        public static void AttachToGameObject(GameObject gameObject)
-        {
-            AttachedTo = gameObject;
-        }
+        // The SDK would run its main-thread work from this object; the stand-in has none.
+        public static void AttachToGameObject(GameObject gameObject) { }
     }
 
     public enum LoggingOptions { None, UnityLogger }
@@ -37,14 +32,7 @@ namespace Amazon
 
     public class RegionEndpoint
     {
-        public static readonly RegionEndpoint USEast1 = new RegionEndpoint("us-east-1");
-
-        RegionEndpoint(string systemName)
-        {
-            SystemName = systemName;
-        }
-
-        public string SystemName { get; private set; }
+        public static readonly RegionEndpoint USEast1 = new RegionEndpoint();
     }
 }
 
@@ -59,13 +47,6 @@ namespace Amazon.CognitoIdentity
 {
     public class CognitoAWSCredentials : Amazon.Runtime.AWSCredentials
     {
-        public CognitoAWSCredentials(string identityPoolId, RegionEndpoint region)
-        {
-            IdentityPoolId = identityPoolId;
-            Region = region;
-        }
-
-        public string IdentityPoolId { get; private set; }
-        public RegionEndpoint Region { get; private set; }
+        public CognitoAWSCredentials(string identityPoolId, RegionEndpoint region) { }
     }
 }

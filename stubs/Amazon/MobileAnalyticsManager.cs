@@ -11,26 +11,15 @@ namespace Amazon.MobileAnalytics.MobileAnalyticsManager
         /// <summary>Host extra: every event recorded, in order.</summary>
         public readonly List<IEvent> RecordedEvents = new List<IEvent>();
 
-        MobileAnalyticsManager(string appId, AWSCredentials credentials, RegionEndpoint region)
-        {
-            AppId = appId;
-            Credentials = credentials;
-            Region = region;
-            SessionActive = true;
-        }
-
-        public string AppId { get; private set; }
-        public AWSCredentials Credentials { get; private set; }
-        public RegionEndpoint Region { get; private set; }
         /// <summary>Host extra: false while the session is paused.</summary>
-        public bool SessionActive { get; private set; }
+        public bool SessionActive { get; private set; } = true;
 
         public static MobileAnalyticsManager GetOrCreateInstance(string appId, AWSCredentials credential, RegionEndpoint regionEndpoint)
         {
             MobileAnalyticsManager manager;
             if (!instances.TryGetValue(appId ?? string.Empty, out manager))
             {
-                manager = new MobileAnalyticsManager(appId, credential, regionEndpoint);
+                manager = new MobileAnalyticsManager();
                 instances[appId ?? string.Empty] = manager;
             }
             return manager;
@@ -77,7 +66,7 @@ namespace Amazon.MobileAnalytics.MobileAnalyticsManager
 
         public void AddGlobalAttribute(string attributeName, string attributeValue)
         {
-            Attributes[attributeName] = attributeValue;
+            AddAttribute(attributeName, attributeValue);
         }
 
         public override string ToString()

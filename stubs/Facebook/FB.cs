@@ -26,8 +26,6 @@ namespace Facebook.Unity
         static string localFirstName;
         static (string id, string firstName)[] localFriends = new (string, string)[0];
 
-        /// <summary>Host extra: how many times ActivateApp was called.</summary>
-        public static int ActivateAppCount;
         /// <summary>Host extra: the links shared through ShareLink.</summary>
         public static readonly List<Uri> SharedLinks = new List<Uri>();
         /// <summary>Host extra: the app link GetAppLink answers.</summary>
@@ -53,7 +51,6 @@ namespace Facebook.Unity
             SetLocalUser(null, null);
             IsInitialized = false;
             AccessToken.CurrentAccessToken = null;
-            ActivateAppCount = 0;
             SharedLinks.Clear();
             AppUsers.Clear();
             Mobile.AppInvites.Clear();
@@ -65,10 +62,8 @@ namespace Facebook.Unity
             if (onInitComplete != null) onInitComplete();
         }
 
-        public static void ActivateApp()
-        {
-            ActivateAppCount++;
-        }
+        // App events go to no one here.
+        public static void ActivateApp() { }
 
         public static void LogInWithReadPermissions(IEnumerable<string> permissions, FacebookDelegate<ILoginResult> callback)
         {
@@ -108,7 +103,7 @@ namespace Facebook.Unity
 
         public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback, IDictionary<string, string> formData = null)
         {
-            if (callback != null) callback(Graph(query, method));
+            if (callback != null) callback(Graph(query));
         }
 
         public static void GetAppLink(FacebookDelegate<IAppLinkResult> callback)
@@ -116,7 +111,7 @@ namespace Facebook.Unity
             if (callback != null) callback(FacebookResult.Of(new Dictionary<string, object> { { "url", AppLinkUrl } }));
         }
 
-        static FacebookResult Graph(string query, HttpMethod method)
+        static FacebookResult Graph(string query)
         {
             if (query != null && query.StartsWith(PictureHost))
             {
@@ -125,16 +120,14 @@ namespace Facebook.Unity
                 return image;
             }
             if (!IsLoggedIn) return FacebookResult.Fail("An active access token must be used to query information about the current user.");
-            if (method != HttpMethod.GET) return FacebookResult.Fail("Unsupported " + method + " request");
             string path = query ?? string.Empty;
             int q = path.IndexOf('?');
             if (q >= 0) path = path.Substring(0, q);
-            path = path.TrimEnd('/');
-            if (path == "/me" || path == "me")
+            if (path == "/me")
             {
                 return FacebookResult.Of(User(localUserId, localFirstName));
             }
-            if (path == "/me/friends" || path == "/me/invitable_friends" || path == "me/friends" || path == "me/invitable_friends")
+            if (path == "/me/friends" || path == "/me/invitable_friends")
             {
                 var data = new List<object>();
                 bool invitable = path.EndsWith("invitable_friends");

@@ -20,13 +20,11 @@ namespace Com.Google.Android.Gms.Games.Stats
     {
     }
 
+    // Only named as a type by src: no stats are ever loaded here.
     public class Stats_LoadPlayerStatsResultObject : Stats_LoadPlayerStatsResult
     {
-        public Com.Google.Android.Gms.Common.Api.Status status;
-        public PlayerStats playerStats;
+        public Com.Google.Android.Gms.Common.Api.Status getStatus() { return null; }
 
-        public Com.Google.Android.Gms.Common.Api.Status getStatus() { return status; }
-
-        public PlayerStats getPlayerStats() { return playerStats; }
+        public PlayerStats getPlayerStats() { return null; }
     }
 }

@@ -6,7 +6,7 @@ using System.Text;
 
 public static partial class PhotonNetwork
 {
-    // Grammar: or := and {OR and}; and := not {AND not}; not := NOT not | '(' or ')' | value op value;
+    // Grammar: or := and {OR and}; and := term {AND term}; term := '(' or ')' | value op value;
     // value := name | number | 'text' | "text". Comparisons with a missing property are NULL (SQL three-valued logic).
     static class LobbyFilter
     {
@@ -53,7 +53,7 @@ public static partial class PhotonNetwork
                     int start = i;
                     while (i < s.Length && (char.IsLetterOrDigit(s[i]) || s[i] == '_')) i++;
                     string word = s.Substring(start, i - start), upper = word.ToUpperInvariant();
-                    list.Add(upper == "AND" || upper == "OR" || upper == "NOT" ? new Token { kind = 'k', text = upper } : new Token { kind = 'i', text = word });
+                    list.Add(upper == "AND" || upper == "OR" ? new Token { kind = 'k', text = upper } : new Token { kind = 'i', text = word });
                 }
                 else
                 {
@@ -82,24 +82,18 @@ public static partial class PhotonNetwork
 
         static Func<Func<string, object>, bool?> ParseAnd(List<Token> t, ref int pos)
         {
-            var left = ParseNot(t, ref pos);
+            var left = ParseTerm(t, ref pos);
             while (Is(t, pos, 'k', "AND"))
             {
                 pos++;
-                var l = left; var r = ParseNot(t, ref pos);
+                var l = left; var r = ParseTerm(t, ref pos);
                 left = v => l(v) & r(v);
             }
             return left;
         }
 
-        static Func<Func<string, object>, bool?> ParseNot(List<Token> t, ref int pos)
+        static Func<Func<string, object>, bool?> ParseTerm(List<Token> t, ref int pos)
         {
-            if (Is(t, pos, 'k', "NOT"))
-            {
-                pos++;
-                var inner = ParseNot(t, ref pos);
-                return v => !inner(v);
-            }
             if (Is(t, pos, 'o', "("))
             {
                 pos++;

@@ -19,16 +19,13 @@ public static partial class PhotonNetwork
     static TypedLobby currentLobby, lastLobby;
     static Room currentRoom;
     static string lastRoomName;
-    static int roomCounter, serialIndex;
+    static int roomCounter;
     static readonly List<Room> rooms = new List<Room>();
     static readonly Queue<Action> pending = new Queue<Action>();
-    static readonly System.Random matchRandom = new System.Random(1);
     static Handler handler;
 
     public static bool autoJoinLobby = true;
-    public static int sendRateOnSerialize = 10;
-    public static PhotonPlayer player { get; private set; } = new PhotonPlayer(true, 1, string.Empty);
-    public static string playerName { get { return player.NickName; } set { player.NickName = value; } }
+    public static PhotonPlayer player { get; private set; } = new PhotonPlayer(1, string.Empty);
 
     // Host/test extras.
     public static int ping = 50;
@@ -38,7 +35,6 @@ public static partial class PhotonNetwork
     public static bool connected { get { return offline || state == State.Connected; } }
     public static bool connecting { get { return !offline && state == State.Connecting; } }
     public static bool inRoom { get { return currentRoom != null; } }
-    public static TypedLobby lobby { get { return currentLobby; } }
     public static Room room { get { return currentRoom; } }
     public static PhotonPlayer masterClient { get { return currentRoom != null ? currentRoom.Master : (offline ? player : null); } }
     public static bool isMasterClient { get { return offline || (currentRoom != null && currentRoom.masterId == player.ID); } }
@@ -106,7 +102,7 @@ public static partial class PhotonNetwork
         }
         state = State.Connected;
         clockSynced = true;
-        if (rejoinRoom != null) EnterRoomNow(rejoinRoom, true);
+        if (rejoinRoom != null) RejoinNow(rejoinRoom);
         else BackToMaster();
     }
 
@@ -153,8 +149,6 @@ public static partial class PhotonNetwork
         return true;
     }
 
-    public static bool JoinLobby() { return JoinLobby(null); }
-
     static void EnterLobby(TypedLobby l)
     {
         currentLobby = lastLobby = l;
@@ -173,55 +167,37 @@ public static partial class PhotonNetwork
             if (!CanMatchmake) return;
             if (offline) { JoinOfflineRoom(roomName, options, true); return; }
             Purge();
-            string name = string.IsNullOrEmpty(roomName) ? "room-" + (++roomCounter) : roomName;
-            if (FindRoom(name) != null)
-            {
-                Send("OnPhotonCreateRoomFailed", (object)new object[] { (short)32766, "A game with the specified id already exist." });
-                return;
-            }
-            var r = new Room(name, options, l);
+            var r = new Room(string.IsNullOrEmpty(roomName) ? "room-" + (++roomCounter) : roomName, options, l);
             rooms.Add(r);
             Join(r, true, false);
         });
         return true;
     }
 
-    public static bool JoinRoom(string roomName) { return EnterRoom(roomName, false); }
-
-    public static bool ReJoinRoom(string roomName) { return EnterRoom(roomName, true); }
-
-    static bool EnterRoom(string roomName, bool rejoin)
+    public static bool ReJoinRoom(string roomName)
     {
         if (!CanMatchmake || string.IsNullOrEmpty(roomName)) return false;
         Enqueue(() =>
         {
             if (!CanMatchmake) return;
             if (offline) JoinOfflineRoom(roomName, new RoomOptions(), false);
-            else EnterRoomNow(roomName, rejoin);
+            else RejoinNow(roomName);
         });
         return true;
     }
 
-    static void EnterRoomNow(string roomName, bool rejoin)
+    static void RejoinNow(string roomName)
     {
         Purge();
-        var r = FindRoom(roomName);
-        short code = 0;
-        string msg = null;
-        if (r == null) { code = 32758; msg = "Game does not exist"; }
-        else if (rejoin && !CanRejoin(r)) { code = 32748; msg = "Rejoin failed: the player is not an inactive member of the room"; }
-        else if (!rejoin && !r.IsOpen) { code = 32764; msg = "Game closed"; }
-        else if (!rejoin && r.IsFull) { code = 32765; msg = "Game full"; }
-        if (code != 0)
-        {
-            Send("OnPhotonJoinRoomFailed", (object)new object[] { code, msg });
-            return;
-        }
-        Join(r, false, rejoin);
+        var r = rooms.Find(x => x.Name == roomName);
+        string msg = r == null ? "Game does not exist" : !CanRejoin(r) ? "Rejoin failed: the player is not an inactive member of the room" : null;
+        if (msg != null) Send("OnPhotonJoinRoomFailed", (object)new object[] { (short)(r == null ? 32758 : 32748), msg });
+        else Join(r, false, true);
     }
 
+    // expectedCustomRoomProperties and matchingType go unread (the game passes null and FillRoom): the oldest match is joined.
     public static bool JoinRandomRoom(Hashtable expectedCustomRoomProperties, byte expectedMaxPlayers, MatchmakingMode matchingType,
-        TypedLobby typedLobby, string sqlLobbyFilter, string[] expectedUsers = null)
+        TypedLobby typedLobby, string sqlLobbyFilter)
     {
         if (!CanMatchmake) return false;
         var l = LobbyFor(typedLobby);
@@ -242,26 +218,14 @@ public static partial class PhotonNetwork
             }
             var found = rooms.FindAll(r => l.Same(r.lobby) && r.IsOpen && r.IsVisible && !r.IsFull
                 && (expectedMaxPlayers == 0 || r.MaxPlayers == expectedMaxPlayers)
-                && MatchesLobbyProps(r, expectedCustomRoomProperties)
                 && (filter == null || filter(r.LobbyValue) == true));
             if (found.Count == 0)
             {
                 Send("OnPhotonRandomJoinFailed", (object)new object[] { (short)32760, "No match found" });
                 return;
             }
-            Room pick = found[0];
-            if (matchingType == MatchmakingMode.SerialMatching) pick = found[serialIndex++ % found.Count];
-            else if (matchingType == MatchmakingMode.RandomMatching) pick = found[matchRandom.Next(found.Count)];
-            Join(pick, false, false);
+            Join(found[0], false, false);
         });
-        return true;
-    }
-
-    public static bool LeaveRoom(bool becomeInactive = true)
-    {
-        if (currentRoom == null) { Debug.LogWarning("PhotonNetwork.room is null. You don't have to call LeaveRoom() when you're not in one."); return false; }
-        LeaveRoomLocal(becomeInactive);
-        Enqueue(() => { Send("OnLeftRoom"); if (!offline && state == State.Connected) BackToMaster(); });
         return true;
     }
 
@@ -274,7 +238,6 @@ public static partial class PhotonNetwork
     static void Join(Room r, bool created, bool rejoin)
     {
         player.ID = rejoin ? r.localId : r.nextActor++;
-        player.IsInactive = false;
         r.localId = player.ID;
         r.localLeftAt = -1f;
         r.emptySince = -1f;
@@ -309,7 +272,7 @@ public static partial class PhotonNetwork
             r.buffered.RemoveAll(b => b.senderId == me);
         }
         r.PickMaster();
-        if (r.ActiveCount == 0) r.emptySince = Now;
+        if (r.players.Count == 0) r.emptySince = Now;
     }
 
     static bool CanRejoin(Room r)
@@ -323,21 +286,11 @@ public static partial class PhotonNetwork
     {
         rooms.RemoveAll(r =>
         {
-            if (r == currentRoom || r.emptySince < 0f || r.ActiveCount > 0) return false;
+            if (r == currentRoom || r.emptySince < 0f || r.players.Count > 0) return false;
             float ttl = r.EmptyRoomTtl;
             if (r.localId != 0) { if (r.PlayerTtl < 0) return false; ttl += r.PlayerTtl; }
             return (Now - r.emptySince) * 1000f > ttl;
         });
-    }
-
-    static Room FindRoom(string name) { return rooms.Find(r => r.Name == name); }
-
-    static bool MatchesLobbyProps(Room r, Hashtable expected)
-    {
-        if (expected == null) return true;
-        foreach (var kv in expected)
-            if (!(kv.Key is string) || !Equals(r.LobbyValue((string)kv.Key), kv.Value)) return false;
-        return true;
     }
 
     internal static PhotonPlayer FindPlayer(int id)
@@ -352,14 +305,14 @@ public static partial class PhotonNetwork
         var r = currentRoom;
         Enqueue(() =>
         {
-            if (currentRoom != r || !r.players.Contains(masterClientPlayer) || masterClientPlayer.IsInactive) return;
+            if (currentRoom != r || !r.players.Contains(masterClientPlayer)) return;
             r.masterId = masterClientPlayer.ID;
             Send("OnMasterClientSwitched", masterClientPlayer);
         });
         return true;
     }
 
-    // Master only: the kicked client leaves the room (ourselves included).
+    // Master only: the kicked client leaves the room; kicking ourselves, we leave for good and go back to the master server.
     public static bool CloseConnection(PhotonPlayer kickPlayer)
     {
         if (currentRoom == null || offline || kickPlayer == null) return false;
@@ -368,8 +321,9 @@ public static partial class PhotonNetwork
         Enqueue(() =>
         {
             if (currentRoom != r) return;
-            if (kickPlayer == player) LeaveRoom(false);
-            else RemoveRemotePlayer(kickPlayer);
+            if (kickPlayer != player) { RemoveRemotePlayer(kickPlayer); return; }
+            LeaveRoomLocal(false);
+            Enqueue(() => { Send("OnLeftRoom"); if (state == State.Connected) BackToMaster(); });
         });
         return true;
     }
@@ -392,17 +346,13 @@ public static partial class PhotonNetwork
         return p;
     }
 
-    public static void RemoveRemotePlayer(PhotonPlayer otherPlayer, bool becomeInactive = false)
+    public static void RemoveRemotePlayer(PhotonPlayer otherPlayer)
     {
         var r = currentRoom;
         if (r == null || otherPlayer == null || otherPlayer == player || !r.players.Contains(otherPlayer)) return;
-        if (becomeInactive) otherPlayer.IsInactive = true;
-        else
-        {
-            r.players.Remove(otherPlayer);
-            foreach (var inst in r.cache.FindAll(i => i.ownerId == otherPlayer.ID)) { r.cache.Remove(inst); DestroyLocal(inst); }
-            r.buffered.RemoveAll(b => b.senderId == otherPlayer.ID);
-        }
+        r.players.Remove(otherPlayer);
+        foreach (var inst in r.cache.FindAll(i => i.ownerId == otherPlayer.ID)) { r.cache.Remove(inst); DestroyLocal(inst); }
+        r.buffered.RemoveAll(b => b.senderId == otherPlayer.ID);
         bool switched = r.PickMaster();
         var master = r.Master;
         Enqueue(() =>
@@ -420,7 +370,7 @@ public static partial class PhotonNetwork
         currentLobby = lastLobby = null;
         currentRoom = null;
         lastRoomName = null;
-        roomCounter = serialIndex = 0;
+        roomCounter = 0;
         rooms.Clear();
         pending.Clear();
         outgoing.Clear();
@@ -428,7 +378,7 @@ public static partial class PhotonNetwork
         lastViewSubId.Clear();
         lastSerializeTime = -1f;
         PhotonView.ClearRegistry();
-        player = new PhotonPlayer(true, 1, string.Empty);
+        player = new PhotonPlayer(1, string.Empty);
         autoJoinLobby = true;
         ping = 50;
         nextConnectFailure = null;
@@ -497,7 +447,7 @@ public static partial class PhotonNetwork
     const BindingFlags AllInstance = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
     // Calls the named method (private included, most derived first) when its parameters take these arguments.
-    static bool Call(object target, string methodName, object[] args)
+    static void Call(object target, string methodName, object[] args)
     {
         var type = target.GetType();
         string key = type.FullName + ":" + methodName + ":" + args.Length;
@@ -509,14 +459,12 @@ public static partial class PhotonNetwork
                     if (m.Name == methodName && m.GetParameters().Length == args.Length) { mi = m; break; }
             methodCache[key] = mi;
         }
-        if (mi == null || !Fits(mi.GetParameters(), args, args.Length)) return false;
-        Invoke(mi, target, args);
-        return true;
+        if (mi != null && Fits(mi.GetParameters(), args)) Invoke(mi, target, args);
     }
 
-    static bool Fits(ParameterInfo[] ps, object[] args, int count)
+    static bool Fits(ParameterInfo[] ps, object[] args)
     {
-        for (int i = 0; i < count; i++)
+        for (int i = 0; i < args.Length; i++)
         {
             var pt = ps[i].ParameterType;
             if (args[i] == null ? pt.IsValueType && Nullable.GetUnderlyingType(pt) == null : !pt.IsInstanceOfType(args[i])) return false;

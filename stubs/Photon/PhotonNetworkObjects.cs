@@ -29,17 +29,15 @@ public static partial class PhotonNetwork
     {
         public int viewID;
         public string methodName;
-        public PhotonTargets target;
         public PhotonPlayer targetPlayer;
         public object[] args;
-
-        public override string ToString() { return methodName + " view " + viewID + " to " + (targetPlayer != null ? targetPlayer.ToString() : target.ToString()); }
     }
 
     public static readonly List<SentRpc> sentRpcs = new List<SentRpc>();
     static readonly List<SentRpc> outgoing = new List<SentRpc>();
     static readonly Dictionary<int, int> lastViewSubId = new Dictionary<int, int>();
     static float lastSerializeTime = -1f;
+    const int SendRateOnSerialize = 10;
 
     // ---- instantiation ----
 
@@ -110,9 +108,6 @@ public static partial class PhotonNetwork
         }
         inst.go = go;
         go.SetActive(wasActive);
-        var info = new PhotonMessageInfo(FindPlayer(inst.ownerId) ?? masterClient, ServerTimestamp, views[0]);
-        foreach (var mb in go.GetComponents<UnityEngine.MonoBehaviour>())
-            if (mb != null) Call(mb, "OnPhotonInstantiate", new object[] { info });
         return go;
     }
 
@@ -142,7 +137,7 @@ public static partial class PhotonNetwork
         foreach (var b in r.buffered.ToArray())
         {
             var view = PhotonView.Find(b.viewId);
-            if (view != null) Execute(view, b.method, b.args, FindPlayer(b.senderId));
+            if (view != null) Execute(view, b.method, b.args);
         }
     }
 
@@ -203,7 +198,7 @@ public static partial class PhotonNetwork
         if (targetPlayer != null)
         {
             if (targetPlayer == player) ViaServer(view, methodName, args);
-            else Outgoing(view, methodName, target, targetPlayer, args);
+            else Outgoing(view, methodName, targetPlayer, args);
             return;
         }
         if (target == PhotonTargets.AllBuffered || target == PhotonTargets.OthersBuffered || target == PhotonTargets.AllBufferedViaServer)
@@ -212,20 +207,20 @@ public static partial class PhotonNetwork
         {
             case PhotonTargets.All:
             case PhotonTargets.AllBuffered:
-                Execute(view, methodName, args, player);
-                Outgoing(view, methodName, target, null, args);
+                Execute(view, methodName, args);
+                Outgoing(view, methodName, null, args);
                 break;
             case PhotonTargets.AllViaServer:
             case PhotonTargets.AllBufferedViaServer:
                 ViaServer(view, methodName, args);
-                Outgoing(view, methodName, target, null, args);
+                Outgoing(view, methodName, null, args);
                 break;
             case PhotonTargets.MasterClient:
                 if (isMasterClient) ViaServer(view, methodName, args);
-                else Outgoing(view, methodName, target, null, args);
+                else Outgoing(view, methodName, null, args);
                 break;
             default:
-                Outgoing(view, methodName, target, null, args);
+                Outgoing(view, methodName, null, args);
                 break;
         }
     }
@@ -233,13 +228,13 @@ public static partial class PhotonNetwork
     static void ViaServer(PhotonView view, string methodName, object[] args)
     {
         var r = currentRoom;
-        Enqueue(() => { if (view != null && currentRoom == r) Execute(view, methodName, args, player); });
+        Enqueue(() => { if (view != null && currentRoom == r) Execute(view, methodName, args); });
     }
 
-    static void Outgoing(PhotonView view, string methodName, PhotonTargets target, PhotonPlayer targetPlayer, object[] args)
+    static void Outgoing(PhotonView view, string methodName, PhotonPlayer targetPlayer, object[] args)
     {
         if (!currentRoom.offline)
-            outgoing.Add(new SentRpc { viewID = view.viewID, methodName = methodName, target = target, targetPlayer = targetPlayer, args = args });
+            outgoing.Add(new SentRpc { viewID = view.viewID, methodName = methodName, targetPlayer = targetPlayer, args = args });
     }
 
     static void Flush()
@@ -248,19 +243,17 @@ public static partial class PhotonNetwork
         outgoing.Clear();
     }
 
-    // Host extra: an RPC from another client arrives for this view.
+    // Host extra: an RPC from another client arrives for this view (no RPC of the game asks who sent it).
     public static void ReceiveRpc(PhotonView view, string methodName, PhotonPlayer sender, params object[] args)
     {
-        Execute(view, methodName, args ?? new object[0], sender);
+        Execute(view, methodName, args ?? new object[0]);
     }
 
     static readonly Dictionary<string, List<MethodInfo>> rpcCache = new Dictionary<string, List<MethodInfo>>();
 
-    // Runs the [PunRPC] methods of that name on the view's GameObject whose parameters take the arguments
-    // (plus a trailing PhotonMessageInfo when declared).
-    static void Execute(PhotonView view, string methodName, object[] args, PhotonPlayer sender)
+    // Runs the [PunRPC] methods of that name on the view's GameObject whose parameters take the arguments.
+    static void Execute(PhotonView view, string methodName, object[] args)
     {
-        var info = new PhotonMessageInfo(sender, ServerTimestamp, view);
         int found = 0;
         foreach (var mb in view.GetComponents<UnityEngine.MonoBehaviour>())
         {
@@ -268,17 +261,9 @@ public static partial class PhotonNetwork
             foreach (var mi in RpcMethods(mb.GetType(), methodName))
             {
                 var ps = mi.GetParameters();
-                object[] callArgs = null;
-                if (ps.Length == args.Length && Fits(ps, args, args.Length)) callArgs = args;
-                else if (ps.Length == args.Length + 1 && ps[args.Length].ParameterType == typeof(PhotonMessageInfo) && Fits(ps, args, args.Length))
-                {
-                    callArgs = new object[ps.Length];
-                    args.CopyTo(callArgs, 0);
-                    callArgs[args.Length] = info;
-                }
-                if (callArgs == null) continue;
+                if (ps.Length != args.Length || !Fits(ps, args)) continue;
                 found++;
-                Invoke(mi, mb, callArgs);
+                Invoke(mi, mb, args);
             }
         }
         if (found == 0)
@@ -306,18 +291,18 @@ public static partial class PhotonNetwork
 
     // ---- OnPhotonSerializeView ----
 
-    // Own synchronized views write their state at sendRateOnSerialize; the data is kept on the view.
+    // Own synchronized views write their state SendRateOnSerialize times a second; the data is kept on the view.
     static void RunViewUpdate()
     {
         if (currentRoom == null) return;
-        float now = Time.realtimeSinceStartup;
-        if (now >= lastSerializeTime && now - lastSerializeTime < 1f / Math.Max(1, sendRateOnSerialize)) return;
+        float now = Now;
+        if (now >= lastSerializeTime && now - lastSerializeTime < 1f / SendRateOnSerialize) return;
         lastSerializeTime = now;
         foreach (var view in PhotonView.All())
         {
             if (view.synchronization == ViewSynchronization.Off || !view.isMine || !view.gameObject.activeInHierarchy) continue;
             var stream = new PhotonStream(true, null);
-            Observe(view, stream, new PhotonMessageInfo(player, ServerTimestamp, view));
+            Observe(view, stream);
             view.lastSerializedData = stream.ToArray();
         }
     }
@@ -326,12 +311,12 @@ public static partial class PhotonNetwork
     public static void Deliver(PhotonView view, object[] data)
     {
         if (view == null) return;
-        Observe(view, new PhotonStream(false, data), new PhotonMessageInfo(view.owner, ServerTimestamp, view));
+        Observe(view, new PhotonStream(false, data));
     }
 
-    static void Observe(PhotonView view, PhotonStream stream, PhotonMessageInfo info)
+    static void Observe(PhotonView view, PhotonStream stream)
     {
-        var args = new object[] { stream, info };
+        var args = new object[] { stream, new PhotonMessageInfo(ServerTimestamp) };
         foreach (var mb in view.GetComponents<UnityEngine.MonoBehaviour>())
             if (mb != null && !(mb is PhotonView)) Call(mb, "OnPhotonSerializeView", args);
     }

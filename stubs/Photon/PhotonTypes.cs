@@ -5,21 +5,7 @@ using Hashtable = ExitGames.Client.Photon.Hashtable;
 
 public enum CloudRegionCode { eu = 0, us = 1, asia = 2, jp = 3, none = 4, au = 5, usw = 6, sa = 7, cae = 8, kr = 9, @in = 10, ru = 11, rue = 12 }
 
-public enum DisconnectCause
-{
-    DisconnectByServerUserLimit = 1042,
-    ExceptionOnConnect = 1023,
-    DisconnectByServerTimeout = 1041,
-    DisconnectByServerLogic = 1043,
-    Exception = 1026,
-    InvalidAuthentication = 32767,
-    MaxCcuReached = 32757,
-    InvalidRegion = 32756,
-    SecurityExceptionOnConnect = 1022,
-    DisconnectByClientTimeout = 1040,
-    InternalReceiveException = 1039,
-    AuthenticationTicketExpired = 32753
-}
+public enum DisconnectCause { ExceptionOnConnect = 1023, DisconnectByClientTimeout = 1040, DisconnectByServerTimeout = 1041 }
 
 [AttributeUsage(AttributeTargets.Method)]
 public class PunRPC : Attribute { }
@@ -34,7 +20,6 @@ public class TypedLobby
     public TypedLobby(string name, LobbyType type) { Name = name; Type = type; }
 
     internal bool Same(TypedLobby other) { return other != null && (Name ?? "") == (other.Name ?? "") && Type == other.Type; }
-    public override string ToString() { return "lobby '" + Name + "'[" + Type + "]"; }
 }
 
 public class RoomOptions
@@ -50,15 +35,14 @@ public class RoomOptions
 
 public class PhotonPlayer
 {
-    public readonly bool IsLocal;
     public int ID { get; internal set; }
     public string NickName { get; set; }
-    public bool IsInactive { get; internal set; }
+    // Players leave the room's list when they go (our own kept slot lives on the room): none reads as inactive.
+    public bool IsInactive { get { return false; } }
     public Hashtable CustomProperties { get; internal set; }
 
-    public PhotonPlayer(bool isLocal, int actorID, string name)
+    public PhotonPlayer(int actorID, string name)
     {
-        IsLocal = isLocal;
         ID = actorID;
         NickName = name;
         CustomProperties = new Hashtable();
@@ -72,8 +56,6 @@ public class PhotonPlayer
     }
 
     public static PhotonPlayer Find(int ID) { return PhotonNetwork.FindPlayer(ID); }
-
-    public override string ToString() { return "#" + ID.ToString("00") + " '" + NickName + "'" + (IsInactive ? " (inactive)" : ""); }
 }
 
 public class Room
@@ -120,25 +102,22 @@ public class Room
     internal bool IsFull { get { return MaxPlayers != 0 && players.Count >= MaxPlayers; } }
     internal PhotonPlayer Master { get { return players.Find(p => p.ID == masterId); } }
 
-    internal int ActiveCount { get { int n = 0; foreach (var p in players) if (!p.IsInactive) n++; return n; } }
-
     internal PhotonPlayer AddPlayer(string nickName, Hashtable properties)
     {
-        var p = new PhotonPlayer(false, nextActor++, nickName);
+        var p = new PhotonPlayer(nextActor++, nickName);
         if (properties != null) PhotonNetwork.Merge(p.CustomProperties, properties);
         players.Add(p);
         PickMaster();
         return p;
     }
 
-    // Keeps the master if still active, else hands it to the active player with the lowest id (0 if none).
+    // Keeps the master while in the room, else hands it to the player with the lowest id (0 if none).
     internal bool PickMaster()
     {
-        var m = Master;
-        if (m != null && !m.IsInactive) return false;
+        if (Master != null) return false;
         int old = masterId;
         masterId = 0;
-        foreach (var p in players) if (!p.IsInactive && (masterId == 0 || p.ID < masterId)) masterId = p.ID;
+        foreach (var p in players) if (masterId == 0 || p.ID < masterId) masterId = p.ID;
         return masterId != old && masterId != 0;
     }
 
@@ -147,8 +126,6 @@ public class Room
     {
         return Array.IndexOf(PropertiesListedInLobby, key) >= 0 ? CustomProperties[key] : null;
     }
-
-    public override string ToString() { return "Room: '" + Name + "' " + (IsVisible ? "visible" : "hidden") + "," + (IsOpen ? "open" : "closed") + " " + PlayerCount + "/" + MaxPlayers; }
 }
 
 public class PhotonStream
@@ -164,7 +141,6 @@ public class PhotonStream
     }
 
     public bool isWriting { get { return write; } }
-    public int Count { get { return data.Count; } }
 
     // Writes the value, or reads the next one into it, in the same order on both sides.
     public void Serialize<T>(ref T value)
@@ -179,17 +155,8 @@ public class PhotonStream
 public struct PhotonMessageInfo
 {
     readonly int timeInt;
-    public readonly PhotonPlayer sender;
-    public readonly PhotonView photonView;
 
-    public PhotonMessageInfo(PhotonPlayer player, int timestamp, PhotonView view)
-    {
-        sender = player;
-        timeInt = timestamp;
-        photonView = view;
-    }
+    public PhotonMessageInfo(int timestamp) { timeInt = timestamp; }
 
     public double timestamp { get { return (uint)timeInt / 1000.0; } }
-
-    public override string ToString() { return string.Format("[PhotonMessageInfo: Sender='{1}' Senttime={0}]", timestamp, sender); }
 }

@@ -39,8 +39,7 @@ public class PhotonView : Photon.MonoBehaviour
         get { return id; }
         set
         {
-            PhotonView old;
-            if (id != 0 && registry.TryGetValue(id, out old) && ReferenceEquals(old, this)) registry.Remove(id);
+            Unregister();
             id = value;
             if (id != 0) registry[id] = this;
         }
@@ -50,19 +49,17 @@ public class PhotonView : Photon.MonoBehaviour
 
     public PhotonPlayer owner { get { return ownerId == 0 ? PhotonNetwork.masterClient : PhotonPlayer.Find(ownerId); } }
 
-    // Mine when I own it, or when its owner is not active in the room and I am the master (scene objects too).
+    // Mine when I own it, or when its owner is not in the room and I am the master (scene objects too).
     public bool isMine
     {
         get
         {
             if (ownerId != 0 && ownerId == PhotonNetwork.player.ID) return true;
-            var o = ownerId == 0 ? null : PhotonPlayer.Find(ownerId);
-            return (o == null || o.IsInactive) && PhotonNetwork.isMasterClient;
+            return (ownerId == 0 || PhotonPlayer.Find(ownerId) == null) && PhotonNetwork.isMasterClient;
         }
     }
 
     public static PhotonView Get(Component component) { return component.GetComponent<PhotonView>(); }
-    public static PhotonView Get(GameObject gameObj) { return gameObj.GetComponent<PhotonView>(); }
 
     public static PhotonView Find(int viewID)
     {
@@ -105,11 +102,6 @@ public class PhotonView : Photon.MonoBehaviour
     public void RPC(string methodName, PhotonPlayer targetPlayer, params object[] parameters)
     {
         PhotonNetwork.RPC(this, methodName, PhotonTargets.Others, targetPlayer, parameters);
-    }
-
-    public override string ToString()
-    {
-        return "View (" + id + ") on " + (gameObject != null ? gameObject.name : "GO==null") + (isSceneView ? " (scene)" : "");
     }
 }
 

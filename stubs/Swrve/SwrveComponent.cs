@@ -10,9 +10,8 @@ public class SwrveComponent : MonoBehaviour
 
     public SwrveSDK SDK { get; private set; }
 
-    /// <summary>Host extra: the app id and key passed to Init (0 and null before it).</summary>
+    /// <summary>Host extra: the app id passed to Init (0 before it).</summary>
     public int AppId { get; private set; }
-    public string ApiKey { get; private set; }
 
     void Awake()
     {
@@ -28,7 +27,6 @@ public class SwrveComponent : MonoBehaviour
     public void Init(int appId, string apiKey)
     {
         AppId = appId;
-        ApiKey = apiKey;
         SDK.UserId = Config.UserId;
     }
 }

@@ -1,7 +1,7 @@
 // Stand-in for UnityEngine.AI: NavMeshAgent moving straight toward its destination on a flat, open NavMesh.
 namespace UnityEngine.AI
 {
-    public enum NavMeshPathStatus { PathComplete = 0, PathPartial = 1, PathInvalid = 2 }
+    public enum NavMeshPathStatus { PathComplete = 0, PathInvalid = 2 }
 
     public struct NavMeshHit
     {
@@ -55,7 +55,6 @@ namespace UnityEngine.AI
 
         public bool isOnNavMesh => isActiveAndEnabled;
         public Vector3 velocity { get { return m_Velocity; } set { m_Velocity = value; } }
-        public Vector3 destination { get { return m_Destination; } set { SetDestination(value); } }
 
         // The agent's position on the mesh: the transform lowered by baseOffset.
         public Vector3 nextPosition
@@ -74,7 +73,6 @@ namespace UnityEngine.AI
 
         public void Stop() { isStopped = true; m_Velocity = Vector3.zero; }
         public void Resume() { isStopped = false; }
-        public void ResetPath() { m_HasPath = false; m_Velocity = Vector3.zero; }
 
         internal override void EngineUpdate()
         {

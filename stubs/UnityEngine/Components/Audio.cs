@@ -23,10 +23,10 @@ namespace UnityEngine
         // What the code asked for, in order (host/test inspection).
         [NonSerialized] public List<AudioClip> played = new List<AudioClip>();
         [NonSerialized] public float time;
-        bool playing, paused;
-        float delay, oneShotLeft;
+        bool playing;
+        float delay;
 
-        public bool isPlaying => (playing && !paused && delay <= 0f) || oneShotLeft > 0f;
+        public bool isPlaying => playing && delay <= 0f;
 
         public void Play() { Play(0f); }
         public void Play(ulong delaySamples) { Play(delaySamples / 44100f); }
@@ -34,28 +34,17 @@ namespace UnityEngine
         void Play(float seconds)
         {
             playing = true;
-            paused = false;
             time = 0f;
             delay = seconds;
             played.Add(clip);
         }
 
-        public void PlayOneShot(AudioClip oneShot) { PlayOneShot(oneShot, 1f); }
-
-        public void PlayOneShot(AudioClip oneShot, float volumeScale)
-        {
-            played.Add(oneShot);
-            if (oneShot != null) oneShotLeft = Math.Max(oneShotLeft, oneShot.length);
-        }
-
-        public void Stop() { playing = paused = false; time = 0f; delay = 0f; }
-        public void Pause() { paused = true; }
+        public void Stop() { playing = false; time = 0f; delay = 0f; }
 
         internal override void EngineUpdate()
         {
             float dt = Time.deltaTime;
-            if (oneShotLeft > 0f) oneShotLeft -= dt * Math.Abs(pitch);
-            if (!playing || paused) return;
+            if (!playing) return;
             if (delay > 0f) { delay -= dt; return; }
             time += dt * Math.Abs(pitch);
             float len = clip != null ? clip.length : 0f;

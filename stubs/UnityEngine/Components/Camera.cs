@@ -16,21 +16,6 @@ namespace UnityEngine
             set { m_Aspect = value; }
         }
 
-        public static Camera main
-        {
-            get
-            {
-                Camera any = null;
-                foreach (Camera c in FindObjectsOfType<Camera>())
-                {
-                    if (!c.isActiveAndEnabled) continue;
-                    if (c.CompareTag("MainCamera")) return c;
-                    if (any == null) any = c;
-                }
-                return any;
-            }
-        }
-
         // Half extents of the view at distance 1 (perspective) or absolute (orthographic).
         Vector2 HalfView(float z)
         {

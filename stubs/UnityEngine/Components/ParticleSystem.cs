@@ -4,8 +4,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum ParticleSystemSimulationSpace { Local = 0, World = 1, Custom = 2 }
-    public enum ParticleSystemCurveMode { Constant = 0, Curve = 1, TwoCurves = 2, TwoConstants = 3 }
+    public enum ParticleSystemSimulationSpace { Local = 0, World = 1 }
     public enum ParticleSystemStopBehavior { StopEmittingAndClear = 0, StopEmitting = 1 }
 
     public struct ParticleCollisionEvent
@@ -34,18 +33,14 @@ namespace UnityEngine
         [Serializable]
         public struct MinMaxCurve
         {
-            public ParticleSystemCurveMode mode;
             public float constantMin;
             public float constantMax;
 
-            public MinMaxCurve(float constant) { mode = ParticleSystemCurveMode.Constant; constantMin = 0f; constantMax = constant; }
-            public MinMaxCurve(float min, float max) { mode = ParticleSystemCurveMode.TwoConstants; constantMin = min; constantMax = max; }
+            public MinMaxCurve(float constant) { constantMin = 0f; constantMax = constant; }
 
             public float constant { get => constantMax; set => constantMax = value; }
 
             public static implicit operator MinMaxCurve(float constant) => new MinMaxCurve(constant);
-
-            internal float Evaluate() => mode == ParticleSystemCurveMode.TwoConstants ? Random.Range(constantMin, constantMax) : constantMax;
         }
 
         [Serializable]
@@ -64,23 +59,14 @@ namespace UnityEngine
             public Vector3 velocity;
             public float startLifetime;
             public float remainingLifetime;
-            public float startSize;
-            public Color startColor;
-            public float rotation;
         }
 
         public struct EmitParams
         {
-            internal bool hasPosition, hasVelocity, hasLifetime, hasSize, hasColor;
-            Vector3 m_Position, m_Velocity;
-            float m_Lifetime, m_Size;
-            Color m_Color;
+            internal bool hasPosition;
+            Vector3 m_Position;
 
             public Vector3 position { get => m_Position; set { m_Position = value; hasPosition = true; } }
-            public Vector3 velocity { get => m_Velocity; set { m_Velocity = value; hasVelocity = true; } }
-            public float startLifetime { get => m_Lifetime; set { m_Lifetime = value; hasLifetime = true; } }
-            public float startSize { get => m_Size; set { m_Size = value; hasSize = true; } }
-            public Color startColor { get => m_Color; set { m_Color = value; hasColor = true; } }
         }
 
         public struct MainModule
@@ -90,7 +76,6 @@ namespace UnityEngine
 
             public MinMaxCurve startLifetime { get => ps.m_StartLifetime; set => ps.m_StartLifetime = value; }
             public MinMaxCurve startSpeed { get => ps.m_StartSpeed; set => ps.m_StartSpeed = value; }
-            public MinMaxCurve startSize { get => ps.m_StartSize; set => ps.m_StartSize = value; }
             public MinMaxCurve startRotationZ { get => ps.m_StartRotation; set => ps.m_StartRotation = value; }
             public MinMaxGradient startColor { get => ps.m_StartColor; set => ps.m_StartColor = value; }
             public int maxParticles { get => ps.m_MaxParticles; set => ps.m_MaxParticles = Math.Max(0, value); }
@@ -114,7 +99,6 @@ namespace UnityEngine
             public bool enabled { get => ps.m_CollisionEnabled; set => ps.m_CollisionEnabled = value; }
             public LayerMask collidesWith { get => ps.m_CollidesWith; set => ps.m_CollidesWith = value; }
             public MinMaxCurve lifetimeLoss { get => ps.m_LifetimeLoss; set => ps.m_LifetimeLoss = value; }
-            public MinMaxCurve bounce { get => ps.m_Bounce; set => ps.m_Bounce = value; }
             public bool sendCollisionMessages { get => ps.m_SendCollisionMessages; set => ps.m_SendCollisionMessages = value; }
         }
 
@@ -127,7 +111,7 @@ namespace UnityEngine
         }
 
         [SerializeField] Vector3 m_ShapeRotation;
-        [SerializeField] MinMaxCurve m_StartLifetime = 5f, m_StartSpeed = 5f, m_StartSize = 1f, m_StartRotation = 0f;
+        [SerializeField] MinMaxCurve m_StartLifetime = 5f, m_StartSpeed = 5f, m_StartRotation = 0f;
         [SerializeField] MinMaxGradient m_StartColor = Color.white;
         [SerializeField] int m_MaxParticles = 1000;
         [SerializeField] ParticleSystemSimulationSpace m_SimulationSpace;
@@ -136,12 +120,12 @@ namespace UnityEngine
         [SerializeField] MinMaxCurve m_RateOverTime = 10f;
         [SerializeField] bool m_CollisionEnabled;
         [SerializeField] LayerMask m_CollidesWith = -1;
-        [SerializeField] MinMaxCurve m_LifetimeLoss = 0f, m_Bounce = 1f;
+        [SerializeField] MinMaxCurve m_LifetimeLoss = 0f;
         [SerializeField] bool m_SendCollisionMessages;
 
         Particle[] parts = new Particle[8];
         int count;
-        bool emitting, paused;
+        bool emitting;
         float emitAccum;
         int liveFrame = int.MinValue;
         internal readonly List<(GameObject, ParticleCollisionEvent)> collisionEvents = new List<(GameObject, ParticleCollisionEvent)>();
@@ -151,9 +135,8 @@ namespace UnityEngine
         public CollisionModule collision => new CollisionModule(this);
         public ShapeModule shape => new ShapeModule(this);
 
-        public bool isPlaying { get { Wake(); return !paused && (emitting || count > 0); } }
-        public bool isStopped { get { Wake(); return !paused && !emitting && count == 0; } }
-        public int particleCount { get { Wake(); return count; } }
+        public bool isPlaying { get { Wake(); return emitting || count > 0; } }
+        public bool isStopped { get { Wake(); return !emitting && count == 0; } }
 
         // Unity plays (or stays stopped) each time the object becomes active: detected here as a gap in the
         // frames this system was updated, since engine components get no OnEnable.
@@ -164,7 +147,6 @@ namespace UnityEngine
             liveFrame = f;
             count = 0;
             emitAccum = 0f;
-            paused = false;
             emitting = m_PlayOnAwake;
         }
 
@@ -172,7 +154,7 @@ namespace UnityEngine
 
         public void Play(bool withChildren = true)
         {
-            foreach (ParticleSystem p in Family(withChildren)) { p.Wake(); p.emitting = true; p.paused = false; }
+            foreach (ParticleSystem p in Family(withChildren)) { p.Wake(); p.emitting = true; }
         }
 
         public void Stop(bool withChildren = true, ParticleSystemStopBehavior stopBehavior = ParticleSystemStopBehavior.StopEmitting)
@@ -180,20 +162,10 @@ namespace UnityEngine
             foreach (ParticleSystem p in Family(withChildren))
             {
                 p.Wake();
-                p.emitting = p.paused = false;
+                p.emitting = false;
                 p.emitAccum = 0f;
                 if (stopBehavior == ParticleSystemStopBehavior.StopEmittingAndClear) p.count = 0;
             }
-        }
-
-        public void Pause(bool withChildren = true)
-        {
-            foreach (ParticleSystem p in Family(withChildren)) { p.Wake(); p.paused = true; }
-        }
-
-        public void Clear(bool withChildren = true)
-        {
-            foreach (ParticleSystem p in Family(withChildren)) { p.Wake(); p.count = 0; }
         }
 
         public void Emit(int n)
@@ -215,18 +187,14 @@ namespace UnityEngine
             if (count == parts.Length) Array.Resize(ref parts, count * 2);
             bool local = m_SimulationSpace == ParticleSystemSimulationSpace.Local;
             Transform t = transform;
-            float life = e.hasLifetime ? e.startLifetime : m_StartLifetime.Evaluate();
-            float speed = m_StartSpeed.Evaluate();
+            float life = m_StartLifetime.constant;
             Vector3 dir = Quaternion.Euler(m_ShapeRotation) * Vector3.forward;
             parts[count++] = new Particle
             {
                 position = e.hasPosition ? e.position : local ? Vector3.zero : t.position,
-                velocity = e.hasVelocity ? e.velocity : (local ? dir : t.TransformDirection(dir)) * speed,
+                velocity = (local ? dir : t.TransformDirection(dir)) * m_StartSpeed.constant,
                 startLifetime = life,
                 remainingLifetime = life,
-                startSize = e.hasSize ? e.startSize : m_StartSize.Evaluate(),
-                startColor = e.hasColor ? e.startColor : m_StartColor.color,
-                rotation = m_StartRotation.Evaluate() * Mathf.Rad2Deg,
             };
         }
 
@@ -252,11 +220,10 @@ namespace UnityEngine
             Wake();
             liveFrame = Time.frameCount;
             collisionEvents.Clear();
-            if (paused) return;
             float dt = Time.deltaTime;
             if (emitting && m_EmissionEnabled)
             {
-                emitAccum += m_RateOverTime.Evaluate() * dt;
+                emitAccum += m_RateOverTime.constant * dt;
                 for (; emitAccum >= 1f; emitAccum -= 1f) Spawn(default);
             }
 
@@ -278,9 +245,9 @@ namespace UnityEngine
                         Vector3 v = local ? t.TransformDirection(p.velocity) : p.velocity;
                         collisionEvents.Add((hit.collider.gameObject,
                             new ParticleCollisionEvent { intersection = hit.point, normal = hit.normal, velocity = v }));
-                        p.remainingLifetime -= m_LifetimeLoss.Evaluate() * p.startLifetime;
+                        p.remainingLifetime -= m_LifetimeLoss.constant * p.startLifetime;
                         if (p.remainingLifetime <= 0f) continue;
-                        v = Vector3.Reflect(v, hit.normal) * m_Bounce.Evaluate();
+                        v = Vector3.Reflect(v, hit.normal);
                         Vector3 at = hit.point + hit.normal * 0.001f;
                         p.velocity = local ? t.InverseTransformDirection(v) : v;
                         next = local ? t.InverseTransformPoint(at) : at;
@@ -294,7 +261,12 @@ namespace UnityEngine
             if (!m_SendCollisionMessages || collisionEvents.Count == 0) return;
             var sent = new HashSet<GameObject>();
             foreach (var e in collisionEvents.ToArray())
-                if (sent.Add(e.Item1)) Engine.SendParticleCollision(gameObject, e.Item1);
+                if (sent.Add(e.Item1))
+                {
+                    // Both sides get OnParticleCollision.
+                    Engine.SendToObject(gameObject, "OnParticleCollision", e.Item1);
+                    if (e.Item1 != gameObject) Engine.SendToObject(e.Item1, "OnParticleCollision", gameObject);
+                }
         }
     }
 }

@@ -69,7 +69,6 @@ namespace UnityEngine
     public class Shader : Object
     {
         static readonly Dictionary<string, int> ids = new Dictionary<string, int>();
-        static readonly Dictionary<string, Shader> shaders = new Dictionary<string, Shader>();
 
         public static int PropertyToID(string name)
         {
@@ -79,12 +78,6 @@ namespace UnityEngine
                 return id;
             }
         }
-
-        public static Shader Find(string name)
-        {
-            if (!shaders.TryGetValue(name, out Shader s)) shaders[name] = s = new Shader { name = name };
-            return s;
-        }
     }
 
     public class Material : Object
@@ -92,7 +85,6 @@ namespace UnityEngine
         public Shader shader;
         public Texture mainTexture;
         readonly Dictionary<int, Color> colors = new Dictionary<int, Color>();
-        readonly Dictionary<int, float> floats = new Dictionary<int, float>();
         static readonly int colorId = Shader.PropertyToID("_Color");
 
         public Material(Shader shader) { this.shader = shader; }
@@ -103,19 +95,12 @@ namespace UnityEngine
             mainTexture = source.mainTexture;
             name = source.name;
             colors = new Dictionary<int, Color>(source.colors);
-            floats = new Dictionary<int, float>(source.floats);
         }
 
         public Color color { get { return GetColor(colorId); } set { SetColor(colorId, value); } }
 
         public void SetColor(int id, Color value) { colors[id] = value; }
-        public void SetColor(string name, Color value) { SetColor(Shader.PropertyToID(name), value); }
         public Color GetColor(int id) { return colors.TryGetValue(id, out Color c) ? c : Color.white; }
-        public Color GetColor(string name) { return GetColor(Shader.PropertyToID(name)); }
-        public void SetFloat(int id, float value) { floats[id] = value; }
-        public void SetFloat(string name, float value) { SetFloat(Shader.PropertyToID(name), value); }
-        public float GetFloat(int id) { return floats.TryGetValue(id, out float f) ? f : 0f; }
-        public float GetFloat(string name) { return GetFloat(Shader.PropertyToID(name)); }
     }
 
     public class Texture : Object

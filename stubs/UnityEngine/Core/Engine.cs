@@ -97,7 +97,6 @@ namespace UnityEngine
             PlayerPrefs.DeleteAll();
             Physics.ResetAll();
             Resources.ClearCache();
-            Application.ResetAll();
             EventSystems.EventSystem.pointerOverGameObject = false;
             Random.InitState(0);
         }
@@ -117,14 +116,6 @@ namespace UnityEngine
         }
 
         public static void Pause(bool paused) { Broadcast("OnApplicationFocus", !paused); Broadcast("OnApplicationPause", paused); }
-        public static void Quit() { Broadcast("OnApplicationQuit"); }
-
-        // A particle of the system on particleSystemObject hit other: both sides get OnParticleCollision (called by ParticleSystem).
-        public static void SendParticleCollision(GameObject particleSystemObject, GameObject other)
-        {
-            SendToObject(particleSystemObject, "OnParticleCollision", other);
-            if (other != particleSystemObject) SendToObject(other, "OnParticleCollision", particleSystemObject);
-        }
 
         // ---- internals ----
         internal static void EnsureInit()
@@ -315,7 +306,7 @@ namespace UnityEngine
             bool more;
             try { more = co.routine.MoveNext(); }
             catch (Exception e) { Report(e); more = false; }
-            co.waitingOn = null; co.custom = null; co.endOfFrame = false;
+            co.waitingOn = null; co.endOfFrame = false;
             co.resumeTime = float.NegativeInfinity; co.resumeFrame = Time.frameCount + 1;
             if (!more)
             {
@@ -327,7 +318,6 @@ namespace UnityEngine
             if (y is WaitForSeconds ws) co.resumeTime = Time.time + ws.seconds;
             else if (y is WaitForEndOfFrame) { co.endOfFrame = true; co.resumeFrame = Time.frameCount; }
             else if (y is Coroutine inner) co.waitingOn = inner;
-            else if (y is CustomYieldInstruction cy) co.custom = cy;
             else if (y is IEnumerator e) co.waitingOn = StartCoroutine(co.owner, e);
         }
 
@@ -335,11 +325,6 @@ namespace UnityEngine
         {
             if (co.endOfFrame != endOfFramePhase || Time.frameCount < co.resumeFrame) return false;
             if (co.waitingOn != null) return co.waitingOn.done;
-            if (co.custom != null)
-            {
-                try { return !co.custom.keepWaiting; }
-                catch (Exception e) { Report(e); co.done = true; return false; }
-            }
             return Time.time + 1e-5f >= co.resumeTime;
         }
 

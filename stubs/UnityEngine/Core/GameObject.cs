@@ -13,7 +13,6 @@ namespace UnityEngine
         public int layer;
         public string tag = "Untagged";
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, null) { }
         public GameObject(string name, params Type[] components)
         {
@@ -59,9 +58,7 @@ namespace UnityEngine
                 return tr;
             }
             foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (Type req in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
-                    if (req != null && GetComponent(req) == null) AddComponent(req);
-            if (type.IsDefined(typeof(DisallowMultipleComponent), true) && GetComponent(type) != null) return null;
+                if (GetComponent(rc.m_Type0) == null) AddComponent(rc.m_Type0);
             Component c = AttachRaw(type);
             Engine.OnComponentAdded(c);
             Engine.RefreshComponent(c);
@@ -74,18 +71,7 @@ namespace UnityEngine
             foreach (Component c in components) if (!c.destroyed && type.IsInstanceOfType(c)) return c;
             return null;
         }
-        public Component GetComponent(string type)
-        {
-            foreach (Component c in components) if (!c.destroyed && c.GetType().Name == type) return c;
-            return null;
-        }
         public T[] GetComponents<T>() { var l = new List<T>(); Collect(l, false, false); return l.ToArray(); }
-        public Component[] GetComponents(Type type)
-        {
-            var l = new List<Component>();
-            foreach (Component c in components) if (!c.destroyed && type.IsInstanceOfType(c)) l.Add(c);
-            return l.ToArray();
-        }
 
         void Collect<T>(List<T> list, bool children, bool includeInactive)
         {
@@ -101,12 +87,6 @@ namespace UnityEngine
             Collect(l, true, includeInactive);
             return l.Count > 0 ? l[0] : default(T);
         }
-        public Component GetComponentInChildren(Type type, bool includeInactive = false)
-        {
-            foreach (Component c in GetComponentsInChildren<Component>(includeInactive)) if (type.IsInstanceOfType(c)) return c;
-            return null;
-        }
-        public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
         public T[] GetComponentsInChildren<T>(bool includeInactive)
         {
             var l = new List<T>();
@@ -117,12 +97,6 @@ namespace UnityEngine
         {
             T[] a = GetComponentsInParent<T>(false);
             return a.Length > 0 ? a[0] : default(T);
-        }
-        public Component GetComponentInParent(Type type)
-        {
-            for (Transform t = tr; t != null; t = t.parentT)
-                if (t.gameObject.activeInHierarchy && t.gameObject.GetComponent(type) is Component c) return c;
-            return null;
         }
         public T[] GetComponentsInParent<T>(bool includeInactive = false)
         {
@@ -145,17 +119,6 @@ namespace UnityEngine
             for (int i = parts.Length - 1; i >= 0; i--, t = t.parentT)
                 if (t == null || t.gameObject.name != parts[i]) return false;
             return !path.StartsWith("/") || t == null;
-        }
-        public static GameObject FindGameObjectWithTag(string tag)
-        {
-            GameObject[] a = FindGameObjectsWithTag(tag);
-            return a.Length > 0 ? a[0] : null;
-        }
-        public static GameObject[] FindGameObjectsWithTag(string tag)
-        {
-            var l = new List<GameObject>();
-            foreach (GameObject g in Engine.SceneObjects()) if (g.activeInHierarchy && g.tag == tag) l.Add(g);
-            return l.ToArray();
         }
     }
 }

@@ -23,7 +23,6 @@ namespace UnityEngine
         public float distance;
         public Collider collider { get { return m_Collider; } }
         public Transform transform { get { return m_Collider != null ? m_Collider.transform : null; } }
-        public Rigidbody rigidbody { get { return m_Collider != null ? m_Collider.attachedRigidbody : null; } }
     }
 
     public struct ContactPoint
@@ -59,7 +58,6 @@ namespace UnityEngine
         }
         internal bool Active { get { return !destroyed && m_Enabled && go.Live; } }
 
-        public Bounds bounds { get { return WorldBounds(); } }
         internal virtual Bounds WorldBounds() { return new Bounds(transform.position, Vector3.zero); }
         internal virtual bool IsSphere(out Vector3 c, out float r) { c = Vector3.zero; r = 0f; return false; }
 
@@ -154,35 +152,11 @@ namespace UnityEngine
         internal override Bounds WorldBounds() { float r = WorldRadius; return new Bounds(transform.TransformPoint(center), new Vector3(r, r, r) * 2f); }
     }
 
-    public class CapsuleCollider : Collider
-    {
-        public Vector3 center;
-        public float radius = 0.5f;
-        public float height = 2f;
-        public int direction = 1;
-
-        internal override Bounds WorldBounds()
-        {
-            Vector3 s = transform.lossyScale;
-            Vector3 local = new Vector3(radius * 2f, radius * 2f, radius * 2f);
-            local[direction] = Math.Max(height, radius * 2f);
-            Vector3 axis = transform.TransformDirection(direction == 0 ? Vector3.right : direction == 1 ? Vector3.up : Vector3.forward);
-            float half = (local[direction] * 0.5f - radius) * Math.Abs(s[direction]);
-            float r = radius * Math.Max(Math.Abs(s.x), Math.Max(Math.Abs(s.y), Math.Abs(s.z)));
-            Vector3 c = transform.TransformPoint(center);
-            Vector3 ext = new Vector3(Math.Abs(axis.x) * half + r, Math.Abs(axis.y) * half + r, Math.Abs(axis.z) * half + r);
-            return new Bounds(c, ext * 2f);
-        }
-    }
-
     public class Rigidbody : Component
     {
         public Vector3 velocity;
         public Vector3 angularVelocity;
         public bool isKinematic;
-
-        public Vector3 position { get { return transform.position; } set { transform.position = value; } }
-        public Quaternion rotation { get { return transform.rotation; } set { transform.rotation = value; } }
 
         internal void Integrate(float dt)
         {
@@ -199,7 +173,6 @@ namespace UnityEngine
         public const int DefaultRaycastLayers = -5;
         public const int AllLayers = -1;
         public static bool queriesHitTriggers = true;
-        public static Vector3 gravity = new Vector3(0f, -9.81f, 0f);
 
         static readonly List<Collider> colliders = new List<Collider>();
         static readonly HashSet<(Collider, Collider)> ignored = new HashSet<(Collider, Collider)>();
@@ -234,10 +207,6 @@ namespace UnityEngine
             hits.Sort((a, b) => a.distance.CompareTo(b.distance));
             return hits.ToArray();
         }
-        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            return RaycastAll(ray.origin, ray.direction, maxDistance, layerMask, queryTriggerInteraction);
-        }
 
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
@@ -245,48 +214,15 @@ namespace UnityEngine
             hitInfo = all.Length > 0 ? all[0] : default(RaycastHit);
             return all.Length > 0;
         }
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            return Raycast(origin, direction, out RaycastHit _, maxDistance, layerMask, queryTriggerInteraction);
-        }
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
             return Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
         }
-        public static bool Raycast(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            return Raycast(ray.origin, ray.direction, out RaycastHit _, maxDistance, layerMask, queryTriggerInteraction);
-        }
 
-        public static bool Linecast(Vector3 start, Vector3 end, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            return Linecast(start, end, out RaycastHit _, layerMask, queryTriggerInteraction);
-        }
         public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hitInfo, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
             Vector3 d = end - start;
             return Raycast(start, d, out hitInfo, d.magnitude, layerMask, queryTriggerInteraction);
-        }
-
-        public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            // Marches a sphere along the ray in steps of half its radius.
-            hitInfo = default(RaycastHit);
-            Vector3 d = direction.normalized;
-            float step = Math.Max(radius * 0.5f, 0.01f), limit = Math.Min(maxDistance, 10000f);
-            for (float t = 0f; t <= limit; t += step)
-            {
-                Collider[] hits = OverlapSphere(origin + d * t, radius, layerMask, queryTriggerInteraction);
-                if (hits.Length == 0) continue;
-                Vector3 p = hits[0].ClosestPoint(origin + d * t);
-                hitInfo = new RaycastHit { m_Collider = hits[0], point = p, distance = t, normal = (origin + d * t - p).normalized };
-                return true;
-            }
-            return false;
-        }
-        public static bool SphereCast(Ray ray, float radius, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            return SphereCast(ray.origin, radius, ray.direction, out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
         }
 
         public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)

@@ -9,10 +9,8 @@ namespace UnityEngine
     public class TextAsset : Object
     {
         readonly string content;
-        public TextAsset() : this("") { }
         public TextAsset(string text) { content = text ?? ""; }
         public string text { get { return content; } }
-        public byte[] bytes { get { return System.Text.Encoding.UTF8.GetBytes(content); } }
         public override string ToString() { return content; }
     }
 
@@ -30,7 +28,6 @@ namespace UnityEngine
 
         internal static void ClearCache() { cache.Clear(); }
 
-        public static Object Load(string path) { return Load(path, typeof(Object)); }
         public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
         public static Object Load(string path, Type systemTypeInstance)
         {
@@ -44,7 +41,6 @@ namespace UnityEngine
             foreach (Object o in LoadAll(path, typeof(T))) list.Add((T)o);
             return list.ToArray();
         }
-        public static Object[] LoadAll(string path) { return LoadAll(path, typeof(Object)); }
         public static Object[] LoadAll(string path, Type systemTypeInstance)
         {
             Engine.EnsureInit();
@@ -90,7 +86,7 @@ namespace UnityEngine
         {
             Assembly asm = typeof(Resources).Assembly;
             string want = "Resources." + path.Replace('/', '.').Replace('\\', '.');
-            foreach (string ext in new[] { ".json", ".txt", ".bytes", "" })
+            foreach (string ext in new[] { ".json", ".txt" })
                 foreach (string n in asm.GetManifestResourceNames())
                 {
                     string norm = n.Replace('/', '.').Replace('\\', '.');
@@ -110,8 +106,6 @@ namespace UnityEngine.SceneManagement
         public int buildIndex { get; internal set; }
     }
 
-    public enum LoadSceneMode { Single = 0, Additive = 1 }
-
     public static class SceneManager
     {
         // Host hook: builds the objects of the scene (name, or build index as a string); runs inside Engine.BuildScene.
@@ -120,8 +114,6 @@ namespace UnityEngine.SceneManagement
 
         public static void LoadScene(int sceneBuildIndex) { Engine.pendingScene = sceneBuildIndex.ToString(); }
         public static void LoadScene(string sceneName) { Engine.pendingScene = sceneName; }
-        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode) { LoadScene(sceneBuildIndex); }
-        public static void LoadScene(string sceneName, LoadSceneMode mode) { LoadScene(sceneName); }
         public static Scene GetActiveScene() { return active; }
 
         internal static void SetActive(string scene)

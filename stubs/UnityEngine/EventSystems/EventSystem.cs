@@ -8,24 +8,10 @@ namespace UnityEngine.EventSystems
         // Host flag: the pointer is over a UI object.
         public static bool pointerOverGameObject;
 
-        public static EventSystem current => FindObjectOfType<EventSystem>();
-
-        public bool IsPointerOverGameObject() { return pointerOverGameObject; }
         public bool IsPointerOverGameObject(int pointerId) { return pointerOverGameObject; }
     }
 
-    public class BaseEventData
-    {
-        public BaseEventData(EventSystem eventSystem) { }
-    }
-
-    public class PointerEventData : BaseEventData
-    {
-        public Vector2 position;
-        public int pointerId;
-
-        public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
-    }
+    public class PointerEventData { }
 
     public interface IEventSystemHandler { }
     public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }

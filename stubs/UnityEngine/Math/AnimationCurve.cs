@@ -35,8 +35,6 @@ namespace UnityEngine
             }
         }
 
-        public int length => m_Keys.Length;
-
         public float Evaluate(float time)
         {
             Keyframe[] k = m_Keys;

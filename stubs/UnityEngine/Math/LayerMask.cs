@@ -8,13 +8,9 @@ namespace UnityEngine
     {
         [SerializeField] int m_Mask;
 
-        static readonly string[] names = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI" };
-
         public int value { get => m_Mask; set => m_Mask = value; }
 
         public static implicit operator int(LayerMask m) => m.m_Mask;
         public static implicit operator LayerMask(int v) => new LayerMask { m_Mask = v };
-
-        public static int NameToLayer(string name) => string.IsNullOrEmpty(name) ? -1 : Array.IndexOf(names, name);
     }
 }

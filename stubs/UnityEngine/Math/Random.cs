@@ -6,20 +6,16 @@ namespace UnityEngine
     public static class Random
     {
         static uint s0, s1, s2, s3;
-        static int seedValue;
 
         static Random() { InitState(Environment.TickCount); }
 
         public static void InitState(int seed)
         {
-            seedValue = seed;
             s0 = (uint)seed;
             s1 = s0 * 1812433253u + 1u;
             s2 = s1 * 1812433253u + 1u;
             s3 = s2 * 1812433253u + 1u;
         }
-
-        public static int seed { get => seedValue; set => InitState(value); }
 
         static uint Next()
         {
@@ -59,15 +55,6 @@ namespace UnityEngine
             {
                 float a = Range(0f, 2f * Mathf.PI), r = Mathf.Sqrt(value);
                 return new Vector2(r * Mathf.Cos(a), r * Mathf.Sin(a));
-            }
-        }
-
-        public static Quaternion rotation
-        {
-            get
-            {
-                Quaternion q = new Quaternion(Range(-1f, 1f), Range(-1f, 1f), Range(-1f, 1f), Range(-1f, 1f));
-                return q.normalized;
             }
         }
     }

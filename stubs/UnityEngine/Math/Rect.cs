@@ -18,8 +18,6 @@ namespace UnityEngine
         public float xMax => Math.Max(m_XMin, m_XMin + m_Width);
         public float yMin => Math.Min(m_YMin, m_YMin + m_Height);
         public float yMax => Math.Max(m_YMin, m_YMin + m_Height);
-        public Vector2 center => new Vector2(m_XMin + m_Width / 2f, m_YMin + m_Height / 2f);
-        public Vector2 size => new Vector2(m_Width, m_Height);
 
         public bool Contains(Vector2 p) => p.x >= xMin && p.x < xMax && p.y >= yMin && p.y < yMax;
         public bool Contains(Vector3 p) => Contains((Vector2)p);

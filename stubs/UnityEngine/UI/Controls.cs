@@ -31,6 +31,5 @@ namespace UnityEngine.UI
     public class ScrollRect : UIBehaviour
     {
         public RectTransform content;
-        public Vector2 velocity;
     }
 }
