@@ -77,10 +77,7 @@ public class TankController : Photon.MonoBehaviour
         int firePower = Level(data, 7), supply = Level(data, 8), hull = Level(data, 9), engine = Level(data, 10), mobility = Level(data, 11);
         weaponLevel = firePower;
 
-        stats.attack = (float)(uint)d.attack + Up(d, firePower, UpgradesIndex.FIREPOWER_ATTACK) + Up(d, supply, UpgradesIndex.SUPPLY_ATTACK);
-        stats.fireSpeed = (float)d.fireSpeed + Up(d, firePower, UpgradesIndex.FIREPOWER_FIRESPEED) + Up(d, supply, UpgradesIndex.SUPPLY_FIRESPEED);
-        stats.armor = (float)(uint)d.armor + Up(d, hull, UpgradesIndex.HULL_ARMOR) + Up(d, mobility, UpgradesIndex.MOBILITY_ARMOR);
-        stats.movement = (float)d.movement + Up(d, hull, UpgradesIndex.HULL_MOVEMENT) + Up(d, engine, UpgradesIndex.ENGINE_MOVEMENT) + Up(d, mobility, UpgradesIndex.MOBILITY_MOVEMENT);
+        stats = Catalog.Instance.GetVehicleStats((byte)data[5], (uint)firePower, (uint)supply, (uint)hull, (uint)engine, (uint)mobility);
 
         VehicleStat st = VehicleUpgradeTransform.Instance.GetTransformedStats(stats);
         // Slot 12 is the new-player HP bonus, in percent.
@@ -101,12 +98,6 @@ public class TankController : Photon.MonoBehaviour
     static int Level(object[] data, int i)
     {
         return data != null && data.Length > i && data[i] is byte ? (byte)data[i] : 0;
-    }
-
-    static float Up(VehicleData d, int level, int index)
-    {
-        if (d.upgrades == null || level >= d.upgrades.Length || d.upgrades[level] == null || index >= d.upgrades[level].Length) return 0f;
-        return d.upgrades[level][index];
     }
 
     void Start()

@@ -350,6 +350,10 @@ public class WeaponTests
         Assert.Equal(enemy.playerHp - 28, (int)enemy.hp);
         Assert.True(me.tankController.enabled);
         Assert.True(WeaponButtons.Instance.primaryCoolDownBar.coolingDown);
+        Assert.Contains(Object.FindObjectsOfType<ParticleSystem>(), p => p.name.StartsWith("ShieldHit"));
+        // The hit effect switches itself off, back to its pool.
+        Engine.Run(2f);
+        Assert.DoesNotContain(Object.FindObjectsOfType<ParticleSystem>(), p => p.name.StartsWith("ShieldHit"));
         Scene.NoExceptions();
     }
 

@@ -47,7 +47,12 @@ public static class WeaponPrefabs
         Resources.Register("Weapons/ShieldHit", () =>
         {
             GameObject go = Prefab.Root("ShieldHit");
-            Prefab.Add<ParticleSystem>(go);
+            // A one-second burst that switches itself off, back to the pool.
+            ParticleSystem.MainModule main = Prefab.Add<ParticleSystem>(go).main;
+            main.loop = false;
+            main.duration = 1f;
+            main.startLifetime = 0.5f;
+            main.stopAction = ParticleSystemStopAction.Disable;
             return go;
         });
         Resources.Register("Weapons/Bullet", () => Projectile<BulletScript>("Bullet", "bullet", levels));

@@ -6,6 +6,7 @@ namespace UnityEngine
 {
     public enum ParticleSystemSimulationSpace { Local = 0, World = 1 }
     public enum ParticleSystemStopBehavior { StopEmittingAndClear = 0, StopEmitting = 1 }
+    public enum ParticleSystemStopAction { None = 0, Disable = 1 }
 
     public struct ParticleCollisionEvent
     {
@@ -80,6 +81,9 @@ namespace UnityEngine
             public MinMaxGradient startColor { get => ps.m_StartColor; set => ps.m_StartColor = value; }
             public int maxParticles { get => ps.m_MaxParticles; set => ps.m_MaxParticles = Math.Max(0, value); }
             public ParticleSystemSimulationSpace simulationSpace { get => ps.m_SimulationSpace; set => ps.m_SimulationSpace = value; }
+            public bool loop { get => ps.m_Loop; set => ps.m_Loop = value; }
+            public float duration { get => ps.m_Duration; set => ps.m_Duration = value; }
+            public ParticleSystemStopAction stopAction { get => ps.m_StopAction; set => ps.m_StopAction = value; }
         }
 
         public struct EmissionModule
@@ -116,6 +120,9 @@ namespace UnityEngine
         [SerializeField] int m_MaxParticles = 1000;
         [SerializeField] ParticleSystemSimulationSpace m_SimulationSpace;
         [SerializeField] bool m_PlayOnAwake = true;
+        [SerializeField] bool m_Loop = true;
+        [SerializeField] float m_Duration = 5f;
+        [SerializeField] ParticleSystemStopAction m_StopAction;
         [SerializeField] bool m_EmissionEnabled = true;
         [SerializeField] MinMaxCurve m_RateOverTime = 10f;
         [SerializeField] bool m_CollisionEnabled;
@@ -126,7 +133,7 @@ namespace UnityEngine
         Particle[] parts = new Particle[8];
         int count;
         bool emitting;
-        float emitAccum;
+        float emitAccum, playTime;
         int liveFrame = int.MinValue;
         internal readonly List<(GameObject, ParticleCollisionEvent)> collisionEvents = new List<(GameObject, ParticleCollisionEvent)>();
 
@@ -146,7 +153,7 @@ namespace UnityEngine
             if (liveFrame >= f - 1 || gameObject == null || !gameObject.activeInHierarchy) return;
             liveFrame = f;
             count = 0;
-            emitAccum = 0f;
+            emitAccum = playTime = 0f;
             emitting = m_PlayOnAwake;
         }
 
@@ -154,7 +161,7 @@ namespace UnityEngine
 
         public void Play(bool withChildren = true)
         {
-            foreach (ParticleSystem p in Family(withChildren)) { p.Wake(); p.emitting = true; }
+            foreach (ParticleSystem p in Family(withChildren)) { p.Wake(); p.emitting = true; p.playTime = 0f; }
         }
 
         public void Stop(bool withChildren = true, ParticleSystemStopBehavior stopBehavior = ParticleSystemStopBehavior.StopEmitting)
@@ -221,6 +228,8 @@ namespace UnityEngine
             liveFrame = Time.frameCount;
             collisionEvents.Clear();
             float dt = Time.deltaTime;
+            // A system that does not loop stops emitting after its duration.
+            if (emitting && !m_Loop && (playTime += dt) >= m_Duration) emitting = false;
             if (emitting && m_EmissionEnabled)
             {
                 emitAccum += m_RateOverTime.constant * dt;
@@ -257,6 +266,12 @@ namespace UnityEngine
                 parts[w++] = p;
             }
             count = w;
+            // Once stopped and empty, the Disable stop action switches the object off.
+            if (m_StopAction == ParticleSystemStopAction.Disable && !emitting && count == 0)
+            {
+                gameObject.SetActive(false);
+                return;
+            }
 
             if (!m_SendCollisionMessages || collisionEvents.Count == 0) return;
             var sent = new HashSet<GameObject>();
