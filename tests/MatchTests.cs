@@ -30,14 +30,14 @@ public class MatchTests
         PhotonPlayer p = PhotonNetwork.AddRemotePlayer(name, new Hashtable { { "legionName", "" }, { "leaderName", name + "US" } });
         Engine.Step();
         var tank = PhotonNetwork.InstantiateRemote(p, "ground", pos, Quaternion.identity, Data(team)).GetComponent<NetworkTank>();
-        PhotonNetwork.ReceiveRpc(NetworkRoomManager.Instance.photonView, "AddPlayer", p, (byte)p.ID, "DE", (byte)team, (byte)1);
+        PhotonNetwork.ReceiveRpc(NetworkRoomManager.Instance.photonView, "AddPlayer", (byte)p.ID, "DE", (byte)team, (byte)1);
         Engine.Step();
         return tank;
     }
 
     static void Damage(NetworkTank tank, int damage, int from)
     {
-        PhotonNetwork.ReceiveRpc(tank.photonView, "AddDamage", PhotonPlayer.Find(from), (short)damage, (byte)from, (byte)WeaponType.cannon, (byte)0);
+        PhotonNetwork.ReceiveRpc(tank.photonView, "AddDamage", (short)damage, (byte)from, (byte)WeaponType.cannon, (byte)0);
     }
 
     [Fact]
@@ -277,7 +277,7 @@ public class MatchTests
     {
         Battle(MatchType.freeForAll, 11f);
         Assert.True(PhotonNetwork.room.IsOpen);
-        PhotonNetwork.ReceiveRpc(NetworkRoomManager.Instance.photonView, "ForceEnd", PhotonNetwork.player);
+        PhotonNetwork.ReceiveRpc(NetworkRoomManager.Instance.photonView, "ForceEnd");
         Engine.Step();
         Assert.InRange(NetworkManager.Instance.roomTime.RoomTime, 280f, 281f);
         Assert.False(PhotonNetwork.room.IsOpen || PhotonNetwork.room.IsVisible);
@@ -305,7 +305,7 @@ public class MatchTests
         Assert.Equal("Ann", NetworkRoomManager.matchInfo[annP.ID].name);
         Assert.Contains(ann, GamePool.Instance.networkTank);
 
-        PhotonNetwork.ReceiveRpc(NetworkRoomManager.Instance.photonView, "ChangePlayerTeam", annP, (byte)annP.ID, (byte)Team.red);
+        PhotonNetwork.ReceiveRpc(NetworkRoomManager.Instance.photonView, "ChangePlayerTeam", (byte)annP.ID, (byte)Team.red);
         Assert.Equal(Team.red, NetworkRoomManager.matchInfo[annP.ID].team);
 
         PhotonNetwork.RemoveRemotePlayer(annP);
@@ -323,7 +323,7 @@ public class MatchTests
         PhotonPlayer ann = PhotonNetwork.AddRemotePlayer("Ann", new Hashtable { { "legionName", "[A]" } });
         PhotonPlayer bob = PhotonNetwork.AddRemotePlayer("Bob", new Hashtable { { "legionName", "" } });
         Engine.Step();
-        PhotonNetwork.ReceiveRpc(NetworkRoomManager.Instance.photonView, "UpdateInfo", ann,
+        PhotonNetwork.ReceiveRpc(NetworkRoomManager.Instance.photonView, "UpdateInfo",
             new byte[] { (byte)ann.ID, (byte)bob.ID, 101 }, new byte[] { 2, 0, 1 }, new[] { 200, 0, 100 }, new byte[] { 2, 0, 1 },
             new byte[] { 0, 0, 0 }, new byte[] { 0, 3, 1 }, new byte[] { 1, 1, 1 }, new byte[] { 1, 1, 1 }, "DE,FR,IT", true);
 
@@ -343,10 +343,10 @@ public class MatchTests
         Battle(MatchType.freeForAll);
         NetworkTank ann = Remote("Ann", Team.none, new Vector3(-5f, 0f, 0f));
         PhotonNetwork.ping = 200;
-        PhotonNetwork.ReceiveRpc(NetworkRoomManager.Instance.photonView, "GetPing", ann.photonView.owner, (byte)ann.photonView.ownerId, (short)160);
+        PhotonNetwork.ReceiveRpc(NetworkRoomManager.Instance.photonView, "GetPing", (byte)ann.photonView.ownerId, (short)160);
         Engine.Run(10.5f);
         Assert.True(PhotonNetwork.isMasterClient);
-        PhotonNetwork.ReceiveRpc(NetworkRoomManager.Instance.photonView, "GetPing", ann.photonView.owner, (byte)ann.photonView.ownerId, (short)20);
+        PhotonNetwork.ReceiveRpc(NetworkRoomManager.Instance.photonView, "GetPing", (byte)ann.photonView.ownerId, (short)20);
         Engine.Run(10.5f);
         Assert.Same(ann.photonView.owner, PhotonNetwork.masterClient);
         Scene.NoExceptions();
@@ -391,14 +391,14 @@ public class MatchTests
         Battle(MatchType.freeForAll);
         NetworkTank ann = Remote("Ann", Team.none, new Vector3(-5f, 0f, 0f));
         PhotonPlayer annP = ann.photonView.owner;
-        PhotonNetwork.ReceiveRpc(ann.photonView, "UserPaused", annP);
+        PhotonNetwork.ReceiveRpc(ann.photonView, "UserPaused");
         Assert.True(ann.userPaused);
         Engine.Run(9f);
-        PhotonNetwork.ReceiveRpc(ann.photonView, "UserPaused", annP);
+        PhotonNetwork.ReceiveRpc(ann.photonView, "UserPaused");
         Assert.False(ann.userPaused);
         Engine.Run(2f);
         Assert.Contains(annP, PhotonNetwork.playerList);
-        PhotonNetwork.ReceiveRpc(ann.photonView, "UserPaused", annP);
+        PhotonNetwork.ReceiveRpc(ann.photonView, "UserPaused");
         Engine.Run(10.5f);
         Assert.DoesNotContain(annP, PhotonNetwork.playerList);
 
@@ -436,7 +436,7 @@ public class MatchTests
         Engine.Run(0.4f);
         Assert.Equal(ViewSynchronization.Unreliable, ann.photonView.synchronization);
 
-        PhotonNetwork.ReceiveRpc(ann.photonView, "UpdateHpAndPosition", ann.photonView.owner, 0, new Vector3(1f, 0f, 1f));
+        PhotonNetwork.ReceiveRpc(ann.photonView, "UpdateHpAndPosition", 0, new Vector3(1f, 0f, 1f));
         Engine.Run(0.3f);
         Assert.True(ann.dead);
         Scene.NoExceptions();

@@ -170,8 +170,7 @@ public class PickupTests
         Assert.Equal(1.5f * me.playerSpeedMulti, me.tankController.Get<float>("speedMulti"), 4);
 
         // A late report of a taken pickup gives nothing; a dead vehicle takes nothing.
-        PhotonPlayer ann = PhotonNetwork.AddRemotePlayer("Ann");
-        PhotonNetwork.ReceiveRpc(me.photonView, "PickUp", ann, (short)0, (byte)PickUpList.money);
+        PhotonNetwork.ReceiveRpc(me.photonView, "PickUp", (short)0, (byte)PickUpList.money);
         Assert.Equal(cash + 100, (int)CashCounter.cash);
         NpcMatch.Hit(me, -300, bot.MyId());
         Engine.Step();
@@ -196,7 +195,7 @@ public class PickupTests
             new short[] { 0, 1, 2 }, new[] { true, true, false }, new[] { (byte)PickUpList.damageMulti, (byte)PickUpList.diamond, (byte)PickUpList.money },
             new[] { -10f, 0f, 4f }, new[] { 10f, 10f, 4f }, new[] { 0f, later, 0f }, (byte)2, (byte)1, (byte)0
         };
-        PhotonNetwork.ReceiveRpc(Manager.photonView, "GetPickupsData", host, data);
+        PhotonNetwork.ReceiveRpc(Manager.photonView, "GetPickupsData", data);
         Engine.Step();
 
         Assert.Equal(3, Pickups.Count);
@@ -212,7 +211,7 @@ public class PickupTests
         Assert.InRange(Ring(1), 0.0001f, 0.1f);
 
         // Mismatched arrays are dropped.
-        PhotonNetwork.ReceiveRpc(Manager.photonView, "GetPickupsData", host, new short[] { 5 }, new bool[0], new byte[1], new float[1], new float[1], new float[1], (byte)0, (byte)0, (byte)0);
+        PhotonNetwork.ReceiveRpc(Manager.photonView, "GetPickupsData", new short[] { 5 }, new bool[0], new byte[1], new float[1], new float[1], new float[1], (byte)0, (byte)0, (byte)0);
         Assert.Equal(3, Pickups.Count);
 
         // As master it sends the same state to the next joiner (but not to one without a name), and

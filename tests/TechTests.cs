@@ -222,9 +222,9 @@ public class TechTests
         Scene.RunUntil(() => squad.unit[0].alive, 4f);
         NetworkTank me = Scene.Me;
         Vector3[] first = squad.unit.Select(u => u.transform.position).ToArray();
-        PhotonNetwork.ReceiveRpc(squad.photonView, "SpawnSquad", PhotonNetwork.player, new Vector2(3f, 4f), (short)77);
+        PhotonNetwork.ReceiveRpc(squad.photonView, "SpawnSquad", new Vector2(3f, 4f), (short)77);
         Vector3[] seeded = squad.unit.Select(u => u.transform.position).ToArray();
-        PhotonNetwork.ReceiveRpc(squad.photonView, "SpawnSquad", PhotonNetwork.player, new Vector2(3f, 4f), (short)77);
+        PhotonNetwork.ReceiveRpc(squad.photonView, "SpawnSquad", new Vector2(3f, 4f), (short)77);
         Assert.Equal(seeded, squad.unit.Select(u => u.transform.position).ToArray());
         Assert.NotEqual(first, seeded);
 

@@ -96,7 +96,7 @@ public class TutorialTests
 
     static void Kill(NetworkTank t, WeaponType weapon)
     {
-        PhotonNetwork.ReceiveRpc(t.photonView, "AddDamage", PhotonNetwork.player, (short)-100, (byte)PhotonNetwork.player.ID, (byte)weapon, (byte)0);
+        PhotonNetwork.ReceiveRpc(t.photonView, "AddDamage", (short)-100, (byte)PhotonNetwork.player.ID, (byte)weapon, (byte)0);
     }
 
     /// <summary>Primary stage up to its slide's end; then the heli is shot and the secondary stage's slide runs.</summary>

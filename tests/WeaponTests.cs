@@ -34,7 +34,7 @@ public class WeaponTests
         string prefab = Catalog.Instance.GetVehicleType(vehicle).ToString();
         NetworkTank t = PhotonNetwork.InstantiateRemote(p, prefab, pos, Quaternion.identity, data).GetComponent<NetworkTank>();
         Engine.Step();
-        PhotonNetwork.ReceiveRpc(t.photonView, "Revive", p, pos, false);
+        PhotonNetwork.ReceiveRpc(t.photonView, "Revive", pos, false);
         return t;
     }
 
@@ -165,7 +165,7 @@ public class WeaponTests
         NetworkTank enemy = Enemy(new Vector3(0f, 0f, 20f), 5);
         Assert.IsType<ShieldWeapon>(Weapons(enemy).activeWeapon);
         Assert.Equal(GameParams.Instance.waterShootMask.value, Weapons(enemy).weaponShootLayers.value);
-        PhotonNetwork.ReceiveRpc(enemy.photonView, "ChangeWeapon", enemy.photonView.owner);
+        PhotonNetwork.ReceiveRpc(enemy.photonView, "ChangeWeapon");
         Assert.Equal(WeaponType.lightCannon, Weapons(enemy).activeWeapon.type);
         Scene.NoExceptions();
     }
@@ -416,7 +416,7 @@ public class WeaponTests
         wc.DamageBoostPicked();
         Input.SetButtonDown("Fire3");
         Engine.Step();
-        PhotonNetwork.ReceiveRpc(me.photonView, "AddDamage", enemy.photonView.owner, (short)10000, (byte)enemy.MyId(), (byte)WeaponType.cannon, (byte)0);
+        PhotonNetwork.ReceiveRpc(me.photonView, "AddDamage", (short)10000, (byte)enemy.MyId(), (byte)WeaponType.cannon, (byte)0);
         Assert.True((bool)me.dead);
         Assert.False(wc.enabled);
         Assert.All(me.GetComponents<WeaponBase>(), w => Assert.False(w.enabled));

@@ -244,7 +244,7 @@ public static partial class PhotonNetwork
     }
 
     // Host extra: an RPC from another client arrives for this view (no RPC of the game asks who sent it).
-    public static void ReceiveRpc(PhotonView view, string methodName, PhotonPlayer sender, params object[] args)
+    public static void ReceiveRpc(PhotonView view, string methodName, params object[] args)
     {
         Execute(view, methodName, args ?? new object[0]);
     }
