@@ -37,7 +37,7 @@ public class WeaponButtons : MonoBehaviour
     {
         changeWeapon = true;
         SoundManager.Instance.Play(SoundName.changeWeapon);
-        if (NetworkManager.tutorial && TutorialCanvas.Instance) TutorialCanvas.Instance.StopStateHud(TutorialHudState.secondarySelect);
+        if (NetworkManager.tutorial) TutorialCanvas.Instance.StopStateHud(TutorialHudState.secondarySelect);
     }
 
     void LaunchOffensive()
@@ -46,7 +46,7 @@ public class WeaponButtons : MonoBehaviour
         Tech tech = (Tech)(int)MyProfile.Instance.profile.activeOffensive;
         offensiveBtn.interactable = false;
         SoundManager.Instance.Play(SoundName.superweapon_tap);
-        if (NetworkManager.tutorial && TutorialCanvas.Instance) TutorialCanvas.Instance.StopStateHud(TutorialHudState.superWeaponSelect);
+        if (NetworkManager.tutorial) TutorialCanvas.Instance.StopStateHud(TutorialHudState.superWeaponSelect);
         AirStrikeCamera.Instance.Activate(PhotonNetwork.player.ID, tech);
         if (!NetworkManager.tutorial) Invoke("OffensiveReady", (uint)Catalog.Instance.GetTech((int)tech).coolDown);
     }
