@@ -158,7 +158,7 @@ public class GrenadeScript : MonoBehaviour {
 			{
 				if (hit.transform.CompareTag ("tank"))
 				{
-					if (NetworkManager.tutorial ? hit.transform.GetComponent<NetworkTank> ().MyId () != shooterId : !NetworkRoomManager.Instance.SameTeam(hit.transform.GetComponent<NetworkTank> ().MyId (), shooterId))
+					if (!NetworkRoomManager.Instance.SameTeam(hit.transform.GetComponent<NetworkTank> ().MyId (), shooterId))
 					{
 						Explode ();
 						return;

@@ -210,7 +210,7 @@ public class HomingMissile : MonoBehaviour {
 			if(go.gameObject.CompareTag("tank"))
 			{
 				NetworkTank tank = go.gameObject.GetComponent<NetworkTank>();
-				if(NetworkManager.tutorial || NetworkRoomManager.Instance.SameTeam(shooterId, tank.MyId()) == false)
+				if(NetworkRoomManager.Instance.SameTeam(shooterId, tank.MyId()) == false)
 				{
 					float bonus = (float)TitleData.GetDamageBonus(shooterType, tank.tankController.preferedType);
 					tank.photonView.RPC("AddDamage", PhotonTargets.All, 

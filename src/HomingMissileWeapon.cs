@@ -179,7 +179,7 @@ public class HomingMissileWeapon : WeaponBase
 	                if (Mathf.Abs(angle) < weapon.autoAimRange && RayCastOtherPlayer(tank))
 	                {
 						NetworkTank tankScript = tank.GetComponent<NetworkTank>();
-						if(NetworkManager.tutorial || NetworkRoomManager.Instance.SameTeam(networkTank.MyId(), tankScript.MyId()) == false)
+						if(NetworkRoomManager.Instance.SameTeam(networkTank.MyId(), tankScript.MyId()) == false)
 						{
 							dist = d;
 							closest = (byte)tankScript.MyId();

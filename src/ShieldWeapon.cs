@@ -120,7 +120,7 @@ public class ShieldWeapon : WeaponBase {
 				if (photonView.isMine) {
 					NetworkTank tank = coll.gameObject.GetComponent<NetworkTank>();
 					// Dead tanks, tanks already hit in this dash and teammates are skipped.
-					if (!tank.dead && !AlreadyHit(tank.MyId()) && (NetworkManager.tutorial || !NetworkRoomManager.Instance.SameTeam(tank.MyId(), networkTank.MyId()))) {
+					if (!tank.dead && !AlreadyHit(tank.MyId()) && !NetworkRoomManager.Instance.SameTeam(tank.MyId(), networkTank.MyId())) {
 						alreadyHit.Add(tank.MyId());
 						float advantage = TitleData.GetDamageBonus(networkTank.tankController.preferedType, tank.tankController.preferedType);
 						// Damage is cast to short, e.g. damage 40 × multiplier 1.5 × advantage 1.2

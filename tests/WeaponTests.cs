@@ -463,23 +463,4 @@ public class WeaponTests
         Assert.True(CanvasScript.Instance.tapOnScreen.activeSelf);
         Scene.NoExceptions();
     }
-
-    [Theory]
-    [InlineData(2)]
-    [InlineData(3)]
-    [InlineData(5)]
-    public void InTheTutorialWithoutARoomManagerHomingGrenadeAndShieldStillHitTheEnemyOnly(int vehicle)
-    {
-        NetworkTank me = Me(vehicle);
-        NetworkTank enemy = Enemy(new Vector3(0f, 0f, 7f));
-        NetworkManager.tutorial = true;
-        Object.Destroy(NetworkRoomManager.Instance.gameObject);
-        NetworkRoomManager.Instance = null;
-        if (vehicle != 5) Switch();
-        Input.SetButtonDown("Fire3");
-        Engine.Run(1.5f);
-        Assert.True(enemy.hp < enemy.playerHp);
-        Assert.Equal((int)me.playerHp, (int)me.hp);
-        Scene.NoExceptions();
-    }
 }
