@@ -28,7 +28,6 @@ namespace UnityEngine
         public static void SetAxis(string axisName, float value) { axes[axisName] = value; }
         // Down during the next frame only, up the frame after.
         public static void SetButtonDown(string buttonName) { buttonsNext.Add(buttonName); }
-        public static void SetKeyDown(KeyCode key) { keysNext.Add(key); }
         public static void SetTouches(params Touch[] touches) { touchList = touches ?? new Touch[0]; }
 
         internal static void BeginFrame()
@@ -96,7 +95,6 @@ namespace UnityEngine
         static readonly Dictionary<string, object> values = new Dictionary<string, object>();
 
         public static void SetString(string key, string value) { values[key] = value ?? ""; }
-        public static int GetInt(string key, int defaultValue = 0) { return values.TryGetValue(key, out object v) && v is int i ? i : defaultValue; }
         public static string GetString(string key, string defaultValue = "") { return values.TryGetValue(key, out object v) && v is string s ? s : defaultValue; }
         public static void DeleteAll() { values.Clear(); }
         public static void Save() { }
