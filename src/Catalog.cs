@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Text.Json;
 using CodeStage.AntiCheat.ObscuredTypes;
 using UnityEngine;
 using Random = UnityEngine.Random;
@@ -11,12 +10,14 @@ using Random = UnityEngine.Random;
 /// </summary>
 public class Catalog
 {
+    [Serializable]
     class VehicleItem
     {
         public string name;
         public VehicleJsonData data;
     }
 
+    [Serializable]
     class CosmeticItem
     {
         public string name;
@@ -53,7 +54,7 @@ public class Catalog
 
     Catalog(string json)
     {
-        CatalogFile file = JsonSerializer.Deserialize<CatalogFile>(json, TitleData.jsonOptions);
+        CatalogFile file = JsonUtility.FromJson<CatalogFile>(json);
         vehicles = new VehicleData[file.vehicles.Length];
         for (int i = 0; i < vehicles.Length; i++)
         {
@@ -109,6 +110,8 @@ public class Catalog
     {
         return GetVehicle(vehicleId).vehicleType;
     }
+
+    public int VehicleCount { get { return vehicles.Length; } }
 
     public string GetVehicleName(int id)
     {

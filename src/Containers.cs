@@ -79,6 +79,7 @@ public struct GameEvents
     public GameEvent[] events;
 }
 
+[Serializable]
 public struct GameEventsJson
 {
     public GameEventJson[] events;
@@ -486,6 +487,7 @@ public struct LevelTableRewards {
     public bool[] fl;
 }
 
+[Serializable]
 public struct LevelTableStruct
 {
     public ulong[] levelTable;
@@ -593,6 +595,7 @@ public enum MapType
     Event = 1,
     Random = 2
 }
+[Serializable]
 public struct MapsArray
 {
     public TitleDataMap[] maps;
@@ -612,6 +615,7 @@ public struct MatchEndedPlayer
     public bool isMine;
 }
 
+[Serializable]
 public struct MatchMakingInfo
 {
     public int leagueRange;
@@ -774,6 +778,7 @@ public struct MyLeagueLeaderBoard
 /// If these arrays are read at one shared index, each must be at least that long. A shorter one
 /// throws IndexOutOfRangeException there.
 /// </summary>
+[Serializable]
 public struct MyLeagueStruct
 {
     public string[] name;
@@ -800,6 +805,7 @@ public struct MyLegionMembers
     public bool al;  // alive
 }
 
+[Serializable]
 public struct NPCParamsJson
 {
     public Vector2 visionRange;
@@ -1203,6 +1209,7 @@ public enum Pivot
     right
 }
 
+[Serializable]
 public struct PlayerHPBonus
 {
     public int[] bonus;
@@ -1607,6 +1614,7 @@ public enum ResultRowType
     total
 }
 
+[Serializable]
 public struct ResultXpMultiplier
 {
     public float fuel;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using System.Text.Json;
 using PlayFab;
 using PlayFab.ClientModels;
 using UnityEngine;
@@ -57,7 +56,7 @@ public class MyProfile : MonoBehaviour
         Instance = this;
         DontDestroyOnLoad(gameObject);
         string saved = PlayerPrefs.GetString(ProfileKey, string.Empty);
-        profile = string.IsNullOrEmpty(saved) ? NewProfile() : PlayerProfile.FromData(JsonSerializer.Deserialize<PlayerProfileData>(saved, TitleData.jsonOptions));
+        profile = string.IsNullOrEmpty(saved) ? NewProfile() : PlayerProfile.FromData(JsonUtility.FromJson<PlayerProfileData>(saved));
     }
 
     /// <summary>A new player's profile: the first vehicle of the catalogue and some currency.</summary>
@@ -85,7 +84,7 @@ public class MyProfile : MonoBehaviour
 
     void Save()
     {
-        PlayerPrefs.SetString(ProfileKey, JsonSerializer.Serialize(profile.ToData(), TitleData.jsonOptions));
+        PlayerPrefs.SetString(ProfileKey, JsonUtility.ToJson(profile.ToData()));
         PlayerPrefs.Save();
     }
 
@@ -276,7 +275,7 @@ public class MyProfile : MonoBehaviour
         CallCloudScript("loginWithCustomId", new Dictionary<string, object> { { "customId", id.Trim().ToUpperInvariant() } }, json =>
         {
             waiting = false;
-            profile = PlayerProfile.FromData(JsonSerializer.Deserialize<PlayerProfileData>(json, TitleData.jsonOptions));
+            profile = PlayerProfile.FromData(JsonUtility.FromJson<PlayerProfileData>(json));
             canLinkWithOther = false;
             Save();
             if (LoaderScreen.Instance) LoaderScreen.Instance.LoadScene(2);

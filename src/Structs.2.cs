@@ -23,6 +23,7 @@ public struct SoundInfo
     public int mixer;
 }
 
+[Serializable]
 public struct SquadSettings
 {
     public bool enabled;

@@ -34,6 +34,7 @@ public struct VfxIcon {
     public Sprite sprite;
 }
 
+[Serializable]
 public struct VehicleCaps
 {
     public float hpFactor;

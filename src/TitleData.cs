@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.Text.Json;
-using System.Text.Json.Serialization;
 using CodeStage.AntiCheat.ObscuredTypes;
 using UnityEngine;
 
@@ -12,6 +10,7 @@ using UnityEngine;
 /// </summary>
 public static class TitleData
 {
+    [Serializable]
     public struct DropChance
     {
         public float money;
@@ -23,11 +22,12 @@ public static class TitleData
     }
 
     // The file as stored: plain values and the server's own JSON forms.
+    [Serializable]
     class TitleDataFile
     {
         public WDat[] weapons;
         public UIStats maxStatValues;
-        public float[][] damageBonus;
+        public UpgradeData[] damageBonus;
         public VehicleCaps vehicleCaps;
         public MatchMakingInfo matchMaking;
         public MyLeagueStruct league;
@@ -45,17 +45,9 @@ public static class TitleData
         public NotificationRewardsStruct[] facebookRewards;
         public GameEventsJson events;
         public MapsArray maps;
+        public string pickups;
         public int cloudScriptRevision;
     }
-
-    internal static readonly JsonSerializerOptions jsonOptions = new JsonSerializerOptions
-    {
-        IncludeFields = true,
-        PropertyNameCaseInsensitive = true,
-        AllowTrailingCommas = true,
-        ReadCommentHandling = JsonCommentHandling.Skip,
-        Converters = { new JsonStringEnumConverter() }
-    };
 
     public static bool loaded;
 
@@ -101,7 +93,7 @@ public static class TitleData
         }
         try
         {
-            Load(JsonSerializer.Deserialize<TitleDataFile>(file.text, jsonOptions));
+            Load(JsonUtility.FromJson<TitleDataFile>(file.text));
             loaded = true;
         }
         catch (Exception e)
@@ -115,7 +107,7 @@ public static class TitleData
         weaponSettings = new WeaponSettings[d.weapons.Length];
         for (int i = 0; i < d.weapons.Length; i++) weaponSettings[i] = ParseWeapon(d.weapons[i].w);
         MaxStatValues = d.maxStatValues;
-        damageBonus = d.damageBonus;
+        damageBonus = Array.ConvertAll(d.damageBonus, r => r.u);
         vehicleCaps = d.vehicleCaps;
 
         matchMaking = d.matchMaking;
@@ -168,6 +160,7 @@ public static class TitleData
         events = d.events.events ?? new GameEventJson[0];
         titleDataMaps = d.maps.maps ?? new TitleDataMap[0];
         cloudScriptRevision = d.cloudScriptRevision;
+        PickUps.Set(d.pickups);
     }
 
     /// <summary>

@@ -3,6 +3,7 @@ using UnityEngine;
 /// <summary>
 /// Each array holds one value per VIP level.
 /// </summary>
+[System.Serializable]
 public struct VIPData
 {
     public int[] extraFuel;

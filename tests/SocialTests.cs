@@ -278,7 +278,7 @@ public class SocialTests
         Engine.Step();
         PlayerProfile p = MyProfile.Instance.profile;
         p.name = "Veteran";
-        old = JsonNode.Parse(JsonSerializer.Serialize(p.ToData(), TitleData.jsonOptions));
+        old = JsonNode.Parse(JsonUtility.ToJson(p.ToData()));
         p.name = "Newcomer";
         fb.Login();
         down.onClick.Invoke();

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Text.Json;
 using UnityEngine;
 
 /// <summary>
@@ -17,13 +16,10 @@ public static class VehiclePrefabs
             VehicleType t = type;
             Resources.Register(t.ToString(), () => Vehicle(t));
         }
-        using (JsonDocument catalog = JsonDocument.Parse(Resources.Load<TextAsset>("Catalog").text))
+        for (int i = 0; i < Catalog.Instance.VehicleCount; i++)
         {
-            foreach (JsonElement v in catalog.RootElement.GetProperty("vehicles").EnumerateArray())
-            {
-                string name = v.GetProperty("name").GetString();
-                Resources.Register("Vehicles/" + name, () => Model(name));
-            }
+            string name = Catalog.Instance.GetVehicleName(i);
+            Resources.Register("Vehicles/" + name, () => Model(name));
         }
         Resources.Register("WinnerVehicle", () =>
         {

@@ -1,5 +1,6 @@
-// Stand-in for UnityEngine.JsonUtility: FromJson through System.Text.Json over serialised fields (public or [SerializeField]).
+// Stand-in for UnityEngine.JsonUtility: FromJson and ToJson through System.Text.Json over serialised fields (public or [SerializeField]).
 using System;
+using System.Collections.Generic;
 using System.Reflection;
 using System.Text.Json;
 using System.Text.Json.Serialization;
@@ -31,7 +32,7 @@ namespace UnityEngine
             for (Type t = info.Type; t != null && t != typeof(object) && t != typeof(ValueType); t = t.BaseType)
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (!Cloner.IsSerialized(f)) continue;
+                    if (!Cloner.IsSerialized(f) || !Serializable(f.FieldType)) continue;
                     JsonPropertyInfo p = info.CreateJsonPropertyInfo(f.FieldType, f.Name);
                     FieldInfo field = f;
                     p.Get = o => field.GetValue(o);
@@ -40,11 +41,22 @@ namespace UnityEngine
                 }
         }
 
+        // Nested fields take primitives, enums, strings and [Serializable] types, or one-level arrays and Lists of them.
+        static bool Serializable(Type t)
+        {
+            if (t.IsArray) t = t.GetElementType();
+            else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) t = t.GetGenericArguments()[0];
+            return t.IsSerializable && !t.IsArray && !t.IsGenericType;
+        }
+
         public static T FromJson<T>(string json) { return (T)FromJson(json, typeof(T)); }
         public static object FromJson(string json, Type type)
         {
             if (string.IsNullOrEmpty(json)) return null;
+            if (json.TrimStart().StartsWith("[")) throw new ArgumentException("JSON must represent an object type.");
             return JsonSerializer.Deserialize(json, type, options);
         }
+
+        public static string ToJson(object obj) { return obj == null ? "" : JsonSerializer.Serialize(obj, obj.GetType(), options); }
     }
 }
