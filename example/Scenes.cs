@@ -264,6 +264,8 @@ public class BattleScene
         var weapons = Scenes.Add<WeaponButtons>("WeaponButtons", c);
         weapons.primaryCoolDownBar = Scenes.Add<CoolDownBar>("PrimaryCoolDown", weapons.transform);
         weapons.secondayCoolDownBar = Scenes.Add<CoolDownBar>("SecondaryCoolDown", weapons.transform);
+        weapons.offensiveBtn = TechButton("OffensiveBtn", weapons.transform);
+        weapons.defensiveBtn = TechButton("DefensiveBtn", weapons.transform);
         weapons.Fill();
 
         var joystick = Scenes.Add<TouchJoystick>("TouchJoystick", c).Fill();
@@ -397,6 +399,15 @@ public class BattleScene
             .Set("rankIcon", Scenes.Add<UIRankIcon>("Rank", result.transform).Fill())
             .Set("addSpeed", 2f)
             .Fill();
+    }
+
+    /// <summary>A tech button: the Button itself, its count, icon, tint and cool-down bar.</summary>
+    static TechBtn TechButton(string name, Transform parent)
+    {
+        var tech = Scenes.Add<TechBtn>(name, parent);
+        tech.btn = tech.gameObject.AddComponent<Button>();
+        tech.coolDown = Scenes.Add<CoolDownBar>("CoolDown", tech.transform);
+        return tech.Fill();
     }
 
     /// <summary>

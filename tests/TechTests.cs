@@ -154,34 +154,16 @@ public class TechTests
         Scene.NoExceptions();
     }
 
-    /// <summary>The drones are loaded by no name in the game: a plain one, as a prefab would hold it.</summary>
-    static GameObject Drone(Tech type)
-    {
-        var go = new GameObject("Drone" + type) { tag = "drone" };
-        go.AddComponent<PhotonView>();
-        go.AddComponent<SphereCollider>().radius = 0.3f;
-        var drone = go.AddComponent<DroneScript>();
-        drone.type = type;
-        foreach (string part in new[] { "body", "effect", "death" })
-        {
-            var child = new GameObject(part);
-            child.transform.SetParent(go.transform, false);
-            child.SetActive(part == "body");
-            drone.Set(part, child);
-        }
-        return go;
-    }
-
     [Fact]
-    public void MedicDroneHealsItsOwnerAndSuicideDroneBlowsUpHisKiller()
+    public void DefensiveButtonLaunchesAMedicDroneThatHealsItsOwnerAndSuicideDroneBlowsUpHisKiller()
     {
-        Resources.Register("Test/DroneMedic", () => Drone(Tech.droneMedic));
-        Resources.Register("Test/DroneSuicide", () => Drone(Tech.droneSuicide));
-        NpcMatch.Start(2, 1);
+        NpcMatch.Start(2, 1, p => p.activeDefensive = (int)Tech.droneMedic);
         NetworkTank me = Scene.Me, killer = NpcMatch.Bot(0);
         NpcMatch.Park(me.transform.position + new Vector3(6f, 0f, 0f));
-        DroneScript medic = Spawn<DroneScript>("Test/DroneMedic", me.transform.position, null, PhotonNetwork.time);
-        DroneScript suicide = Spawn<DroneScript>("Test/DroneSuicide", me.transform.position, null, PhotonNetwork.time);
+        Button launch = WeaponButtons.Instance.defensiveBtn.btn;
+        launch.onClick.Invoke();
+        DroneScript medic = Object.FindObjectOfType<DroneScript>();
+        DroneScript suicide = Spawn<DroneScript>("Tech/Strike_droneSuicide", me.transform.position, (byte)1, PhotonNetwork.time);
         Engine.Run(1f, 0.05f);
         Vector3 orbit = medic.transform.position - me.transform.position;
         Assert.InRange(new Vector2(orbit.x, orbit.z).magnitude, 1f, 1.6f);
@@ -189,11 +171,17 @@ public class TechTests
         NpcMatch.Hit(me, -50, killer.MyId());
         Engine.Run(1.6f, 0.05f);
         Assert.Equal(0.7f, HpPercent(me), 2);
+        // Past its cool-down the button stays blocked while the drone lives.
+        Engine.Run(45f, 0.05f);
+        Assert.True(launch.interactable);
+        launch.onClick.Invoke();
+        Assert.Equal(2, Object.FindObjectsOfType<DroneScript>().Length);
 
         NpcMatch.Hit(me, -100, killer.MyId());
         Scene.RunUntil(() => killer.hp < killer.playerHp, 5f);
         Assert.Equal(0.6f, HpPercent(killer), 2);
         Assert.True(medic.dead && suicide.dead);
+        Assert.False(WeaponButtons.Instance.defensiveBlock);
         Engine.Run(3.5f, 0.05f);
         Assert.True(medic == null && suicide == null);
         Scene.NoExceptions();

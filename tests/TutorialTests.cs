@@ -130,7 +130,7 @@ public class TutorialTests
         Assert.Equal(new[] { "0:movement" }, Ftue());
         Assert.False(Tc.GetComponent<Canvas>().enabled);
         Assert.False(hands[0].activeSelf || move.activeSelf || fire.activeSelf || swap.activeSelf || nuke.activeSelf);
-        Assert.False(WeaponButtons.Instance.offensiveBtn.interactable);
+        Assert.False(WeaponButtons.Instance.offensiveBtn.btn.interactable);
         Scene.NoExceptions();
     }
 
@@ -209,7 +209,7 @@ public class TutorialTests
         Assert.False(hands[3].activeSelf);
 
         Drive(Tm.triggers[2].position, () => Tc.current == TutorialState.superweapon);
-        Assert.True(Me.freezed && WeaponButtons.Instance.offensiveBtn.interactable);
+        Assert.True(Me.freezed && WeaponButtons.Instance.offensiveBtn.btn.interactable);
         Assert.Equal(new[] { "0:movement", "1:primaryShoot", "2:secondarySelect", "3:secondaryShoot" }, Ftue().Where(s => !s.Contains("npc")));
         Scene.NoExceptions();
     }

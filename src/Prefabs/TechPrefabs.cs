@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// The super weapons ("Tech/Strike_*"): the air strikes, the defense turret and the monster.
+/// The super weapons ("Tech/Strike_*"): the air strikes, the defense turret, the monster and the drones.
 /// </summary>
 public static class TechPrefabs
 {
@@ -13,6 +13,8 @@ public static class TechPrefabs
         Resources.Register("Tech/Strike_Ignis", () => Strike("Strike_Ignis", Tech.ignis, WeaponType.ignis, 8f, 4f, new Vector2(0.5f, 1f), 0.2f, SoundName.ignis_siren, SoundName.ignisExplosion));
         Resources.Register("Tech/Strike_DefenseTurret", Turret);
         Resources.Register("Tech/Strike_Godzilla", Monster);
+        Resources.Register("Tech/Strike_droneMedic", () => Drone(Tech.droneMedic));
+        Resources.Register("Tech/Strike_droneSuicide", () => Drone(Tech.droneSuicide));
     }
 
     /// <summary>
@@ -128,5 +130,20 @@ public static class TechPrefabs
         Prefab.Set(hits, "controller", gun);
         Prefab.Set(hits, "subEmiters", new ParticleSystem[0]);
         return gun;
+    }
+
+    /// <summary>A drone with its body, its heal or chase effect and its death, the body shown first.</summary>
+    static GameObject Drone(Tech tech)
+    {
+        GameObject go = Body("Strike_" + tech, "drone", new Vector3(0.6f, 0.6f, 0.6f));
+        var drone = Prefab.Add<DroneScript>(go);
+        drone.type = tech;
+        foreach (string part in new[] { "body", "effect", "death" })
+        {
+            GameObject child = Prefab.Child(go.transform, part);
+            child.SetActive(part == "body");
+            Prefab.Set(drone, part, child);
+        }
+        return go;
     }
 }
