@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using DravaRio;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -35,7 +36,8 @@ public static class Scenes
         if (!LoaderScreen.Instance) Add<LoaderScreen>("LoaderScreen", null);
         if (!FlagsDictionary.Instance) Add<FlagsDictionary>("FlagsDictionary", null);
         if (!WeaponsData.Instance) Add<WeaponsData>("WeaponsData", null);
-        if (!DravaRioSDK.Instance) Add<DravaRioSDK>("DravaRioSDK", null);
+        if (!DravaRioSDK.Instance) Add<DravaRioSDK>("DravaRioSDK", null).AppConfig = new DravaRioSDK.Configuration
+            { AwsAppId = "aws-app-id", AwsIdentityPoolId = "aws-identity-pool-id", GCMSenderId = "gcm-sender-id", SwrveAppId = 1, SwrveApiKey = "swrve-api-key" };
         if (!FacebookMgr.Instance) Add<FacebookMgr>("FacebookMgr", null);
     }
 
@@ -123,16 +125,63 @@ public static class MenuScene
         Scenes.Persistent();
         Scenes.Add<SoundManager>("SoundManager", null).Set("sounds", BattleScene.Sounds());
         Scenes.Add<EventSystem>("EventSystem", null);
+        BattleScene.Music();
+        Scenes.Add<UISpriteManager>("UISpriteManager", null);
 
         Transform canvas = Scenes.Add<Canvas>("Canvas", null).transform;
-        GameObject main = Scenes.Obj("MainMenu", canvas);
+        Transform main = Scenes.Obj("MainMenu", canvas).transform;
+        Tap(main, "FacebookLogin", () => FacebookMgr.Instance.Login());
+        Scenes.Add<UIFacebookButtonInvite>("FacebookInvite", main).Fill().GetComponent<Button>().onClick.AddListener(() => FacebookMgr.Instance.OnAppInvite());
+        Scenes.Add<FacebookProfilePicture>("ProfilePicture", main);
+        Scenes.Add<Animator>("DailyBonus", main).gameObject.AddComponent<UIDailyBonusButton>().Fill();
+        Scenes.Add<UITextDivisionNumber>("Division", main);
+        foreach (TextReplaceType t in Enum.GetValues(typeof(TextReplaceType))) Scenes.Add<UITextReplace>(t.ToString(), main).Set("replaceType", t);
+        Scenes.Add<ShineAnimation>("Shine", main).Set("frames", Scenes.Sprites(8));
+        Scenes.Add<UITopBar>("TopBar", canvas).Fill();
+
         // The game-mode screen: showing it starts a quick match.
         GameObject quickMatch = Scenes.Add<QuickMatchManager>("GameMode", canvas, false).gameObject;
+        GameObject facebook = Scenes.Obj("Facebook", canvas, false);
+        Scenes.Many<UIFacebookGridItem>("Friend", Scenes.Add<UIFacebookGrid>("Grid", facebook.transform).transform, 6, f => f.Fill());
+        GameObject vip = Scenes.Obj("Vip", canvas, false);
+        Scenes.Add<UpDownPong>("Arrow", vip.transform).Fill().Get<Transform>("max").localPosition = Vector3.up;
+        var store = Scenes.Add<UIStore>("Store", canvas, false);
+        store.Set("pages", new[] { Scenes.Obj(StorePage.IAP.ToString(), store.transform) });
+        UIScreenInfo Screen(ScreenType type, GameObject go, bool full) => new UIScreenInfo { screenType = type, screenGO = go, isFullScreen = full };
         Scenes.Add<UIManager>("UIManager", canvas).Fill().Set("screens", new[]
         {
-            new UIScreenInfo { screenType = ScreenType.MainMenu, screenGO = main, isFullScreen = true },
-            new UIScreenInfo { screenType = ScreenType.GameMode, screenGO = quickMatch, isFullScreen = true }
-        });
+            Screen(ScreenType.MainMenu, main.gameObject, true), Screen(ScreenType.GameMode, quickMatch, true), Screen(ScreenType.Facebook, facebook, false),
+            Screen(ScreenType.Store, store.gameObject, true), Screen(ScreenType.Vip, vip, false)
+        }).Get<GameObject>("waitingOverlay").SetActive(false);
+
+        // The popups.
+        Scenes.Add<UIRewardPopup>("RewardPopup", canvas).Fill();
+        var link = Scenes.Add<UILinkAccount>("LinkAccount", canvas, false);
+        link.Set("inputText", Scenes.Add<InputField>("inputText", link.transform)).Fill();
+        Tap(main, "LinkAccount", () => link.gameObject.SetActive(true));
+        var popups = Scenes.Add<UIPopupManager>("PopupManager", canvas);
+        popups.Set("popupMini", Scenes.WithChildren(Scenes.Obj("PopupMini", popups.transform, false), typeof(Text)));
+
+        var levelUp = Scenes.Add<UILevelUp>("LevelUp", canvas);
+        GameObject item = Scenes.Add<UILevelUpItem>("Item", levelUp.transform, false).Fill().gameObject;
+        levelUp.Set("itemPrefab", item).Set("mapPrefab", item);
+        void Section(string s, UnityAction left, UnityAction right)
+        {
+            GameObject container = Scenes.Obj("container" + s, levelUp.transform);
+            var scroll = Scenes.Add<ScrollRect>("scroll" + s, container.transform);
+            scroll.content = Scenes.Add<RectTransform>("Content", scroll.transform);
+            levelUp.Set("container" + s, container).Set("scroll" + s, scroll).Set("arrows" + s, new[] { Tap(container.transform, "Left", left).gameObject, Tap(container.transform, "Right", right).gameObject });
+        }
+        Section("Rewards", levelUp.OnClickArrowL_Rewards, levelUp.OnClickArrowR_Rewards);
+        Section("Unlocks", levelUp.OnClickArrowL_Unlocks, levelUp.OnClickArrowR_Unlocks);
+        Tap(levelUp.Fill().transform, "Close", () => levelUp.gameObject.SetActive(false));
+    }
+
+    static Button Tap(Transform parent, string name, UnityAction onClick)
+    {
+        var button = Scenes.Add<Button>(name, parent);
+        button.onClick.AddListener(onClick);
+        return button;
     }
 }
 
@@ -150,9 +199,7 @@ public class BattleScene
         Scenes.Add<NetworkManager>("NetworkManager", null).gameObject.AddComponent<InRoomTime>();
         Scenes.Add<EventSystem>("EventSystem", null);
         Scenes.Add<SoundManager>("SoundManager", null).Set("sounds", Sounds());
-        var clips = new AudioClip[Enum.GetValues(typeof(Track)).Length];
-        for (int i = 0; i < clips.Length; i++) clips[i] = AudioClip.Create(((Track)i).ToString(), 44100, 1, 44100, false);
-        Scenes.Add<MusicScript>("Music", null).Set("tracks", clips).gameObject.AddComponent<AudioSource>();
+        Music();
 
         var follow = Scenes.Add<CameraSmoothFollow>("CameraRig", null);
         Camera camera = Scenes.Add<Camera>("Main Camera", follow.transform);
@@ -192,6 +239,14 @@ public class BattleScene
         for (int i = 0; i < names.Length; i++)
             sounds[i] = new SoundManager.Sound { name = names[i], clip = AudioClip.Create(names[i].ToString(), 4410, 1, 44100, false) };
         return sounds;
+    }
+
+    /// <summary>The music player with a clip for every track.</summary>
+    public static void Music()
+    {
+        var clips = new AudioClip[Enum.GetValues(typeof(Track)).Length];
+        for (int i = 0; i < clips.Length; i++) clips[i] = AudioClip.Create(((Track)i).ToString(), 44100, 1, 44100, false);
+        Scenes.Add<MusicScript>("Music", null).Set("tracks", clips).gameObject.AddComponent<AudioSource>();
     }
 
     /// <summary>

@@ -55,6 +55,7 @@ public class UILevelUp : MonoBehaviour
     private void Awake()
     {
         Instance = this;
+        gameObject.SetActive(false);
     }
 
     private void OnEnable()

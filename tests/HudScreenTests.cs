@@ -1,3 +1,5 @@
+using System.Linq;
+using Amazon.MobileAnalytics.MobileAnalyticsManager;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -137,43 +139,14 @@ public class HudScreenTests
         Facebook.Unity.FB.SharedLinks.Clear();
         result.OnClickShare();
         Assert.Single(Facebook.Unity.FB.SharedLinks);
-        string loaded = null;
-        UnityEngine.SceneManagement.SceneManager.sceneBuilder = s => loaded = s;
         result.OnClickVIP();
         Engine.Step();
-        Assert.Equal("2", loaded);
-        Assert.Equal(2, MyProfile.Instance.actionQueue.Count);
-        Scene.NoExceptions();
-    }
-
-    /// <summary>The menu's level-up popup as the menu scene holds it.</summary>
-    static UILevelUp LevelUpPopup()
-    {
-        UILevelUp popup = null;
-        Engine.BuildScene(() =>
-        {
-            Scene.Add<UIManager>("UIManager").Set("screens", new UIScreenInfo[0]);
-            Scene.Add<SoundManager>("SoundManager");
-            Scene.Add<UISpriteManager>("Sprites").sprites = new UISpriteLibrary { ranks = Scenes.Sprites(8) };
-            Scene.Add<AudioSource>("Music").gameObject.AddComponent<MusicScript>().Set("tracks", new AudioClip[10]);
-            var reward = Scene.Add<UIRewardPopup>("RewardPopup");
-            reward.Fill();
-            popup = Scene.Add<UILevelUp>("LevelUp");
-            var item = Scene.Add<UILevelUpItem>("Item", popup.transform);
-            item.Fill().gameObject.SetActive(false);
-            popup.Set("itemPrefab", item.gameObject).Set("mapPrefab", item.gameObject);
-            foreach (string s in new[] { "scrollRewards", "scrollUnlocks" })
-            {
-                var scroll = Scene.Add<ScrollRect>(s, popup.transform);
-                scroll.GetComponent<RectTransform>().sizeDelta = new Vector2(600, 100);
-                scroll.content = Scene.Add<RectTransform>("Content", scroll.transform);
-                scroll.content.sizeDelta = new Vector2(1000, 100);
-                popup.Set(s, scroll);
-            }
-            popup.Fill();
-        });
         Engine.Step();
-        return popup;
+        Assert.True(Scene.Menu<Transform>("Store/IAP").gameObject.activeInHierarchy);
+        Assert.False(Scene.Menu<Transform>("MainMenu").gameObject.activeSelf);
+        var aws = MobileAnalyticsManager.GetOrCreateInstance(DravaRio.DravaRioSDK.Instance.AppConfig.AwsAppId, null, null);
+        Assert.Equal("results_vip", ((CustomEvent)aws.RecordedEvents.Last()).Attributes["store_source"]);
+        Scene.NoExceptions();
     }
 
     static int Rows(UILevelUp popup, string scroll) => popup.Get<ScrollRect>(scroll).content.GetComponentsInChildren<UILevelUpItem>().Length;
@@ -188,16 +161,18 @@ public class HudScreenTests
         Assert.True(UILevelUp.isRankUp);
         Assert.Equal((2, 2), (UILevelUp.data.level, UILevelUp.data.rank));
 
-        UILevelUp popup = LevelUpPopup();
+        UnityEngine.SceneManagement.SceneManager.LoadScene(2);
         Engine.Step();
-        Assert.True(MyProfile.Instance.queueActionIsActive);
+        Engine.Step();
+        UILevelUp popup = UILevelUp.Instance;
+        Assert.True(popup.gameObject.activeSelf && MyProfile.Instance.queueActionIsActive);
         Assert.Equal("Private", popup.Get<Text>("rankText").text);
         Assert.True(popup.Get<Image>("rankIcon").gameObject.activeSelf);
         Assert.Equal(5, Rows(popup, "scrollUnlocks"));
         Assert.True(popup.Get<GameObject>("containerUnlocks").activeSelf);
         Assert.False(popup.Get<GameObject>("containerRewards").activeSelf);
 
-        popup.gameObject.SetActive(false);
+        Scene.Menu<Button>("LevelUp/Close").onClick.Invoke();
         Assert.False(MyProfile.Instance.queueActionIsActive);
         Assert.Equal(0, UILevelUp.data.rank);
         Scene.NoExceptions();
@@ -208,8 +183,16 @@ public class HudScreenTests
     {
         UILevelUp.data = new LevelUpResponse { levelUp = true, level = 3, levelRewards = new CurrencyResponse { dm = 5, mn = 1000, fl = 1 } };
         UILevelUp.isRankUp = false;
-        Engine.BuildScene(() => Scene.Add<MyProfile>("MyProfile"));
-        UILevelUp popup = LevelUpPopup();
+        Engine.BuildScene(MenuScene.Build);
+        Engine.Step();
+        UILevelUp popup = UILevelUp.Instance;
+        Assert.False(popup.gameObject.activeSelf);
+        popup.gameObject.SetActive(true);
+        foreach (string s in new[] { "scrollRewards", "scrollUnlocks" })
+        {
+            popup.Get<ScrollRect>(s).GetComponent<RectTransform>().sizeDelta = new Vector2(600, 100);
+            popup.Get<ScrollRect>(s).content.sizeDelta = new Vector2(1000, 100);
+        }
         Assert.Equal("3", popup.Get<Text>("levelText").text);
         Assert.Equal(3, Rows(popup, "scrollRewards"));
         Assert.Equal(1, Rows(popup, "scrollUnlocks"));
@@ -217,10 +200,10 @@ public class HudScreenTests
         Engine.Run(1.1f);
         Assert.Equal(1f, popup.Get<Image>("levelFiller").fillAmount);
 
-        popup.OnClickArrowR_Rewards();
+        popup.Get<GameObject[]>("arrowsRewards")[1].GetComponent<Button>().onClick.Invoke();
         Engine.Run(0.3f);
         Assert.Equal(-400f, popup.Get<ScrollRect>("scrollRewards").content.anchoredPosition.x);
-        popup.OnClickArrowL_Rewards();
+        popup.Get<GameObject[]>("arrowsRewards")[0].GetComponent<Button>().onClick.Invoke();
         Engine.Run(0.3f);
         Assert.Equal(0f, popup.Get<ScrollRect>("scrollRewards").content.anchoredPosition.x);
 
@@ -238,31 +221,19 @@ public class HudScreenTests
     [Fact]
     public void SmallUiReadsTheProfileAndAnimates()
     {
-        Text daily = null, division = null, accuracy = null, kills = null;
         GlitchText glitch = null;
         PropsManager props = null;
-        UpDownPong pong = null;
         Engine.BuildScene(() =>
         {
-            Scene.Add<MyProfile>("MyProfile");
-            var bonus = Scene.Add<Animator>("Daily").gameObject.AddComponent<UIDailyBonusButton>();
-            bonus.Set("timeLeft", daily = Scene.Add<Text>("Time", bonus.transform));
-            division = Scene.Add<Text>("Division");
-            division.gameObject.SetActive(false);
-            division.gameObject.AddComponent<UITextDivisionNumber>();
-            accuracy = Scene.Add<Text>("Accuracy");
-            accuracy.gameObject.AddComponent<UITextReplace>().Set("replaceType", TextReplaceType.Progress_ShotAccuracy);
-            kills = Scene.Add<Text>("Kills");
-            kills.gameObject.AddComponent<UITextReplace>().Set("replaceType", TextReplaceType.Progress_Kills);
-            accuracy.gameObject.SetActive(false); kills.gameObject.SetActive(false);
+            MenuScene.Build();
             glitch = Scene.Add<GlitchText>("Glitch");
             Scene.Add<Text>("Text", glitch.transform);
             props = Scene.Add<PropsManager>("Props");
             Scene.Add<Transform>("Tree", props.transform);
-            pong = Scene.Add<UpDownPong>("Arrow");
-            pong.Set("max", Scene.Add<Transform>("Max"));
-            pong.Get<Transform>("max").localPosition = Vector3.up;
         });
+        Text daily = Scene.Menu<UIDailyBonusButton>("MainMenu/DailyBonus").Get<Text>("timeLeft");
+        Text division = Scene.Menu<Text>("MainMenu/Division"), accuracy = Scene.Menu<Text>("MainMenu/Progress_ShotAccuracy"), kills = Scene.Menu<Text>("MainMenu/Progress_Kills");
+        UpDownPong pong = Scene.Menu<UpDownPong>("Vip/Arrow");
         PlayerProfile p = MyProfile.Instance.profile;
         p.division = 2; p.hits = 2; p.shots = 3; p.kills = 12345;
         Engine.Step();
@@ -272,7 +243,9 @@ public class HudScreenTests
         Assert.Equal("READY", daily.text);
         Assert.True(daily.transform.parent.GetComponent<Animator>().enabled);
 
-        division.gameObject.SetActive(true); accuracy.gameObject.SetActive(true); kills.gameObject.SetActive(true);
+        UIManager.Instance.ShowScreen(ScreenType.Store);
+        UIManager.Instance.ShowScreen(ScreenType.MainMenu);
+        UIManager.Instance.ShowScreen(ScreenType.Vip);
         Assert.Equal(("III", "66%", "12.3K"), (division.text, accuracy.text, kills.text));
 
         glitch.ShowText("DOMINATION");

@@ -39,6 +39,12 @@ static class Scene
         return Scenes.Add<T>(name, parent);
     }
 
+    /// <summary>An object of the menu scene by its path under the menu's canvas.</summary>
+    public static T Menu<T>(string path) where T : Component
+    {
+        return GameObject.Find("Canvas").transform.Find(path).GetComponent<T>();
+    }
+
     /// <summary>The player's vehicle.</summary>
     public static NetworkTank Me { get { return NetworkManager.Instance.currentVehicle.GetComponent<NetworkTank>(); } }
 

@@ -28,28 +28,20 @@ public class SocialTests
         foreach (string f in new[] { "checkFbRewards", "generateCustomLink", "loginWithCustomId" }) PlayFabClientAPI.RegisterCloudScript(f, null);
         DravaRioSDK.PlayerProperties = new PlayerProperties();
         MyProfile.customLinkId = null;
-        Aws.RecordedEvents.Clear();
+        UIRewardPopup.pending.Clear();
     }
 
-    static MobileAnalyticsManager Aws { get { return MobileAnalyticsManager.GetOrCreateInstance("aws-app", null, null); } }
+    MobileAnalyticsManager Aws { get { return MobileAnalyticsManager.GetOrCreateInstance(sdk.AppConfig.AwsAppId, null, null); } }
     static SwrveSDK Swrve { get { return SwrveComponent.Instance.SDK; } }
-    static CustomEvent AwsEvent(string type) { return (CustomEvent)Aws.RecordedEvents.Last(e => ((CustomEvent)e).EventType == type); }
+    CustomEvent AwsEvent(string type) { return (CustomEvent)Aws.RecordedEvents.Last(e => ((CustomEvent)e).EventType == type); }
 
-    // The managers a menu scene holds: analytics SDK, Facebook, sound and profile.
-    void AddManagers()
+    // The menu scene with the objects kept across scenes: analytics SDK, Facebook, sound and profile.
+    void Menu()
     {
-        sdk = Scene.Add<DravaRioSDK>("DravaRio");
-        sdk.AppConfig = new DravaRioSDK.Configuration { AwsAppId = "aws-app", SwrveAppId = 7, SwrveApiKey = "key" };
-        fb = Scene.Add<FacebookMgr>("Facebook");
-        Scene.Add<SoundManager>("Sound");
-        Scene.Add<MyProfile>("Profile");
-    }
-
-    static T WithText<T>(string name, Transform parent) where T : Component
-    {
-        T c = Scene.Add<T>(name, parent);
-        Scene.Add<Text>("Label", c.transform);
-        return c;
+        Engine.BuildScene(MenuScene.Build);
+        fb = FacebookMgr.Instance;
+        sdk = DravaRioSDK.Instance;
+        Aws.RecordedEvents.Clear();
     }
 
     [Fact]
@@ -57,27 +49,14 @@ public class SocialTests
     {
         FB.SetLocalUser("10", "Ann", ("11", "Bob"), ("12", "Cid"), ("13", "Dee"));
         FB.AppUsers.Add("11");
-        UIFacebookGridItem[] items = new UIFacebookGridItem[4];
-        GameObject screen = null;
-        Engine.BuildScene(() =>
-        {
-            AddManagers();
-            screen = new GameObject("FacebookScreen");
-            var grid = Scene.Add<UIFacebookGrid>("Grid", screen.transform);
-            for (int i = 0; i < items.Length; i++)
-            {
-                items[i] = Scene.Add<UIFacebookGridItem>("Friend", grid.transform);
-                items[i].friendName = Scene.Add<Text>("Name", items[i].transform);
-                items[i].friendImg = Scene.Add<RawImage>("Picture", items[i].transform);
-            }
-            screen.SetActive(false);
-            Scene.Add<UIManager>("UI").Set("screens", new[] { new UIScreenInfo { screenType = ScreenType.Facebook, screenGO = screen } });
-        });
+        Menu();
         Engine.Step();
         Assert.True(FB.IsInitialized);
         Assert.Null(FacebookMgr.Friends);
+        Button login = Scene.Menu<Button>("MainMenu/FacebookLogin");
+        GameObject screen = Scene.Menu<Transform>("Facebook").gameObject;
 
-        fb.Login();
+        login.onClick.Invoke();
         Assert.Equal("Ann", fb.UserName);
         Assert.Equal("https://graph.example/10/picture", fb.ProfilePic.name);
         Assert.Equal(new Dictionary<string, string> { { "fb_id", "10" } }, Swrve.UserUpdates.Last());
@@ -86,9 +65,10 @@ public class SocialTests
         Assert.Equal("0", AwsEvent("connect").Attributes["hc_gained"]);
         Assert.False(screen.activeSelf);
 
-        fb.Login();
-        Assert.True(screen.activeSelf);
-        Assert.Equal(new[] { "Bob", "Cid", "Dee", "" }, items.Select(i => i.friendName.text));
+        login.onClick.Invoke();
+        Assert.True(screen.activeSelf && Scene.Menu<Transform>("MainMenu").gameObject.activeSelf);
+        UIFacebookGridItem[] items = screen.GetComponentsInChildren<UIFacebookGridItem>(true);
+        Assert.Equal(new[] { "Bob", "Cid", "Dee", "", "", "" }, items.Select(i => i.friendName.text));
         Assert.Equal("https://graph.example/12/picture", items[1].friendImg.texture.name);
         Assert.Null(items[3].friendImg.texture);
         Scene.NoExceptions();
@@ -101,7 +81,7 @@ public class SocialTests
         int calls = 0;
         PlayFabClientAPI.RegisterCloudScript("checkFbRewards", r => { calls++; return new Dictionary<string, string> { { "status", status } }; });
         FB.SetLocalUser("10", "Ann");
-        Engine.BuildScene(AddManagers);
+        Menu();
         Engine.Step();
         PlayerProfile p = MyProfile.Instance.profile;
         ulong diamond = p.diamond, money = p.money;
@@ -119,6 +99,10 @@ public class SocialTests
         fb.Login();
         Assert.Equal(diamond + 10, (ulong)p.diamond);
         Assert.Equal(money + 500, (ulong)p.money);
+        Assert.Equal(((ulong)p.money).ToString("N0"), Scene.Menu<UITopBar>("TopBar").Get<Text>("moneyText").text);
+        Assert.Contains("+10", UIRewardPopup.Instance.Get<Text>("text").text);
+        UIRewardPopup.Instance.Get<Button>("okButton").onClick.Invoke();
+        Assert.Contains("+500", UIRewardPopup.Instance.Get<Text>("text").text);
         Scene.NoExceptions();
     }
 
@@ -126,7 +110,7 @@ public class SocialTests
     public void AfterLogoutAnotherAccountSignsInWithOnlyItsOwnFriends()
     {
         FB.SetLocalUser("10", "Ann", ("11", "Bob"));
-        Engine.BuildScene(AddManagers);
+        Menu();
         fb.Login();
         fb.Logout();
         Assert.False(FB.IsLoggedIn);
@@ -143,27 +127,22 @@ public class SocialTests
     public void AnAppInviteFillsTheTankAndHidesTheRefillBadgeUntilTheNextDay()
     {
         FB.SetLocalUser("10", "Ann");
-        GameObject refill = null;
-        Engine.BuildScene(() =>
-        {
-            AddManagers();
-            var invite = Scene.Add<UIFacebookButtonInvite>("Invite");
-            refill = new GameObject("Refill");
-            invite.Set("refillGO", refill);
-        });
+        Menu();
+        Button invite = Scene.Menu<Button>("MainMenu/FacebookInvite");
+        GameObject refill = invite.GetComponent<UIFacebookButtonInvite>().Get<GameObject>("refillGO");
         Engine.Step();
         Assert.True(refill.activeSelf);
         PlayerProfile p = MyProfile.Instance.profile;
         p.fuel = 1;
 
-        fb.OnAppInvite();
+        invite.onClick.Invoke();
         Assert.Equal("https://fb.me/APP_LINK_ID", FB.Mobile.AppInvites[0].ToString());
         Assert.Equal((int)p.fuelMax, (int)p.fuel);
         Engine.Step();
         Assert.False(refill.activeSelf);
 
         fb.Login();
-        fb.OnAppInvite();
+        invite.onClick.Invoke();
         Assert.Equal(new Uri(FB.AppLinkUrl), FB.Mobile.AppInvites[1]);
         Scene.NoExceptions();
     }
@@ -172,47 +151,28 @@ public class SocialTests
     public void TheProfilePictureShowsTheUsersPictureAgainAfterTheMenuReloads()
     {
         FB.SetLocalUser("10", "Ann");
-        SceneManager.sceneBuilder = name => Scene.Add<FacebookProfilePicture>("Picture");
-        Engine.BuildScene(() =>
-        {
-            AddManagers();
-            Scene.Add<FacebookProfilePicture>("Picture");
-        });
+        Menu();
         fb.Login();
         Engine.Step();
-        Assert.Same(fb.ProfilePic, UnityEngine.Object.FindObjectOfType<RawImage>().texture);
+        Assert.Same(fb.ProfilePic, Scene.Menu<RawImage>("MainMenu/ProfilePicture").texture);
 
         SceneManager.LoadScene(2);
         Engine.Step();
         Engine.Step();
-        Assert.Same(fb.ProfilePic, UnityEngine.Object.FindObjectOfType<RawImage>().texture);
+        Assert.Same(fb.ProfilePic, Scene.Menu<RawImage>("MainMenu/ProfilePicture").texture);
         Scene.NoExceptions();
     }
 
-    // The link popup as the menu holds it, with the UI manager's waiting overlay and the mini popup.
-    UILinkAccount BuildLinkPopup(out Button top, out Button down, out Text desc, out InputField input, out GameObject overlay, out GameObject mini)
+    // The menu with its link popup opened from the main menu.
+    UILinkAccount OpenLinkPopup(out Button top, out Button down, out Text desc)
     {
-        UILinkAccount link = null;
-        Button t = null, d = null;
-        Text dt = null;
-        InputField i = null;
-        GameObject o = null, m = null;
-        Engine.BuildScene(() =>
-        {
-            AddManagers();
-            o = new GameObject("Waiting");
-            Scene.Add<UIManager>("UI").Set("screens", new UIScreenInfo[0]).Set("waitingOverlay", o);
-            m = new GameObject("Mini");
-            Scene.Add<Text>("Label", m.transform);
-            Scene.Add<UIPopupManager>("Popups").Set("popupMini", m);
-            link = Scene.Add<UILinkAccount>("LinkAccount");
-            t = WithText<Button>("Top", link.transform);
-            d = WithText<Button>("Down", link.transform);
-            dt = Scene.Add<Text>("Desc", link.transform);
-            i = Scene.Add<InputField>("Input", link.transform);
-            link.Set("topButton", t).Set("downButton", d).Set("descText", dt).Set("inputText", i).Set("secondaryDescText", new GameObject("Hint"));
-        });
-        top = t; down = d; desc = dt; input = i; overlay = o; mini = m;
+        Menu();
+        Engine.Step();
+        Scene.Menu<Button>("MainMenu/LinkAccount").onClick.Invoke();
+        var link = Scene.Menu<UILinkAccount>("LinkAccount");
+        top = link.Get<Button>("topButton");
+        down = link.Get<Button>("downButton");
+        desc = link.Get<Text>("descText");
         return link;
     }
 
@@ -228,8 +188,8 @@ public class SocialTests
             return new Dictionary<string, string> { { "status", answer } };
         });
         FB.SetLocalUser("10", "Ann");
-        UILinkAccount link = BuildLinkPopup(out Button top, out Button down, out Text desc, out _, out GameObject overlay, out _);
-        Engine.Step();
+        UILinkAccount link = OpenLinkPopup(out Button top, out Button down, out Text desc);
+        GameObject overlay = UIManager.Instance.Get<GameObject>("waitingOverlay");
         top.onClick.Invoke();
         Assert.Equal("Sign in with Google+ on your Android device first.", desc.text);
         down.onClick.Invoke();
@@ -274,8 +234,9 @@ public class SocialTests
             return old;
         });
         FB.SetLocalUser("10", "Ann");
-        BuildLinkPopup(out _, out Button down, out Text desc, out InputField input, out _, out GameObject mini);
-        Engine.Step();
+        UILinkAccount link = OpenLinkPopup(out _, out Button down, out Text desc);
+        InputField input = link.Get<InputField>("inputText");
+        GameObject mini = UIPopupManager.Instance.Get<GameObject>("popupMini");
         PlayerProfile p = MyProfile.Instance.profile;
         p.name = "Veteran";
         old = JsonNode.Parse(JsonSerializer.Serialize(p.ToData(), TitleData.jsonOptions));
@@ -307,14 +268,14 @@ public class SocialTests
     public void TheSdkStartsBothTrackersAndTheGamesEventsReachThem()
     {
         DravaRioSDK.SetPlayerKnownProperty(PlayerProperties.KnownProperties.InGameName, "Ann");
-        Engine.BuildScene(AddManagers);
+        Menu();
         Engine.Step();
         CustomEvent start = AwsEvent("app.start");
         Assert.Equal(sdk.Tpdid, start.Attributes["player_id"]);
         Assert.Equal("Android", start.Attributes["platform"]);
         Assert.Equal("Ann", start.Attributes["ingame_name"]);
         Assert.True(start.Attributes.ContainsKey("registration_duration"));
-        Assert.Equal(7, SwrveComponent.Instance.AppId);
+        Assert.Equal(sdk.AppConfig.SwrveAppId, SwrveComponent.Instance.AppId);
         Assert.Equal(sdk.Tpdid, Swrve.UserId);
         Assert.Contains(Swrve.UserUpdates, u => u.TryGetValue("ingame_name", out string n) && n == "Ann");
         Assert.Equal(sdk.Tpdid, Swrve.NamedEvents.Single(e => e.name == "app.start").payload["tpdid"]);
@@ -338,7 +299,7 @@ public class SocialTests
     [Fact]
     public void TheSwrveTrackerRecordsSpendingAsPurchasesAndIapsWithTheirRewards()
     {
-        Engine.BuildScene(AddManagers);
+        Menu();
         Engine.Step();
         var swrve = new SwrveTracker();
         swrve.TrackGameCurrencyChange(new List<EconomyWrapper>
@@ -362,7 +323,7 @@ public class SocialTests
     [Fact]
     public void TheAwsTrackerAddsTheEconomyToRewardsAndRecordsPurchasesAndPush()
     {
-        Engine.BuildScene(AddManagers);
+        Menu();
         Engine.Step();
         var aws = new AWSTracker(sdk.gameObject);
         aws.TrackClaimedReward(new List<EconomyWrapper>

@@ -24,7 +24,7 @@ public class TutorialTests
         Aws.RecordedEvents.Clear();
     }
 
-    static MobileAnalyticsManager Aws { get { return MobileAnalyticsManager.GetOrCreateInstance(null, null, null); } }
+    static MobileAnalyticsManager Aws { get { return MobileAnalyticsManager.GetOrCreateInstance("aws-app-id", null, null); } }
     static TutorialCanvas Tc { get { return TutorialCanvas.Instance; } }
     static TutorialManager Tm { get { return TutorialManager.Instance; } }
     static TankController Me { get { return NetworkManager.Instance.currentVehicle.GetComponent<TankController>(); } }
