@@ -172,6 +172,9 @@ public class BattleScene
         var timers = Scenes.Add<PickupsTimers>("PickupsTimers", map.transform);
         timers.Set("prefab", Scenes.Add<Image>("Ring", timers.transform).gameObject);
         BuildHud();
+        // The squad of the map (TitleData switches it on), its units hidden until it spawns.
+        var squad = Scenes.Add<PhotonView>("Squad", null).gameObject.AddComponent<SquadController>();
+        squad.Set("unit", Scenes.Many<SquadUnit>("Unit", squad.transform, 3, u => u.Fill().gameObject.AddComponent<SphereCollider>().radius = 0.3f));
 
         var pool = Scenes.Add<GamePool>("GamePool", null);
         Scenes.Many<LifeBar>("LifeBar", pool.transform, 12, bar =>

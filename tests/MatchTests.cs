@@ -445,6 +445,8 @@ public class MatchTests
     [Fact]
     public void DamageHealsAKillIsCountedAndReviveRestoresTheTank()
     {
+        // No squad comes to hit the player while it heals.
+        TitleData.squadSettings.enabled = false;
         Battle(MatchType.freeForAll);
         NetworkTank ann = Remote("Ann", Team.none, new Vector3(-5f, 0f, 0f));
         int annId = ann.photonView.ownerId, me = PhotonNetwork.player.ID;

@@ -200,25 +200,11 @@ public class TechTests
     }
 
     [Fact]
-    public void SquadSpawnsFromItsSeedHuntsThePlayerExplodesOnContactAndSyncsJoiners()
+    public void SquadSpawnsFromItsSeedHuntsThePlayerExplodesOnContactOrInAStrikeAndSyncsJoiners()
     {
         NpcMatch.Start(2, 1);
         NpcMatch.Park();
-        SquadController squad = null;
-        Engine.BuildScene(() =>
-        {
-            squad = Scene.Add<SquadController>("Squad");
-            squad.gameObject.AddComponent<PhotonView>().viewID = 900;
-            var units = new SquadUnit[3];
-            for (int i = 0; i < units.Length; i++)
-            {
-                units[i] = Scene.Add<SquadUnit>("Unit" + i, squad.transform);
-                units[i].gameObject.AddComponent<SphereCollider>().radius = 0.3f;
-                units[i].Set("body", Scene.Add<Transform>("Body", units[i].transform).gameObject);
-                units[i].Set("explosion", Scene.Add<Transform>("Explosion", units[i].transform).gameObject);
-            }
-            squad.Set("unit", units);
-        });
+        SquadController squad = SquadController.Instance;
         Scene.RunUntil(() => squad.unit[0].alive, 4f);
         NetworkTank me = Scene.Me;
         Vector3[] first = squad.unit.Select(u => u.transform.position).ToArray();
@@ -238,6 +224,11 @@ public class TechTests
         var sync = PhotonNetwork.sentRpcs.Last(r => r.methodName == "SyncAllUnits");
         Assert.Equal(joiner, sync.targetPlayer);
         Assert.Equal(squad.unit.Select(u => u.alive).ToArray(), (bool[])sync.args[1]);
+
+        SquadUnit last = squad.unit.First(u => u.alive);
+        Spawn<AirStrike>("Tech/Strike_Nuke", last.transform.position, (byte)1);
+        Engine.Run(2.5f, 0.05f);
+        Assert.False(last.alive);
         Scene.NoExceptions();
     }
 }
