@@ -198,8 +198,9 @@ public class BattleScene
     }
 
     /// <summary>
-    /// A square of ground (floor layer) with a strip of water along its east side, spawn points for
-    /// each vehicle type, barrel spots and three domination points.
+    /// A square of ground (floor layer) crossed near its east side by a river, inside the ±25 that
+    /// strikes land in, with ramps where land meets water and a bridge over it; spawn points for each
+    /// vehicle type, barrel spots and three domination points.
     /// </summary>
     static MapSettings BuildMap(string mapName)
     {
@@ -207,16 +208,25 @@ public class BattleScene
         Transform root = map.transform;
         float h = MapSize / 2f;
 
-        var ground = Scenes.Add<BoxCollider>("Ground", root);
-        ground.gameObject.layer = 17;
-        ground.tag = "floor";
-        ground.size = new Vector3(MapSize, 1f, MapSize);
-        ground.transform.position = new Vector3(0f, -0.5f, 0f);
-        var water = Scenes.Add<BoxCollider>("Water", root);
-        water.gameObject.layer = 17;
-        water.tag = "water";
-        water.size = new Vector3(10f, 1f, MapSize);
-        water.transform.position = new Vector3(h + 5f, -0.5f, 0f);
+        BoxCollider Box(string name, Transform parent, string tag, int layer, float x0, float x1, float y0, float y1, float z0, float z1)
+        {
+            var box = Scenes.Add<BoxCollider>(name, parent);
+            box.gameObject.layer = layer;
+            box.tag = tag;
+            box.size = new Vector3(x1 - x0, y1 - y0, z1 - z0);
+            box.transform.position = new Vector3(x0 + x1, y0 + y1, z0 + z1) / 2f;
+            return box;
+        }
+        // The river runs north-south between x = west and east. Its banks are ramp triggers (layer 25, their
+        // tops between ground and water level); the deck is on the bridges' layer, the space under it a trigger.
+        float west = 18f, east = 25f, river = (west + east) / 2f;
+        Box("Ground", root, "floor", 17, -h, west, -1f, 0f, -h, h);
+        Box("GroundEast", root, "floor", 17, east, h, -1f, 0f, -h, h);
+        Box("Water", root, "water", 17, west, east, -1f, 0f, -h, h);
+        Box("RampWest", root, "rampl", 25, west - 2f, west + 2f, -1f, 0.1f, -h, h).isTrigger = true;
+        Box("RampEast", root, "rampl", 25, east - 2f, east + 2f, -1f, 0.1f, -h, h).isTrigger = true;
+        Transform bridge = Box("Bridge", root, "Untagged", 18, west - 1f, east + 1f, 1f, 1.4f, -2f, 2f).transform;
+        Box("UnderBridge", bridge, "underBridge", 2, west, east, -1f, 0.9f, -2f, 2f).isTrigger = true;
 
         Transform[] Points(string name, params Vector3[] at)
         {
@@ -226,7 +236,7 @@ public class BattleScene
         }
         float q = h / 2f;
         map.tankSpawn = Points("TankSpawn", new Vector3(-q, 0f, -q), new Vector3(q, 0f, q), new Vector3(-q, 0f, q), new Vector3(q, 0f, -q), new Vector3(0f, 0f, -q), new Vector3(0f, 0f, q));
-        map.boatSpawn = Points("BoatSpawn", new Vector3(h + 5f, 0f, -q), new Vector3(h + 5f, 0f, q));
+        map.boatSpawn = Points("BoatSpawn", new Vector3(river, 0f, -q), new Vector3(river, 0f, q));
         map.heliSpawn = Points("HeliSpawn", new Vector3(-q, 3f, 0f), new Vector3(q, 3f, 0f));
         map.barrelSpawn = new[] { new Vector3(-5f, 0f, 5f), new Vector3(5f, 0f, -5f), new Vector3(10f, 0f, 10f), new Vector3(-10f, 0f, -10f) };
         map.barrelAmount = 2;

@@ -285,10 +285,10 @@ public class PickupTests
     {
         PickupSpawnPoint[] points = Battle(0, new PickUpList[0], new PickUpList[0]);
         TankController tank = Scene.Me.tankController;
-        tank.transform.position = new Vector3(30f, 0f, 0f);
-        Manager.AddPickup(PickUpList.medkit, new Vector3(35f, 0f, 0f));
-        Manager.AddPickup(PickUpList.money, new Vector3(20f, 0f, 0f));
-        Vector3 water = new Vector3(35f, 0.5f, 0f), land = new Vector3(20f, 0.5f, 0f);
+        tank.transform.position = new Vector3(16f, 0f, 0f);
+        Manager.AddPickup(PickUpList.medkit, new Vector3(21.5f, 0f, 0f));
+        Manager.AddPickup(PickUpList.money, new Vector3(10f, 0f, 0f));
+        Vector3 water = new Vector3(21.5f, 0.5f, 0f), land = new Vector3(10f, 0.5f, 0f);
 
         Assert.Equal(land, Manager.GetNearestPickup(tank, 30f));
         tank.vehicleType = VehicleType.water;

@@ -154,6 +154,34 @@ public class TechTests
         Scene.NoExceptions();
     }
 
+    [Fact]
+    public void AGodzillaLaunchedOntoTheRiverSwimsUnderTheBridgeAndWalksUpTheRampWhileOneOnLandWalks()
+    {
+        NpcMatch.Start(2, 1);
+        NpcMatch.Park();
+        AirStrikeCamera air = AirStrikeCamera.Instance;
+        NPCMonster Launch(Vector3 at)
+        {
+            air.Activate(PhotonNetwork.player.ID, Tech.godzilla);
+            Input.mousePosition = Vector3.Scale(air.cam.WorldToScreenPoint(at), new Vector3(1f, 1f, 0f));
+            Input.SetButtonDown("Fire1");
+            Engine.Run(0.5f, 0.05f);
+            return Object.FindObjectsOfType<NPCMonster>().OrderBy(m => (m.transform.position - at).sqrMagnitude).First();
+        }
+        NPCMonster land = Launch(new Vector3(-10f, 0f, -10f)), water = Launch(new Vector3(21.5f, 0f, 0f));
+        Assert.Equal((VehicleType.ground, 0f, 9), (land.vehicleType, land.transform.position.y, land.gameObject.layer));
+        Assert.Equal((VehicleType.water, -0.5f, 15), (water.vehicleType, water.transform.position.y, water.gameObject.layer));
+        Assert.True(water.Get<bool>("underBridge"));
+
+        NetworkTank me = Scene.Me;
+        me.transform.position = new Vector3(13f, 0f, 0f);
+        water.SetFavEnemy(me.MyId());
+        Scene.RunUntil(() => water.vehicleType == VehicleType.ground, 10f);
+        Assert.Equal((VehicleType.ground, 0f, 9), (water.vehicleType, water.transform.position.y, water.gameObject.layer));
+        Assert.False(water.Get<bool>("underBridge"));
+        Scene.NoExceptions();
+    }
+
     /// <summary>The drones are loaded by no name in the game: a plain one, as a prefab would hold it.</summary>
     static GameObject Drone(Tech type)
     {

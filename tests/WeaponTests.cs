@@ -88,7 +88,7 @@ public class WeaponTests
     [Fact]
     public void AmphibianEnteringWaterBecomesABoatWithWaterTrailAndShootLayers()
     {
-        NetworkTank me = Me(3, new Vector3(35f, 0f, 0f));
+        NetworkTank me = Me(3, new Vector3(21.5f, 0f, -10f));
         Engine.Run(0.5f);
         Assert.Equal(VehicleType.water, me.tankController.vehicleType);
         Assert.Equal(15, me.gameObject.layer);
@@ -341,8 +341,8 @@ public class WeaponTests
     [Fact]
     public void ShieldDashCarriesTheBoatAndHitsEachTankOncePerDash()
     {
-        NetworkTank me = Me(5, new Vector3(35f, 0f, -10f));
-        NetworkTank enemy = Enemy(new Vector3(35f, 0f, -5f), 5);
+        NetworkTank me = Me(5, new Vector3(21.5f, 0f, -10f));
+        NetworkTank enemy = Enemy(new Vector3(21.5f, 0f, -5f), 5);
         Input.SetButtonDown("Fire3");
         Engine.Run(1f);
         Assert.Equal(1, Scene.Sent("ShieldDash"));
@@ -429,15 +429,12 @@ public class WeaponTests
         Assert.True(wc.enabled);
         Assert.All(me.GetComponents<WeaponBase>(), w => Assert.True(w.enabled));
 
-        BoxCollider bridge = Scene.Add<BoxCollider>("Bridge");
-        bridge.isTrigger = true;
-        bridge.size = new Vector3(4f, 2f, 4f);
-        bridge.tag = "underBridge";
-        bridge.transform.position = me.transform.position;
+        Vector3 open = me.transform.position;
+        me.transform.position = GameObject.Find("UnderBridge").transform.position;
         Engine.Step();
         Assert.True(me.tankController.underBridge);
         Assert.Equal(GameParams.Instance.waterUnderBridge.value, wc.weaponShootLayers.value);
-        bridge.transform.position = new Vector3(0f, 0f, 50f);
+        me.transform.position = open;
         Engine.Step();
         Assert.False(me.tankController.underBridge);
         Assert.Equal(GameParams.Instance.groundShootMask.value, wc.weaponShootLayers.value);
