@@ -218,7 +218,8 @@ public class BattleScene
             return box;
         }
         // The river runs north-south between x = west and east. Its banks are ramp triggers (layer 25, their
-        // tops between ground and water level); the deck is on the bridges' layer, the space under it a trigger.
+        // tops just above the ground, in reach of an amphibian's snap probe); the deck is on the bridges'
+        // layer, the space under it a trigger.
         float west = 18f, east = 25f, river = (west + east) / 2f;
         Box("Ground", root, "floor", 17, -h, west, -1f, 0f, -h, h);
         Box("GroundEast", root, "floor", 17, east, h, -1f, 0f, -h, h);
@@ -291,7 +292,7 @@ public class BattleScene
             GameObject slot = Scenes.WithChildren(Scenes.Obj("Slot" + i, powerUps.transform), typeof(Image));
             Scenes.Add<Image>("Fill", Scenes.Obj("Bar", slot.transform).transform);
         }
-        powerUps.Set("glitchText", Scenes.Add<GlitchText>("Glitch", c));
+        powerUps.Set("glitchText", Scenes.WithChildren(Scenes.Obj("Glitch", c), typeof(Text)).AddComponent<GlitchText>());
         int states = Enum.GetValues(typeof(PlayerState)).Length;
         powerUps.Set("normal", new Sprite[states]).Set("inverted", new Sprite[states]);
 
@@ -310,7 +311,7 @@ public class BattleScene
         emojis.Get<GameObject>("emojiPrefab").AddComponent<Image>();
         emojis.Set("emojis", new Sprite[4]);
 
-        Scenes.Add<UISpriteManager>("UISpriteManager", c);
+        Scenes.Add<UISpriteManager>("UISpriteManager", c).sprites = Icons();
         Scenes.Add<FlagsManager>("FlagsManager", c);
         Scenes.Add<HitSpark>("HitSpark", null).gameObject.AddComponent<ParticleSystem>();
         Scenes.Add<HitSparkVehicle>("HitSparkVehicle", null).gameObject.AddComponent<ParticleSystem>();
@@ -349,10 +350,29 @@ public class BattleScene
         Scenes.Add<MissileAim>("MissileAim", null).Fill().Set("mat", new Material((Shader)null));
         Scenes.Add<WeaponIndicator>("WeaponIndicator", null).Fill();
         Scenes.Add<AirDropScript>("AirDrop", null);
-        Scenes.Add<MuzzleFireManager>("MuzzleFire", null).Set("muzzleFire", new MuzzleStruct[0]);
+        // A flash (switching itself off) per weapon, at each upgrade level and with each power-up.
+        var muzzle = Scenes.Add<MuzzleFireManager>("MuzzleFire", null);
+        var flash = Scenes.Add<ParticleSystem>("Flash", muzzle.transform, false);
+        ParticleSystem.MainModule main = flash.main;
+        main.loop = false;
+        main.duration = 0.1f;
+        main.startLifetime = 0.1f;
+        main.stopAction = ParticleSystemStopAction.Disable;
+        var flashes = new List<MuzzleStruct>();
+        foreach (WeaponType w in Enum.GetValues(typeof(WeaponType)))
+            foreach (CurrentPowerUp pu in Enum.GetValues(typeof(CurrentPowerUp)))
+                for (int level = 0; level < (pu == CurrentPowerUp.none ? Catalog.Instance.GetVehicleMaxLevelUpgrade() : 1); level++)
+                    flashes.Add(new MuzzleStruct { type = w, powerUp = pu, level = level, pSystem = flash.gameObject });
+        muzzle.Set("muzzleFire", flashes.ToArray());
     }
 
-    /// <summary>The top bar: clock, ping, boss bar, end countdown and the (closed) leave menu.</summary>
+    /// <summary>Blank icons: one per weapon type (by its number), rank and division.</summary>
+    public static UISpriteLibrary Icons()
+    {
+        return new UISpriteLibrary { weapons = Scenes.Sprites((int)WeaponType.volcano + 1), ranks = Scenes.Sprites(8), divisions = Scenes.Sprites(6) };
+    }
+
+    /// <summary>The top bar: clock, ping, boss bar, end countdown, the (closed) leave menu and the scoreboard button.</summary>
     public static void BuildTopBar(Transform c)
     {
         var top = Scenes.Add<TopBar>("TopBar", c);
@@ -362,16 +382,18 @@ public class BattleScene
         top.matchTypeTitle = Scenes.Add<GlitchText>("MatchType", top.transform);
         Scenes.Add<Text>("Text", top.matchTypeTitle.transform);
         top.Fill().Get<GameObject>("menu").SetActive(false);
+        top.Get<Button>("leaderBtn").gameObject.AddComponent<LeaderboardBtn>();
     }
 
-    /// <summary>The death screen (hidden).</summary>
+    /// <summary>The death screen (hidden), where the vehicle of the next life is picked.</summary>
     public static void BuildGameOver(Transform c)
     {
         var over = Scenes.Add<GameOverScript>("GameOver", c);
         over.Set("respawnNowBtn", Scenes.WithChildren(Scenes.Obj("RespawnNow", over.transform), typeof(Text), typeof(Image), typeof(Image)).AddComponent<Button>());
         over.Set("killYouTxt", Scenes.WithChildren(Scenes.Obj("KillYou", over.transform), typeof(Text), typeof(Text)).AddComponent<Text>());
         over.Set("personalRanking", Scenes.Add<Text>("Ranking", Scenes.Obj("RankingPanel", over.transform).transform));
-        over.Fill().gameOverScreen.SetActive(false);
+        Scenes.Add<SwitchVehicleBtn>("SwitchVehicle", over.Fill().gameOverScreen.transform).Fill();
+        over.gameOverScreen.SetActive(false);
     }
 
     /// <summary>The kill streak banner with a picture per strike and its first-blood row.</summary>

@@ -205,7 +205,7 @@ public class HudMatchFlowTests
     {
         AddPlayer(1, "Me", 50);
         AddPlayer(2, "Ann", 120);
-        var btn = TopBar.Instance.Get<Button>("leaderBtn").gameObject.AddComponent<LeaderboardBtn>();
+        var btn = TopBar.Instance.Get<Button>("leaderBtn").GetComponent<LeaderboardBtn>();
         btn.OnPointerDown(null);
         Assert.True(GameLeaderboard.Instance.gameObject.activeSelf);
         btn.OnPointerUp(null);

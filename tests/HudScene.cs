@@ -12,7 +12,7 @@ static class HudScene
         Scene.Add<FlagsManager>("Flags");
         Scene.Add<EmojiManager>("Emojis");
         Scene.Add<GamePool>("GamePool");
-        Scene.Add<UISpriteManager>("Sprites").sprites = new UISpriteLibrary { weapons = Scenes.Sprites(30), ranks = Scenes.Sprites(8), divisions = Scenes.Sprites(6) };
+        Scene.Add<UISpriteManager>("Sprites").sprites = BattleScene.Icons();
         var nm = Scene.Add<NetworkManager>("NetworkManager");
         nm.gameObject.AddComponent<InRoomTime>();
         nm.enabled = false;

@@ -537,29 +537,33 @@ public class MatchTests
     }
 
     [Fact]
-    public void SwitchVehicleCyclesTheOwnedVehiclesBothWays()
+    public void TheVehicleSwitchedOnTheDeathScreenIsTheNextLifesAndShowsItsWeaponIcons()
     {
-        SwitchVehicleBtn btn = null;
-        Engine.BuildScene(() =>
-        {
-            Scenes.Persistent();
-            Scene.Add<SoundManager>("Sound").Set("sounds", BattleScene.Sounds());
-            Scene.Add<UISpriteManager>("Sprites");
-            btn = Scene.Add<SwitchVehicleBtn>("Switch").Fill();
-        });
+        Battle();
         ObscuredPlayerVehicle v = MyProfile.Instance.profile.GetVehicleData(-1);
         for (uint id = 1; id <= 2; id++) { v.id = id; MyProfile.Instance.profile.vehicles.Add(v); }
-        Engine.Step();
-        var left = btn.Get<UnityEngine.UI.Button>("leftBtn");
-        var right = btn.Get<UnityEngine.UI.Button>("rightBtn");
+        NetworkTank old = Scene.Me;
+        Damage(old, 10000, PhotonNetwork.player.ID);
+        SwitchVehicleBtn btn = GameOverScript.Instance.gameOverScreen.GetComponentInChildren<SwitchVehicleBtn>();
+        var left = btn.Get<Button>("leftBtn");
+        var right = btn.Get<Button>("rightBtn");
 
         left.onClick.Invoke();
         Assert.Equal(2u, (uint)MyProfile.Instance.profile.activeVehicle);
-        Assert.Equal(I2.Loc.LocalizationManager.GetTermTranslation("Vehicle/" + Catalog.Instance.GetVehicle(2).name.ToLower()).ToUpper(), btn.Get<UnityEngine.UI.Text>("vehicleName").text);
+        Assert.Equal(I2.Loc.LocalizationManager.GetTermTranslation("Vehicle/" + Catalog.Instance.GetVehicle(2).name.ToLower()).ToUpper(), btn.Get<Text>("vehicleName").text);
         right.onClick.Invoke();
         right.onClick.Invoke();
         Assert.Equal(1u, (uint)MyProfile.Instance.profile.activeVehicle);
         Assert.True(MyProfile.epValues.vehicle_changed);
+        Sprite icon = btn.Get<Image>("primaryWeapon").sprite;
+        Assert.NotNull(icon);
+        Assert.Same(UISpriteManager.Instance.sprites.GetWeapon(Catalog.Instance.GetVehicle(1).primaryWeapon), icon);
+
+        Scene.RunUntil(() => Scene.Me != old, 12f);
+        Assert.True(old == null);
+        Assert.Equal((byte)1, Scene.Me.photonView.instantiationData[5]);
+        Assert.Equal(VehicleType.water, Scene.Me.tankController.vehicleType);
+        Assert.Contains(Scene.Me.transform.position, MapSettings.Instance.boatSpawn.Select(t => t.position));
         Scene.NoExceptions();
     }
 }

@@ -120,6 +120,7 @@ public class PickupTests
         Assert.Equal(CurrentPowerUp.damage, me.tankController.weaponsController.PowerUpState());
         Assert.Equal(0, (int)Manager.currentPickupsCount.damage);
         Assert.True(PowerUpUI.Instance.transform.GetChild(0).gameObject.activeSelf);
+        Assert.Equal("Damage up", PowerUpUI.Instance.Get<GlitchText>("glitchText").GetComponentInChildren<Text>().text);
         Engine.Run(15f);
         Assert.Equal(CurrentPowerUp.none, me.tankController.weaponsController.PowerUpState());
         Assert.False(PowerUpUI.Instance.transform.GetChild(0).gameObject.activeSelf);

@@ -388,20 +388,16 @@ public class WeaponTests
     public void CannonShotFlashesItsMuzzleAndTheAimLineShowsOnlyForTheOwner()
     {
         NetworkTank me = Me(0);
-        GameObject flash = new GameObject("Flash");
-        MuzzleFireManager.Instance.Set("muzzleFire", new[] { new MuzzleStruct { type = WeaponType.cannon, powerUp = CurrentPowerUp.none, level = 0, pSystem = flash } });
         Switch();
         Input.SetButtonDown("Fire3");
         Engine.Step();
         WeaponBase cannon = Weapons(me).activeWeapon;
-        Assert.Same(cannon.muzzleFire, GameObject.Find("Flash(Clone)").transform.parent);
+        Assert.Equal("Flash(Clone)", cannon.muzzleFire.GetChild(0).name);
 
         NetworkTank enemy = Enemy(new Vector3(0f, 0f, 10f));
-        AimLine mine = Scene.Add<AimLine>("AimLine", me.transform).Set("machineGun", cannon.muzzleFire);
-        AimLine theirs = Scene.Add<AimLine>("AimLine", enemy.transform).Set("machineGun", enemy.transform);
-        Engine.Step();
+        AimLine mine = me.GetComponentInChildren<AimLine>(), theirs = enemy.GetComponentInChildren<AimLine>();
         LineRenderer line = mine.GetComponent<LineRenderer>();
-        Assert.Equal(cannon.muzzleFire.position + Vector3.forward * 20f, line.GetPosition(1));
+        Assert.Equal(mine.Get<Transform>("machineGun").position + Vector3.forward * 20f, line.GetPosition(1));
         Assert.False(theirs.enabled || theirs.GetComponent<LineRenderer>().enabled);
         Scene.NoExceptions();
     }

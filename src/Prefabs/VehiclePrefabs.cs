@@ -59,6 +59,9 @@ public static class VehiclePrefabs
             Prefab.Child(go.transform, "SnapLeft", new Vector3(-0.7f, 0f, -1f)).transform
         });
         Prefab.Add<AirstrikePlayerIndicator>(go.transform, "AirstrikeIndicator", new Vector3(0f, 3f, 0f));
+        // The owner's aim line (its LineRenderer comes with it) from the machine gun's mouth.
+        Transform gun = Prefab.Child(go.transform, "MachineGun", new Vector3(0f, 0.8f, 1.4f)).transform;
+        Prefab.Set(Prefab.Add<AimLine>(go.transform, "AimLine"), "machineGun", gun);
         return go;
     }
 
