@@ -219,6 +219,9 @@ public class BattleScene
         var timers = Scenes.Add<PickupsTimers>("PickupsTimers", map.transform);
         timers.Set("prefab", Scenes.Add<Image>("Ring", timers.transform).gameObject);
         BuildHud();
+        // The squad of the map (TitleData switches it on), its units hidden until it spawns.
+        var squad = Scenes.Add<PhotonView>("Squad", null).gameObject.AddComponent<SquadController>();
+        squad.Set("unit", Scenes.Many<SquadUnit>("Unit", squad.transform, 3, u => u.Fill().gameObject.AddComponent<SphereCollider>().radius = 0.3f));
 
         var pool = Scenes.Add<GamePool>("GamePool", null);
         Scenes.Many<LifeBar>("LifeBar", pool.transform, 12, bar =>
@@ -250,8 +253,9 @@ public class BattleScene
     }
 
     /// <summary>
-    /// A square of ground (floor layer) with a strip of water along its east side, spawn points for
-    /// each vehicle type, barrel spots and three domination points.
+    /// A square of ground (floor layer) crossed near its east side by a river, inside the ±25 that
+    /// strikes land in, with ramps where land meets water and a bridge over it; spawn points for each
+    /// vehicle type, barrel spots and three domination points.
     /// </summary>
     static MapSettings BuildMap(string mapName)
     {
@@ -259,16 +263,26 @@ public class BattleScene
         Transform root = map.transform;
         float h = MapSize / 2f;
 
-        var ground = Scenes.Add<BoxCollider>("Ground", root);
-        ground.gameObject.layer = 17;
-        ground.tag = "floor";
-        ground.size = new Vector3(MapSize, 1f, MapSize);
-        ground.transform.position = new Vector3(0f, -0.5f, 0f);
-        var water = Scenes.Add<BoxCollider>("Water", root);
-        water.gameObject.layer = 17;
-        water.tag = "water";
-        water.size = new Vector3(10f, 1f, MapSize);
-        water.transform.position = new Vector3(h + 5f, -0.5f, 0f);
+        BoxCollider Box(string name, Transform parent, string tag, int layer, float x0, float x1, float y0, float y1, float z0, float z1)
+        {
+            var box = Scenes.Add<BoxCollider>(name, parent);
+            box.gameObject.layer = layer;
+            box.tag = tag;
+            box.size = new Vector3(x1 - x0, y1 - y0, z1 - z0);
+            box.transform.position = new Vector3(x0 + x1, y0 + y1, z0 + z1) / 2f;
+            return box;
+        }
+        // The river runs north-south between x = west and east. Its banks are ramp triggers (layer 25, their
+        // tops just above the ground, in reach of an amphibian's snap probe); the deck is on the bridges'
+        // layer, the space under it a trigger.
+        float west = 18f, east = 25f, river = (west + east) / 2f;
+        Box("Ground", root, "floor", 17, -h, west, -1f, 0f, -h, h);
+        Box("GroundEast", root, "floor", 17, east, h, -1f, 0f, -h, h);
+        Box("Water", root, "water", 17, west, east, -1f, 0f, -h, h);
+        Box("RampWest", root, "rampl", 25, west - 2f, west + 2f, -1f, 0.1f, -h, h).isTrigger = true;
+        Box("RampEast", root, "rampl", 25, east - 2f, east + 2f, -1f, 0.1f, -h, h).isTrigger = true;
+        Transform bridge = Box("Bridge", root, "Untagged", 18, west - 1f, east + 1f, 1f, 1.4f, -2f, 2f).transform;
+        Box("UnderBridge", bridge, "underBridge", 2, west, east, -1f, 0.9f, -2f, 2f).isTrigger = true;
 
         Transform[] Points(string name, params Vector3[] at)
         {
@@ -278,7 +292,7 @@ public class BattleScene
         }
         float q = h / 2f;
         map.tankSpawn = Points("TankSpawn", new Vector3(-q, 0f, -q), new Vector3(q, 0f, q), new Vector3(-q, 0f, q), new Vector3(q, 0f, -q), new Vector3(0f, 0f, -q), new Vector3(0f, 0f, q));
-        map.boatSpawn = Points("BoatSpawn", new Vector3(h + 5f, 0f, -q), new Vector3(h + 5f, 0f, q));
+        map.boatSpawn = Points("BoatSpawn", new Vector3(river, 0f, -q), new Vector3(river, 0f, q));
         map.heliSpawn = Points("HeliSpawn", new Vector3(-q, 3f, 0f), new Vector3(q, 3f, 0f));
         map.barrelSpawn = new[] { new Vector3(-5f, 0f, 5f), new Vector3(5f, 0f, -5f), new Vector3(10f, 0f, 10f), new Vector3(-10f, 0f, -10f) };
         map.barrelAmount = 2;
@@ -335,7 +349,7 @@ public class BattleScene
             GameObject slot = Scenes.WithChildren(Scenes.Obj("Slot" + i, powerUps.transform), typeof(Image));
             Scenes.Add<Image>("Fill", Scenes.Obj("Bar", slot.transform).transform);
         }
-        powerUps.Set("glitchText", Scenes.Add<GlitchText>("Glitch", c));
+        powerUps.Set("glitchText", Scenes.WithChildren(Scenes.Obj("Glitch", c), typeof(Text)).AddComponent<GlitchText>());
         int states = Enum.GetValues(typeof(PlayerState)).Length;
         powerUps.Set("normal", new Sprite[states]).Set("inverted", new Sprite[states]);
 
@@ -354,7 +368,7 @@ public class BattleScene
         emojis.Get<GameObject>("emojiPrefab").AddComponent<Image>();
         emojis.Set("emojis", new Sprite[4]);
 
-        Scenes.Add<UISpriteManager>("UISpriteManager", c);
+        Scenes.Add<UISpriteManager>("UISpriteManager", c).sprites = Icons();
         Scenes.Add<FlagsManager>("FlagsManager", c);
         Scenes.Add<HitSpark>("HitSpark", null).gameObject.AddComponent<ParticleSystem>();
         Scenes.Add<HitSparkVehicle>("HitSparkVehicle", null).gameObject.AddComponent<ParticleSystem>();
@@ -393,10 +407,29 @@ public class BattleScene
         Scenes.Add<MissileAim>("MissileAim", null).Fill().Set("mat", new Material((Shader)null));
         Scenes.Add<WeaponIndicator>("WeaponIndicator", null).Fill();
         Scenes.Add<AirDropScript>("AirDrop", null);
-        Scenes.Add<MuzzleFireManager>("MuzzleFire", null).Set("muzzleFire", new MuzzleStruct[0]);
+        // A flash (switching itself off) per weapon, at each upgrade level and with each power-up.
+        var muzzle = Scenes.Add<MuzzleFireManager>("MuzzleFire", null);
+        var flash = Scenes.Add<ParticleSystem>("Flash", muzzle.transform, false);
+        ParticleSystem.MainModule main = flash.main;
+        main.loop = false;
+        main.duration = 0.1f;
+        main.startLifetime = 0.1f;
+        main.stopAction = ParticleSystemStopAction.Disable;
+        var flashes = new List<MuzzleStruct>();
+        foreach (WeaponType w in Enum.GetValues(typeof(WeaponType)))
+            foreach (CurrentPowerUp pu in Enum.GetValues(typeof(CurrentPowerUp)))
+                for (int level = 0; level < (pu == CurrentPowerUp.none ? Catalog.Instance.GetVehicleMaxLevelUpgrade() : 1); level++)
+                    flashes.Add(new MuzzleStruct { type = w, powerUp = pu, level = level, pSystem = flash.gameObject });
+        muzzle.Set("muzzleFire", flashes.ToArray());
     }
 
-    /// <summary>The top bar: clock, ping, boss bar, end countdown and the (closed) leave menu.</summary>
+    /// <summary>Blank icons: one per weapon type (by its number), rank and division.</summary>
+    public static UISpriteLibrary Icons()
+    {
+        return new UISpriteLibrary { weapons = Scenes.Sprites((int)WeaponType.volcano + 1), ranks = Scenes.Sprites(8), divisions = Scenes.Sprites(6) };
+    }
+
+    /// <summary>The top bar: clock, ping, boss bar, end countdown, the (closed) leave menu and the scoreboard button.</summary>
     public static void BuildTopBar(Transform c)
     {
         var top = Scenes.Add<TopBar>("TopBar", c);
@@ -406,16 +439,18 @@ public class BattleScene
         top.matchTypeTitle = Scenes.Add<GlitchText>("MatchType", top.transform);
         Scenes.Add<Text>("Text", top.matchTypeTitle.transform);
         top.Fill().Get<GameObject>("menu").SetActive(false);
+        top.Get<Button>("leaderBtn").gameObject.AddComponent<LeaderboardBtn>();
     }
 
-    /// <summary>The death screen (hidden).</summary>
+    /// <summary>The death screen (hidden), where the vehicle of the next life is picked.</summary>
     public static void BuildGameOver(Transform c)
     {
         var over = Scenes.Add<GameOverScript>("GameOver", c);
         over.Set("respawnNowBtn", Scenes.WithChildren(Scenes.Obj("RespawnNow", over.transform), typeof(Text), typeof(Image), typeof(Image)).AddComponent<Button>());
         over.Set("killYouTxt", Scenes.WithChildren(Scenes.Obj("KillYou", over.transform), typeof(Text), typeof(Text)).AddComponent<Text>());
         over.Set("personalRanking", Scenes.Add<Text>("Ranking", Scenes.Obj("RankingPanel", over.transform).transform));
-        over.Fill().gameOverScreen.SetActive(false);
+        Scenes.Add<SwitchVehicleBtn>("SwitchVehicle", over.Fill().gameOverScreen.transform).Fill();
+        over.gameOverScreen.SetActive(false);
     }
 
     /// <summary>The kill streak banner with a picture per strike and its first-blood row.</summary>

@@ -155,6 +155,34 @@ public class TechTests
     }
 
     [Fact]
+    public void AGodzillaLaunchedOntoTheRiverSwimsUnderTheBridgeAndWalksUpTheRampWhileOneOnLandWalks()
+    {
+        NpcMatch.Start(2, 1);
+        NpcMatch.Park();
+        AirStrikeCamera air = AirStrikeCamera.Instance;
+        NPCMonster Launch(Vector3 at)
+        {
+            air.Activate(PhotonNetwork.player.ID, Tech.godzilla);
+            Input.mousePosition = Vector3.Scale(air.cam.WorldToScreenPoint(at), new Vector3(1f, 1f, 0f));
+            Input.SetButtonDown("Fire1");
+            Engine.Run(0.5f, 0.05f);
+            return Object.FindObjectsOfType<NPCMonster>().OrderBy(m => (m.transform.position - at).sqrMagnitude).First();
+        }
+        NPCMonster land = Launch(new Vector3(-10f, 0f, -10f)), water = Launch(new Vector3(21.5f, 0f, 0f));
+        Assert.Equal((VehicleType.ground, 0f, 9), (land.vehicleType, land.transform.position.y, land.gameObject.layer));
+        Assert.Equal((VehicleType.water, -0.5f, 15), (water.vehicleType, water.transform.position.y, water.gameObject.layer));
+        Assert.True(water.Get<bool>("underBridge"));
+
+        NetworkTank me = Scene.Me;
+        me.transform.position = new Vector3(13f, 0f, 0f);
+        water.SetFavEnemy(me.MyId());
+        Scene.RunUntil(() => water.vehicleType == VehicleType.ground, 10f);
+        Assert.Equal((VehicleType.ground, 0f, 9), (water.vehicleType, water.transform.position.y, water.gameObject.layer));
+        Assert.False(water.Get<bool>("underBridge"));
+        Scene.NoExceptions();
+    }
+
+    [Fact]
     public void DefensiveButtonLaunchesAMedicDroneThatHealsItsOwnerAndSuicideDroneBlowsUpHisKiller()
     {
         NpcMatch.Start(2, 1, p => p.activeDefensive = (int)Tech.droneMedic);
@@ -188,25 +216,11 @@ public class TechTests
     }
 
     [Fact]
-    public void SquadSpawnsFromItsSeedHuntsThePlayerExplodesOnContactAndSyncsJoiners()
+    public void SquadSpawnsFromItsSeedHuntsThePlayerExplodesOnContactOrInAStrikeAndSyncsJoiners()
     {
         NpcMatch.Start(2, 1);
         NpcMatch.Park();
-        SquadController squad = null;
-        Engine.BuildScene(() =>
-        {
-            squad = Scene.Add<SquadController>("Squad");
-            squad.gameObject.AddComponent<PhotonView>().viewID = 900;
-            var units = new SquadUnit[3];
-            for (int i = 0; i < units.Length; i++)
-            {
-                units[i] = Scene.Add<SquadUnit>("Unit" + i, squad.transform);
-                units[i].gameObject.AddComponent<SphereCollider>().radius = 0.3f;
-                units[i].Set("body", Scene.Add<Transform>("Body", units[i].transform).gameObject);
-                units[i].Set("explosion", Scene.Add<Transform>("Explosion", units[i].transform).gameObject);
-            }
-            squad.Set("unit", units);
-        });
+        SquadController squad = SquadController.Instance;
         Scene.RunUntil(() => squad.unit[0].alive, 4f);
         NetworkTank me = Scene.Me;
         Vector3[] first = squad.unit.Select(u => u.transform.position).ToArray();
@@ -226,6 +240,11 @@ public class TechTests
         var sync = PhotonNetwork.sentRpcs.Last(r => r.methodName == "SyncAllUnits");
         Assert.Equal(joiner, sync.targetPlayer);
         Assert.Equal(squad.unit.Select(u => u.alive).ToArray(), (bool[])sync.args[1]);
+
+        SquadUnit last = squad.unit.First(u => u.alive);
+        Spawn<AirStrike>("Tech/Strike_Nuke", last.transform.position, (byte)1);
+        Engine.Run(2.5f, 0.05f);
+        Assert.False(last.alive);
         Scene.NoExceptions();
     }
 }

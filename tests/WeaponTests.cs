@@ -88,7 +88,7 @@ public class WeaponTests
     [Fact]
     public void AmphibianEnteringWaterBecomesABoatWithWaterTrailAndShootLayers()
     {
-        NetworkTank me = Me(3, new Vector3(35f, 0f, 0f));
+        NetworkTank me = Me(3, new Vector3(21.5f, 0f, -10f));
         Engine.Run(0.5f);
         Assert.Equal(VehicleType.water, me.tankController.vehicleType);
         Assert.Equal(15, me.gameObject.layer);
@@ -341,8 +341,8 @@ public class WeaponTests
     [Fact]
     public void ShieldDashCarriesTheBoatAndHitsEachTankOncePerDash()
     {
-        NetworkTank me = Me(5, new Vector3(35f, 0f, -10f));
-        NetworkTank enemy = Enemy(new Vector3(35f, 0f, -5f), 5);
+        NetworkTank me = Me(5, new Vector3(21.5f, 0f, -10f));
+        NetworkTank enemy = Enemy(new Vector3(21.5f, 0f, -5f), 5);
         Input.SetButtonDown("Fire3");
         Engine.Run(1f);
         Assert.Equal(1, Scene.Sent("ShieldDash"));
@@ -388,20 +388,16 @@ public class WeaponTests
     public void CannonShotFlashesItsMuzzleAndTheAimLineShowsOnlyForTheOwner()
     {
         NetworkTank me = Me(0);
-        GameObject flash = new GameObject("Flash");
-        MuzzleFireManager.Instance.Set("muzzleFire", new[] { new MuzzleStruct { type = WeaponType.cannon, powerUp = CurrentPowerUp.none, level = 0, pSystem = flash } });
         Switch();
         Input.SetButtonDown("Fire3");
         Engine.Step();
         WeaponBase cannon = Weapons(me).activeWeapon;
-        Assert.Same(cannon.muzzleFire, GameObject.Find("Flash(Clone)").transform.parent);
+        Assert.Equal("Flash(Clone)", cannon.muzzleFire.GetChild(0).name);
 
         NetworkTank enemy = Enemy(new Vector3(0f, 0f, 10f));
-        AimLine mine = Scene.Add<AimLine>("AimLine", me.transform).Set("machineGun", cannon.muzzleFire);
-        AimLine theirs = Scene.Add<AimLine>("AimLine", enemy.transform).Set("machineGun", enemy.transform);
-        Engine.Step();
+        AimLine mine = me.GetComponentInChildren<AimLine>(), theirs = enemy.GetComponentInChildren<AimLine>();
         LineRenderer line = mine.GetComponent<LineRenderer>();
-        Assert.Equal(cannon.muzzleFire.position + Vector3.forward * 20f, line.GetPosition(1));
+        Assert.Equal(mine.Get<Transform>("machineGun").position + Vector3.forward * 20f, line.GetPosition(1));
         Assert.False(theirs.enabled || theirs.GetComponent<LineRenderer>().enabled);
         Scene.NoExceptions();
     }
@@ -429,15 +425,12 @@ public class WeaponTests
         Assert.True(wc.enabled);
         Assert.All(me.GetComponents<WeaponBase>(), w => Assert.True(w.enabled));
 
-        BoxCollider bridge = Scene.Add<BoxCollider>("Bridge");
-        bridge.isTrigger = true;
-        bridge.size = new Vector3(4f, 2f, 4f);
-        bridge.tag = "underBridge";
-        bridge.transform.position = me.transform.position;
+        Vector3 open = me.transform.position;
+        me.transform.position = GameObject.Find("UnderBridge").transform.position;
         Engine.Step();
         Assert.True(me.tankController.underBridge);
         Assert.Equal(GameParams.Instance.waterUnderBridge.value, wc.weaponShootLayers.value);
-        bridge.transform.position = new Vector3(0f, 0f, 50f);
+        me.transform.position = open;
         Engine.Step();
         Assert.False(me.tankController.underBridge);
         Assert.Equal(GameParams.Instance.groundShootMask.value, wc.weaponShootLayers.value);
