@@ -83,6 +83,14 @@ public class QuickMatchManager : MonoBehaviour
 
     private void Start()
     {
+        // A new player's first battle is the offline tutorial.
+        if ((int) MyProfile.Instance.profile.tutorialStep == 0)
+        {
+            NetworkManager.tutorial = true;
+            LoaderScreen.Instance.LoadScene("map_tutorial", true);
+            return;
+        }
+
         if (!PhotonNetwork.connected && !PhotonNetwork.connecting)
         {
             var region = NetworkManager.region;

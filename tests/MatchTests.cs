@@ -45,6 +45,8 @@ public class MatchTests
     {
         Engine.BuildScene(MenuScene.Build);
         Engine.Step();
+        MyProfile.Instance.profile.tutorialStep = 1;
+        MyProfile.Instance.profile.battles = 1;
         var props = new Hashtable
         {
             { RoomProperties.map, Map }, { RoomProperties.mode, (int)MatchType.teamDeathMatch }, { RoomProperties.skillLevel, 0 },
@@ -74,6 +76,8 @@ public class MatchTests
         NetworkManager.quickMatchRoomName = "room-old";
         Engine.BuildScene(MenuScene.Build);
         Engine.Step();
+        MyProfile.Instance.profile.tutorialStep = 1;
+        MyProfile.Instance.profile.battles = 1;
         UIManager.Instance.ShowScreen(ScreenType.GameMode);
         Engine.Run(0.3f);
 

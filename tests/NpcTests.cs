@@ -11,6 +11,9 @@ static class NpcMatch
         UnityEngine.Random.InitState(seed);
         Engine.BuildScene(MenuScene.Build);
         Engine.Step(0.05f);
+        // A player past the tutorial and the first match.
+        MyProfile.Instance.profile.tutorialStep = 1;
+        MyProfile.Instance.profile.battles = 1;
         profile?.Invoke(MyProfile.Instance.profile);
         UIManager.Instance.ShowScreen(ScreenType.GameMode);
         for (int i = 0; i < 4000 && (!GamePool.Instance || GamePool.Instance.npcs.Count < bots); i++) Engine.Step(0.05f);

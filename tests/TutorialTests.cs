@@ -10,7 +10,6 @@ using Xunit;
 /// <summary>The tutorial: a new player's first match, offline, on the example's battle map.</summary>
 public class TutorialTests
 {
-    const string Map = "map_tutorial";
     /// <summary>The HUD controls and the hint hands of the scene's tutorial canvas.</summary>
     static GameObject move { get { return UnityEngine.Object.FindObjectOfType<TouchJoystick>().Get<Image>("centerLeftImage").gameObject; } }
     static GameObject fire { get { return UnityEngine.Object.FindObjectOfType<TouchJoystick>().Get<Image>("centerRightImage").gameObject; } }
@@ -39,14 +38,12 @@ public class TutorialTests
             .Select(e => e.Attributes["step_id"] + ":" + e.Attributes["step_name"]).ToArray();
     }
 
-    /// <summary>A new player (tutorial step 0) leaves the menu for the tutorial map.</summary>
+    /// <summary>A new player (tutorial step 0) taps Quick Match and leaves the menu for the tutorial map.</summary>
     static void Start()
     {
         Engine.BuildScene(MenuScene.Build);
         Engine.Step();
-        NetworkManager.tutorial = (int)MyProfile.Instance.profile.tutorialStep == 0;
-        NetworkManager.mapName = Map;
-        LoaderScreen.Instance.LoadScene(Map, true);
+        UIManager.Instance.ShowScreen(ScreenType.GameMode);
         Engine.Run(1.5f);
     }
 
@@ -114,6 +111,7 @@ public class TutorialTests
     {
         Start();
 
+        Assert.Equal("map_tutorial", SceneManager.GetActiveScene().name);
         Assert.True(NetworkManager.tutorial && PhotonNetwork.offlineMode && PhotonNetwork.inRoom);
         Assert.Equal(Tm.playerSpawnPoint.position, Me.transform.position);
         Assert.Equal(new[] { 101, 102, 103, 104, 105 }, GamePool.Instance.networkTank.Skip(1).Select(t => (int)t.npcId));
