@@ -214,6 +214,7 @@ public class TutorialCanvas : MonoBehaviour
         {
             CameraSmoothFollow.Instance.tankController.freezed = true;
             WeaponButtons.Instance.RefreshSuperWeaponBtn(true);
+            TutorialManager.Instance.ShowTarget();
         }
 
         // Indexes states by the enum value, so the array must follow TutorialState's order.

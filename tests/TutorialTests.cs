@@ -295,7 +295,6 @@ public class TutorialTests
         Kill(Npc(105), WeaponType.explosiveBarrel);
         Kill(Npc(101), WeaponType.cannon);
         Drive(Tm.triggers[2].position, () => Tc.current == TutorialState.superweapon);
-        Tm.ShowTarget();
         Engine.Run(2.5f);
         Assert.Equal(GamePool.Instance.networkTank[2].transform, CameraSmoothFollow.Instance.killer);
         Assert.Equal("Enemy sighted! Take it down.", Tc.Get<Text>("npcText").text);
