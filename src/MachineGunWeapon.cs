@@ -40,6 +40,7 @@ public class MachineGunWeapon : WeaponBase {
 		}
 		if (aiming) {
 			Shoot (turret.rotation.eulerAngles.y, new Ray (), false);
+			if (NetworkManager.tutorial) TutorialCanvas.Instance.StopStateHud(TutorialHudState.primaryShoot);
 		} else {
 			if(machineGunStarted){
 				StopShooting();

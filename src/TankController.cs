@@ -140,6 +140,7 @@ public class TankController : Photon.MonoBehaviour
         {
             Vector3 input = new Vector3(TouchJoystick.leftAxis.x + Input.GetAxis("Horizontal"), 0f, TouchJoystick.leftAxis.y + Input.GetAxis("Vertical"));
             input = Vector3.ClampMagnitude(input, 1f);
+            if (NetworkManager.tutorial && input.sqrMagnitude > 0.01f) TutorialCanvas.Instance.StopStateHud(TutorialHudState.movement);
             playerVelocity = Vector3.MoveTowards(playerVelocity, input * tankSpeed * speedMulti, acceleration * Time.deltaTime);
             if (input.sqrMagnitude > 0.01f)
             {

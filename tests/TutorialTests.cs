@@ -146,11 +146,13 @@ public class TutorialTests
         Assert.Equal(Tm.playerSpawnPoint.position, Me.transform.position);
 
         Tc.OnClickGoIt();
+        Assert.True(hands[0].activeSelf && move.activeSelf);
         Engine.Run(1f);
         Assert.False(Me.freezed || Tc.Get<FadeScript>("npcAnimator").gameObject.activeSelf);
         Assert.True(Me.transform.position.z > Tm.playerSpawnPoint.position.z + 1f);
         Assert.Equal("Collect the pickups", Objective("centered").text);
-        Assert.True(hands[0].activeSelf && move.activeSelf);
+        // Driving ends the movement hint.
+        Assert.False(hands[0].activeSelf);
         Tc.OnClickGoIt();
         Assert.False(Me.freezed);
         Scene.NoExceptions();
@@ -186,6 +188,9 @@ public class TutorialTests
         Assert.Equal("new_input_bg_out", Tc.buttonBg.currentState);
 
         Aim(Tm.props[1].transform, () => Tm.props[1].currentState == PropState.dead);
+        // Firing the primary ends its hint and the dimming.
+        Assert.False(hands[1].activeSelf);
+        Assert.Equal(1f, Alpha(move));
         Drive(Tm.triggers[1].position, () => Tc.current == TutorialState.secondary);
         Assert.True(Tc.animating);
         StepUntil(() => !Tc.animating);
