@@ -198,7 +198,7 @@ public class TutorialTests
         Assert.Equal(0.2f, Alpha(fire));
         Assert.Equal(1f, Alpha(swap));
 
-        // The switch button ends the select step; the secondary kill (barrel or light cannon) the shoot step.
+        // The switch button ends the select step; a kill with the tutorial vehicle's secondary (or a barrel) the shoot step.
         Tc.StopStateHud(TutorialHudState.primaryShoot);
         Assert.Equal(0.2f, Alpha(fire));
         swap.GetComponent<Button>().onClick.Invoke();
@@ -207,7 +207,8 @@ public class TutorialTests
         Assert.Equal(1f, Alpha(fire));
         Kill(Npc(105), WeaponType.cannon);
         Assert.False(Tc.secondaryFinish);
-        Kill(Npc(104), WeaponType.explosiveBarrel);
+        Engine.Step();
+        Kill(Npc(104), Me.weaponsController.activeWeapon.type);
         Assert.True(Tc.secondaryFinish && swap.GetComponent<Button>().interactable);
         Assert.False(hands[3].activeSelf);
 

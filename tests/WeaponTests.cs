@@ -234,7 +234,7 @@ public class WeaponTests
         Input.SetButtonDown("Fire3");
         Engine.Run(0.5f);
         Assert.Equal(1, Scene.Sent("CannonShoot"));
-        Assert.Equal(enemy.playerHp - 30, (int)enemy.hp);
+        Assert.Equal(enemy.playerHp - 2 * 20, (int)enemy.hp);
         Assert.Equal(1, (int)MyProfile.Instance.inGameData.shot);
         Assert.True(WeaponButtons.Instance.secondayCoolDownBar.coolingDown);
         Assert.False(Weapons(me).activeWeapon.canShoot);
@@ -389,7 +389,7 @@ public class WeaponTests
     {
         NetworkTank me = Me(0);
         GameObject flash = new GameObject("Flash");
-        MuzzleFireManager.Instance.Set("muzzleFire", new[] { new MuzzleStruct { type = WeaponType.cannon, powerUp = CurrentPowerUp.none, level = 0, pSystem = flash } });
+        MuzzleFireManager.Instance.Set("muzzleFire", new[] { new MuzzleStruct { type = WeaponType.lightCannon, powerUp = CurrentPowerUp.none, level = 0, pSystem = flash } });
         Switch();
         Input.SetButtonDown("Fire3");
         Engine.Step();
