@@ -436,6 +436,7 @@ public class BattleScene
         tc.Set("toFade", graphics);
         var npc = Scenes.Add<FadeScript>("Npc", c, false);
         tc.Set("npcAnimator", npc).Set("npcText", Scenes.Add<Text>("NpcText", npc.transform));
+        Scenes.Add<Button>("GotIt", npc.transform).onClick.AddListener(tc.OnClickGoIt);
     }
 }
 

@@ -15,6 +15,7 @@ public class TutorialTests
     static GameObject fire { get { return UnityEngine.Object.FindObjectOfType<TouchJoystick>().Get<Image>("centerRightImage").gameObject; } }
     static GameObject swap { get { return WeaponButtons.Instance.Get<Button>("switchBtn").gameObject; } }
     static GameObject nuke { get { return WeaponButtons.Instance.offensiveBtn.gameObject; } }
+    static Button gotIt { get { return Tc.Get<FadeScript>("npcAnimator").GetComponentInChildren<Button>(true); } }
     static GameObject[] hands { get { return Tc.Get<TutorialCanvasStates[]>("tutorialHudStates").Select(h => h.turnOn[0]).ToArray(); } }
 
     public TutorialTests()
@@ -51,7 +52,7 @@ public class TutorialTests
     static void Intro()
     {
         Engine.Run(2f);
-        Tc.OnClickGoIt();
+        gotIt.onClick.Invoke();
         Engine.Step();
     }
 
@@ -145,7 +146,7 @@ public class TutorialTests
         Engine.Run(1f);
         Assert.Equal(Tm.playerSpawnPoint.position, Me.transform.position);
 
-        Tc.OnClickGoIt();
+        gotIt.onClick.Invoke();
         Assert.True(hands[0].activeSelf && move.activeSelf);
         Engine.Run(1f);
         Assert.False(Me.freezed || Tc.Get<FadeScript>("npcAnimator").gameObject.activeSelf);
@@ -153,7 +154,7 @@ public class TutorialTests
         Assert.Equal("Collect the pickups", Objective("centered").text);
         // Driving ends the movement hint.
         Assert.False(hands[0].activeSelf);
-        Tc.OnClickGoIt();
+        gotIt.onClick.Invoke();
         Assert.False(Me.freezed);
         Scene.NoExceptions();
     }
@@ -304,7 +305,7 @@ public class TutorialTests
         Engine.Run(2.5f);
         Assert.Equal(GamePool.Instance.networkTank[2].transform, CameraSmoothFollow.Instance.killer);
         Assert.Equal("Enemy sighted! Take it down.", Tc.Get<Text>("npcText").text);
-        Tc.OnClickGoIt();
+        gotIt.onClick.Invoke();
         StepUntil(() => Tc.Get<TutorialHudState>("currentHud") == TutorialHudState.superWeaponSelect);
         Assert.Equal("Launch the nuke!", Objective("left").text);
 
@@ -323,7 +324,7 @@ public class TutorialTests
         Assert.False(MyProfile.Instance.inGameData.matchEnded);
         Assert.False(NetworkManager.matchOver);
 
-        Tc.OnClickGoIt();
+        gotIt.onClick.Invoke();
         Engine.Step();
         Assert.True(NetworkManager.matchOver && CanvasScript.Instance.matchOverScreen.gameObject.activeSelf);
         Assert.False(TopBar.Instance.gameObject.activeSelf || TouchJoystick.Instance.gameObject.activeSelf);
