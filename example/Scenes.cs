@@ -409,7 +409,7 @@ public class BattleScene
         GameObject move = joystick.Get<Image>("centerLeftImage").gameObject, fire = joystick.Get<Image>("centerRightImage").gameObject;
         GameObject swap = weapons.Get<Button>("switchBtn").gameObject, nuke = weapons.offensiveBtn.gameObject;
         var hands = new GameObject[6];
-        for (int i = 0; i < hands.Length; i++) hands[i] = Scenes.Obj("Hand" + (TutorialHudState)i, c);
+        for (int i = 0; i < hands.Length; i++) hands[i] = Scenes.Obj("Hand" + (TutorialHudState)i, c, false);
         TutorialCanvasStates S(GameObject[] off = null, GameObject[] on = null, GameObject[] anim = null)
         {
             return new TutorialCanvasStates { turnOff = off ?? new GameObject[0], turnOn = on ?? new GameObject[0], animatedOn = anim ?? new GameObject[0] };

@@ -128,7 +128,7 @@ public class TutorialTests
 
         Assert.Equal(new[] { "0:movement" }, Ftue());
         Assert.False(Tc.GetComponent<Canvas>().enabled);
-        Assert.False(hands[0].activeSelf || move.activeSelf || fire.activeSelf || swap.activeSelf || nuke.activeSelf);
+        Assert.False(hands.Any(h => h.activeSelf) || move.activeSelf || fire.activeSelf || swap.activeSelf || nuke.activeSelf);
         Assert.False(WeaponButtons.Instance.offensiveBtn.interactable);
         Scene.NoExceptions();
     }
