@@ -5,9 +5,10 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
 /// <summary>
-/// Plays a short match as the host: builds the menu, shows the game-mode screen (which starts the
-/// quick match), drives, aims and fires for the player, presses the end-of-match buttons and prints
-/// what the game did, read from its own objects each frame.
+/// Plays as a new player as the host: builds the menu, shows the game-mode screen (which starts the
+/// tutorial, and once that is done the quick match), drives, aims and fires for the player, taps the
+/// tutorial's buttons, presses the end-of-match buttons and prints what the game did, read from its
+/// own objects each frame.
 /// </summary>
 static class Program
 {
@@ -19,22 +20,27 @@ static class Program
         Scenes.Hook();
         Engine.BuildScene(MenuScene.Build);
         Engine.Step(Dt);
-        Say("menu scene built; " + MyProfile.Instance.profile.name + " taps Quick Match");
-        UIManager.Instance.ShowScreen(ScreenType.GameMode);
+        Say("menu scene built");
 
+        // The first tap plays the tutorial, the second (back in the menu) the quick match.
         var watch = new Watch();
-        var pilot = new Pilot();
-        for (float t = 0f; t < 900f && !watch.BackInMenu; t += Dt)
+        for (int match = 0; match < 2 && watch.MatchesEnded == match; match++)
         {
-            pilot.Fly();
-            Engine.Step(Dt);
-            watch.Poll();
-            if (NetworkManager.matchOver) pilot.PressEndButtons();
+            Say(MyProfile.Instance.profile.name + " (tutorial step " + (int)MyProfile.Instance.profile.tutorialStep + ") taps Quick Match");
+            UIManager.Instance.ShowScreen(ScreenType.GameMode);
+            var pilot = new Pilot();
+            for (float t = 0f; t < 900f && watch.MatchesEnded == match; t += Dt)
+            {
+                pilot.Fly();
+                Engine.Step(Dt);
+                watch.Poll();
+                if (NetworkManager.matchOver) pilot.PressEndButtons();
+            }
         }
 
         foreach (Exception e in Engine.exceptions) Console.WriteLine("exception: " + e);
-        if (!watch.BackInMenu) Console.WriteLine("the match did not finish");
-        return Engine.exceptions.Count == 0 && watch.BackInMenu ? 0 : 1;
+        if (watch.MatchesEnded < 2) Console.WriteLine("the " + (watch.MatchesEnded == 0 ? "tutorial" : "match") + " did not finish");
+        return Engine.exceptions.Count == 0 && watch.MatchesEnded == 2 ? 0 : 1;
     }
 
     static string Clock { get { return Time.time.ToString("000.0") + "s "; } }
@@ -47,7 +53,7 @@ static class Program
         return string.IsNullOrEmpty(p.name) ? "#" + id : p.name;
     }
 
-    /// <summary>The player's input: the left stick (touches) drives, the aim axes aim, buttons fire.</summary>
+    /// <summary>The player's input: the left stick (touches) drives, the aim axes aim, buttons fire and tap.</summary>
     class Pilot
     {
         static readonly Vector2 stick = new Vector2(200f, 200f);
@@ -57,12 +63,14 @@ static class Program
         public void Fly()
         {
             NetworkTank me = Mine();
-            if (me == null || me.dead || NetworkManager.matchOver || !TouchJoystick.Instance || !TouchJoystick.Instance.isActiveAndEnabled)
+            if (me == null || me.dead || NetworkManager.matchOver || !TouchJoystick.Instance || !TouchJoystick.Instance.isActiveAndEnabled
+                || NetworkManager.tutorial && Tutorial(me))
             {
                 Release();
                 return;
             }
-            Vector3 target = Target(me, out bool enemy);
+            bool enemy;
+            Vector3 target = NetworkManager.tutorial ? Guide(me, out enemy) : Target(me, out enemy);
             Vector3 to = target - me.transform.position;
             to.y = 0f;
             float dist = to.magnitude;
@@ -84,11 +92,57 @@ static class Program
                 Input.SetButtonDown("Fire3");
                 nextCannon = Time.time + 1.5f;
             }
-            if (Time.time >= nextSwitch)
+            if (!NetworkManager.tutorial && Time.time >= nextSwitch)
             {
                 WeaponButtons.Instance.Get<UnityEngine.UI.Button>("switchBtn").onClick.Invoke();
                 nextSwitch = Time.time + 20f;
             }
+        }
+
+        /// <summary>
+        /// The tutorial's taps: "Got it" on a bubble, the switch and nuke buttons once the tutorial shows them, the
+        /// target in the strike view. True while the player watches (a slide, a scripted camera) or has tapped.
+        /// </summary>
+        static bool Tutorial(NetworkTank me)
+        {
+            TutorialCanvas tc = TutorialCanvas.Instance;
+            if (tc.animating || !tc.GetComponent<Canvas>().enabled) return true;
+            Text bubble = tc.Get<Text>("npcText");
+            if (bubble.gameObject.activeInHierarchy)
+            {
+                if (bubble.color.a < 1f) return true;
+                Say("tutorial: \"" + bubble.text + "\" - you tap Got it");
+                bubble.transform.parent.GetComponentInChildren<Button>().onClick.Invoke();
+                return true;
+            }
+            AirStrikeCamera strike = AirStrikeCamera.Instance;
+            if (strike.enabled && strike.cam.enabled)
+            {
+                Vector3 at = strike.cam.WorldToScreenPoint(GamePool.Instance.vehicles[2].transform.position);
+                Input.mousePosition = new Vector3(at.x, at.y, 0f);
+                Input.SetButtonDown("Fire1");
+                Say("tutorial: you tap the target in the strike view");
+                return true;
+            }
+            Button swap = WeaponButtons.Instance.Get<Button>("switchBtn"), nuke = WeaponButtons.Instance.offensiveBtn;
+            Button tap = !tc.eventSystem.activeSelf ? null : swap.gameObject.activeInHierarchy && swap.interactable
+                && me.tankController.weaponsController.activeWeapon.primary ? swap : nuke.gameObject.activeInHierarchy && nuke.interactable ? nuke : null;
+            if (tap == null) return false;
+            Say("tutorial: you tap the " + (tap == swap ? "switch weapon" : "nuke") + " button");
+            tap.onClick.Invoke();
+            return true;
+        }
+
+        /// <summary>In the tutorial: along its guide arrow; where it holds the player still, the crates it asks
+        /// to destroy, else the nearest enemy.</summary>
+        static Vector3 Guide(NetworkTank me, out bool enemy)
+        {
+            Transform arrow = TutorialManager.Instance.Get<Transform>("pathLine");
+            enemy = me.tankController.freezed;
+            if (!enemy) return arrow.gameObject.activeSelf ? arrow.position : me.transform.position;
+            foreach (DestructibleProp p in TutorialManager.Instance.props)
+                if (TutorialCanvas.Instance.current == TutorialState.primary && p.currentState != PropState.dead) return p.transform.position;
+            return Target(me, out enemy);
         }
 
         void Release()
@@ -150,13 +204,14 @@ static class Program
     class Watch
     {
         bool connected, inRoom, matchOver, overScreen, board, result, resultShown;
-        string scene = "", timer = "";
+        string scene = "", timer = "", goal = "";
+        TutorialState stage;
         int rpcsSeen, xp, cash, diamonds, fuel, vip;
         readonly HashSet<NetworkTank> known = new HashSet<NetworkTank>();
         readonly HashSet<NetworkTank> down = new HashSet<NetworkTank>();
         readonly HashSet<GameObject> notes = new HashSet<GameObject>();
 
-        public bool BackInMenu { get; private set; }
+        public int MatchesEnded { get; private set; }
 
         public void Poll()
         {
@@ -165,7 +220,8 @@ static class Program
             {
                 scene = now;
                 Say("scene loaded: " + (now == "2" ? "menu" : now));
-                if (now == "2" && resultShown) BackInMenu = true;
+                if (now == "2" && resultShown) MatchesEnded++;
+                resultShown = false;
             }
             if (PhotonNetwork.connected != connected)
             {
@@ -178,17 +234,27 @@ static class Program
                 if (inRoom)
                 {
                     Room r = PhotonNetwork.room;
-                    Say("joined room " + r.Name + ": map " + r.CustomProperties[RoomProperties.map] + ", mode "
-                        + (MatchType)(int)r.CustomProperties[RoomProperties.mode] + ", " + r.PlayerCount + "/" + r.MaxPlayers
+                    Say("joined room " + r.Name + (NetworkManager.tutorial ? ": the offline tutorial" : ": map " + r.CustomProperties[RoomProperties.map] + ", mode "
+                        + (MatchType)(int)r.CustomProperties[RoomProperties.mode]) + ", " + r.PlayerCount + "/" + r.MaxPlayers
                         + " players" + (PhotonNetwork.isMasterClient ? ", master client" : ""));
                 }
                 else Say("left the room");
             }
             if (GamePool.Instance) Vehicles();
+            if (NetworkManager.tutorial && TutorialCanvas.Instance) Tutorial();
             Rpcs();
             if (MatchNotification.Instance) Notifications();
             Hud();
             End();
+        }
+
+        // The tutorial's stage and objective, as its canvas shows them (an offline match sends no RPCs).
+        void Tutorial()
+        {
+            TutorialMsg box = TutorialCanvas.Instance.Get<TutorialMsg>("objectiveCont");
+            Text shown = box.Get<Text>(box.Get<Text>("centered").gameObject.activeSelf ? "centered" : "left");
+            if (box.gameObject.activeSelf && shown.text != goal) Say("tutorial objective: " + (goal = shown.text));
+            if (TutorialCanvas.Instance.current != stage) Say("tutorial stage: " + (stage = TutorialCanvas.Instance.current));
         }
 
         void Vehicles()
@@ -199,11 +265,11 @@ static class Program
                 if (known.Add(t))
                 {
                     bool npc = t.tankController.npc;
-                    Say((npc ? "NPC bot " : t.photonView.isMine ? "your vehicle " : "vehicle ") + "spawned: " + NameOf(t.MyId()) + " in "
+                    Say((npc ? "NPC bot " : t.photonView.isMine ? "your vehicle " : "vehicle ") + "spawned: " + t.playerName + " in "
                         + t.vehicleName + " (" + t.tankController.vehicleType + ", " + (int)t.hp + " hp, team " + t.team + ") at " + Flat(t.transform.position));
                 }
-                if (t.dead && down.Add(t)) Say(NameOf(t.MyId()) + " is destroyed");
-                else if (!t.dead && down.Remove(t)) Say(NameOf(t.MyId()) + " respawned at " + Flat(t.transform.position) + " with " + (int)t.hp + " hp");
+                if (t.dead && down.Add(t)) Say(t.playerName + " is destroyed");
+                else if (!t.dead && down.Remove(t)) Say(t.playerName + " respawned at " + Flat(t.transform.position) + " with " + (int)t.hp + " hp");
             }
         }
 
