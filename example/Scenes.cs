@@ -510,7 +510,7 @@ public class BattleScene
         GameObject move = joystick.Get<Image>("centerLeftImage").gameObject, fire = joystick.Get<Image>("centerRightImage").gameObject;
         GameObject swap = weapons.Get<Button>("switchBtn").gameObject, nuke = weapons.offensiveBtn.gameObject;
         var hands = new GameObject[6];
-        for (int i = 0; i < hands.Length; i++) hands[i] = Scenes.Obj("Hand" + (TutorialHudState)i, c);
+        for (int i = 0; i < hands.Length; i++) hands[i] = Scenes.Obj("Hand" + (TutorialHudState)i, c, false);
         TutorialCanvasStates S(GameObject[] off = null, GameObject[] on = null, GameObject[] anim = null)
         {
             return new TutorialCanvasStates { turnOff = off ?? new GameObject[0], turnOn = on ?? new GameObject[0], animatedOn = anim ?? new GameObject[0] };
@@ -537,6 +537,7 @@ public class BattleScene
         tc.Set("toFade", graphics);
         var npc = Scenes.Add<FadeScript>("Npc", c, false);
         tc.Set("npcAnimator", npc).Set("npcText", Scenes.Add<Text>("NpcText", npc.transform));
+        Scenes.Add<Button>("GotIt", npc.transform).onClick.AddListener(tc.OnClickGoIt);
     }
 }
 

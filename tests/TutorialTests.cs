@@ -10,12 +10,12 @@ using Xunit;
 /// <summary>The tutorial: a new player's first match, offline, on the example's battle map.</summary>
 public class TutorialTests
 {
-    const string Map = "map_tutorial";
     /// <summary>The HUD controls and the hint hands of the scene's tutorial canvas.</summary>
     static GameObject move { get { return UnityEngine.Object.FindObjectOfType<TouchJoystick>().Get<Image>("centerLeftImage").gameObject; } }
     static GameObject fire { get { return UnityEngine.Object.FindObjectOfType<TouchJoystick>().Get<Image>("centerRightImage").gameObject; } }
     static GameObject swap { get { return WeaponButtons.Instance.Get<Button>("switchBtn").gameObject; } }
     static GameObject nuke { get { return WeaponButtons.Instance.offensiveBtn.gameObject; } }
+    static Button gotIt { get { return Tc.Get<FadeScript>("npcAnimator").GetComponentInChildren<Button>(true); } }
     static GameObject[] hands { get { return Tc.Get<TutorialCanvasStates[]>("tutorialHudStates").Select(h => h.turnOn[0]).ToArray(); } }
 
     public TutorialTests()
@@ -39,14 +39,12 @@ public class TutorialTests
             .Select(e => e.Attributes["step_id"] + ":" + e.Attributes["step_name"]).ToArray();
     }
 
-    /// <summary>A new player (tutorial step 0) leaves the menu for the tutorial map.</summary>
+    /// <summary>A new player (tutorial step 0) taps Quick Match and leaves the menu for the tutorial map.</summary>
     static void Start()
     {
         Engine.BuildScene(MenuScene.Build);
         Engine.Step();
-        NetworkManager.tutorial = (int)MyProfile.Instance.profile.tutorialStep == 0;
-        NetworkManager.mapName = Map;
-        LoaderScreen.Instance.LoadScene(Map, true);
+        UIManager.Instance.ShowScreen(ScreenType.GameMode);
         Engine.Run(1.5f);
     }
 
@@ -54,7 +52,7 @@ public class TutorialTests
     static void Intro()
     {
         Engine.Run(2f);
-        Tc.OnClickGoIt();
+        gotIt.onClick.Invoke();
         Engine.Step();
     }
 
@@ -114,6 +112,7 @@ public class TutorialTests
     {
         Start();
 
+        Assert.Equal("map_tutorial", SceneManager.GetActiveScene().name);
         Assert.True(NetworkManager.tutorial && PhotonNetwork.offlineMode && PhotonNetwork.inRoom);
         Assert.Equal(Tm.playerSpawnPoint.position, Me.transform.position);
         Assert.Equal(new[] { 101, 102, 103, 104, 105 }, GamePool.Instance.networkTank.Skip(1).Select(t => (int)t.npcId));
@@ -129,7 +128,7 @@ public class TutorialTests
 
         Assert.Equal(new[] { "0:movement" }, Ftue());
         Assert.False(Tc.GetComponent<Canvas>().enabled);
-        Assert.False(hands[0].activeSelf || move.activeSelf || fire.activeSelf || swap.activeSelf || nuke.activeSelf);
+        Assert.False(hands.Any(h => h.activeSelf) || move.activeSelf || fire.activeSelf || swap.activeSelf || nuke.activeSelf);
         Assert.False(WeaponButtons.Instance.offensiveBtn.btn.interactable);
         Scene.NoExceptions();
     }
@@ -147,13 +146,15 @@ public class TutorialTests
         Engine.Run(1f);
         Assert.Equal(Tm.playerSpawnPoint.position, Me.transform.position);
 
-        Tc.OnClickGoIt();
+        gotIt.onClick.Invoke();
+        Assert.True(hands[0].activeSelf && move.activeSelf);
         Engine.Run(1f);
         Assert.False(Me.freezed || Tc.Get<FadeScript>("npcAnimator").gameObject.activeSelf);
         Assert.True(Me.transform.position.z > Tm.playerSpawnPoint.position.z + 1f);
         Assert.Equal("Collect the pickups", Objective("centered").text);
-        Assert.True(hands[0].activeSelf && move.activeSelf);
-        Tc.OnClickGoIt();
+        // Driving ends the movement hint.
+        Assert.False(hands[0].activeSelf);
+        gotIt.onClick.Invoke();
         Assert.False(Me.freezed);
         Scene.NoExceptions();
     }
@@ -188,6 +189,9 @@ public class TutorialTests
         Assert.Equal("new_input_bg_out", Tc.buttonBg.currentState);
 
         Aim(Tm.props[1].transform, () => Tm.props[1].currentState == PropState.dead);
+        // Firing the primary ends its hint and the dimming.
+        Assert.False(hands[1].activeSelf);
+        Assert.Equal(1f, Alpha(move));
         Drive(Tm.triggers[1].position, () => Tc.current == TutorialState.secondary);
         Assert.True(Tc.animating);
         StepUntil(() => !Tc.animating);
@@ -195,7 +199,7 @@ public class TutorialTests
         Assert.Equal(0.2f, Alpha(fire));
         Assert.Equal(1f, Alpha(swap));
 
-        // The switch button ends the select step; the secondary kill (barrel or light cannon) the shoot step.
+        // The switch button ends the select step; a kill with the tutorial vehicle's secondary (or a barrel) the shoot step.
         Tc.StopStateHud(TutorialHudState.primaryShoot);
         Assert.Equal(0.2f, Alpha(fire));
         swap.GetComponent<Button>().onClick.Invoke();
@@ -204,7 +208,8 @@ public class TutorialTests
         Assert.Equal(1f, Alpha(fire));
         Kill(Npc(105), WeaponType.cannon);
         Assert.False(Tc.secondaryFinish);
-        Kill(Npc(104), WeaponType.explosiveBarrel);
+        Engine.Step();
+        Kill(Npc(104), Me.weaponsController.activeWeapon.type);
         Assert.True(Tc.secondaryFinish && swap.GetComponent<Button>().interactable);
         Assert.False(hands[3].activeSelf);
 
@@ -297,11 +302,10 @@ public class TutorialTests
         Kill(Npc(105), WeaponType.explosiveBarrel);
         Kill(Npc(101), WeaponType.cannon);
         Drive(Tm.triggers[2].position, () => Tc.current == TutorialState.superweapon);
-        Tm.ShowTarget();
         Engine.Run(2.5f);
         Assert.Equal(GamePool.Instance.networkTank[2].transform, CameraSmoothFollow.Instance.killer);
         Assert.Equal("Enemy sighted! Take it down.", Tc.Get<Text>("npcText").text);
-        Tc.OnClickGoIt();
+        gotIt.onClick.Invoke();
         StepUntil(() => Tc.Get<TutorialHudState>("currentHud") == TutorialHudState.superWeaponSelect);
         Assert.Equal("Launch the nuke!", Objective("left").text);
 
@@ -320,7 +324,7 @@ public class TutorialTests
         Assert.False(MyProfile.Instance.inGameData.matchEnded);
         Assert.False(NetworkManager.matchOver);
 
-        Tc.OnClickGoIt();
+        gotIt.onClick.Invoke();
         Engine.Step();
         Assert.True(NetworkManager.matchOver && CanvasScript.Instance.matchOverScreen.gameObject.activeSelf);
         Assert.False(TopBar.Instance.gameObject.activeSelf || TouchJoystick.Instance.gameObject.activeSelf);

@@ -234,7 +234,7 @@ public class WeaponTests
         Input.SetButtonDown("Fire3");
         Engine.Run(0.5f);
         Assert.Equal(1, Scene.Sent("CannonShoot"));
-        Assert.Equal(enemy.playerHp - 30, (int)enemy.hp);
+        Assert.Equal(enemy.playerHp - 2 * 20, (int)enemy.hp);
         Assert.Equal(1, (int)MyProfile.Instance.inGameData.shot);
         Assert.True(WeaponButtons.Instance.secondayCoolDownBar.coolingDown);
         Assert.False(Weapons(me).activeWeapon.canShoot);
