@@ -14,7 +14,7 @@ public class InGameVehicleData : MonoBehaviour
     public Transform explosionContainerWater;
     public Vector3 colliderSize = new Vector3(1.4f, 1.6f, 2.2f);
     public Vector3 colliderCenter = new Vector3(0f, 0.75f, 0f);
-    public float inWaterHeight = -0.25f;
+    public float inWaterHeight = 0f;
 
     [Header("Skins")]
     [SerializeField] private Material[] patterns = new Material[0];

@@ -319,6 +319,21 @@ public class WeaponTests
         Scene.NoExceptions();
     }
 
+    [Theory]
+    [InlineData(0, 24)]
+    [InlineData(2, 60)]
+    public void ATankShellAndAHelicoptersHomingMissileReachABoatOnTheWater(int vehicle, int damage)
+    {
+        NetworkTank me = Me(vehicle, new Vector3(26f, 0f, 0f));
+        me.transform.rotation = Quaternion.Euler(0f, 90f, 0f);
+        NetworkTank boat = Enemy(new Vector3(35f, 0f, 0f), 1);
+        Switch();
+        Input.SetButtonDown("Fire3");
+        Engine.Run(1f);
+        Assert.Equal(boat.playerHp - damage, (int)boat.hp);
+        Scene.NoExceptions();
+    }
+
     [Fact]
     public void GrenadeBurstArcsIntoTheEnemyEachHittingDirectlyThenBlasting()
     {
