@@ -106,7 +106,7 @@ public class TankController : Photon.MonoBehaviour
         {
             CameraSmoothFollow.Instance.tankController = this;
         }
-        UpdateTrail();
+        UpdateTrail(true);
     }
 
     void OnDestroy()
@@ -184,10 +184,10 @@ public class TankController : Photon.MonoBehaviour
         UpdateTrail();
     }
 
-    void UpdateTrail()
+    void UpdateTrail(bool start = false)
     {
-        // Sky vehicles pick their trail in TrailsList itself.
-        if (trails && vehicleType != VehicleType.sky && MapSettings.Instance)
+        // Sky vehicles pick their trail in TrailsList itself, once the first one at Start has given it the model.
+        if (trails && (vehicleType != VehicleType.sky || start) && MapSettings.Instance)
         {
             trails.SetTrail(vehicleType == VehicleType.water ? TerrainType.water : MapSettings.Instance.terrainTypeSky);
         }

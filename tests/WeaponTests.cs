@@ -100,6 +100,19 @@ public class WeaponTests
     }
 
     [Fact]
+    public void AHelicopterLeavesTheMapsSkyTrailOverLandAndTheWaterTrailOverWater()
+    {
+        NetworkTank me = Me(2);
+        Trails[] list = me.GetComponentInChildren<TrailsList>().Get<Trails[]>("trails");
+        Assert.True(list.Single(t => t.type == MapSettings.Instance.terrainTypeSky).pe[0].enabled);
+        me.transform.position = new Vector3(35f, 0f, 0f);
+        Engine.Run(1f);
+        Assert.True(list.Single(t => t.type == TerrainType.water).pe[0].enabled);
+        Assert.False(list.Single(t => t.type == MapSettings.Instance.terrainTypeSky).pe[0].enabled);
+        Scene.NoExceptions();
+    }
+
+    [Fact]
     public void RightStickAimsAndFiresOnReleaseWhileATapGivesItsPositionForOneFrameUnlessOverUI()
     {
         Me(0);
