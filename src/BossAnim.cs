@@ -29,6 +29,8 @@ public class BossAnim : MonoBehaviour
 
     public void PlayAnim(BossAnimState state)
     {
+        // A melee attack plays out to its end unless death comes; death is final.
+        if (currentAnim == BossAnimState.death || (currentAnim == BossAnimState.attack_melee && state != BossAnimState.death)) return;
         currentAnim = state;
         fire = false;
         if (animator && System.Enum.IsDefined(typeof(BossAnimState), state)) animator.Play(state.ToString());

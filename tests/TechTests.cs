@@ -154,6 +154,26 @@ public class TechTests
         Scene.NoExceptions();
     }
 
+    [Theory]
+    [InlineData(0f, 6f)]
+    [InlineData(3f, 0f)]
+    public void AMonsterTargetsAndHitsAnEnemyAheadOrBesideItAndIsRemovedAfterItsDeathEvenIfBumped(float x, float z)
+    {
+        NpcMatch.Start(2, 1);
+        NpcMatch.Park(new Vector3(10f + x, 0f, 10f + z));
+        NetworkTank bot = NpcMatch.Bot(0);
+        NPCMonster godzilla = Spawn<NPCMonster>("Tech/Strike_Godzilla", new Vector3(10f, 0f, 10f), (byte)Scene.Me.MyId());
+        Scene.RunUntil(() => godzilla.targetPlayer == bot.transform && bot.hp < bot.playerHp, 10f);
+        Assert.Same(bot.transform, godzilla.targetPlayer);
+        Assert.True(bot.hp < bot.playerHp);
+
+        godzilla.photonView.RPC("AddMonsterDamage", PhotonTargets.All, (short)-100, (byte)bot.MyId(), (byte)WeaponType.cannon);
+        Scene.Me.transform.position = godzilla.transform.position + godzilla.transform.forward * 1.5f;
+        Engine.Run(3f, 0.05f);
+        Assert.True(godzilla == null);
+        Scene.NoExceptions();
+    }
+
     /// <summary>The drones are loaded by no name in the game: a plain one, as a prefab would hold it.</summary>
     static GameObject Drone(Tech type)
     {

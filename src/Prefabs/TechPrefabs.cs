@@ -71,12 +71,13 @@ public static class TechPrefabs
         GameObject body = Prefab.Child(go.transform, "Body");
         Prefab.Add<Animator>(body);
         var anim = Prefab.Add<BossAnim>(body);
-        Gun(go, body.transform, WeaponType.godzilla, new Vector3(0f, 2.5f, 0f), 2f);
+        Gun(go, body.transform, WeaponType.godzilla, new Vector3(0f, 2.5f, 0f), 0.25f);
         GameObject melee = Prefab.Child(go.transform, "MeleeCenter", new Vector3(0f, 0f, 2.5f));
         Prefab.Add<ParticleSystem>(melee);
         melee.SetActive(false);
         var monster = Prefab.Add<NPCMonster>(go);
         Prefab.Set(monster, "techType", Tech.godzilla);
+        Prefab.Set(monster, "hasTurret", false);
         monster.vehicleType = VehicleType.ground;
         monster.anim = anim;
         monster.meleeCenter = melee.transform;
@@ -97,8 +98,9 @@ public static class TechPrefabs
     }
 
     /// <summary>
-    /// The turning head and its particle gun, placed past the unit's own collider. The gun turns
-    /// itself to (90, spread, 0) locally, so its shape emits along its local up.
+    /// The turning head and its particle gun, reach ahead of the head: the turret's past its own
+    /// collider, the monster's inside its own, so that an enemy it stands against is still ahead of
+    /// it. The gun turns itself to (90, spread, 0) locally, so its shape emits along its local up.
     /// </summary>
     static SuperWeaponMachineGun Gun(GameObject go, Transform parent, WeaponType name, Vector3 headPos, float reach)
     {
