@@ -284,6 +284,7 @@ public class TankController : Photon.MonoBehaviour
                 break;
             case PickUpList.fuel:
                 PickupsManager.fuelCount++;
+                if (mine) MyProfile.Instance.inGameData.fuel += 1;
                 if (mine && FuelCounter.Instance) FuelCounter.Instance.Add(1);
                 sound = SoundName.pickup_fuel;
                 break;

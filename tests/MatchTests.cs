@@ -277,6 +277,9 @@ public class MatchTests
     {
         Battle(MatchType.freeForAll, 11f);
         Assert.True(PhotonNetwork.room.IsOpen);
+        PickupsManager.Instance.AddPickup(PickUpList.fuel, Scene.Me.transform.position);
+        Engine.Run(0.1f);
+        MyProfile.Instance.profile.fuel = 2;
         PhotonNetwork.ReceiveRpc(NetworkRoomManager.Instance.photonView, "ForceEnd");
         Engine.Step();
         Assert.InRange(NetworkManager.Instance.roomTime.RoomTime, 280f, 281f);
@@ -285,7 +288,8 @@ public class MatchTests
 
         Engine.Run(21f);
         Assert.True(NetworkManager.matchOver);
-        Assert.NotNull(ResultScreen.data);
+        Assert.Equal(1, (int)ResultScreen.data.fuel);
+        Assert.Equal(3, (int)MyProfile.Instance.profile.fuel);
         Assert.Equal(1, (int)(ulong)MyProfile.Instance.profile.battles);
         Assert.NotNull(Object.FindObjectOfType<WinnerVehicle>());
         Engine.Run(5f);
