@@ -225,11 +225,13 @@ public class MyProfile : MonoBehaviour
         CallCloudScript("substractDiamond", new Dictionary<string, object> { { "amount", n } }, null, null);
     }
 
-    /// <summary>A Facebook invite fills the tank and starts the invite cooldown; otherwise one unit.</summary>
+    /// <summary>A Facebook invite out of its cooldown fills the tank and starts the cooldown (one within it
+    /// gives nothing); otherwise one unit.</summary>
     public void AddFuel(bool invite)
     {
         if (invite)
         {
+            if (!CanInvite) return;
             profile.fuel = profile.fuelMax;
             profile.fbInviteTime = NowMs;
         }

@@ -162,9 +162,12 @@ public class SocialTests
         Engine.Step();
         Assert.False(refill.activeSelf);
 
+        // A second invite within the cooldown fills nothing.
+        p.fuel = 1;
         fb.Login();
         fb.OnAppInvite();
         Assert.Equal(new Uri(FB.AppLinkUrl), FB.Mobile.AppInvites[1]);
+        Assert.Equal(1, (int)p.fuel);
         Scene.NoExceptions();
     }
 
