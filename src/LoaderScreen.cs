@@ -25,10 +25,10 @@ public class LoaderScreen : MonoBehaviour
         StartCoroutine(HideWhenLoaded());
     }
 
-    /// <summary>Loads a scene by name; a battle map also clears the joined state of the last match.</summary>
+    /// <summary>Loads a scene by name; a battle map also clears the joined state and the team of the last match.</summary>
     public void LoadScene(string sceneName, bool battle)
     {
-        if (battle) NetworkManager.joined = false;
+        if (battle) { NetworkManager.joined = false; NetworkManager.team = Team.none; }
         gameObject.SetActive(true);
         SceneManager.LoadScene(sceneName);
         StartCoroutine(HideWhenLoaded());

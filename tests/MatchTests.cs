@@ -220,7 +220,7 @@ public class MatchTests
     }
 
     [Fact]
-    public void ARespawnInAnUnfairTeamMatchMovesThePlayerToTheSmallerTeam()
+    public void ARespawnInAnUnfairTeamMatchMovesThePlayerToTheSmallerTeamWhichTheNextFreeForAllForgets()
     {
         Battle(MatchType.teamDeathMatch);
         Remote("Ann", Team.red, new Vector3(-5f, 0f, 0f));
@@ -234,6 +234,12 @@ public class MatchTests
         Assert.Equal(Team.blue, NetworkRoomManager.matchInfo[PhotonNetwork.player.ID].team);
         Assert.Equal((byte)Team.blue, Scene.Me.photonView.instantiationData[2]);
         Assert.Equal(new Vector3(15f, 0f, 15f), Scene.Me.transform.position);
+
+        // The next match, a free-for-all, starts in no team.
+        NetworkManager.matchType = MatchType.freeForAll;
+        LoaderScreen.Instance.LoadScene(Map, true);
+        Engine.Run(2f);
+        Assert.Equal(Team.none, Scene.Me.team);
         Scene.NoExceptions();
     }
 
