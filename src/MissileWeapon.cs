@@ -110,8 +110,10 @@ public class MissileWeapon : WeaponBase
         CancelInvoke ("MissileCanFireAgain");
         canShoot = true;
 
-        if (networkTank.IsMineAndNotNpc)
+        if (networkTank.IsMineAndNotNpc) {
+            CanvasScript.Instance.tapOnScreen.SetActive (false);
             MissileAim.Instance.gameObject.SetActive (false);
+        }
     }
 
     public override void StopShooting ()

@@ -475,7 +475,7 @@ public class WeaponTests
     // ---- rules the jobs rest on ----
 
     [Fact]
-    public void ABotFiringMissilesLeavesThePlayersTapHint()
+    public void ABotFiringMissilesLeavesThePlayersTapHintWhichThePlayersDeathTakesDown()
     {
         NetworkTank me = Me(4);
         Switch();
@@ -489,6 +489,13 @@ public class WeaponTests
         botMissile.Shoot(0f, new Ray(new Vector3(0f, 10f, 5f), Vector3.down), true);
         Assert.False(botMissile.canShoot);
         Assert.True(CanvasScript.Instance.tapOnScreen.activeSelf);
+
+        // The player's own death with the missile selected takes the hint down, for the respawn too.
+        PhotonNetwork.ReceiveRpc(me.photonView, "AddDamage", (short)10000, (byte)bot.MyId(), (byte)WeaponType.cannon, (byte)0);
+        Assert.False(CanvasScript.Instance.tapOnScreen.activeSelf);
+        me.photonView.RPC("Revive", PhotonTargets.All, Vector3.zero, false);
+        Assert.IsType<MachineGunWeapon>(Weapons(me).activeWeapon);
+        Assert.False(CanvasScript.Instance.tapOnScreen.activeSelf);
         Scene.NoExceptions();
     }
 
