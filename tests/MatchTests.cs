@@ -224,7 +224,7 @@ public class MatchTests
     }
 
     [Fact]
-    public void ARespawnInAnUnfairTeamMatchMovesThePlayerToTheSmallerTeam()
+    public void ARespawnInAnUnfairTeamMatchMovesThePlayerToTheSmallerTeamWhichTheNextFreeForAllForgets()
     {
         Battle(MatchType.teamDeathMatch);
         Remote("Ann", Team.red, new Vector3(-5f, 0f, 0f));
@@ -238,6 +238,12 @@ public class MatchTests
         Assert.Equal(Team.blue, NetworkRoomManager.matchInfo[PhotonNetwork.player.ID].team);
         Assert.Equal((byte)Team.blue, Scene.Me.photonView.instantiationData[2]);
         Assert.Equal(new Vector3(15f, 0f, 15f), Scene.Me.transform.position);
+
+        // The next match, a free-for-all, starts in no team.
+        NetworkManager.matchType = MatchType.freeForAll;
+        LoaderScreen.Instance.LoadScene(Map, true);
+        Engine.Run(2f);
+        Assert.Equal(Team.none, Scene.Me.team);
         Scene.NoExceptions();
     }
 
@@ -281,6 +287,9 @@ public class MatchTests
     {
         Battle(MatchType.freeForAll, 11f);
         Assert.True(PhotonNetwork.room.IsOpen);
+        PickupsManager.Instance.AddPickup(PickUpList.fuel, Scene.Me.transform.position);
+        Engine.Run(0.1f);
+        MyProfile.Instance.profile.fuel = 2;
         PhotonNetwork.ReceiveRpc(NetworkRoomManager.Instance.photonView, "ForceEnd");
         Engine.Step();
         Assert.InRange(NetworkManager.Instance.roomTime.RoomTime, 280f, 281f);
@@ -289,7 +298,8 @@ public class MatchTests
 
         Engine.Run(21f);
         Assert.True(NetworkManager.matchOver);
-        Assert.NotNull(ResultScreen.data);
+        Assert.Equal(1, (int)ResultScreen.data.fuel);
+        Assert.Equal(3, (int)MyProfile.Instance.profile.fuel);
         Assert.Equal(1, (int)(ulong)MyProfile.Instance.profile.battles);
         Assert.NotNull(Object.FindObjectOfType<WinnerVehicle>());
         Engine.Run(5f);

@@ -100,6 +100,19 @@ public class WeaponTests
     }
 
     [Fact]
+    public void AHelicopterLeavesTheMapsSkyTrailOverLandAndTheWaterTrailOverWater()
+    {
+        NetworkTank me = Me(2);
+        Trails[] list = me.GetComponentInChildren<TrailsList>().Get<Trails[]>("trails");
+        Assert.True(list.Single(t => t.type == MapSettings.Instance.terrainTypeSky).pe[0].enabled);
+        me.transform.position = new Vector3(35f, 0f, 0f);
+        Engine.Run(1f);
+        Assert.True(list.Single(t => t.type == TerrainType.water).pe[0].enabled);
+        Assert.False(list.Single(t => t.type == MapSettings.Instance.terrainTypeSky).pe[0].enabled);
+        Scene.NoExceptions();
+    }
+
+    [Fact]
     public void RightStickAimsAndFiresOnReleaseWhileATapGivesItsPositionForOneFrameUnlessOverUI()
     {
         Me(0);
@@ -319,6 +332,21 @@ public class WeaponTests
         Scene.NoExceptions();
     }
 
+    [Theory]
+    [InlineData(0, 24)]
+    [InlineData(2, 60)]
+    public void ATankShellAndAHelicoptersHomingMissileReachABoatOnTheWater(int vehicle, int damage)
+    {
+        NetworkTank me = Me(vehicle, new Vector3(26f, 0f, 0f));
+        me.transform.rotation = Quaternion.Euler(0f, 90f, 0f);
+        NetworkTank boat = Enemy(new Vector3(35f, 0f, 0f), 1);
+        Switch();
+        Input.SetButtonDown("Fire3");
+        Engine.Run(1f);
+        Assert.Equal(boat.playerHp - damage, (int)boat.hp);
+        Scene.NoExceptions();
+    }
+
     [Fact]
     public void GrenadeBurstArcsIntoTheEnemyEachHittingDirectlyThenBlasting()
     {
@@ -440,7 +468,7 @@ public class WeaponTests
     // ---- rules the jobs rest on ----
 
     [Fact]
-    public void ABotFiringMissilesLeavesThePlayersTapHint()
+    public void ABotFiringMissilesLeavesThePlayersTapHintWhichThePlayersDeathTakesDown()
     {
         NetworkTank me = Me(4);
         Switch();
@@ -454,6 +482,13 @@ public class WeaponTests
         botMissile.Shoot(0f, new Ray(new Vector3(0f, 10f, 5f), Vector3.down), true);
         Assert.False(botMissile.canShoot);
         Assert.True(CanvasScript.Instance.tapOnScreen.activeSelf);
+
+        // The player's own death with the missile selected takes the hint down, for the respawn too.
+        PhotonNetwork.ReceiveRpc(me.photonView, "AddDamage", (short)10000, (byte)bot.MyId(), (byte)WeaponType.cannon, (byte)0);
+        Assert.False(CanvasScript.Instance.tapOnScreen.activeSelf);
+        me.photonView.RPC("Revive", PhotonTargets.All, Vector3.zero, false);
+        Assert.IsType<MachineGunWeapon>(Weapons(me).activeWeapon);
+        Assert.False(CanvasScript.Instance.tapOnScreen.activeSelf);
         Scene.NoExceptions();
     }
 }
