@@ -273,14 +273,14 @@ public class BattleScene
             return box;
         }
         // The river runs north-south between x = west and east. Its banks are ramp triggers (layer 25, their
-        // tops just above the ground, in reach of an amphibian's snap probe); the deck is on the bridges'
+        // tops level with the ground, in reach of an amphibian's snap probe and below a shot at a boat); the deck is on the bridges'
         // layer, the space under it a trigger.
         float west = 18f, east = 25f, river = (west + east) / 2f;
         Box("Ground", root, "floor", 17, -h, west, -1f, 0f, -h, h);
         Box("GroundEast", root, "floor", 17, east, h, -1f, 0f, -h, h);
         Box("Water", root, "water", 17, west, east, -1f, 0f, -h, h);
-        Box("RampWest", root, "rampl", 25, west - 2f, west + 2f, -1f, 0.1f, -h, h).isTrigger = true;
-        Box("RampEast", root, "rampl", 25, east - 2f, east + 2f, -1f, 0.1f, -h, h).isTrigger = true;
+        Box("RampWest", root, "rampl", 25, west - 2f, west + 2f, -1f, 0f, -h, h).isTrigger = true;
+        Box("RampEast", root, "rampl", 25, east - 2f, east + 2f, -1f, 0f, -h, h).isTrigger = true;
         Transform bridge = Box("Bridge", root, "Untagged", 18, west - 1f, east + 1f, 1f, 1.4f, -2f, 2f).transform;
         Box("UnderBridge", bridge, "underBridge", 2, west, east, -1f, 0.9f, -2f, 2f).isTrigger = true;
 

@@ -105,7 +105,7 @@ public class WeaponTests
         NetworkTank me = Me(2);
         Trails[] list = me.GetComponentInChildren<TrailsList>().Get<Trails[]>("trails");
         Assert.True(list.Single(t => t.type == MapSettings.Instance.terrainTypeSky).pe[0].enabled);
-        me.transform.position = new Vector3(35f, 0f, 0f);
+        me.transform.position = new Vector3(21.5f, 0f, 8f);
         Engine.Run(1f);
         Assert.True(list.Single(t => t.type == TerrainType.water).pe[0].enabled);
         Assert.False(list.Single(t => t.type == MapSettings.Instance.terrainTypeSky).pe[0].enabled);
@@ -333,13 +333,13 @@ public class WeaponTests
     }
 
     [Theory]
-    [InlineData(0, 24)]
+    [InlineData(0, 32)]
     [InlineData(2, 60)]
     public void ATankShellAndAHelicoptersHomingMissileReachABoatOnTheWater(int vehicle, int damage)
     {
-        NetworkTank me = Me(vehicle, new Vector3(26f, 0f, 0f));
+        NetworkTank me = Me(vehicle, new Vector3(12f, 0f, 8f));
         me.transform.rotation = Quaternion.Euler(0f, 90f, 0f);
-        NetworkTank boat = Enemy(new Vector3(35f, 0f, 0f), 1);
+        NetworkTank boat = Enemy(new Vector3(21.5f, 0f, 8f), 1);
         Switch();
         Input.SetButtonDown("Fire3");
         Engine.Run(1f);
