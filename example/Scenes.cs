@@ -273,8 +273,8 @@ public class BattleScene
             return box;
         }
         // The river runs north-south between x = west and east. Its banks are ramp triggers (layer 25, their
-        // tops level with the ground, in reach of an amphibian's snap probe and below a shot at a boat); the deck is on the bridges'
-        // layer, the space under it a trigger.
+        // tops level with the ground: in reach of an amphibian's snap probe, below a shot at a boat); the deck
+        // is on the bridges' layer, the space under it a trigger.
         float west = 18f, east = 25f, river = (west + east) / 2f;
         Box("Ground", root, "floor", 17, -h, west, -1f, 0f, -h, h);
         Box("GroundEast", root, "floor", 17, east, h, -1f, 0f, -h, h);
