@@ -53,7 +53,6 @@ namespace UnityEngine
         public static object FromJson(string json, Type type)
         {
             if (string.IsNullOrEmpty(json)) return null;
-            if (json.TrimStart().StartsWith("[")) throw new ArgumentException("JSON must represent an object type.");
             return JsonSerializer.Deserialize(json, type, options);
         }
 
