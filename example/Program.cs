@@ -5,8 +5,8 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
 /// <summary>
-/// Plays as a new player as the host: builds the menu, shows the game-mode screen (which starts the
-/// tutorial, and once that is done the quick match), drives, aims and fires for the player, taps the
+/// Plays as a new player as the host: builds the menu, taps its Quick Match button (whose game-mode screen
+/// starts the tutorial, and once that is done the quick match), drives, aims and fires for the player, taps the
 /// tutorial's buttons, presses the end-of-match buttons and prints what the game did, read from its
 /// own objects each frame.
 /// </summary>
@@ -27,7 +27,7 @@ static class Program
         for (int match = 0; match < 2 && watch.MatchesEnded == match; match++)
         {
             Say(MyProfile.Instance.profile.name + " (tutorial step " + (int)MyProfile.Instance.profile.tutorialStep + ") taps Quick Match");
-            UIManager.Instance.ShowScreen(ScreenType.GameMode);
+            GameObject.Find("Canvas").transform.Find("MainMenu/QuickMatch").GetComponent<Button>().onClick.Invoke();
             var pilot = new Pilot();
             for (float t = 0f; t < 900f && watch.MatchesEnded == match; t += Dt)
             {

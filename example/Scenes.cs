@@ -126,10 +126,11 @@ public static class MenuScene
         Scenes.Add<SoundManager>("SoundManager", null).Set("sounds", BattleScene.Sounds());
         Scenes.Add<EventSystem>("EventSystem", null);
         BattleScene.Music();
-        Scenes.Add<UISpriteManager>("UISpriteManager", null);
+        Scenes.Add<UISpriteManager>("UISpriteManager", null).sprites = BattleScene.Icons();
 
         Transform canvas = Scenes.Add<Canvas>("Canvas", null).transform;
         Transform main = Scenes.Obj("MainMenu", canvas).transform;
+        Tap(main, "QuickMatch", () => UIManager.Instance.ShowScreen(ScreenType.GameMode));
         Tap(main, "FacebookLogin", () => FacebookMgr.Instance.Login());
         Scenes.Add<UIFacebookButtonInvite>("FacebookInvite", main).Fill().GetComponent<Button>().onClick.AddListener(() => FacebookMgr.Instance.OnAppInvite());
         Scenes.Add<FacebookProfilePicture>("ProfilePicture", main);
@@ -147,6 +148,7 @@ public static class MenuScene
         Scenes.Add<UpDownPong>("Arrow", vip.transform).Fill().Get<Transform>("max").localPosition = Vector3.up;
         var store = Scenes.Add<UIStore>("Store", canvas, false);
         store.Set("pages", new[] { Scenes.Obj(StorePage.IAP.ToString(), store.transform) });
+        Tap(store.transform, "Back", () => UIManager.Instance.ShowScreen(ScreenType.MainMenu));
         UIScreenInfo Screen(ScreenType type, GameObject go, bool full) => new UIScreenInfo { screenType = type, screenGO = go, isFullScreen = full };
         Scenes.Add<UIManager>("UIManager", canvas).Fill().Set("screens", new[]
         {
@@ -423,10 +425,12 @@ public class BattleScene
         muzzle.Set("muzzleFire", flashes.ToArray());
     }
 
-    /// <summary>Blank icons: one per weapon type (by its number), rank and division.</summary>
+    /// <summary>Blank icons: one per weapon type (by its number), rank, division and tech, and the currencies'.</summary>
     public static UISpriteLibrary Icons()
     {
-        return new UISpriteLibrary { weapons = Scenes.Sprites((int)WeaponType.volcano + 1), ranks = Scenes.Sprites(8), divisions = Scenes.Sprites(6) };
+        Sprite[] currencies = Scenes.Sprites(4);
+        return new UISpriteLibrary { weapons = Scenes.Sprites((int)WeaponType.volcano + 1), ranks = Scenes.Sprites(8), divisions = Scenes.Sprites(6),
+            techs = Scenes.Sprites(Enum.GetValues(typeof(Tech)).Length), mn = currencies[0], dm = currencies[1], fl = currencies[2], vp = currencies[3] };
     }
 
     /// <summary>The top bar: clock, ping, boss bar, end countdown, the (closed) leave menu and the scoreboard button.</summary>

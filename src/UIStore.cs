@@ -16,6 +16,13 @@ public class UIStore : MonoBehaviour
         Instance = this;
     }
 
+    void OnDisable()
+    {
+        // Closing the store lets the profile's queued actions run again, as the level-up popup's closing does.
+        if (MyProfile.Instance.queueActionIsActive)
+            MyProfile.Instance.queueActionIsActive = false;
+    }
+
     public void ShowScreen(StorePage page)
     {
         for (int i = 0; i < pages.Length; i++)

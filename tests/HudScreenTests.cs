@@ -146,6 +146,13 @@ public class HudScreenTests
         Assert.False(Scene.Menu<Transform>("MainMenu").gameObject.activeSelf);
         var aws = MobileAnalyticsManager.GetOrCreateInstance(DravaRio.DravaRioSDK.Instance.AppConfig.AwsAppId, null, null);
         Assert.Equal("results_vip", ((CustomEvent)aws.RecordedEvents.Last()).Attributes["store_source"]);
+        // The match's level-up waits behind the store, and shows once the store's back button leads to the main menu.
+        Engine.Step();
+        Assert.False(UILevelUp.Instance.gameObject.activeSelf);
+        Scene.Menu<Button>("Store/Back").onClick.Invoke();
+        Engine.Step();
+        Assert.True(Scene.Menu<Transform>("MainMenu").gameObject.activeSelf && UILevelUp.Instance.gameObject.activeSelf);
+        Assert.False(Scene.Menu<Transform>("Store").gameObject.activeSelf);
         Scene.NoExceptions();
     }
 
@@ -167,8 +174,9 @@ public class HudScreenTests
         UILevelUp popup = UILevelUp.Instance;
         Assert.True(popup.gameObject.activeSelf && MyProfile.Instance.queueActionIsActive);
         Assert.Equal("Private", popup.Get<Text>("rankText").text);
-        Assert.True(popup.Get<Image>("rankIcon").gameObject.activeSelf);
+        Assert.True(popup.Get<Image>("rankIcon").gameObject.activeSelf && popup.Get<Image>("rankIcon").sprite != null);
         Assert.Equal(5, Rows(popup, "scrollUnlocks"));
+        Assert.All(popup.Get<ScrollRect>("scrollUnlocks").content.GetComponentsInChildren<UILevelUpItem>(), i => Assert.True(!i.img.gameObject.activeSelf || i.img.sprite != null));
         Assert.True(popup.Get<GameObject>("containerUnlocks").activeSelf);
         Assert.False(popup.Get<GameObject>("containerRewards").activeSelf);
 

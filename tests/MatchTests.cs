@@ -57,7 +57,7 @@ public class MatchTests
         options.CustomRoomPropertiesForLobby = props.Keys.Cast<string>().ToArray();
         Room open = PhotonNetwork.AddLobbyRoom("open", options, new TypedLobby("SqlLobby", LobbyType.SqlLobby), "Host");
 
-        UIManager.Instance.ShowScreen(ScreenType.GameMode);
+        Scene.Menu<Button>("MainMenu/QuickMatch").onClick.Invoke();
         Engine.Run(1f);
 
         Assert.Equal("open", NetworkManager.quickMatchRoomName);
@@ -78,7 +78,7 @@ public class MatchTests
         Engine.Step();
         MyProfile.Instance.profile.tutorialStep = 1;
         MyProfile.Instance.profile.battles = 1;
-        UIManager.Instance.ShowScreen(ScreenType.GameMode);
+        Scene.Menu<Button>("MainMenu/QuickMatch").onClick.Invoke();
         Engine.Run(0.3f);
 
         Assert.Null(NetworkManager.quickMatchRoomName);

@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 /// <summary>A quick match from the menu (the example's scenes), with the helpers the bot and tech tests share.</summary>
@@ -15,7 +16,7 @@ static class NpcMatch
         MyProfile.Instance.profile.tutorialStep = 1;
         MyProfile.Instance.profile.battles = 1;
         profile?.Invoke(MyProfile.Instance.profile);
-        UIManager.Instance.ShowScreen(ScreenType.GameMode);
+        Scene.Menu<Button>("MainMenu/QuickMatch").onClick.Invoke();
         for (int i = 0; i < 4000 && (!GamePool.Instance || GamePool.Instance.npcs.Count < bots); i++) Engine.Step(0.05f);
         // No more bots join.
         NetworkRoomManager.Instance.Set("maxNpcCount", 0);

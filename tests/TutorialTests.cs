@@ -44,7 +44,7 @@ public class TutorialTests
     {
         Engine.BuildScene(MenuScene.Build);
         Engine.Step();
-        UIManager.Instance.ShowScreen(ScreenType.GameMode);
+        Scene.Menu<Button>("MainMenu/QuickMatch").onClick.Invoke();
         Engine.Run(1.5f);
     }
 
