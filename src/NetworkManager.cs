@@ -174,6 +174,8 @@ public class NetworkManager : MonoBehaviour {
                 // a room manager exists. Otherwise the user leaves.
                 if (NetworkRoomManager.Instance && !IsTimeout && PhotonNetwork.ReconnectAndRejoin())
                 {
+                    // The room manager the rejoin brings back keeps the match's players and scores.
+                    reconnect = true;
                     MyProfile.epValues.reconnect++;
 
                     if (currentVehicle != null)

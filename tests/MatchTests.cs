@@ -400,6 +400,28 @@ public class MatchTests
     }
 
     [Fact]
+    public void AConnectionLostInAPauseRejoinsTheSameMatchWithItsScores()
+    {
+        Battle(MatchType.freeForAll);
+        NetworkTank ann = Remote("Ann", Team.none, new Vector3(-5f, 0f, 0f));
+        int me = PhotonNetwork.player.ID, barrels = GamePool.Instance.barrels.Count;
+        Damage(ann, 10000, me);
+        Engine.Pause(true);
+        Engine.Run(5f);
+        // Ann leaves while the player is away, so the player is the master again when it comes back.
+        PhotonNetwork.RemoveRemotePlayer(ann.photonView.owner);
+        PhotonNetwork.Disconnect();
+        Engine.Pause(false);
+        Engine.Run(1f);
+        Assert.Equal(Map, SceneManager.GetActiveScene().name);
+        Assert.True(PhotonNetwork.inRoom);
+        Assert.Equal(1, (int)NetworkRoomManager.matchInfo[me].kills);
+        Assert.True(PhotonNetwork.isMasterClient);
+        Assert.Equal(barrels, GamePool.Instance.barrels.Count);
+        Scene.NoExceptions();
+    }
+
+    [Fact]
     public void APausedPlayerIsKickedAfterTheTimeoutAndLeavingByTheMenuLoadsTheMenu()
     {
         Battle(MatchType.freeForAll);
