@@ -172,7 +172,8 @@ public class MyProfile : MonoBehaviour
 
         int newLevel = Utils.GetLevel(profile.xp);
         int newRank = Utils.GetRank(profile.xp);
-        if (newLevel > level || newRank > rank)
+        bool queued = newLevel > level || newRank > rank;
+        if (queued)
         {
             UILevelUp.data = new LevelUpResponse
             {
@@ -184,23 +185,63 @@ public class MyProfile : MonoBehaviour
                 division = division,
                 promotion = division > oldDivision,
                 demotion = division < oldDivision,
+                levelRewards = LevelRewards(level, newLevel),
                 success = true
             };
             UILevelUp.isRankUp = newRank > rank;
-            actionQueue.Enqueue(() =>
-            {
-                if (UILevelUp.Instance) UILevelUp.Instance.gameObject.SetActive(true);
-                else queueActionIsActive = false;
-            });
+            QueueLevelUp();
         }
         Save();
 
+        // The backend's answer, when it comes with a level or rank gain, is the level-up the popup shows.
         CallCloudScript("matchOver", new Dictionary<string, object>
         {
             { "result", d.result.ToString() }, { "matchType", d.matchType.ToString() },
             { "kills", (int)d.kill }, { "deaths", (int)d.death }, { "money", (int)d.money },
             { "diamond", (int)d.diamond }, { "position", (int)d.leaderboardPosition }
-        }, null, null);
+        }, json =>
+        {
+            LevelUpResponse r = JsonUtility.FromJson<LevelUpResponse>(json);
+            if (!r.levelUp && !r.rankUp) return;
+            UILevelUp.data = r;
+            UILevelUp.isRankUp = r.rankUp;
+            if (!queued) QueueLevelUp();
+        }, null);
+    }
+
+    /// <summary>The title data's rewards for the levels reached above level: their diamonds, and a full tank if one gives it.</summary>
+    CurrencyResponse LevelRewards(int level, int newLevel)
+    {
+        LevelTableRewards t = TitleData.levelRewards;
+        var c = new CurrencyResponse();
+        for (int i = level; i < newLevel && i < t.dm.Length; i++)
+        {
+            c.dm += (int)t.dm[i];
+            if (t.fl[i]) c.fl = profile.fuelMax;
+        }
+        return c;
+    }
+
+    /// <summary>In the menu, the level-up's rewards go to the profile and its popup opens.</summary>
+    void QueueLevelUp()
+    {
+        actionQueue.Enqueue(() =>
+        {
+            AddRewards(UILevelUp.data.levelRewards);
+            AddRewards(UILevelUp.data.rankRewards);
+            Save();
+            if (UITopBar.Instance) UITopBar.Instance.UpdateInfo();
+            if (UILevelUp.Instance) UILevelUp.Instance.gameObject.SetActive(true);
+            else queueActionIsActive = false;
+        });
+    }
+
+    void AddRewards(CurrencyResponse c)
+    {
+        profile.diamond = (ulong)profile.diamond + (ulong)Mathf.Max(0, c.dm);
+        profile.money = (ulong)profile.money + (ulong)Mathf.Max(0, c.mn);
+        profile.fuel = Mathf.Min(profile.fuelMax, profile.fuel + Mathf.Max(0, c.fl));
+        profile.vp = (ulong)profile.vp + (ulong)Mathf.Max(0, c.vp);
     }
 
     void AddVehicleBattle(int index)

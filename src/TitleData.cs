@@ -33,6 +33,7 @@ public static class TitleData
         public MyLeagueStruct league;
         public XPPositionStruct xpPosition;
         public LevelTableStruct levels;
+        public LevelTableRewards levelRewards;
         public PlayerHPBonus hpBonus;
         public NPCParamsJson npcParams;
         public float matchHideTime;
@@ -67,6 +68,8 @@ public static class TitleData
     public static ulong[] levelTable = { 0 };
     public static ulong[] rankTable = { 0 };
     public static ulong[] vipTable = { 0 };
+    /// <summary>Diamonds, and whether the tank is filled, for reaching each level (index 0 is level 1).</summary>
+    public static LevelTableRewards levelRewards;
     static int[] hpBonus = new int[0];
 
     public static NPCParamsOnline npcParams;
@@ -118,6 +121,7 @@ public static class TitleData
         levelTable = d.levels.levelTable;
         rankTable = d.levels.rankTable;
         vipTable = d.levels.vipTable;
+        levelRewards = d.levelRewards;
         hpBonus = d.hpBonus.bonus ?? new int[0];
 
         NPCParamsJson n = d.npcParams;

@@ -16,6 +16,7 @@ public class HudScreenTests
         ResultScreen.leagueXP = 0;
         UILevelUp.data = new LevelUpResponse();
         UIRewardPopup.pending.Clear();
+        PlayFab.PlayFabClientAPI.RegisterCloudScript("matchOver", null);
     }
 
     /// <summary>The battle HUD with the player's (inactive) vehicle and a spawn point.</summary>
@@ -175,6 +176,47 @@ public class HudScreenTests
         Scene.Menu<Button>("LevelUp/Close").onClick.Invoke();
         Assert.False(MyProfile.Instance.queueActionIsActive);
         Assert.Equal(0, UILevelUp.data.rank);
+        Scene.NoExceptions();
+    }
+
+    static string[] RewardRows() => UILevelUp.Instance.Get<ScrollRect>("scrollRewards").content.GetComponentsInChildren<UILevelUpItem>().Select(i => i.text.text).ToArray();
+
+    /// <summary>A match with these kills ends and the game goes back to the menu.</summary>
+    static PlayerProfile EndMatchWithKills(int kills)
+    {
+        Engine.BuildScene(HudScene.Match);
+        Engine.Step();
+        PlayerProfile p = MyProfile.Instance.profile;
+        p.fuel = 1;
+        MyProfile.Instance.inGameData.kill = kills;
+        MyProfile.Instance.MatchOverCall();
+        UnityEngine.SceneManagement.SceneManager.LoadScene(2);
+        Engine.Step();
+        Engine.Step();
+        return p;
+    }
+
+    [Fact]
+    public void LevelUpRewardsComeFromTheTitleDataOrTheBackendsAnswerAndItsVipPointsOpenTheVipScreen()
+    {
+        PlayerProfile p = EndMatchWithKills(2);
+        Assert.Equal("2", UILevelUp.Instance.Get<Text>("levelText").text);
+        Assert.Equal(new[] { "5 Diamonds", "Full Tank" }, RewardRows());
+        Assert.Equal((25UL, 5), ((ulong)p.diamond, (int)p.fuel));
+
+        // Another player's match, whose backend answers with its own rank-up: diamonds and VIP points.
+        Scene.Fresh();
+        UIRewardPopup.pending.Clear();
+        PlayFab.PlayFabClientAPI.RegisterCloudScript("matchOver", r => new LevelUpResponse { levelUp = true, level = 2, rankUp = true, rank = 2, rankRewards = new CurrencyResponse { dm = 3, vp = 5 }, success = true });
+        p = EndMatchWithKills(4);
+        Assert.Equal("Private", UILevelUp.Instance.Get<Text>("rankText").text);
+        Assert.Equal(new[] { "3 Diamonds", "5" }, RewardRows());
+        Assert.Equal((23UL, 5UL), ((ulong)p.diamond, (ulong)p.vp));
+        Scene.Menu<Button>("LevelUp/Close").onClick.Invoke();
+        Engine.Step();
+        Assert.True(Scene.Menu<Transform>("Vip").gameObject.activeSelf);
+        Assert.Equal("3 Diamonds", UIRewardPopup.Instance.Get<Text>("text").text);
+        PlayFab.PlayFabClientAPI.RegisterCloudScript("matchOver", null);
         Scene.NoExceptions();
     }
 
