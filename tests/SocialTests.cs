@@ -107,10 +107,30 @@ public class SocialTests
     }
 
     [Fact]
+    public void ARememberedSignInGetsItsWaitingRewardsInTheMenusRewardPopup()
+    {
+        PlayFabClientAPI.RegisterCloudScript("checkFbRewards", r => new Dictionary<string, string> { { "status", "OK" } });
+        PlayFabClientAPI.ClientLoggedIn = true;
+        // The SDK remembers the sign-in of an earlier session.
+        FB.SetLocalUser("10", "Ann");
+        FB.LogInWithReadPermissions(new[] { "public_profile" }, null);
+        Menu();
+        ulong diamond = MyProfile.Instance.profile.diamond;
+        Engine.Step();
+        Assert.Equal(diamond + 10, (ulong)MyProfile.Instance.profile.diamond);
+        Assert.True(UIRewardPopup.Instance.gameObject.activeSelf);
+        Assert.Contains("+10", UIRewardPopup.Instance.Get<Text>("text").text);
+        UIRewardPopup.Instance.Get<Button>("okButton").onClick.Invoke();
+        Assert.Contains("+500", UIRewardPopup.Instance.Get<Text>("text").text);
+        Scene.NoExceptions();
+    }
+
+    [Fact]
     public void AfterLogoutAnotherAccountSignsInWithOnlyItsOwnFriends()
     {
         FB.SetLocalUser("10", "Ann", ("11", "Bob"));
         Menu();
+        Engine.Step();
         fb.Login();
         fb.Logout();
         Assert.False(FB.IsLoggedIn);
@@ -155,8 +175,10 @@ public class SocialTests
     {
         FB.SetLocalUser("10", "Ann");
         Menu();
+        Engine.Step();
         fb.Login();
         Engine.Step();
+        Assert.NotNull(fb.ProfilePic);
         Assert.Same(fb.ProfilePic, Scene.Menu<RawImage>("MainMenu/ProfilePicture").texture);
 
         SceneManager.LoadScene(2);

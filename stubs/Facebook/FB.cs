@@ -56,10 +56,24 @@ namespace Facebook.Unity
             Mobile.AppInvites.Clear();
         }
 
+        // As the SDK, Init answers on a later frame, from an object of its own.
         public static void Init(InitDelegate onInitComplete = null, HideUnityDelegate onHideUnity = null, string authResponse = null)
         {
-            IsInitialized = true;
-            if (onInitComplete != null) onInitComplete();
+            var go = new GameObject("FacebookInit");
+            UnityEngine.Object.DontDestroyOnLoad(go);
+            go.AddComponent<InitAnswer>().onInitComplete = onInitComplete;
+        }
+
+        sealed class InitAnswer : MonoBehaviour
+        {
+            internal InitDelegate onInitComplete;
+
+            void Start()
+            {
+                IsInitialized = true;
+                Destroy(gameObject);
+                if (onInitComplete != null) onInitComplete();
+            }
         }
 
         // App events go to no one here.
