@@ -293,7 +293,7 @@ public class BattleScene
         float q = h / 2f;
         map.tankSpawn = Points("TankSpawn", new Vector3(-q, 0f, -q), new Vector3(q, 0f, q), new Vector3(-q, 0f, q), new Vector3(q, 0f, -q), new Vector3(0f, 0f, -q), new Vector3(0f, 0f, q));
         map.boatSpawn = Points("BoatSpawn", new Vector3(river, 0f, -q), new Vector3(river, 0f, q));
-        map.heliSpawn = Points("HeliSpawn", new Vector3(-q, 3f, 0f), new Vector3(q, 3f, 0f));
+        map.heliSpawn = Points("HeliSpawn", new Vector3(-q, 0f, 0f), new Vector3(q, 0f, 0f));
         map.barrelSpawn = new[] { new Vector3(-5f, 0f, 5f), new Vector3(5f, 0f, -5f), new Vector3(10f, 0f, 10f), new Vector3(-10f, 0f, -10f) };
         map.barrelAmount = 2;
         map.dominationPoints = new DominationPoint[3];

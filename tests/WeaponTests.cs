@@ -105,7 +105,8 @@ public class WeaponTests
         NetworkTank me = Me(2);
         Trails[] list = me.GetComponentInChildren<TrailsList>().Get<Trails[]>("trails");
         Assert.True(list.Single(t => t.type == MapSettings.Instance.terrainTypeSky).pe[0].enabled);
-        me.transform.position = new Vector3(21.5f, 0f, 8f);
+        // From its spawn by the river out over the water.
+        me.transform.position = MapSettings.Instance.heliSpawn[1].position + new Vector3(6.5f, 0f, 8f);
         Engine.Run(1f);
         Assert.True(list.Single(t => t.type == TerrainType.water).pe[0].enabled);
         Assert.False(list.Single(t => t.type == MapSettings.Instance.terrainTypeSky).pe[0].enabled);
