@@ -283,6 +283,10 @@ public class BattleScene
         Box("RampEast", root, "rampl", 25, east - 2f, east + 2f, -1f, 0f, -h, h).isTrigger = true;
         Transform bridge = Box("Bridge", root, "Untagged", 18, west - 1f, east + 1f, 1f, 1.4f, -2f, 2f).transform;
         Box("UnderBridge", bridge, "underBridge", 2, west, east, -1f, 0.9f, -2f, 2f).isTrigger = true;
+        // The layer matrix: shells (layers 8, 22 and 26) fly through that trigger, which vehicles feel, and
+        // those fired under the bridge start below the water's top.
+        foreach (int shells in new[] { 8, 22, 26 }) Physics.IgnoreLayerCollision(shells, 2);
+        Physics.IgnoreLayerCollision(22, 17);
 
         Transform[] Points(string name, params Vector3[] at)
         {

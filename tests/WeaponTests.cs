@@ -349,6 +349,19 @@ public class WeaponTests
     }
 
     [Fact]
+    public void AShellFiredUnderTheBridgeFliesOnToABoatBeyondIt()
+    {
+        NetworkTank me = Me(5, new Vector3(21.5f, 0f, 0f));
+        NetworkTank boat = Enemy(new Vector3(21.5f, 0f, 12f), 1);
+        Assert.True(me.tankController.underBridge);
+        Switch();
+        Input.SetButtonDown("Fire3");
+        Engine.Run(1f);
+        Assert.Equal(boat.playerHp - 2 * 28, (int)boat.hp);
+        Scene.NoExceptions();
+    }
+
+    [Fact]
     public void GrenadeBurstArcsIntoTheEnemyEachHittingDirectlyThenBlasting()
     {
         NetworkTank me = Me(3);

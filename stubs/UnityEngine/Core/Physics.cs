@@ -176,11 +176,12 @@ namespace UnityEngine
 
         static readonly List<Collider> colliders = new List<Collider>();
         static readonly HashSet<(Collider, Collider)> ignored = new HashSet<(Collider, Collider)>();
+        static readonly bool[,] ignoredLayers = new bool[32, 32];
         static Dictionary<(Collider, Collider), bool> contacts = new Dictionary<(Collider, Collider), bool>();
 
         internal static void Register(Collider c) { colliders.Add(c); }
         internal static void Unregister(Collider c) { colliders.Remove(c); }
-        internal static void ResetAll() { colliders.Clear(); ignored.Clear(); contacts.Clear(); queriesHitTriggers = true; }
+        internal static void ResetAll() { colliders.Clear(); ignored.Clear(); Array.Clear(ignoredLayers); contacts.Clear(); queriesHitTriggers = true; }
 
         static (Collider, Collider) Key(Collider a, Collider b) { return a.GetInstanceID() < b.GetInstanceID() ? (a, b) : (b, a); }
 
@@ -188,6 +189,12 @@ namespace UnityEngine
         {
             if (collider1 == null || collider2 == null) return;
             if (ignore) ignored.Add(Key(collider1, collider2)); else ignored.Remove(Key(collider1, collider2));
+        }
+
+        /// <summary>The layer collision matrix: colliders on these two layers send each other no contacts.</summary>
+        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
+        {
+            ignoredLayers[layer1, layer2] = ignoredLayers[layer2, layer1] = ignore;
         }
 
         static bool Usable(Collider c, int mask, QueryTriggerInteraction q)
@@ -250,7 +257,7 @@ namespace UnityEngine
                     Rigidbody ra = body[i], rbb = body[j];
                     if ((ra == null && rbb == null) || (ra != null && ra == rbb)) continue;
                     var key = Key(a, b);
-                    if (ignored.Contains(key) || !a.Overlaps(b)) continue;
+                    if (ignored.Contains(key) || ignoredLayers[a.gameObject.layer, b.gameObject.layer] || !a.Overlaps(b)) continue;
                     bool trigger = a.isTrigger || b.isTrigger;
                     if (!trigger && (ra == null || ra.isKinematic) && (rbb == null || rbb.isKinematic)) continue;
                     now[key] = trigger;
