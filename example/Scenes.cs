@@ -219,9 +219,14 @@ public class BattleScene
         var timers = Scenes.Add<PickupsTimers>("PickupsTimers", map.transform);
         timers.Set("prefab", Scenes.Add<Image>("Ring", timers.transform).gameObject);
         BuildHud();
-        // The squad of the map (TitleData switches it on), its units hidden until it spawns.
+        // The squad of the map (TitleData switches it on), its units hidden until it spawns: tagged as the
+        // weapons know them, their spheres reaching the height (0.8) that the vehicles' guns fire at.
         var squad = Scenes.Add<PhotonView>("Squad", null).gameObject.AddComponent<SquadController>();
-        squad.Set("unit", Scenes.Many<SquadUnit>("Unit", squad.transform, 3, u => u.Fill().gameObject.AddComponent<SphereCollider>().radius = 0.3f));
+        squad.Set("unit", Scenes.Many<SquadUnit>("Unit", squad.transform, 3, u =>
+        {
+            u.tag = "squadUnit";
+            u.Fill().gameObject.AddComponent<SphereCollider>().radius = 0.7f;
+        }));
 
         var pool = Scenes.Add<GamePool>("GamePool", null);
         Scenes.Many<LifeBar>("LifeBar", pool.transform, 12, bar =>

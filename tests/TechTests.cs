@@ -267,4 +267,21 @@ public class TechTests
         Assert.False(last.alive);
         Scene.NoExceptions();
     }
+
+    [Fact]
+    public void TheMachineGunShootsDownASquadUnitBeforeItComesClose()
+    {
+        NpcMatch.Start(2, 1);
+        NpcMatch.Park();
+        SquadController squad = SquadController.Instance;
+        Scene.RunUntil(() => squad.unit[0].alive, 4f);
+        NetworkTank me = Scene.Me;
+        SquadUnit unit = squad.unit[0];
+        me.transform.position = Vector3.Scale(unit.transform.position, new Vector3(1f, 0f, 1f)) + new Vector3(0f, 0f, -2.5f);
+        Input.SetAxis("Vertical2", 1f);
+        Scene.RunUntil(() => !unit.alive, 3f);
+        Assert.False(unit.alive);
+        Assert.Equal(me.playerHp, me.hp);
+        Scene.NoExceptions();
+    }
 }
