@@ -350,7 +350,6 @@ public class BattleScene
         Vector2 left = new Vector2(200f, 200f), right = new Vector2(Screen.width - 200f, 200f);
         joystick.Get<Image>("centerLeftImage").transform.position = left;
         joystick.Get<Image>("centerRightImage").transform.position = right;
-        BuildTutorialCanvas(joystick, weapons);
 
         var powerUps = Scenes.Add<PowerUpUI>("PowerUps", c);
         for (int i = 0; i < 4; i++)
@@ -407,6 +406,7 @@ public class BattleScene
         for (int i = 0; i < 8; i++) Scenes.Add<Image>("Flag", Scenes.Add<Text>("Name" + i, names.transform).transform);
         air.airStrikeCanvas.gameObject.SetActive(false);
         air.enabled = false;
+        BuildTutorialCanvas(joystick, weapons, air.airStrikeCanvas.transform);
 
         var flags = Scenes.Add<DominationFlags>("DominationFlags", c);
         for (int i = 0; i < 3; i++) Scenes.WithChildren(Scenes.Obj("Flag" + i, flags.transform), typeof(Image));
@@ -511,15 +511,16 @@ public class BattleScene
 
     /// <summary>
     /// The tutorial's canvas over the HUD controls (it switches itself off outside the tutorial): per
-    /// stage the controls shown, and per HUD step its hint hand and the control it points at.
+    /// stage the controls shown, and per HUD step its hint hand and the control it points at. The last
+    /// hand ("tap the target") points into the strike view, so it sits on that view's canvas.
     /// </summary>
-    static void BuildTutorialCanvas(TouchJoystick joystick, WeaponButtons weapons)
+    static void BuildTutorialCanvas(TouchJoystick joystick, WeaponButtons weapons, Transform strikeView)
     {
         Transform c = Scenes.Add<Canvas>("TutorialCanvas", null).transform;
         GameObject move = joystick.Get<Image>("centerLeftImage").gameObject, fire = joystick.Get<Image>("centerRightImage").gameObject;
         GameObject swap = weapons.Get<Button>("switchBtn").gameObject, nuke = weapons.offensiveBtn.gameObject;
         var hands = new GameObject[6];
-        for (int i = 0; i < hands.Length; i++) hands[i] = Scenes.Obj("Hand" + (TutorialHudState)i, c, false);
+        for (int i = 0; i < hands.Length; i++) hands[i] = Scenes.Obj("Hand" + (TutorialHudState)i, i == hands.Length - 1 ? strikeView : c, false);
         TutorialCanvasStates S(GameObject[] off = null, GameObject[] on = null, GameObject[] anim = null)
         {
             return new TutorialCanvasStates { turnOff = off ?? new GameObject[0], turnOn = on ?? new GameObject[0], animatedOn = anim ?? new GameObject[0] };

@@ -311,12 +311,13 @@ public class TutorialTests
 
         nuke.GetComponent<Button>().onClick.Invoke();
         Engine.Step();
-        Assert.True(hands[5].activeSelf && AirStrikeCamera.Instance.cam.enabled);
+        Assert.True(hands[5].activeInHierarchy && AirStrikeCamera.Instance.cam.enabled);
         Assert.False(hands[4].activeSelf);
         Vector3 tap = AirStrikeCamera.Instance.cam.WorldToScreenPoint(GamePool.Instance.vehicles[2].transform.position);
         Input.mousePosition = new Vector3(tap.x, tap.y, 0f);
         Input.SetButtonDown("Fire1");
         StepUntil(() => Tc.Get<Text>("npcText").text.StartsWith("Well done"), 3000);
+        Assert.False(hands[5].activeInHierarchy);
         Assert.Equal(1, (int)MyProfile.Instance.profile.tutorialStep);
         Assert.True(ResultScreen.data.matchEnded);
         Assert.Equal(MatchResult.win, ResultScreen.data.result);
