@@ -195,7 +195,8 @@ static class Program
             if (!resultLeft && result && result.isActiveAndEnabled && result.Get<GameObject>("buttonPanel").activeSelf)
             {
                 resultLeft = true;
-                result.OnClickContinue();
+                Say("result screen: you tap Continue");
+                result.Get<GameObject>("buttonPanel").transform.Find("Continue").GetComponent<Button>().onClick.Invoke();
             }
         }
     }

@@ -484,7 +484,7 @@ public class BattleScene
         board.Set("table", table).Fill().Get<GameObject>("continueButton").AddComponent<GameOverContinueBtn>();
     }
 
-    /// <summary>The result screen: a row per result type, the reward cells, VIP offer, league and rank.</summary>
+    /// <summary>The result screen: a row per result type, the reward cells, VIP offer, league and rank, and its buttons.</summary>
     public static void BuildResult(Transform c)
     {
         var result = Scenes.Add<ResultScreen>("ResultScreen", c);
@@ -498,6 +498,10 @@ public class BattleScene
             .Set("rankIcon", Scenes.Add<UIRankIcon>("Rank", result.transform).Fill())
             .Set("addSpeed", 2f)
             .Fill();
+        Transform buttons = result.Get<GameObject>("buttonPanel").transform;
+        Scenes.Add<Button>("Continue", buttons).onClick.AddListener(result.OnClickContinue);
+        Scenes.Add<Button>("Share", buttons).onClick.AddListener(result.OnClickShare);
+        Scenes.Add<Button>("VIP", buttons).onClick.AddListener(result.OnClickVIP);
     }
 
     /// <summary>A tech button: the Button itself, its count, icon, tint and cool-down bar.</summary>

@@ -136,10 +136,12 @@ public class HudScreenTests
         Engine.Run(1f);
         Assert.Equal(("+150", "+170"), (Xp(ResultRowType.kills).text, Xp(ResultRowType.total).text));
 
+        Transform buttons = result.Get<GameObject>("buttonPanel").transform;
+        Scene.RunUntil(() => buttons.gameObject.activeSelf, 5f);
         Facebook.Unity.FB.SharedLinks.Clear();
-        result.OnClickShare();
+        buttons.Find("Share").GetComponent<Button>().onClick.Invoke();
         Assert.Single(Facebook.Unity.FB.SharedLinks);
-        result.OnClickVIP();
+        buttons.Find("VIP").GetComponent<Button>().onClick.Invoke();
         Engine.Step();
         Engine.Step();
         Assert.True(Scene.Menu<Transform>("Store/IAP").gameObject.activeInHierarchy);
