@@ -359,7 +359,7 @@ public class BattleScene
         }
         powerUps.Set("glitchText", Scenes.WithChildren(Scenes.Obj("Glitch", c), typeof(Text)).AddComponent<GlitchText>());
         int states = Enum.GetValues(typeof(PlayerState)).Length;
-        powerUps.Set("normal", new Sprite[states]).Set("inverted", new Sprite[states]);
+        powerUps.Set("normal", Scenes.Sprites(states)).Set("inverted", Scenes.Sprites(states));
 
         BuildLeaderboard(c);
         BuildResult(c);
@@ -374,10 +374,10 @@ public class BattleScene
         var emojis = Scenes.Add<EmojiManager>("EmojiManager", c);
         emojis.Set("emojiPrefab", Scenes.WithChildren(Scenes.Obj("Emoji", emojis.transform, false), typeof(Image)));
         emojis.Get<GameObject>("emojiPrefab").AddComponent<Image>();
-        emojis.Set("emojis", new Sprite[4]);
+        emojis.Set("emojis", Scenes.Sprites(4));
 
         Scenes.Add<UISpriteManager>("UISpriteManager", c).sprites = Icons();
-        Scenes.Add<FlagsManager>("FlagsManager", c);
+        Scenes.Add<FlagsManager>("FlagsManager", c).Set("unknownFlag", Scenes.Sprites(1)[0]);
         Scenes.Add<HitSpark>("HitSpark", null).gameObject.AddComponent<ParticleSystem>();
         Scenes.Add<HitSparkVehicle>("HitSparkVehicle", null).gameObject.AddComponent<ParticleSystem>();
 

@@ -515,12 +515,13 @@ public class MatchTests
     public void AnEmojiPlaysOverTheTankAndChangeTeamMovesThePlayer()
     {
         Battle(MatchType.teamDeathMatch);
-        EmojiButtons.Instance.emojiId = 2;
-        EmojiButtons.Instance.chatPress = true;
+        EmojiButtons.Instance.Get<Button[]>("buttons")[2].onClick.Invoke();
         Engine.Run(0.04f);
         Assert.False(EmojiButtons.Instance.chatPress);
         Assert.True(Scene.Sent("SendMsg") > 0);
-        Assert.True(Scene.Me.myLifeBar.Get<Transform>("emojiCont").childCount > 0);
+        Sprite shown = Scene.Me.myLifeBar.Get<Transform>("emojiCont").GetComponentInChildren<Image>().sprite;
+        Assert.NotNull(shown);
+        Assert.Same(EmojiManager.Instance.Get<Sprite[]>("emojis")[2], shown);
 
         Scene.Me.photonView.RPC("ChangeTeam", PhotonTargets.All, (byte)PhotonNetwork.player.ID, (byte)Team.blue);
         Assert.Equal(Team.blue, Scene.Me.team);

@@ -416,6 +416,7 @@ public class WeaponTests
         Assert.Equal(1.5f, (float)wc.damageMultiMod);
         Transform slots = PowerUpUI.Instance.transform;
         Assert.True(slots.GetChild(0).gameObject.activeSelf && slots.GetChild(2).gameObject.activeSelf);
+        Assert.NotNull(slots.GetChild(2).GetChild(0).GetComponent<UnityEngine.UI.Image>().sprite);
         GameObject vfx = GameObject.Find(PlayerState.damageMulti + "(Clone)");
         Assert.True(vfx.activeSelf);
 
