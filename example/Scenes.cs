@@ -221,9 +221,14 @@ public class BattleScene
         var timers = Scenes.Add<PickupsTimers>("PickupsTimers", map.transform);
         timers.Set("prefab", Scenes.Add<Image>("Ring", timers.transform).gameObject);
         BuildHud();
-        // The squad of the map (TitleData switches it on), its units hidden until it spawns.
+        // The squad of the map (TitleData switches it on), its units hidden until it spawns: tagged as the
+        // weapons know them, their spheres reaching the height (0.8) that the vehicles' guns fire at.
         var squad = Scenes.Add<PhotonView>("Squad", null).gameObject.AddComponent<SquadController>();
-        squad.Set("unit", Scenes.Many<SquadUnit>("Unit", squad.transform, 3, u => u.Fill().gameObject.AddComponent<SphereCollider>().radius = 0.3f));
+        squad.Set("unit", Scenes.Many<SquadUnit>("Unit", squad.transform, 3, u =>
+        {
+            u.tag = "squadUnit";
+            u.Fill().gameObject.AddComponent<SphereCollider>().radius = 0.7f;
+        }));
 
         var pool = Scenes.Add<GamePool>("GamePool", null);
         Scenes.Many<LifeBar>("LifeBar", pool.transform, 12, bar =>
@@ -285,6 +290,10 @@ public class BattleScene
         Box("RampEast", root, "rampl", 25, east - 2f, east + 2f, -1f, 0f, -h, h).isTrigger = true;
         Transform bridge = Box("Bridge", root, "Untagged", 18, west - 1f, east + 1f, 1f, 1.4f, -2f, 2f).transform;
         Box("UnderBridge", bridge, "underBridge", 2, west, east, -1f, 0.9f, -2f, 2f).isTrigger = true;
+        // The layer matrix: shells (layers 8, 22 and 26) fly through that trigger, which vehicles feel, and
+        // those fired under the bridge start below the water's top.
+        foreach (int shells in new[] { 8, 22, 26 }) Physics.IgnoreLayerCollision(shells, 2);
+        Physics.IgnoreLayerCollision(22, 17);
 
         Transform[] Points(string name, params Vector3[] at)
         {
@@ -295,7 +304,7 @@ public class BattleScene
         float q = h / 2f;
         map.tankSpawn = Points("TankSpawn", new Vector3(-q, 0f, -q), new Vector3(q, 0f, q), new Vector3(-q, 0f, q), new Vector3(q, 0f, -q), new Vector3(0f, 0f, -q), new Vector3(0f, 0f, q));
         map.boatSpawn = Points("BoatSpawn", new Vector3(river, 0f, -q), new Vector3(river, 0f, q));
-        map.heliSpawn = Points("HeliSpawn", new Vector3(-q, 3f, 0f), new Vector3(q, 3f, 0f));
+        map.heliSpawn = Points("HeliSpawn", new Vector3(-q, 0f, 0f), new Vector3(q, 0f, 0f));
         map.barrelSpawn = new[] { new Vector3(-5f, 0f, 5f), new Vector3(5f, 0f, -5f), new Vector3(10f, 0f, 10f), new Vector3(-10f, 0f, -10f) };
         map.barrelAmount = 2;
         map.dominationPoints = new DominationPoint[3];
@@ -343,7 +352,6 @@ public class BattleScene
         Vector2 left = new Vector2(200f, 200f), right = new Vector2(Screen.width - 200f, 200f);
         joystick.Get<Image>("centerLeftImage").transform.position = left;
         joystick.Get<Image>("centerRightImage").transform.position = right;
-        BuildTutorialCanvas(joystick, weapons);
 
         var powerUps = Scenes.Add<PowerUpUI>("PowerUps", c);
         for (int i = 0; i < 4; i++)
@@ -353,7 +361,7 @@ public class BattleScene
         }
         powerUps.Set("glitchText", Scenes.WithChildren(Scenes.Obj("Glitch", c), typeof(Text)).AddComponent<GlitchText>());
         int states = Enum.GetValues(typeof(PlayerState)).Length;
-        powerUps.Set("normal", new Sprite[states]).Set("inverted", new Sprite[states]);
+        powerUps.Set("normal", Scenes.Sprites(states)).Set("inverted", Scenes.Sprites(states));
 
         BuildLeaderboard(c);
         BuildResult(c);
@@ -368,10 +376,10 @@ public class BattleScene
         var emojis = Scenes.Add<EmojiManager>("EmojiManager", c);
         emojis.Set("emojiPrefab", Scenes.WithChildren(Scenes.Obj("Emoji", emojis.transform, false), typeof(Image)));
         emojis.Get<GameObject>("emojiPrefab").AddComponent<Image>();
-        emojis.Set("emojis", new Sprite[4]);
+        emojis.Set("emojis", Scenes.Sprites(4));
 
         Scenes.Add<UISpriteManager>("UISpriteManager", c).sprites = Icons();
-        Scenes.Add<FlagsManager>("FlagsManager", c);
+        Scenes.Add<FlagsManager>("FlagsManager", c).Set("unknownFlag", Scenes.Sprites(1)[0]);
         Scenes.Add<HitSpark>("HitSpark", null).gameObject.AddComponent<ParticleSystem>();
         Scenes.Add<HitSparkVehicle>("HitSparkVehicle", null).gameObject.AddComponent<ParticleSystem>();
 
@@ -400,6 +408,7 @@ public class BattleScene
         for (int i = 0; i < 8; i++) Scenes.Add<Image>("Flag", Scenes.Add<Text>("Name" + i, names.transform).transform);
         air.airStrikeCanvas.gameObject.SetActive(false);
         air.enabled = false;
+        BuildTutorialCanvas(joystick, weapons, air.airStrikeCanvas.transform);
 
         var flags = Scenes.Add<DominationFlags>("DominationFlags", c);
         for (int i = 0; i < 3; i++) Scenes.WithChildren(Scenes.Obj("Flag" + i, flags.transform), typeof(Image));
@@ -479,7 +488,7 @@ public class BattleScene
         board.Set("table", table).Fill().Get<GameObject>("continueButton").AddComponent<GameOverContinueBtn>();
     }
 
-    /// <summary>The result screen: a row per result type, the reward cells, VIP offer, league and rank.</summary>
+    /// <summary>The result screen: a row per result type, the reward cells, VIP offer, league and rank, and its buttons.</summary>
     public static void BuildResult(Transform c)
     {
         var result = Scenes.Add<ResultScreen>("ResultScreen", c);
@@ -493,6 +502,10 @@ public class BattleScene
             .Set("rankIcon", Scenes.Add<UIRankIcon>("Rank", result.transform).Fill())
             .Set("addSpeed", 2f)
             .Fill();
+        Transform buttons = result.Get<GameObject>("buttonPanel").transform;
+        Scenes.Add<Button>("Continue", buttons).onClick.AddListener(result.OnClickContinue);
+        Scenes.Add<Button>("Share", buttons).onClick.AddListener(result.OnClickShare);
+        Scenes.Add<Button>("VIP", buttons).onClick.AddListener(result.OnClickVIP);
     }
 
     /// <summary>A tech button: the Button itself, its count, icon, tint and cool-down bar.</summary>
@@ -506,15 +519,16 @@ public class BattleScene
 
     /// <summary>
     /// The tutorial's canvas over the HUD controls (it switches itself off outside the tutorial): per
-    /// stage the controls shown, and per HUD step its hint hand and the control it points at.
+    /// stage the controls shown, and per HUD step its hint hand and the control it points at. The last
+    /// hand ("tap the target") points into the strike view, so it sits on that view's canvas.
     /// </summary>
-    static void BuildTutorialCanvas(TouchJoystick joystick, WeaponButtons weapons)
+    static void BuildTutorialCanvas(TouchJoystick joystick, WeaponButtons weapons, Transform strikeView)
     {
         Transform c = Scenes.Add<Canvas>("TutorialCanvas", null).transform;
         GameObject move = joystick.Get<Image>("centerLeftImage").gameObject, fire = joystick.Get<Image>("centerRightImage").gameObject;
         GameObject swap = weapons.Get<Button>("switchBtn").gameObject, nuke = weapons.offensiveBtn.gameObject;
         var hands = new GameObject[6];
-        for (int i = 0; i < hands.Length; i++) hands[i] = Scenes.Obj("Hand" + (TutorialHudState)i, c, false);
+        for (int i = 0; i < hands.Length; i++) hands[i] = Scenes.Obj("Hand" + (TutorialHudState)i, i == hands.Length - 1 ? strikeView : c, false);
         TutorialCanvasStates S(GameObject[] off = null, GameObject[] on = null, GameObject[] anim = null)
         {
             return new TutorialCanvasStates { turnOff = off ?? new GameObject[0], turnOn = on ?? new GameObject[0], animatedOn = anim ?? new GameObject[0] };

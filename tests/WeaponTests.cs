@@ -105,7 +105,8 @@ public class WeaponTests
         NetworkTank me = Me(2);
         Trails[] list = me.GetComponentInChildren<TrailsList>().Get<Trails[]>("trails");
         Assert.True(list.Single(t => t.type == MapSettings.Instance.terrainTypeSky).pe[0].enabled);
-        me.transform.position = new Vector3(21.5f, 0f, 8f);
+        // From its spawn by the river out over the water.
+        me.transform.position = MapSettings.Instance.heliSpawn[1].position + new Vector3(6.5f, 0f, 8f);
         Engine.Run(1f);
         Assert.True(list.Single(t => t.type == TerrainType.water).pe[0].enabled);
         Assert.False(list.Single(t => t.type == MapSettings.Instance.terrainTypeSky).pe[0].enabled);
@@ -348,6 +349,19 @@ public class WeaponTests
     }
 
     [Fact]
+    public void AShellFiredUnderTheBridgeFliesOnToABoatBeyondIt()
+    {
+        NetworkTank me = Me(5, new Vector3(21.5f, 0f, 0f));
+        NetworkTank boat = Enemy(new Vector3(21.5f, 0f, 12f), 1);
+        Assert.True(me.tankController.underBridge);
+        Switch();
+        Input.SetButtonDown("Fire3");
+        Engine.Run(1f);
+        Assert.Equal(boat.playerHp - 2 * 28, (int)boat.hp);
+        Scene.NoExceptions();
+    }
+
+    [Fact]
     public void GrenadeBurstArcsIntoTheEnemyEachHittingDirectlyThenBlasting()
     {
         NetworkTank me = Me(3);
@@ -402,6 +416,7 @@ public class WeaponTests
         Assert.Equal(1.5f, (float)wc.damageMultiMod);
         Transform slots = PowerUpUI.Instance.transform;
         Assert.True(slots.GetChild(0).gameObject.activeSelf && slots.GetChild(2).gameObject.activeSelf);
+        Assert.NotNull(slots.GetChild(2).GetChild(0).GetComponent<UnityEngine.UI.Image>().sprite);
         GameObject vfx = GameObject.Find(PlayerState.damageMulti + "(Clone)");
         Assert.True(vfx.activeSelf);
 
