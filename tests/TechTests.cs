@@ -235,13 +235,20 @@ public class TechTests
         Scene.NoExceptions();
     }
 
-    [Fact]
-    public void SquadSpawnsFromItsSeedHuntsThePlayerExplodesOnContactOrInAStrikeAndSyncsJoiners()
+    /// <summary>A free-for-all with one parked bot, once the map's squad has spawned.</summary>
+    static SquadController SquadMatch()
     {
         NpcMatch.Start(2, 1);
         NpcMatch.Park();
         SquadController squad = SquadController.Instance;
         Scene.RunUntil(() => squad.unit[0].alive, 4f);
+        return squad;
+    }
+
+    [Fact]
+    public void SquadSpawnsFromItsSeedHuntsThePlayerExplodesOnContactOrInAStrikeAndSyncsJoiners()
+    {
+        SquadController squad = SquadMatch();
         NetworkTank me = Scene.Me;
         Vector3[] first = squad.unit.Select(u => u.transform.position).ToArray();
         PhotonNetwork.ReceiveRpc(squad.photonView, "SpawnSquad", new Vector2(3f, 4f), (short)77);
@@ -271,10 +278,7 @@ public class TechTests
     [Fact]
     public void TheMachineGunShootsDownASquadUnitBeforeItComesClose()
     {
-        NpcMatch.Start(2, 1);
-        NpcMatch.Park();
-        SquadController squad = SquadController.Instance;
-        Scene.RunUntil(() => squad.unit[0].alive, 4f);
+        SquadController squad = SquadMatch();
         NetworkTank me = Scene.Me;
         SquadUnit unit = squad.unit[0];
         me.transform.position = Vector3.Scale(unit.transform.position, new Vector3(1f, 0f, 1f)) + new Vector3(0f, 0f, -2.5f);
