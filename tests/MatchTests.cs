@@ -308,6 +308,48 @@ public class MatchTests
         Scene.NoExceptions();
     }
 
+    static void Back()
+    {
+        Input.SetKeyDown(KeyCode.Escape);
+        Engine.Step();
+    }
+
+    [Fact]
+    public void TheBackButtonTogglesTheLeaveMenuInAMatchNotInTheTutorialAndLeavesTheEndScreens()
+    {
+        // A new player's Quick Match is the tutorial, where it opens nothing.
+        Engine.BuildScene(MenuScene.Build);
+        Engine.Step();
+        Scene.Menu<Button>("MainMenu/QuickMatch").onClick.Invoke();
+        Engine.Run(3f);
+        Assert.True(NetworkManager.tutorial);
+        Back();
+        Assert.False(TopBar.Instance.Get<GameObject>("menu").activeSelf);
+
+        Scene.Fresh(Map);
+        Battle(MatchType.freeForAll, 11f);
+        GameObject menu = TopBar.Instance.Get<GameObject>("menu");
+        Back();
+        Assert.True(menu.activeSelf);
+        Back();
+        Assert.False(menu.activeSelf);
+
+        // After the match: the scoreboard, the result screen, then the menu, once.
+        PhotonNetwork.ReceiveRpc(NetworkRoomManager.Instance.photonView, "ForceEnd");
+        Scene.RunUntil(() => GameLeaderboard.Instance.Get<GameObject>("continueButton").activeInHierarchy, 60f);
+        Back();
+        Assert.False(GameLeaderboard.Instance.gameObject.activeSelf);
+        Assert.True(ResultScreen.Instance.isActiveAndEnabled);
+        Back();
+        Engine.Step();
+        Assert.Equal("2", SceneManager.GetActiveScene().name);
+        UIManager ui = UIManager.Instance;
+        Back();
+        Engine.Run(1f);
+        Assert.Same(ui, UIManager.Instance);
+        Scene.NoExceptions();
+    }
+
     [Fact]
     public void PlayersJoiningGetTheMatchStateAndALeaversTankIsRemoved()
     {

@@ -28,6 +28,7 @@ namespace UnityEngine
         public static void SetAxis(string axisName, float value) { axes[axisName] = value; }
         // Down during the next frame only, up the frame after.
         public static void SetButtonDown(string buttonName) { buttonsNext.Add(buttonName); }
+        public static void SetKeyDown(KeyCode key) { keysNext.Add(key); }
         public static void SetTouches(params Touch[] touches) { touchList = touches ?? new Touch[0]; }
 
         internal static void BeginFrame()
