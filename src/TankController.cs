@@ -241,15 +241,18 @@ public class TankController : Photon.MonoBehaviour
     public bool TouchPickup(PickUpScript pickup)
     {
         if (!photonView.isMine || networkTank.dead || NetworkManager.matchOver) return false;
-        photonView.RPC("PickUp", PhotonTargets.All, pickup.id, (byte)pickup.type);
+        photonView.RPC("PickUp", PhotonTargets.All, pickup.id, (byte)pickup.type, pickup.transform.position, pickup.enableTime);
         return true;
     }
 
     [PunRPC]
-    void PickUp(short id, byte type)
+    void PickUp(short id, byte type, Vector3 at, float enableTime)
     {
-        // The first report wins: a pickup already taken gives nothing.
-        if (!PickupsManager.Instance || !PickupsManager.Instance.RemovePickup(id)) return;
+        // The first report wins: a pickup already taken gives nothing, nor does a new one that has
+        // since been given its id (another type, place or enable time).
+        PickUpScript p = System.Array.Find(FindObjectsOfType<PickUpScript>(), x => x.id == id);
+        if (!p || p.type != (PickUpList)type || p.transform.position != at || p.enableTime != enableTime ||
+            !PickupsManager.Instance.RemovePickup(id)) return;
         bool mine = networkTank.IsMineAndNotNpc;
         SoundName sound = SoundName.pickup_money;
         switch ((PickUpList)type)

@@ -170,8 +170,14 @@ public class PickupTests
         Assert.Equal(2.5f * me.playerShieldMulti, me.tankController.shieldMulti, 4);
         Assert.Equal(1.5f * me.playerSpeedMulti, me.tankController.Get<float>("speedMulti"), 4);
 
-        // A late report of a taken pickup gives nothing; a dead vehicle takes nothing.
-        PhotonNetwork.ReceiveRpc(me.photonView, "PickUp", (short)0, (byte)PickUpList.money);
+        // A late report of a taken pickup gives nothing, at once or after its id went to a new pickup
+        // of its type at its place, not yet due; a dead vehicle takes nothing.
+        object[] report = PhotonNetwork.sentRpcs.First(r => r.methodName == "PickUp" && (byte)r.args[1] == (byte)PickUpList.money).args;
+        PhotonNetwork.ReceiveRpc(me.photonView, "PickUp", report);
+        Manager.AddPickup(PickUpList.money, (Vector3)report[2], RoomTime + 5f);
+        Assert.Equal(report[0], Pickups.Single(x => x.gameObject.activeSelf).id);
+        PhotonNetwork.ReceiveRpc(me.photonView, "PickUp", report);
+        Assert.True(Pickups.Single(x => x.id == (short)report[0]).gameObject.activeSelf);
         Assert.Equal(cash + 100, (int)CashCounter.cash);
         NpcMatch.Hit(me, -300, bot.MyId());
         Engine.Step();
