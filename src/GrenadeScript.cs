@@ -179,8 +179,8 @@ public class GrenadeScript : MonoBehaviour {
 
 		GameObject hitObject = coll.gameObject;
 
-		// Only the owning client applies damage, so each hit sends one set of RPCs; other clients
-		// only show the blast through Explode.
+		// Only the owning client applies damage, so each hit sends one set of RPCs; other clients'
+		// copies only show the blast, through OnTriggerEnter.
 		if (isMine)
 		{
 			if (hitObject.CompareTag ("tank"))
@@ -250,8 +250,21 @@ public class GrenadeScript : MonoBehaviour {
 			else if (hitObject.CompareTag ("squadUnit")) // enemy squad unit
 			{
 				hitObject.GetComponent<SquadUnit> ().Explode ();
+
+				Explode();
 			}
 		}
+	}
+
+	/// <summary>
+	/// Other clients' copies are kinematic triggers (see GrenadeLauncherWeapon.GrenadeShoot), so they
+	/// get no collisions: they explode where they touch what the owner's copy explodes on.
+	/// </summary>
+	void OnTriggerEnter (Collider coll)
+	{
+		if (!isMine && (coll.CompareTag ("tank") || coll.CompareTag ("barrel") || coll.CompareTag ("defenseturret") || coll.CompareTag ("monster")
+			|| coll.CompareTag ("drone") || coll.CompareTag ("destructibleProp") || coll.CompareTag ("squadUnit")))
+			Explode ();
 	}
 
 	/// <summary>

@@ -236,9 +236,9 @@ public class TechTests
     }
 
     /// <summary>A free-for-all with one parked bot, once the map's squad has spawned.</summary>
-    static SquadController SquadMatch()
+    static SquadController SquadMatch(System.Action<PlayerProfile> profile = null)
     {
-        NpcMatch.Start(2, 1);
+        NpcMatch.Start(2, 1, profile);
         NpcMatch.Park();
         SquadController squad = SquadController.Instance;
         Scene.RunUntil(() => squad.unit[0].alive, 4f);
@@ -286,6 +286,23 @@ public class TechTests
         Scene.RunUntil(() => !unit.alive, 3f);
         Assert.False(unit.alive);
         Assert.Equal(me.playerHp, me.hp);
+        Scene.NoExceptions();
+    }
+
+    [Fact]
+    public void AGrenadeThatHitsASquadUnitBlowsItUpAndExplodesThere()
+    {
+        SquadController squad = SquadMatch(p => p.activeVehicle = 3);
+        NetworkTank me = Scene.Me;
+        SquadUnit unit = squad.unit[0];
+        me.transform.position = Vector3.Scale(unit.transform.position, new Vector3(1f, 0f, 1f)) + new Vector3(0f, 0f, -2f);
+        WeaponButtons.Instance.Get<Button>("switchBtn").onClick.Invoke();
+        Engine.Step(0.05f);
+        Input.SetButtonDown("Fire3");
+        Scene.RunUntil(() => !unit.alive, 1f);
+        Assert.False(unit.alive);
+        Assert.All(Object.FindObjectsOfType<GrenadeScript>(), g =>
+            Assert.True(g.exploded && (g.transform.position - unit.transform.position).magnitude < 1f));
         Scene.NoExceptions();
     }
 }

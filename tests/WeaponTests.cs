@@ -381,6 +381,21 @@ public class WeaponTests
     }
 
     [Fact]
+    public void AnotherPlayersGrenadeShowsItsBlastHereWhereItHitsABarrel()
+    {
+        Me(0, new Vector3(-20f, 0f, -20f));
+        Transform barrel = GamePool.Instance.barrels[0].transform;
+        NetworkTank enemy = Enemy(barrel.position + new Vector3(0f, 0f, -3f), 3);
+        PhotonNetwork.ReceiveRpc(enemy.photonView, "GrenadeShoot", 0f, (byte)enemy.MyId());
+        GrenadeScript g = Object.FindObjectsOfType<GrenadeScript>().First();
+        Assert.False(g.isMine);
+        Scene.RunUntil(() => g.exploded, 1f);
+        Assert.True(g.exploded);
+        Assert.InRange((g.transform.position - barrel.position).magnitude, 0f, 1.5f);
+        Scene.NoExceptions();
+    }
+
+    [Fact]
     public void ShieldDashCarriesTheBoatAndHitsEachTankOncePerDash()
     {
         NetworkTank me = Me(5, new Vector3(21.5f, 0f, -10f));
