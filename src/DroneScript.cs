@@ -110,7 +110,7 @@ public class DroneScript : Photon.MonoBehaviour
 
 	private void OnCollisionEnter(Collision coll)
 	{
-		if (coll.gameObject.CompareTag("tank") && photonView.isMine)
+		if (!dead && coll.gameObject.CompareTag("tank") && photonView.isMine)
 		{
 			NetworkTank nt = coll.transform.GetComponent<NetworkTank>();
 
@@ -157,7 +157,7 @@ public class DroneScript : Photon.MonoBehaviour
 		if (photonView.isMine && medicTimer > 1.5f && !follow.dead && follow.HpPercent < 1f)
 		{
 			medicTimer = 0;
-			photonView.RPC("DroneAction", PhotonTargets.AllBuffered, (byte)0, byte.MinValue);
+			photonView.RPC("DroneAction", PhotonTargets.All, (byte)0, byte.MinValue);
 		}
 		medicTimer += Time.deltaTime;
 	}

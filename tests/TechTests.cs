@@ -229,6 +229,13 @@ public class TechTests
         Scene.RunUntil(() => killer.hp < killer.playerHp, 5f);
         Assert.Equal(0.6f, HpPercent(killer), 2);
         Assert.True(medic.dead && suicide.dead);
+        // The spent drone, touched again before it goes, does not blow up again.
+        Vector3 at = killer.transform.position;
+        killer.transform.position = at + new Vector3(5f, 0f, 0f);
+        Engine.Step(0.05f);
+        killer.transform.position = at;
+        Engine.Step(0.05f);
+        Assert.Equal(0.6f, HpPercent(killer), 2);
         Assert.False(WeaponButtons.Instance.defensiveBlock);
         Engine.Run(3.5f, 0.05f);
         Assert.True(medic == null && suicide == null);
