@@ -310,6 +310,12 @@ public class AirStrike : Photon.MonoBehaviour
             if (!tank.dead && !monsterOnRadius.Contains(tank))
                 monsterOnRadius.Add(tank);
         }
+        if (coll.CompareTag("drone"))
+        {
+            DroneScript tank = coll.GetComponent<DroneScript>();
+            if (!tank.dead && !droneOnRadius.Contains(tank))
+                droneOnRadius.Add(tank);
+        }
     }
 
     void OnTriggerExit(Collider coll)
@@ -334,6 +340,12 @@ public class AirStrike : Photon.MonoBehaviour
             NPCMonster tank = coll.GetComponent<NPCMonster>();
             if (monsterOnRadius.Contains(tank))
                 monsterOnRadius.Remove(tank);
+        }
+        if (coll.CompareTag("drone"))
+        {
+            DroneScript tank = coll.GetComponent<DroneScript>();
+            if (droneOnRadius.Contains(tank))
+                droneOnRadius.Remove(tank);
         }
     }
 
@@ -475,9 +487,10 @@ public class AirStrike : Photon.MonoBehaviour
                     }
                     else
                     {
-                        // Dead or destroyed entries are removed during the loop, which can skip
-                        // the next entry in that pass.
+                        // Dead or destroyed entries are removed during the loop; j steps back so
+                        // the next entry is not skipped.
                         playerOnRadius.Remove(target);
+                        j--;
                     }
                 }
                 for (int j = 0; j < turretOnRadius.Count; j++)
@@ -499,6 +512,7 @@ public class AirStrike : Photon.MonoBehaviour
                     else
                     {
                         turretOnRadius.Remove(target);
+                        j--;
                     }
                 }
                 for (int j = 0; j < monsterOnRadius.Count; j++)
@@ -517,6 +531,7 @@ public class AirStrike : Photon.MonoBehaviour
                     else
                     {
                         monsterOnRadius.Remove(target);
+                        j--;
                     }
                 }
                 for (int j = 0; j < droneOnRadius.Count; j++)
@@ -534,6 +549,7 @@ public class AirStrike : Photon.MonoBehaviour
                     else
                     {
                         droneOnRadius.Remove(target);
+                        j--;
                     }
                 }
             }

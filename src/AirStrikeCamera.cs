@@ -113,6 +113,9 @@ public class AirStrikeCamera : MonoBehaviour
 			case Tech.ignis:
 				icon.sprite = UISpriteManager.Instance.sprites.GetWeapon(WeaponType.ignis);
 				break;
+			case Tech.abaddon:
+				icon.sprite = UISpriteManager.Instance.sprites.GetWeapon(WeaponType.abaddon);
+				break;
 		}
 
 		cam.enabled = true;

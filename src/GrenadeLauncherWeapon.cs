@@ -35,7 +35,7 @@ public class GrenadeLauncherWeapon : WeaponBase {
 	/// </summary>
 	public override void Dead() {
 		base.Dead();
-		CancelInvoke("CanFireAgain");
+		CancelInvoke("CoolDown");
 		CoolDown();
 	}
 

@@ -123,14 +123,14 @@ public class SuperWeaponMachineGun : Photon.MonoBehaviour
     void StopSuperWeaponMachineGun()
     {
         // Cleared before the active check so a later Shoot can send a new start even when this
-        // turret is currently hidden.
+        // turret is currently hidden; the loop sound stops there too, so a hidden turret's goes.
         shooting = false;
+        StopMachineGunSound();
         if (!turret.gameObject.activeSelf)
             return;
         if (machineGun.pSystemEmission.enabled && machineGun.gameObject.activeSelf)
         {
             machineGun.pSystemEmission.enabled = false;
         }
-        StopMachineGunSound();
     }
 }
