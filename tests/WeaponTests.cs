@@ -297,7 +297,9 @@ public class WeaponTests
         Vector3[] targets = Object.FindObjectsOfType<MissileScript>().Select(m => m.target).ToArray();
         Assert.Equal((int)Weapons(me).activeWeapon.weapon.burst, targets.Length);
         Assert.All(targets, t => Assert.True(Mathf.Abs(t.x - aim.x) <= 3f && Mathf.Abs(t.z - aim.y) <= 3f));
-        Assert.True(targets.Select(t => (new Vector2(t.x, t.z) - aim).magnitude).Distinct().Count() > 1);
+        // Each lands up to maxError off the aim, not all at one distance from it.
+        float[] off = targets.Select(t => (new Vector2(t.x, t.z) - aim).magnitude).ToArray();
+        Assert.True(off.Max() - off.Min() > 0.5f);
         Engine.Run(2f);
         Assert.True(enemy.hp < enemy.playerHp);
         Scene.NoExceptions();
