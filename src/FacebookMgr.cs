@@ -407,7 +407,7 @@ public class FacebookMgr : MonoBehaviour
             var friends = (List<object>)obj;
             CacheFriends(friends);
         }
-        if (Friends.Count > 0) GotInvitableFriends = true;
+        if (Friends != null && Friends.Count > 0) GotInvitableFriends = true;
     }
 
     /*

@@ -71,6 +71,12 @@ public class SocialTests
         Assert.Equal(new[] { "Bob", "Cid", "Dee", "", "", "" }, items.Select(i => i.friendName.text));
         Assert.Equal("https://graph.example/12/picture", items[1].friendImg.texture.name);
         Assert.Null(items[3].friendImg.texture);
+
+        // Friend answers without their data leave no friends cached, and the login goes through.
+        fb.Logout();
+        FB.AnswersWithoutData.UnionWith(new[] { "/me/friends", "/me/invitable_friends" });
+        login.onClick.Invoke();
+        Assert.Null(FacebookMgr.Friends);
         Scene.NoExceptions();
     }
 

@@ -32,6 +32,8 @@ namespace Facebook.Unity
         public static string AppLinkUrl = "https://fb.me/app";
         /// <summary>Host extra: ids of the friends who play the game (/me/friends lists them, /me/invitable_friends the others).</summary>
         public static readonly HashSet<string> AppUsers = new HashSet<string>();
+        /// <summary>Host extra: Graph paths that answer with no "data" entry.</summary>
+        public static readonly HashSet<string> AnswersWithoutData = new HashSet<string>();
 
         public static bool IsInitialized { get; private set; }
 
@@ -53,6 +55,7 @@ namespace Facebook.Unity
             AccessToken.CurrentAccessToken = null;
             SharedLinks.Clear();
             AppUsers.Clear();
+            AnswersWithoutData.Clear();
             Mobile.AppInvites.Clear();
         }
 
@@ -141,6 +144,7 @@ namespace Facebook.Unity
             {
                 return FacebookResult.Of(User(localUserId, localFirstName));
             }
+            if (AnswersWithoutData.Contains(path)) return FacebookResult.Of(new Dictionary<string, object>());
             if (path == "/me/friends" || path == "/me/invitable_friends")
             {
                 var data = new List<object>();
