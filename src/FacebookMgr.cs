@@ -428,7 +428,7 @@ public class FacebookMgr : MonoBehaviour
         if (debug) Debug.Log("AppInvite success! " + result.RawResult);
 
         object didComplete = false;
-        if (result.ResultDictionary.TryGetValue("didComplete", out didComplete))
+        if (result.ResultDictionary.TryGetValue("didComplete", out didComplete) && true.Equals(didComplete))
         {
             if (debug) Debug.Log("didComplete=" + didComplete);
             SoundManager.Instance.Play(SoundName.fill_fuel, 0);

@@ -161,8 +161,16 @@ public class SocialTests
         PlayerProfile p = MyProfile.Instance.profile;
         p.fuel = 1;
 
+        // An invite dialog closed without sending fills nothing.
+        FB.Mobile.InviteCompleted = false;
         invite.onClick.Invoke();
-        Assert.Equal("https://fb.me/APP_LINK_ID", FB.Mobile.AppInvites[0].ToString());
+        Assert.Equal(1, (int)p.fuel);
+        Engine.Step();
+        Assert.True(refill.activeSelf);
+
+        FB.Mobile.InviteCompleted = true;
+        invite.onClick.Invoke();
+        Assert.Equal("https://fb.me/APP_LINK_ID", FB.Mobile.AppInvites[1].ToString());
         Assert.Equal((int)p.fuelMax, (int)p.fuel);
         Engine.Step();
         Assert.False(refill.activeSelf);
@@ -171,7 +179,7 @@ public class SocialTests
         p.fuel = 1;
         fb.Login();
         invite.onClick.Invoke();
-        Assert.Equal(new Uri(FB.AppLinkUrl), FB.Mobile.AppInvites[1]);
+        Assert.Equal(new Uri(FB.AppLinkUrl), FB.Mobile.AppInvites[2]);
         Assert.Equal(1, (int)p.fuel);
         Scene.NoExceptions();
     }

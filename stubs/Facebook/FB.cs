@@ -57,6 +57,7 @@ namespace Facebook.Unity
             AppUsers.Clear();
             AnswersWithoutData.Clear();
             Mobile.AppInvites.Clear();
+            Mobile.InviteCompleted = true;
         }
 
         // As the SDK, Init answers on a later frame, from an object of its own.
@@ -170,11 +171,13 @@ namespace Facebook.Unity
         {
             /// <summary>Host extra: the app links invitations were sent for.</summary>
             public static readonly List<Uri> AppInvites = new List<Uri>();
+            /// <summary>Host extra: whether the invite dialog answers as completed (false: closed without sending).</summary>
+            public static bool InviteCompleted = true;
 
             public static void AppInvite(Uri appLinkUrl, Uri previewImageUrl = null, FacebookDelegate<IAppInviteResult> callback = null)
             {
                 AppInvites.Add(appLinkUrl);
-                if (callback != null) callback(FacebookResult.Of(new Dictionary<string, object> { { "didComplete", true } }));
+                if (callback != null) callback(FacebookResult.Of(new Dictionary<string, object> { { "didComplete", InviteCompleted } }));
             }
         }
     }
