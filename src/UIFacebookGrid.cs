@@ -65,7 +65,7 @@ public class UIFacebookGrid : MonoBehaviour
                     if (pictureTexture != null)
                     {
                         //cache this image
-                        FacebookMgr.FriendImages.Add(friendId, pictureTexture);
+                        FacebookMgr.FriendImages[friendId] = pictureTexture;
                         //update our current images
                         CachedFriendsRedraw();
                     }
