@@ -84,7 +84,7 @@ namespace DravaRio
 			userAttributes["test_device"] = DravaRioSDK.Instance.IsTestDevice.ToString().ToLower();
 			userAttributes["tp_sdk_version"] = TPSDKVersion.version;
 			userAttributes["version_name"] = TPDeviceInfo.GameVersion;
-			userAttributes["verison_code"] = TPDeviceInfo.GameBuildNumber;
+			userAttributes["version_code"] = TPDeviceInfo.GameBuildNumber;
 
             // Variables set on the SDK that can not be set after init has been called
 			SwrveComponent.Instance.Config.UserId = playerId;
