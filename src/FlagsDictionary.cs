@@ -31,9 +31,13 @@ public class FlagsDictionary : MonoBehaviour
     {
         if (_instance == null)
         {
-            // An extra copy never takes over the instance, but it still loads its own flags and
-            // persists.
             _instance = this;
+        }
+        else if (_instance != this)
+        {
+            // An extra copy (its scene loaded again) goes, so only the kept instance holds the flags.
+            Destroy(gameObject);
+            return;
         }
         DontDestroyOnLoad(gameObject);
 
