@@ -407,7 +407,7 @@ public class FacebookMgr : MonoBehaviour
             var friends = (List<object>)obj;
             CacheFriends(friends);
         }
-        if (Friends.Count > 0) GotInvitableFriends = true;
+        if (Friends != null && Friends.Count > 0) GotInvitableFriends = true;
     }
 
     /*
@@ -428,7 +428,7 @@ public class FacebookMgr : MonoBehaviour
         if (debug) Debug.Log("AppInvite success! " + result.RawResult);
 
         object didComplete = false;
-        if (result.ResultDictionary.TryGetValue("didComplete", out didComplete))
+        if (result.ResultDictionary.TryGetValue("didComplete", out didComplete) && true.Equals(didComplete))
         {
             if (debug) Debug.Log("didComplete=" + didComplete);
             SoundManager.Instance.Play(SoundName.fill_fuel, 0);

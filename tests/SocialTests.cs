@@ -71,6 +71,12 @@ public class SocialTests
         Assert.Equal(new[] { "Bob", "Cid", "Dee", "", "", "" }, items.Select(i => i.friendName.text));
         Assert.Equal("https://graph.example/12/picture", items[1].friendImg.texture.name);
         Assert.Null(items[3].friendImg.texture);
+
+        // Friend answers without their data leave no friends cached, and the login goes through.
+        fb.Logout();
+        FB.AnswersWithoutData.UnionWith(new[] { "/me/friends", "/me/invitable_friends" });
+        login.onClick.Invoke();
+        Assert.Null(FacebookMgr.Friends);
         Scene.NoExceptions();
     }
 
@@ -155,8 +161,16 @@ public class SocialTests
         PlayerProfile p = MyProfile.Instance.profile;
         p.fuel = 1;
 
+        // An invite dialog closed without sending fills nothing.
+        FB.Mobile.InviteCompleted = false;
         invite.onClick.Invoke();
-        Assert.Equal("https://fb.me/APP_LINK_ID", FB.Mobile.AppInvites[0].ToString());
+        Assert.Equal(1, (int)p.fuel);
+        Engine.Step();
+        Assert.True(refill.activeSelf);
+
+        FB.Mobile.InviteCompleted = true;
+        invite.onClick.Invoke();
+        Assert.Equal("https://fb.me/APP_LINK_ID", FB.Mobile.AppInvites[1].ToString());
         Assert.Equal((int)p.fuelMax, (int)p.fuel);
         Engine.Step();
         Assert.False(refill.activeSelf);
@@ -165,7 +179,7 @@ public class SocialTests
         p.fuel = 1;
         fb.Login();
         invite.onClick.Invoke();
-        Assert.Equal(new Uri(FB.AppLinkUrl), FB.Mobile.AppInvites[1]);
+        Assert.Equal(new Uri(FB.AppLinkUrl), FB.Mobile.AppInvites[2]);
         Assert.Equal(1, (int)p.fuel);
         Scene.NoExceptions();
     }

@@ -32,6 +32,8 @@ namespace Facebook.Unity
         public static string AppLinkUrl = "https://fb.me/app";
         /// <summary>Host extra: ids of the friends who play the game (/me/friends lists them, /me/invitable_friends the others).</summary>
         public static readonly HashSet<string> AppUsers = new HashSet<string>();
+        /// <summary>Host extra: Graph paths that answer with no "data" entry.</summary>
+        public static readonly HashSet<string> AnswersWithoutData = new HashSet<string>();
 
         public static bool IsInitialized { get; private set; }
 
@@ -53,7 +55,9 @@ namespace Facebook.Unity
             AccessToken.CurrentAccessToken = null;
             SharedLinks.Clear();
             AppUsers.Clear();
+            AnswersWithoutData.Clear();
             Mobile.AppInvites.Clear();
+            Mobile.InviteCompleted = true;
         }
 
         // As the SDK, Init answers on a later frame, from an object of its own.
@@ -141,6 +145,7 @@ namespace Facebook.Unity
             {
                 return FacebookResult.Of(User(localUserId, localFirstName));
             }
+            if (AnswersWithoutData.Contains(path)) return FacebookResult.Of(new Dictionary<string, object>());
             if (path == "/me/friends" || path == "/me/invitable_friends")
             {
                 var data = new List<object>();
@@ -166,11 +171,13 @@ namespace Facebook.Unity
         {
             /// <summary>Host extra: the app links invitations were sent for.</summary>
             public static readonly List<Uri> AppInvites = new List<Uri>();
+            /// <summary>Host extra: whether the invite dialog answers as completed (false: closed without sending).</summary>
+            public static bool InviteCompleted = true;
 
             public static void AppInvite(Uri appLinkUrl, Uri previewImageUrl = null, FacebookDelegate<IAppInviteResult> callback = null)
             {
                 AppInvites.Add(appLinkUrl);
-                if (callback != null) callback(FacebookResult.Of(new Dictionary<string, object> { { "didComplete", true } }));
+                if (callback != null) callback(FacebookResult.Of(new Dictionary<string, object> { { "didComplete", InviteCompleted } }));
             }
         }
     }
