@@ -123,7 +123,8 @@ public class SuperWeaponMachineGun : Photon.MonoBehaviour
     void StopSuperWeaponMachineGun()
     {
         // Cleared before the active check so a later Shoot can send a new start even when this
-        // turret is currently hidden; the loop sound stops there too, so a hidden turret's goes.
+        // turret is currently hidden; the loop sound stops there too, so a turret hidden while
+        // firing does not keep it playing.
         shooting = false;
         StopMachineGunSound();
         if (!turret.gameObject.activeSelf)
