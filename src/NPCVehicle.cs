@@ -990,14 +990,15 @@ public class NPCVehicle : Photon.MonoBehaviour {
 
     /// <summary>
     /// Bots move with the master client: the new one takes over physics and AI, others go
-    /// kinematic; all restart from patrol with cleared targets.
+    /// kinematic; all restart from patrol with cleared targets, except dead ones, which wait
+    /// for their revive.
     /// </summary>
     void OnMasterClientSwitched(PhotonPlayer newMasterClient)
     {
         if (newMasterClient == PhotonNetwork.player)
         {
             rig.isKinematic = false;
-            navAgent.enabled = true;
+            navAgent.enabled = !networkTank.dead;
 
             if(!networkTank.dead)
                 enabled = true;
@@ -1013,7 +1014,8 @@ public class NPCVehicle : Photon.MonoBehaviour {
         stuck = false;
         goinToPoint = false;
         StopAllCoroutines();
-        StartCoroutine(NPCRandomMovement());
+        if (!networkTank.dead)
+            StartCoroutine(NPCRandomMovement());
 
     }
 }

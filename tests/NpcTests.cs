@@ -101,6 +101,17 @@ public class NpcTests
         Engine.Step(0.05f);
         Assert.True(bot.enabled);
         Assert.False(bot.GetComponent<Rigidbody>().isKinematic);
+
+        // A bot that is dead when the master comes back neither drives nor hunts until it revives.
+        NpcMatch.Hit(NpcMatch.Bot(0), -100, 1);
+        Engine.Run(1f, 0.05f);
+        PhotonNetwork.SetMasterClient(other);
+        PhotonNetwork.SetMasterClient(PhotonNetwork.player);
+        Scene.Me.transform.position = bot.transform.position + new Vector3(8f, 0f, 0f);
+        Engine.Run(5f, 0.05f);
+        Assert.True(NpcMatch.Bot(0).dead);
+        Assert.False(bot.GetComponent<UnityEngine.AI.NavMeshAgent>().enabled);
+        Assert.Null(bot.targetPlayer);
         Scene.NoExceptions();
     }
 }
