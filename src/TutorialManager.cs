@@ -28,6 +28,7 @@ public class TutorialManager : MonoBehaviour
     public float startTime;
     private Trail line;
     private NavMeshPath path;
+    private Vector3[] corners;
     private int pathTarget;
     public static TutorialManager Instance;
     static System.Action adx;
@@ -64,8 +65,8 @@ public class TutorialManager : MonoBehaviour
         {
             object[] data = new object[1];
             // The random rotation is sent as a byte in the instantiation data so every client gets
-            // the same value; Range(0, 360) with ints gives 0 to 359.
-            data[0] = (byte)UnityEngine.Random.Range(0, 360);
+            // the same value; as for the match's barrels, 0 to 89 steps of four degrees.
+            data[0] = (byte)UnityEngine.Random.Range(0, 90);
             PhotonNetwork.InstantiateSceneObject("ExplosiveBarrel", barrels[i].position, Quaternion.identity, 0, data);
         }
         Invoke("SetArrow", 1f);
@@ -103,7 +104,7 @@ public class TutorialManager : MonoBehaviour
 
             // The arrow is reset when the player comes within 2 units of the path end (squared 4)
             // or moves more than about 17.3 units away from it (squared 300).
-            float dist2 = (CameraSmoothFollow.Instance.tankController.transform.position - path.corners[path.corners.Length - 1]).sqrMagnitude;
+            float dist2 = (CameraSmoothFollow.Instance.tankController.transform.position - corners[corners.Length - 1]).sqrMagnitude;
             if (dist2 < 4f || dist2 > 300)
             {
                 line.RemoveLine();
@@ -115,7 +116,7 @@ public class TutorialManager : MonoBehaviour
     }
     private bool ExistPath()
     {
-        return path != null && path.corners != null && path.corners.Length > 0;
+        return corners != null && corners.Length > 0;
     }
     private void EnemySighted()
     {
@@ -248,14 +249,14 @@ public class TutorialManager : MonoBehaviour
 
         // pathTarget counts up through the path corners; when it passes the last corner the arrow
         // stops and only the line trimming goes on.
-        if (!ExistPath() || path.corners.Length <= pathTarget)
+        if (!ExistPath() || corners.Length <= pathTarget)
             return;
 
-        pathLine.forward = (path.corners[pathTarget] - pathLine.position).normalized;
+        pathLine.forward = (corners[pathTarget] - pathLine.position).normalized;
         // The arrow moves along the path at 10 units per second and moves on to the next corner
         // once it is within 1 unit of it.
         pathLine.position += pathLine.forward * Time.deltaTime * 10f;
-        if ((pathLine.transform.position - path.corners[pathTarget]).sqrMagnitude < 1f)
+        if ((pathLine.transform.position - corners[pathTarget]).sqrMagnitude < 1f)
         {
             pathTarget += 1;
         }
@@ -337,11 +338,18 @@ public class TutorialManager : MonoBehaviour
             target.y = 1f;
             pathLine.transform.position = CameraSmoothFollow.Instance.tankController.transform.position;
             line.RemoveLine();
-            NavMesh.CalculatePath(pathLine.transform.position, target - Vector3.up, 1, path);
-            for (int i = 0; i < path.corners.Length; i++)
+            // With no path to the target (off the navmesh) the search is retried every second.
+            if (!NavMesh.CalculatePath(pathLine.transform.position, target - Vector3.up, 1, path))
+            {
+                Invoke("SetArrow", 1f);
+                return;
+            }
+            // path.corners gives a copy, so the lifted corners are kept in their own array.
+            corners = path.corners;
+            for (int i = 0; i < corners.Length; i++)
             {
                 // The corners are lifted slightly so the drawn line does not clip into the ground.
-                path.corners[i] += Vector3.up * .05f;
+                corners[i] += Vector3.up * .05f;
             }
             pathTarget = 0;
             pathLine.gameObject.SetActive(true);

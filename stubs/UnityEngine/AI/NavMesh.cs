@@ -12,7 +12,9 @@ namespace UnityEngine.AI
 
     public class NavMeshPath
     {
-        public Vector3[] corners = new Vector3[0];
+        internal Vector3[] m_Corners = new Vector3[0];
+        // As in Unity, each read gives a copy of the corners.
+        public Vector3[] corners => (Vector3[])m_Corners.Clone();
         public NavMeshPathStatus status = NavMeshPathStatus.PathInvalid;
     }
 
@@ -29,7 +31,7 @@ namespace UnityEngine.AI
 
         public static bool CalculatePath(Vector3 sourcePosition, Vector3 targetPosition, int areaMask, NavMeshPath path)
         {
-            path.corners = new[] { sourcePosition, targetPosition };
+            path.m_Corners = new[] { sourcePosition, targetPosition };
             path.status = NavMeshPathStatus.PathComplete;
             return true;
         }
