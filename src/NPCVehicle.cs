@@ -614,6 +614,8 @@ public class NPCVehicle : Photon.MonoBehaviour {
 
             if (photonView.isMine)
             {
+                // A bot sent to a point in this pass has not moved yet, so it is not tested for stuck.
+                bool sent = false;
                 //Check if its close to a weapon pickup
                 if (Random.value < chanceToPickup)
                 {
@@ -624,6 +626,7 @@ public class NPCVehicle : Photon.MonoBehaviour {
                     {
                         networkTank.myLifeBar.DebugText("going to pickup");
                         stuck = false;
+                        sent = true;
                         yield return StartCoroutine(GoToPoint(pickupPos, TargetType.pickup, 5));
                     }
                 }
@@ -652,6 +655,7 @@ public class NPCVehicle : Photon.MonoBehaviour {
                     {
                         //go to 1 domination point
                         networkTank.myLifeBar.DebugText("going to domination point");
+                        sent = true;
                         yield return StartCoroutine(GoToPoint(MapSettings.Instance.dominationPoints[pos].transform.position, TargetType.random, MapSettings.Instance.dominationPoints[pos].captureRadius));
                     }
                     
@@ -698,7 +702,7 @@ public class NPCVehicle : Photon.MonoBehaviour {
                 }
 
                 //test if stuck
-                if ((_transform.position - lastPos).sqrMagnitude < 1)
+                if (!sent && (_transform.position - lastPos).sqrMagnitude < 1)
                 {
                     stuck = true;
                 }
