@@ -103,9 +103,8 @@ public class FadeScript : MonoBehaviour
     /// <param name="fadeIn">If set to <c>true</c> fade in.</param>
     public void ShowForce(bool fadeIn)
     {
-        // Only a show cancels a running fade; hiding leaves it running, so a fade in progress can
-        // overwrite the zero alpha.
-        if (fadeIn && gameObject.activeSelf)
+        // Cancels a running fade, so it cannot overwrite the alphas set here.
+        if (gameObject.activeSelf)
         {
             StopAllCoroutines();
         }

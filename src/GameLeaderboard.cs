@@ -77,7 +77,7 @@ public class GameLeaderboard : MonoBehaviour
     {
         // Hides the touch joystick while the board covers play; it comes back on disable only if
         // the match is still running.
-        if (GameOverScript.Instance.gameOverScreen.activeSelf || (bool)NetworkManager.matchOver)
+        if (!GameOverScript.Instance.gameOverScreen.activeSelf && !(bool)NetworkManager.matchOver)
         {
             TouchJoystick.Instance.gameObject.SetActive(false);
         }

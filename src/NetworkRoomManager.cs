@@ -34,6 +34,7 @@ public class NetworkRoomManager : Photon.MonoBehaviour
     private float timeDobleCheck;
     private int matchTime;
     private float pingCheckTime;
+    private System.Collections.IEnumerator addingNpc;
     public static NetworkRoomManager Instance = null;
     public static MatchEndedPlayer winner;
     public Action LeaderBoardUpdate;
@@ -61,7 +62,7 @@ public class NetworkRoomManager : Photon.MonoBehaviour
             NetworkManager.Instance.SpawnBarrels();
         StopAllCoroutines();
         CancelInvoke("SendPing");
-        StartCoroutine(AddingNpc());
+        StartCoroutine(addingNpc = AddingNpc());
         InvokeRepeating("SendPing", 1, 5);
     }
 
@@ -387,10 +388,12 @@ public class NetworkRoomManager : Photon.MonoBehaviour
         int player = pla;
         if (enemy != Const.EnviromentPhotonId)
         {
+            // A killer no longer in the table drops the report in every mode, as SameTeam counts
+            // him as a team mate in team modes.
+            if (!matchInfo.ContainsKey(enemy))
+                return;
             if (enemy == player || !SameTeam(enemy, player))
             {
-                if (!matchInfo.ContainsKey(enemy))
-                    return;
                 int sum = 0;
                 if (enemy != player)
                 {
@@ -613,12 +616,12 @@ public class NetworkRoomManager : Photon.MonoBehaviour
     {
         try
         {
-            StopCoroutine(AddingNpc());
+            StopCoroutine(addingNpc);
         }
         catch
         {
         }
-        StartCoroutine(AddingNpc());
+        StartCoroutine(addingNpc = AddingNpc());
     }
     #endregion
     public void UserDisconnected(PhotonPlayer p)

@@ -160,23 +160,29 @@ public class PlayerVFXPool : MonoBehaviour {
     }
 
     /// <summary>
-    /// A time of 0 means the duration comes from GetTime. The first entry of the type that is idle
-    /// or already on this player wins, so one player gets its effect refreshed rather than doubled.
+    /// A time of 0 means the duration comes from GetTime. An entry of the type already on this
+    /// player is refreshed, else the first idle one starts, so one player's effect is never doubled.
     /// </summary>
     public void StartVFX(NetworkTank player, PlayerState type, float time = 0f)
     {
+        int idle = -1;
         for (int i = 0; i < pool.Count; i++)
         {
             if (!pool[i].vfx.activeSelf && pool[i].type == type)
             {
-                pool[i].Start(player, time == 0 ? GetTime(type) : time);
-                return;
+                if (idle == -1)
+                    idle = i;
             }
             else if(pool[i].vfx.activeSelf && pool[i].type == type && pool[i].linkedPlayer == player)
             {
                 pool[i].ResetTime(time == 0 ? GetTime(type) : time);
                 return;
             }
+        }
+        if (idle != -1)
+        {
+            pool[idle].Start(player, time == 0 ? GetTime(type) : time);
+            return;
         }
 
         // When no entry matches, the pool grows by one.

@@ -89,7 +89,8 @@ public class TrailEmitter : MonoBehaviour {
 			
 			lastPos = pos;
 
-			if(dist >= delt)
+			// A rate of zero leaves the spacing at zero and emits nothing by distance.
+			if(delt > 0f && dist >= delt)
 			{
 				// With spacing 0.25 and 1.1 travelled, div is 4, and particles land at 0, 1/4, 2/4
 				// and 3/4 of the way from the last emit point. The remainder is dropped.
