@@ -293,7 +293,8 @@ public class TutorialManager : MonoBehaviour
             Vector3 v = PickupsManager.Instance.GetNearestPickup(CameraSmoothFollow.Instance.tankController, 40f, true);
             Vector3 e = GamePool.Instance.ClosestEnemy(CameraSmoothFollow.Instance.tankController.transform, false, false);
             d = (v - CameraSmoothFollow.Instance.tankController.transform.position).sqrMagnitude;
-            if (d < dist)
+            // Vector3.zero is GetNearestPickup's no-pickup signal.
+            if (v != Vector3.zero && d < dist)
             {
                 dist = d;
                 target = v;
