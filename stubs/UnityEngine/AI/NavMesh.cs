@@ -1,13 +1,9 @@
 // Stand-in for UnityEngine.AI: NavMeshAgent moving straight toward its destination on a flat, open NavMesh.
 namespace UnityEngine.AI
 {
-    public enum NavMeshPathStatus { PathComplete = 0, PathInvalid = 2 }
-
     public struct NavMeshHit
     {
         public Vector3 position;
-        public float distance;
-        public bool hit;
     }
 
     public class NavMeshPath
@@ -15,24 +11,20 @@ namespace UnityEngine.AI
         internal Vector3[] m_Corners = new Vector3[0];
         // As in Unity, each read gives a copy of the corners.
         public Vector3[] corners => (Vector3[])m_Corners.Clone();
-        public NavMeshPathStatus status = NavMeshPathStatus.PathInvalid;
     }
 
     // Every point is on the mesh and every path is the straight line.
     public static class NavMesh
     {
-        public const int AllAreas = -1;
-
         public static bool SamplePosition(Vector3 sourcePosition, out NavMeshHit hit, float maxDistance, int areaMask)
         {
-            hit = new NavMeshHit { position = sourcePosition, distance = 0f, hit = true };
+            hit = new NavMeshHit { position = sourcePosition };
             return true;
         }
 
         public static bool CalculatePath(Vector3 sourcePosition, Vector3 targetPosition, int areaMask, NavMeshPath path)
         {
             path.m_Corners = new[] { sourcePosition, targetPosition };
-            path.status = NavMeshPathStatus.PathComplete;
             return true;
         }
     }
@@ -45,18 +37,16 @@ namespace UnityEngine.AI
         public float radius = 0.5f;
         public float height = 2f;
         public float baseOffset;
-        public float stoppingDistance;
         public bool autoTraverseOffMeshLink = true;
         public bool autoRepath = true;
-        public int areaMask = NavMesh.AllAreas;
-        public bool isStopped;
+        public int areaMask = -1;
+        bool isStopped;
 
         Vector3 m_Destination;
         Vector3 m_Velocity;
         bool m_HasPath;
 
-        public bool isOnNavMesh => isActiveAndEnabled;
-        public Vector3 velocity { get { return m_Velocity; } set { m_Velocity = value; } }
+        public Vector3 velocity { get { return m_Velocity; } }
 
         // The agent's position on the mesh: the transform lowered by baseOffset.
         public Vector3 nextPosition
@@ -67,7 +57,7 @@ namespace UnityEngine.AI
 
         public bool SetDestination(Vector3 target)
         {
-            if (!isOnNavMesh) return false;
+            if (!isActiveAndEnabled) return false;
             m_Destination = target;
             m_HasPath = true;
             return true;
@@ -82,7 +72,7 @@ namespace UnityEngine.AI
             if (!m_HasPath || isStopped || dt <= 0f) { m_Velocity = Vector3.zero; return; }
             Vector3 to = m_Destination - nextPosition;
             to.y = 0f;
-            float left = to.magnitude - stoppingDistance;
+            float left = to.magnitude;
             if (left <= 1e-4f) { m_Velocity = Vector3.zero; return; }
             Vector3 dir = to / to.magnitude;
             float v = acceleration > 0f ? Mathf.MoveTowards(m_Velocity.magnitude, speed, acceleration * dt) : speed;
