@@ -76,12 +76,12 @@ public class DroneScript : Photon.MonoBehaviour
 
 			if (follow == null && !searching)
 				StartCoroutine(FindOwner());
-			else if (follow && follow.dead)
-				wasDead = true;
 			return;
 		}
 
-		if (wasDead)
+		if (follow.dead)
+			wasDead = true;
+		else if (wasDead)
 		{
 			wasDead = false;
 			IgnorePlayerCollider();

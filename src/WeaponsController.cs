@@ -15,6 +15,7 @@ public class WeaponsController : Photon.MonoBehaviour {
 	public ObscuredFloat damageMultiMod = (ObscuredFloat)1f;
 	[HideInInspector]
 	public ObscuredFloat bulletDelayMod = (ObscuredFloat)1f;
+	private ObscuredFloat empDelayMod = (ObscuredFloat)1f;
 	
 	private void Awake () {
 		tankController = GetComponent<TankController>();
@@ -207,8 +208,8 @@ public class WeaponsController : Photon.MonoBehaviour {
 
 	public void EMPAffect(float amount, float duration) {
 		// amount raises the delay, e.g. amount 0.5 with base 1 gives 1.5, slowing fire; it
-		// overwrites any haste pickup.
-		bulletDelayMod = (1f + amount) * networkTank.playerDelayMulti;
+		// overwrites any haste pickup, which comes back if it outlasts the EMP.
+		bulletDelayMod = empDelayMod = (1f + amount) * networkTank.playerDelayMulti;
 		if (IsInvoking("EMPAffetReset")) CancelInvoke("EMPAffetReset");
 		Invoke("EMPAffetReset", duration);
 	}
@@ -245,12 +246,12 @@ public class WeaponsController : Photon.MonoBehaviour {
 
 	private void BulletDelayReset() {
 		if (IsInvoking("BulletDelayReset")) CancelInvoke("BulletDelayReset");
-		bulletDelayMod = networkTank.playerDelayMulti;
+		bulletDelayMod = IsInvoking("EMPAffetReset") ? empDelayMod : networkTank.playerDelayMulti;
 	}
 
 	private void EMPAffetReset() {
 		if (IsInvoking("EMPAffetReset")) CancelInvoke("EMPAffetReset");
-		bulletDelayMod = networkTank.playerDelayMulti;
+		bulletDelayMod = IsInvoking("BulletDelayReset") ? PickUps.pickups[PickUpList.bulletDelayMulti].mod * networkTank.playerDelayMulti : networkTank.playerDelayMulti;
 	}
 
 	[PunRPC]
