@@ -233,6 +233,7 @@ public class FacebookMgr : MonoBehaviour
             },
             (error) =>
             {
+                Debug.LogError("CheckRewards Error: " + error.ErrorMessage);
             });
         }
     }
