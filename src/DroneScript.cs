@@ -314,7 +314,7 @@ public class DroneScript : Photon.MonoBehaviour
 							}
 						}
 
-						if (target == null || target.IsMineAndNotNpc)
+						if (target == null || (target.IsMineAndNotNpc && photonView.isMine))
 						{
 							Die();
 							return;

@@ -242,6 +242,32 @@ public class TechTests
         Scene.NoExceptions();
     }
 
+    [Fact]
+    public void AnotherPlayersSuicideDroneChasesHisKillerOnTheKillersScreenTooAndBlowsUpWhenItsOwnerSaysSo()
+    {
+        NpcMatch.Start(2, 1);
+        NpcMatch.Park();
+        NetworkTank me = Scene.Me;
+        PhotonPlayer ann = PhotonNetwork.AddRemotePlayer("Ann");
+        object[] data = { "US", false, (byte)0, (byte)0, (byte)0, (byte)0, (byte)0, (byte)0, (byte)0, (byte)0, (byte)0, (byte)0, (byte)0 };
+        Vector3 at = me.transform.position + new Vector3(8f, 0f, 0f);
+        NetworkTank annTank = PhotonNetwork.InstantiateRemote(ann, Catalog.Instance.GetVehicleType(0).ToString(), at, Quaternion.identity, data).GetComponent<NetworkTank>();
+        Engine.Step();
+        PhotonNetwork.ReceiveRpc(annTank.photonView, "Revive", at, false);
+        DroneScript drone = PhotonNetwork.InstantiateRemote(ann, "Tech/Strike_droneSuicide", at, Quaternion.identity, new object[] { (byte)1, PhotonNetwork.time }).GetComponent<DroneScript>();
+        Engine.Run(1f, 0.05f);
+
+        // I kill Ann, and her client sends her drone after me.
+        PhotonNetwork.ReceiveRpc(annTank.photonView, "AddDamage", (short)-100, (byte)me.MyId(), (byte)WeaponType.cannon, (byte)0);
+        PhotonNetwork.ReceiveRpc(drone.photonView, "DroneAction", (byte)0, (byte)me.MyId());
+        Engine.Run(1.5f, 0.05f);
+        Assert.False(drone.dead);
+        Assert.InRange((drone.transform.position - me.transform.position).magnitude, 0f, 1.5f);
+        PhotonNetwork.ReceiveRpc(drone.photonView, "DroneAction", (byte)1, byte.MinValue);
+        Assert.True(drone.dead);
+        Scene.NoExceptions();
+    }
+
     /// <summary>A free-for-all with one parked bot, once the map's squad has spawned.</summary>
     static SquadController SquadMatch(System.Action<PlayerProfile> profile = null)
     {
