@@ -166,7 +166,8 @@ public class NetworkManager : MonoBehaviour {
                     currentVehicle.GetComponent<NetworkTank>().photonView.RPC("UserPaused", PhotonTargets.Others);
                 }
 
-                NetworkRoomManager.Instance.CheckAndUnHide();
+                if (NetworkRoomManager.Instance)
+                    NetworkRoomManager.Instance.CheckAndUnHide();
             }
             else
             {

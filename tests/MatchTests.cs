@@ -439,6 +439,17 @@ public class MatchTests
         Engine.Step();
         Assert.Equal("0", SceneManager.GetActiveScene().name);
         Scene.NoExceptions();
+
+        // A pause while the match is still being found comes back to the search.
+        Scene.Fresh(Map);
+        SceneManager.LoadScene(Map);
+        Scene.RunUntil(() => PhotonNetwork.connected, 1f);
+        Assert.Null(NetworkRoomManager.Instance);
+        Engine.Pause(true);
+        Engine.Pause(false);
+        Scene.RunUntil(() => NetworkRoomManager.Instance, 2f);
+        Assert.NotNull(NetworkRoomManager.Instance);
+        Scene.NoExceptions();
     }
 
     [Fact]
