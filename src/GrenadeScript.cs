@@ -196,7 +196,7 @@ public class GrenadeScript : MonoBehaviour {
 
 						// A direct hit scales damage by directHitMulti and the type bonus, e.g. 10
 						// × 1.2 × 1 = 12.
-						target.photonView.RPC ("AddDamage", PhotonTargets.All, (short)(bulletDamage * directHitMulti * bonusMultiplier), (byte)shooterId, (byte)8, Utils.ByteAngle (target.transform.position, coll.contacts[0].point) );
+						target.photonView.RPC ("AddDamage", PhotonTargets.All, (short)(bulletDamage * directHitMulti * bonusMultiplier), (byte)shooterId, (byte)WeaponType.grenadeLauncher, Utils.ByteAngle (target.transform.position, coll.contacts[0].point) );
 					}
 				}
 
@@ -215,7 +215,7 @@ public class GrenadeScript : MonoBehaviour {
 				int defOwner = target.owner;
 
 				if (defOwner != shooterId && !NetworkRoomManager.Instance.SameTeam(defOwner, shooterId))
-					target.photonView.RPC ("AddTurretDamage", PhotonTargets.All, (short)(bulletDamage * directHitMulti), (byte)shooterId, (byte)8 );
+					target.photonView.RPC ("AddTurretDamage", PhotonTargets.All, (short)(bulletDamage * directHitMulti), (byte)shooterId, (byte)WeaponType.grenadeLauncher );
 
 				Explode();
 			}
@@ -226,7 +226,7 @@ public class GrenadeScript : MonoBehaviour {
 				int targetOwner = target.owner;
 
 				if (targetOwner != shooterId && !NetworkRoomManager.Instance.SameTeam(targetOwner, shooterId))
-					target.photonView.RPC ("AddMonsterDamage", PhotonTargets.All, (short)(bulletDamage * directHitMulti), (byte)shooterId, (byte)8 );
+					target.photonView.RPC ("AddMonsterDamage", PhotonTargets.All, (short)(bulletDamage * directHitMulti), (byte)shooterId, (byte)WeaponType.grenadeLauncher );
 
 				Explode();
 			}
@@ -347,7 +347,7 @@ public class GrenadeScript : MonoBehaviour {
 							float bonusMultiplier = TitleData.GetDamageBonus(shooterType, target.tankController.preferedType);
 							// Blast damage leaves out directHitMulti, so it is lower than a direct
 							// hit.
-							target.photonView.RPC ("AddDamage", PhotonTargets.All, (short)(bulletDamage * bonusMultiplier), (byte)shooterId, (byte)8, Utils.ByteAngle (target.transform.position, transform.position));
+							target.photonView.RPC ("AddDamage", PhotonTargets.All, (short)(bulletDamage * bonusMultiplier), (byte)shooterId, (byte)WeaponType.grenadeLauncher, Utils.ByteAngle (target.transform.position, transform.position));
 						}
 					}
 				}
@@ -376,12 +376,12 @@ public class GrenadeScript : MonoBehaviour {
 						case "monster": // monster
 							NPCMonster monster = GamePool.Instance.superWeapons[i].GetComponent<NPCMonster>();
 							if (monster && !NetworkRoomManager.Instance.SameTeam(monster.owner, shooterId))
-								monster.photonView.RPC("AddMonsterDamage", PhotonTargets.All, (short)bulletDamage, (byte)shooterId, (byte)8);
+								monster.photonView.RPC("AddMonsterDamage", PhotonTargets.All, (short)bulletDamage, (byte)shooterId, (byte)WeaponType.grenadeLauncher);
 							break;
 						case "defenseturret": // defense turret
 							DefenseTurret turret = GamePool.Instance.superWeapons[i].GetComponent<DefenseTurret>();
 							if (turret && !NetworkRoomManager.Instance.SameTeam(turret.owner, shooterId))
-								turret.photonView.RPC("AddTurretDamage", PhotonTargets.All, (short)bulletDamage, (byte)shooterId, (byte)8);
+								turret.photonView.RPC("AddTurretDamage", PhotonTargets.All, (short)bulletDamage, (byte)shooterId, (byte)WeaponType.grenadeLauncher);
 							break;
 						case "drone": // small drone
 							DroneScript drone = GamePool.Instance.superWeapons[i].GetComponent<DroneScript>();

@@ -70,7 +70,7 @@ public class SquadUnit : MonoBehaviour {
             // Only the tank's owner reports the hit, so damage is sent once.
             if (photonView.isMine)
             {
-                photonView.RPC("AddDamage", PhotonTargets.All, (short)-controller.damage, Const.EnviromentPhotonId, (byte)107, Utils.ByteAngle(photonView.transform.position, transform.position));
+                photonView.RPC("AddDamage", PhotonTargets.All, (short)-controller.damage, Const.EnviromentPhotonId, (byte)WeaponType.droneSuicide, Utils.ByteAngle(photonView.transform.position, transform.position));
                 Explode();
             }
 
