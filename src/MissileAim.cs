@@ -32,8 +32,8 @@ public class MissileAim : MonoBehaviour
             release.transform.localScale = Vector3.one * Mathf.Sin (Time.time * 10f)/10f + Vector3.one;
         }
 
-        // 131072 is 1 << 17, so only colliders on layer 17 can place the marker.
-        if (Physics.Raycast (RectTransformUtility.ScreenPointToRay(CameraSmoothFollow.Instance.cam, TouchJoystick.touchPos), out hit, Mathf.Infinity, 131072)) {
+        // Only colliders on the floor layer (17) can place the marker.
+        if (Physics.Raycast (RectTransformUtility.ScreenPointToRay(CameraSmoothFollow.Instance.cam, TouchJoystick.touchPos), out hit, Mathf.Infinity, GameParams.Instance.floor.value)) {
             pos = hit.point;
             // Flattened to a fixed height so the marker sits just above the ground whatever was
             // hit.

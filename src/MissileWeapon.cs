@@ -18,7 +18,7 @@ public class MissileWeapon : WeaponBase
         // Fires only on touch release, and never while under a bridge.
         if (canShoot && !tankController.underBridge && onRelease) {
             RaycastHit targetHit;
-            if (Physics.Raycast (ray, out targetHit, Mathf.Infinity, 131072)) {
+            if (Physics.Raycast (ray, out targetHit, Mathf.Infinity, GameParams.Instance.floor.value)) {
                 Vector2 target = new Vector2 (targetHit.point.x, targetHit.point.z);
 
                 // Owner id and seed are sent as bytes, so ids above 255 would wrap; the seed is
