@@ -100,7 +100,7 @@ public class CannonWeapon : WeaponBase {
 			// Spread grows with time into the burst: the cone half-width is minError plus maxError
 			// times shootTime/errorTime, e.g. minError 2, maxError 6, errorTime 1 and shootTime
 			// 0.5 give plus or minus 5 degrees.
-			tempBullet.transform.rotation = Quaternion.Euler (0, turret.eulerAngles.y + ((float)rand.NextDouble() - .5f) * 2 * ((float)weapon.maxError * shootTime / (float)weapon.errorTime + (float)weapon.minError), 0);
+			tempBullet.transform.rotation = Quaternion.Euler (0, turret.eulerAngles.y + ((float)rand.NextDouble() - .5f) * 2 * (weapon.maxError * shootTime / weapon.errorTime + weapon.minError), 0);
 
 			// Add impact to the tank
 			networkTank.AddImpactForce(turret.transform.forward, WeaponType.cannon);

@@ -215,7 +215,7 @@ public class DroneScript : Photon.MonoBehaviour
 						NetworkTank nt = GamePool.Instance.vehicles[i].GetComponent<NetworkTank>();
 
 						if (!nt.dead && !nt.IsMineAndNotNpc)
-							nt.photonView.RPC("AddDamage", PhotonTargets.All, (short)-(int)attack, (byte)owner, (byte)(int)wType, (byte)Utils.ByteAngle(nt.transform.position, transform.position));
+							nt.photonView.RPC("AddDamage", PhotonTargets.All, (short)-(int)attack, (byte)owner, (byte)wType, Utils.ByteAngle(nt.transform.position, transform.position));
 					}
 				}
 			}
@@ -242,10 +242,10 @@ public class DroneScript : Photon.MonoBehaviour
 						switch (GamePool.Instance.superWeapons[i].tag)
 						{
 							case "monster":
-								GamePool.Instance.superWeapons[i].GetPhotonView().RPC("AddMonsterDamage", PhotonTargets.All, (short)-(int)attack, (byte)owner, (byte)(int)wType);
+								GamePool.Instance.superWeapons[i].GetPhotonView().RPC("AddMonsterDamage", PhotonTargets.All, (short)-(int)attack, (byte)owner, (byte)wType);
 								break;
 							case "defenseturret":
-								GamePool.Instance.superWeapons[i].GetPhotonView().RPC("AddTurretDamage", PhotonTargets.All, (short)-(int)attack, (byte)owner, (byte)(int)wType);
+								GamePool.Instance.superWeapons[i].GetPhotonView().RPC("AddTurretDamage", PhotonTargets.All, (short)-(int)attack, (byte)owner, (byte)wType);
 								break;
 							case "drone":
 								GamePool.Instance.superWeapons[i].GetPhotonView().RPC("AddDroneDamage", PhotonTargets.All, (short)-(int)attack, (byte)owner);

@@ -86,7 +86,7 @@ public class HomingMissile : MonoBehaviour {
             Vector3 pos = transform.position;
             pos.y = 0.25f;
 
-            if (Physics.Raycast(pos, transform.forward, out hit, float.PositiveInfinity, (int)hitMask))
+            if (Physics.Raycast(pos, transform.forward, out hit, float.PositiveInfinity, hitMask))
             {
                 if (hit.collider.CompareTag("tank") && hit.collider.GetComponent<NetworkTank>().MyId() != shooterId)
                 {
@@ -118,7 +118,7 @@ public class HomingMissile : MonoBehaviour {
         #endregion
 
 		#region Hit on Raycast
-        if (Physics.Linecast(prevPos, transform.position, out hit, (int)hitMask))
+        if (Physics.Linecast(prevPos, transform.position, out hit, hitMask))
         {
             bool ignorecol = false;
             if (hit.collider.CompareTag("tank") && hit.collider.GetComponent<NetworkTank>().MyId() == shooterId)
@@ -212,7 +212,7 @@ public class HomingMissile : MonoBehaviour {
 				NetworkTank tank = go.gameObject.GetComponent<NetworkTank>();
 				if(NetworkRoomManager.Instance.SameTeam(shooterId, tank.MyId()) == false)
 				{
-					float bonus = (float)TitleData.GetDamageBonus(shooterType, tank.tankController.preferedType);
+					float bonus = TitleData.GetDamageBonus(shooterType, tank.tankController.preferedType);
 					tank.photonView.RPC("AddDamage", PhotonTargets.All, 
 											(short)(bulletDamage * bonus),
 											(byte)shooterId,

@@ -115,11 +115,11 @@ public class HomingMissileWeapon : WeaponBase
 		bulletScript.SetState(tankController.weaponLevel, weaponsController.PowerUpState());
 		bulletScript.underBridge = tankController.underBridge;
 		bulletScript.skyVehicle = tankController.vehicleType == VehicleType.sky;
-		bulletScript.speed = (float) weapon.speed;
-		bulletScript.maxSpeed = (float) weapon.maxSpeed;
-		bulletScript.acceleration = (float) weapon.acceleration;
+		bulletScript.speed = weapon.speed;
+		bulletScript.maxSpeed = weapon.maxSpeed;
+		bulletScript.acceleration = weapon.acceleration;
 		bulletScript.isMine = photonView.isMine;
-		bulletScript.bulletDamage = (int)((float)weapon.damage * (float)weaponsController.damageMultiMod);
+		bulletScript.bulletDamage = (int)(weapon.damage * weaponsController.damageMultiMod);
 		bulletScript.shooterId = shooter;
 		bulletScript.shooterType = tankController.preferedType;
 		bulletScript.rig.isKinematic = !photonView.isMine;

@@ -163,7 +163,7 @@ public class MissileWeapon : WeaponBase
             yield break;
         }
 
-        int burstCount = (int)weapon.burst;
+        int burstCount = weapon.burst;
 
         // Seeded from the RPC so every client draws the same spread for each missile in the burst.
         System.Random rand = new System.Random (seed);

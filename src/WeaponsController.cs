@@ -12,10 +12,10 @@ public class WeaponsController : Photon.MonoBehaviour {
 	private TankController tankController;
 	private WeaponBase[] weapons;
 	[HideInInspector]
-	public ObscuredFloat damageMultiMod = (ObscuredFloat)1f;
+	public ObscuredFloat damageMultiMod = 1f;
 	[HideInInspector]
-	public ObscuredFloat bulletDelayMod = (ObscuredFloat)1f;
-	private ObscuredFloat empDelayMod = (ObscuredFloat)1f;
+	public ObscuredFloat bulletDelayMod = 1f;
+	private ObscuredFloat empDelayMod = 1f;
 	
 	private void Awake () {
 		tankController = GetComponent<TankController>();

@@ -49,10 +49,10 @@ public class WeaponsData : MonoBehaviour {
 		// 0..max map the curve input to 0..1; damage grows linearly with attack.
 		WeaponSettings settingsCopy = new WeaponSettings() {
 			type = setting.type,
-			damage = setting.damage * (float)stat.attack,
-			burst = (int)setting.burstCurve.Evaluate((float)stat.fireSpeed / (float)TitleData.MaxStatValues.fireSpeed),
-			delay = setting.delayCurve.Evaluate((float)stat.fireSpeed / (float)TitleData.MaxStatValues.fireSpeed),
-			wait = setting.waitCurve.Evaluate((float)stat.fireSpeed / (float)TitleData.MaxStatValues.fireSpeed),
+			damage = setting.damage * stat.attack,
+			burst = (int)setting.burstCurve.Evaluate(stat.fireSpeed / TitleData.MaxStatValues.fireSpeed),
+			delay = setting.delayCurve.Evaluate(stat.fireSpeed / TitleData.MaxStatValues.fireSpeed),
+			wait = setting.waitCurve.Evaluate(stat.fireSpeed / TitleData.MaxStatValues.fireSpeed),
 			speed = setting.speed,
 			minSpeed = setting.minSpeed,
 			maxSpeed = setting.maxSpeed,
