@@ -60,7 +60,7 @@ public class MachineGunCollision : MonoBehaviour
         {
             // Four colliders loaded once per weapon and reused every frame; they carry the damage
             // set in Setup.
-            propCollider[i] = ((GameObject)Instantiate(Resources.Load<GameObject>("Weapons/ParticlePropCollider"))).GetComponent<MachineGunPropCollider>();
+            propCollider[i] = Instantiate(Resources.Load<GameObject>("Weapons/ParticlePropCollider")).GetComponent<MachineGunPropCollider>();
         }
     }
 

@@ -62,10 +62,10 @@ public class TrailEmitter : MonoBehaviour {
 	void Setup()
 	{
 		if(rateOverDistance != 0)
-			delt = 1f/(float)rateOverDistance;
+			delt = 1f/rateOverDistance;
 
 		if(rateOverTime != 0)
-			deltaByTime = 1f/(float)rateOverTime;
+			deltaByTime = 1f/rateOverTime;
 		
 		// Resetting on enable stops a jump to a new spot from counting as travel.
 		lastPos = transform.position;
@@ -94,13 +94,13 @@ public class TrailEmitter : MonoBehaviour {
 			{
 				// With spacing 0.25 and 1.1 travelled, div is 4, and particles land at 0, 1/4, 2/4
 				// and 3/4 of the way from the last emit point. The remainder is dropped.
-				int div = (int)Mathf.FloorToInt(dist/delt);
+				int div = Mathf.FloorToInt(dist/delt);
 			
 				if(div > 1)
 				{
 					for(int i = 0; i < div; i++){
 			
-						am = (float)i / (float)div;
+						am = (float)i / div;
 
 						p.x = lastEmitPos.x + (pos.x - lastEmitPos.x) * am;
 						p.y = lastEmitPos.y + (pos.y - lastEmitPos.y) * am;

@@ -109,7 +109,7 @@ public class TrailsList : MonoBehaviour {
                         // Each trail is instantiated once, the first time its terrain is used, and
                         // then reused; the local position is set again so it sits at the offset
                         // relative to this object.
-                        trails[i].m_trail = (GameObject)Instantiate(trails[i].trail, _transform.position + trails[i].offset, _transform.rotation, base.transform);
+                        trails[i].m_trail = Instantiate(trails[i].trail, _transform.position + trails[i].offset, _transform.rotation, base.transform);
                         trails[i].m_trail.transform.localPosition = trails[i].offset;
                         trails[i].m_trail.transform.localRotation = Quaternion.identity;
 

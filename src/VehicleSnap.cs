@@ -199,14 +199,14 @@ public class VehicleSnap : MonoBehaviour {
 				else{
 					// Each point has its own frequency, so the body rocks. Offsets run from -0.5
 					// to 1.5 times rotationAmount.
-					snapPoint[i].localPosition = originPosition[i] + Vector3.up * (0.5f - Mathf.Sin(Time.time*((float)i+1))) * rotationAmount;
+					snapPoint[i].localPosition = originPosition[i] + Vector3.up * (0.5f - Mathf.Sin(Time.time*(i+1))) * rotationAmount;
 				}
 			}
 		}
 
 		//follow phisics or boost
 		if(tankController.vehicleType == VehicleType.sky && noiseImpact == 0f)
-			ig.transform.up = Vector3.Slerp(ig.transform.up, (GetNormal() + Vector3.up * ((float)tankController.tankSpeed*2f) + tankController.playerVelocity).normalized, d*5f) ;
+			ig.transform.up = Vector3.Slerp(ig.transform.up, (GetNormal() + Vector3.up * (tankController.tankSpeed*2f) + tankController.playerVelocity).normalized, d*5f) ;
 		else
 			ig.transform.up = GetNormal();
 
