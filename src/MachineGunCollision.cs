@@ -155,7 +155,7 @@ public class MachineGunCollision : MonoBehaviour
             rayCastTimer = 0.0f;
             Vector3 corrPos = _transform.position;
             corrPos.y = 0.25f;
-            if(Physics.Raycast(corrPos, _transform.forward, out hit, Mathf.Infinity, (int)pSystem.collision.collidesWith)) {
+            if(Physics.Raycast(corrPos, _transform.forward, out hit, Mathf.Infinity, pSystem.collision.collidesWith)) {
                 if(hit.collider.CompareTag("tank") && hit.collider.gameObject != networkTank.gameObject) {
                     // Aims at the tank's InGameVehicleData child, so that child's height is what
                     // bullets settle toward.

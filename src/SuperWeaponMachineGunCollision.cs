@@ -60,7 +60,7 @@ public class SuperWeaponMachineGunCollision : MonoBehaviour
         ChangeParticlesHeight();
         // A finished burst, or emission being off with bullets still counted, runs the wait timer
         // before the count resets and firing can resume.
-        if(bulletCount >= (int)weapon.burst || !pSystemEmission.enabled)
+        if(bulletCount >= weapon.burst || !pSystemEmission.enabled)
         {
             if(bulletCount!= 0)
             {
@@ -68,7 +68,7 @@ public class SuperWeaponMachineGunCollision : MonoBehaviour
                 {
                     // Resetting waitTimer here is overwritten at the end of the frame by
                     // weapon.wait, so the pause actually lasts about weapon.wait seconds.
-                    waitTimer = (float)weapon.delay;
+                    waitTimer = weapon.delay;
                     bulletCount = 0;
                     delayTimer = 0f;
                     if(pSystemEmission.enabled && controller)
@@ -110,7 +110,7 @@ public class SuperWeaponMachineGunCollision : MonoBehaviour
             // The ray is cast at a fixed height of 0.25 so it runs level with ground vehicles
             // regardless of turret pitch.
             _position.y = 0.25f;
-            if (Physics.Raycast(_position, _transform.forward, out hit, Mathf.Infinity , (int)pSystem.collision.collidesWith) && hit.collider.gameObject != controller.gameObject)
+            if (Physics.Raycast(_position, _transform.forward, out hit, Mathf.Infinity , pSystem.collision.collidesWith) && hit.collider.gameObject != controller.gameObject)
             {
                 if (hit.collider.CompareTag("tank"))
                 {
@@ -128,22 +128,22 @@ public class SuperWeaponMachineGunCollision : MonoBehaviour
         {
             if(weapon.type == WeaponType.flakCannon)
             {
-                for(int i = 0; i< (int)weapon.burst; i++)
+                for(int i = 0; i< weapon.burst; i++)
                 {
                     // Flak fires the whole burst in one frame, each pellet with its own random yaw
                     // in [-maxError, maxError] and clamped speed.
-                    _transform.localRotation = Quaternion.Euler(90, (float)weapon.maxError * (Random.value - 0.5f) * 2f, 0);
+                    _transform.localRotation = Quaternion.Euler(90, weapon.maxError * (Random.value - 0.5f) * 2f, 0);
                     var mainModule = pSystem.main;
                     ParticleSystem.MinMaxCurve _startSpeed = mainModule.startSpeed;
                     // Example: speed 20, speedError 4, range 10 to 22 gives a random speed between
                     // 16 and 22, since 24 is clamped down.
-                    _startSpeed.constant = Mathf.Clamp( (float)weapon.speed + (Random.value - 0.5f ) * 2f * (float)weapon.speedError, (float)weapon.minSpeed, (float)weapon.maxSpeed);
+                    _startSpeed.constant = Mathf.Clamp( weapon.speed + (Random.value - 0.5f ) * 2f * weapon.speedError, weapon.minSpeed, weapon.maxSpeed);
                     mainModule.startSpeed = _startSpeed;
                     pSystem.Emit(1);
                     for (int j = 0; j < subEmiters.Length; j++)
                         subEmiters[j].Emit(1);
                 }
-                bulletCount += (int)weapon.burst;
+                bulletCount += weapon.burst;
                 SoundManager.Instance.Play3D(weapon.sound, _transform.position);
                 
             }
@@ -162,7 +162,7 @@ public class SuperWeaponMachineGunCollision : MonoBehaviour
                 MuzzleFireManager.Instance.Shoot(weapon.type, CurrentPowerUp.none, 0, controller.muzzleFire);
             }
                 
-            delayTimer = (float)weapon.delay;
+            delayTimer = weapon.delay;
             // Floor of 0.1 s keeps a zero or tiny delay from emitting a bullet every frame.
             if (delayTimer < 0.1f)
                 delayTimer = 0.1f;
@@ -172,21 +172,21 @@ public class SuperWeaponMachineGunCollision : MonoBehaviour
         if(weapon.type != WeaponType.flameThrower)
         {
             float _error = 0;
-            if((float)weapon.errorTime != 0)
+            if(weapon.errorTime != 0)
             {
                 // Spread grows with firing time: with maxError 6, minError 1, errorTime 2, after 1
                 // s the range is ±4 degrees, and it is capped at ±maxError.
-                _error = ((float)weapon.maxError * shootTime / (float)weapon.errorTime + (float)weapon.minError ) * (Random.value - 0.5f) * 2;
+                _error = (weapon.maxError * shootTime / weapon.errorTime + weapon.minError ) * (Random.value - 0.5f) * 2;
             }
-            if (Mathf.Abs(_error) > (float)weapon.maxError)
-                _error = (float)weapon.maxError * Mathf.Sign(_error);
+            if (Mathf.Abs(_error) > weapon.maxError)
+                _error = weapon.maxError * Mathf.Sign(_error);
             _transform.localRotation = Quaternion.Euler(90, _error, 0);
         }
 
-        if (shootTime < (float)weapon.errorTime)
+        if (shootTime < weapon.errorTime)
             shootTime += Time.deltaTime;
-        if ((float)weapon.wait != waitTimer)
-            waitTimer = (float)weapon.wait;
+        if (weapon.wait != waitTimer)
+            waitTimer = weapon.wait;
     }
 
     void OnParticleCollision(GameObject other)
@@ -277,10 +277,10 @@ public class SuperWeaponMachineGunCollision : MonoBehaviour
         if (weapon.type != WeaponType.flameThrower)
         {
             var _speed = mainModule.startSpeed;
-            _speed.constant = (float)weapon.speed;
+            _speed.constant = weapon.speed;
             mainModule.startSpeed = _speed;
             var _life = mainModule.startLifetime;
-            _life.constant = (float)weapon.lifeTime;
+            _life.constant = weapon.lifeTime;
             mainModule.startLifetime = _life;
         }
 
@@ -292,7 +292,7 @@ public class SuperWeaponMachineGunCollision : MonoBehaviour
         var _collision = pSystem.collision;
         _collision.collidesWith = GameParams.Instance.groundShootMask;
 
-        waitTimer = (float)weapon.delay;
+        waitTimer = weapon.delay;
 
         if(controller)
         {
@@ -324,8 +324,8 @@ public class SuperWeaponMachineGunCollision : MonoBehaviour
                 // rate of 10 per second.
                 _particlePosition.y = Mathf.Lerp(_particlePosition.y, (target != null ? target.position.y : .15f) + .1f, Time.deltaTime * 10);
                 particles[i].position = _transform.InverseTransformPoint(_particlePosition);
-                if ((float)weapon.acceleration != 0 && weapon.type != WeaponType.flameThrower)
-                    particles[i].velocity += particles[i].velocity * (float)weapon.acceleration * Time.deltaTime;
+                if (weapon.acceleration != 0 && weapon.type != WeaponType.flameThrower)
+                    particles[i].velocity += particles[i].velocity * weapon.acceleration * Time.deltaTime;
             }
         }
         else
@@ -336,8 +336,8 @@ public class SuperWeaponMachineGunCollision : MonoBehaviour
                 Vector3 _particlePosition = particles[i].position;
                 _particlePosition.y = Mathf.Lerp(_particlePosition.y, (target != null ? target.position.y : .15f) + .1f, Time.deltaTime * 10);
                 particles[i].position = _particlePosition;
-                if ((float)weapon.acceleration != 0 && weapon.type != WeaponType.flameThrower)
-                    particles[i].velocity += particles[i].velocity * (float)weapon.acceleration * Time.deltaTime;
+                if (weapon.acceleration != 0 && weapon.type != WeaponType.flameThrower)
+                    particles[i].velocity += particles[i].velocity * weapon.acceleration * Time.deltaTime;
             }
         }
         for(int j = 0; j < subEmiters.Length; j++)
