@@ -19,8 +19,7 @@ public class AimLine : MonoBehaviour {
 	/// parent.
 	/// </summary>
 	void Start () {
-		bool p = transform.parent.gameObject.GetPhotonView().isMine;
-		if(!p){
+		if(!transform.parent.gameObject.GetPhotonView().isMine){
 			line.enabled = false;
 			this.enabled = false;
 		}

@@ -490,7 +490,7 @@ public class MachineGunCollision : MonoBehaviour
         // Grows the list to the size Unity reports as safe before filling it with events.
         if (collisionEvents.Count < safeLength) collisionEvents = new List<ParticleCollisionEvent>(safeLength);
 
-        int numCollisionEvents = pSystem.GetCollisionEvents(other, collisionEvents);
+        pSystem.GetCollisionEvents(other, collisionEvents);
         // Only the first event is used, for the hit angle and the spark position. This relies on
         // at least one event being reported for the collision.
         ParticleCollisionEvent collisionEvent = collisionEvents[0];

@@ -113,8 +113,7 @@ public class TrailsList : MonoBehaviour {
                         trails[i].m_trail.transform.localPosition = trails[i].offset;
                         trails[i].m_trail.transform.localRotation = Quaternion.identity;
 
-                        TrailEmitter[] emo = trails[i].m_trail.GetComponentsInChildren<TrailEmitter>(true);
-                        trails[i].pe = emo;
+                        trails[i].pe = trails[i].m_trail.GetComponentsInChildren<TrailEmitter>(true);
                     }
                     trails[i].disableThis = false;
                     current = trails[i].m_trail;

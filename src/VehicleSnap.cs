@@ -31,7 +31,6 @@ public class VehicleSnap : MonoBehaviour {
 	private Vector3 end;
 	Vector3 vv;
 	Vector3 v;
-	Vector3 dir;
 	float noiseImpact;
 	private float noiseImpactTimer = 0f;
 	private float noiseImpactDuration = 0.4f;
@@ -224,8 +223,7 @@ public class VehicleSnap : MonoBehaviour {
 	public Vector3 GetNormal() 
 	{
 		// Winding order matters: swapping points 1 and 2 flips the normal.
-		dir = Vector3.Cross((snapPoint[1].position - snapPoint[0].position), (snapPoint[2].position - snapPoint[0].position)).normalized;
-		return dir;
+		return Vector3.Cross((snapPoint[1].position - snapPoint[0].position), (snapPoint[2].position - snapPoint[0].position)).normalized;
 	}
 
 	public void ChangeNoise(float n)

@@ -47,7 +47,7 @@ public class WeaponsData : MonoBehaviour {
 		}
 		// burst, delay and wait are read from curves at fireSpeed over its maximum, so stats in
 		// 0..max map the curve input to 0..1; damage grows linearly with attack.
-		WeaponSettings settingsCopy = new WeaponSettings() {
+		return new WeaponSettings() {
 			type = setting.type,
 			damage = setting.damage * stat.attack,
 			burst = (int)setting.burstCurve.Evaluate(stat.fireSpeed / TitleData.MaxStatValues.fireSpeed),
@@ -67,7 +67,6 @@ public class WeaponsData : MonoBehaviour {
 			lifeTime = setting.lifeTime,
 			sound = setting.sound
 		};
-		return settingsCopy;
 	}
 
 }
