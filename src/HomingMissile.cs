@@ -32,7 +32,7 @@ public class HomingMissile : MonoBehaviour {
 	private BulletState[] states;
 	#endregion
 
-	private Transform target2;
+	private Transform aimTarget;
 	private float rayCastTimer = 0;
 	private RaycastHit hit;
 	[HideInInspector]public LayerMask hitMask;
@@ -55,7 +55,7 @@ public class HomingMissile : MonoBehaviour {
         rig.velocity = Vector3.zero;
         rig.angularVelocity = Vector3.zero;
         steering = steeringStart;
-        target2 = null;
+        aimTarget = null;
 	}
 
 	// Update is called once per frame
@@ -90,16 +90,16 @@ public class HomingMissile : MonoBehaviour {
             {
                 if (hit.collider.CompareTag("tank") && hit.collider.GetComponent<NetworkTank>().MyId() != shooterId)
                 {
-                    target2 = hit.collider.GetComponentInChildren<InGameVehicleData>().transform;
+                    aimTarget = hit.collider.GetComponentInChildren<InGameVehicleData>().transform;
                 }
                 else if (hit.collider.CompareTag("monster") || hit.collider.CompareTag("defenseturret")
                 || hit.collider.CompareTag("destructibleProp") || hit.collider.CompareTag("barrel"))
                 {
-                    target2 = hit.collider.transform;
+                    aimTarget = hit.collider.transform;
                 }
                 else
                 {
-                    target2 = null;
+                    aimTarget = null;
                 }
             }
 		}
@@ -111,9 +111,9 @@ public class HomingMissile : MonoBehaviour {
 		{
 			speed = maxSpeed;
 		}
-        Vector3 pos2 = transform.position;
-        pos2.y = Mathf.Lerp(pos2.y, (target2 != null ? target2.position.y : 0.15f) + 0.1f, Time.deltaTime * 10);
-        transform.position = pos2;
+        Vector3 newPosition = transform.position;
+        newPosition.y = Mathf.Lerp(newPosition.y, (aimTarget != null ? aimTarget.position.y : 0.15f) + 0.1f, Time.deltaTime * 10);
+        transform.position = newPosition;
         transform.position = transform.position + transform.forward * Time.deltaTime * speed;
         #endregion
 

@@ -62,19 +62,19 @@ public class HomingMissileWeapon : WeaponBase
 	}
 
 	[PunRPC]
-	void HomingMissileShoot(float yAngle, byte shooter, byte target)
+	void HomingMissileShoot(float yAngle, byte shooter, byte targetId)
 	{
         if (turret.gameObject.activeSelf == false)
             return;
-		Transform target2 = null;
-		if(target != 250)
+		Transform target = null;
+		if(targetId != 250)
 		{
 			for(int i = 0 ; i < GamePool.Instance.vehicles.Count; i++)
 			{
 				NetworkTank tank = GamePool.Instance.vehicles[i].GetComponent<NetworkTank>();
-				if(tank.MyId() == target)
+				if(tank.MyId() == targetId)
 				{
-					target2 = tank.transform;
+					target = tank.transform;
 					break;
 				}
 			}
@@ -125,7 +125,7 @@ public class HomingMissileWeapon : WeaponBase
 		bulletScript.rig.isKinematic = !photonView.isMine;
 
 		bulletScript.GetComponent<Collider>().isTrigger = !photonView.isMine;
-		bulletScript.target = target2;
+		bulletScript.target = target;
 
 		bulletScript.prevPos = pos;
 
