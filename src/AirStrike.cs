@@ -300,21 +300,21 @@ public class AirStrike : Photon.MonoBehaviour
         }
         if (coll.CompareTag("defenseturret"))
         {
-            DefenseTurret tank = coll.GetComponent<DefenseTurret>();
-            if (!tank.dead && !turretOnRadius.Contains(tank))
-                turretOnRadius.Add(tank);
+            DefenseTurret turret = coll.GetComponent<DefenseTurret>();
+            if (!turret.dead && !turretOnRadius.Contains(turret))
+                turretOnRadius.Add(turret);
         }
         if (coll.CompareTag("monster"))
         {
-            NPCMonster tank = coll.GetComponent<NPCMonster>();
-            if (!tank.dead && !monsterOnRadius.Contains(tank))
-                monsterOnRadius.Add(tank);
+            NPCMonster monster = coll.GetComponent<NPCMonster>();
+            if (!monster.dead && !monsterOnRadius.Contains(monster))
+                monsterOnRadius.Add(monster);
         }
         if (coll.CompareTag("drone"))
         {
-            DroneScript tank = coll.GetComponent<DroneScript>();
-            if (!tank.dead && !droneOnRadius.Contains(tank))
-                droneOnRadius.Add(tank);
+            DroneScript drone = coll.GetComponent<DroneScript>();
+            if (!drone.dead && !droneOnRadius.Contains(drone))
+                droneOnRadius.Add(drone);
         }
     }
 
@@ -331,21 +331,21 @@ public class AirStrike : Photon.MonoBehaviour
         }
         if (coll.CompareTag("defenseturret"))
         {
-            DefenseTurret tank = coll.GetComponent<DefenseTurret>();
-            if (turretOnRadius.Contains(tank))
-                turretOnRadius.Remove(tank);
+            DefenseTurret turret = coll.GetComponent<DefenseTurret>();
+            if (turretOnRadius.Contains(turret))
+                turretOnRadius.Remove(turret);
         }
         if (coll.CompareTag("monster"))
         {
-            NPCMonster tank = coll.GetComponent<NPCMonster>();
-            if (monsterOnRadius.Contains(tank))
-                monsterOnRadius.Remove(tank);
+            NPCMonster monster = coll.GetComponent<NPCMonster>();
+            if (monsterOnRadius.Contains(monster))
+                monsterOnRadius.Remove(monster);
         }
         if (coll.CompareTag("drone"))
         {
-            DroneScript tank = coll.GetComponent<DroneScript>();
-            if (droneOnRadius.Contains(tank))
-                droneOnRadius.Remove(tank);
+            DroneScript drone = coll.GetComponent<DroneScript>();
+            if (droneOnRadius.Contains(drone))
+                droneOnRadius.Remove(drone);
         }
     }
 
