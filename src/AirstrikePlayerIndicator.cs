@@ -15,15 +15,15 @@ public class AirstrikePlayerIndicator : MonoBehaviour
     /// With no team the marker shows the local player's colour; a team of none, or any team other
     /// than the local team, shows red; only the local team shows blue.
     /// </summary>
-    public void SetColor(Team? color = null)
+    public void SetColor(Team? team = null)
     {
-        if (!color.HasValue)
+        if (!team.HasValue)
         {
             mesh.material.SetColor(Const.ID_Color, ColorManager.Instance.mine);
         }
         else
         {
-            if (NetworkManager.team != color.Value || !color.HasValue || (color.Value == Team.none && color.HasValue == true))
+            if (NetworkManager.team != team.Value || !team.HasValue || (team.Value == Team.none && team.HasValue == true))
             {
                 mesh.material.SetColor(Const.ID_Color, ColorManager.Instance.redTeam);
             }
