@@ -247,7 +247,7 @@ public class DefenseTurret : Photon.MonoBehaviour
 	{
 		Transform ret;
 		NetworkTank nt;
-		int target;
+		int playerId;
 
 		for (int i = 0; i < GamePool.Instance.vehicles.Count; i++)
 		{
@@ -256,8 +256,8 @@ public class DefenseTurret : Photon.MonoBehaviour
 			if ((ret.position - transform.position).sqrMagnitude < visionRange * visionRange)
 			{
 				nt = ret.GetComponent<NetworkTank>();
-				target = nt.tankController.npc ? nt.npcId : nt.photonView.ownerId;
-				if (!NetworkRoomManager.Instance.SameTeam(target, owner) && target != owner && RayCastOtherPlayer(ret))
+				playerId = nt.tankController.npc ? nt.npcId : nt.photonView.ownerId;
+				if (!NetworkRoomManager.Instance.SameTeam(playerId, owner) && playerId != owner && RayCastOtherPlayer(ret))
 					return ret;
 			}
 		}
