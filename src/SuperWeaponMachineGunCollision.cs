@@ -223,9 +223,9 @@ public class SuperWeaponMachineGunCollision : MonoBehaviour
             else if (other.CompareTag("defenseturret"))
             {
                 DefenseTurret _tur = other.GetComponent<DefenseTurret>();
-                int owner2 = _tur.owner;
+                int turretOwner = _tur.owner;
 
-                if (frendlyFire || (owner2 != controller.owner && !NetworkRoomManager.Instance.SameTeam(owner2, controller.owner)))
+                if (frendlyFire || (turretOwner != controller.owner && !NetworkRoomManager.Instance.SameTeam(turretOwner, controller.owner)))
                 {
                     _tur.photonView.RPC("AddTurretDamage", PhotonTargets.All, (short)controller.damagePercent, (byte)controller.owner, (byte)controller.weaponName);
                 }
@@ -233,8 +233,8 @@ public class SuperWeaponMachineGunCollision : MonoBehaviour
             else if (other.CompareTag("monster"))
             {
                 NPCMonster _monster = other.GetComponent<NPCMonster>();
-                int owner2 = _monster.owner;
-                if (frendlyFire || owner2 != controller.owner && !NetworkRoomManager.Instance.SameTeam(owner2, controller.owner))
+                int monsterOwner = _monster.owner;
+                if (frendlyFire || monsterOwner != controller.owner && !NetworkRoomManager.Instance.SameTeam(monsterOwner, controller.owner))
                 {
                     _monster.photonView.RPC("AddMonsterDamage", PhotonTargets.All, (short)controller.damagePercent, (byte)controller.owner, (byte)controller.weaponName);
                 }
@@ -243,8 +243,8 @@ public class SuperWeaponMachineGunCollision : MonoBehaviour
             {
 
                 DroneScript _drone = other.GetComponent<DroneScript>();
-                int owner2 = _drone.owner;
-                if (frendlyFire || !NetworkRoomManager.Instance.SameTeam(owner2, controller.owner))
+                int droneOwner = _drone.owner;
+                if (frendlyFire || !NetworkRoomManager.Instance.SameTeam(droneOwner, controller.owner))
                 {
                     _drone.photonView.RPC("AddDroneDamage", PhotonTargets.All, (short)controller.damagePercent, (byte)controller.owner);
                 }
