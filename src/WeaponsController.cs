@@ -157,8 +157,8 @@ public class WeaponsController : Photon.MonoBehaviour {
 			}
 		}
 		// The machine gun collider has to follow the new shoot layers too.
-		MachineGunCollision mgCollisision = GetComponentInChildren<MachineGunCollision>();
-		if (mgCollisision) mgCollisision.SetCollisionLayer();
+		MachineGunCollision machineGunCollision = GetComponentInChildren<MachineGunCollision>();
+		if (machineGunCollision) machineGunCollision.SetCollisionLayer();
 	}
 
 	public void SetPrimaryWeapon() {
