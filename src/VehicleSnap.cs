@@ -29,8 +29,8 @@ public class VehicleSnap : MonoBehaviour {
 	Transform sp;
 	private Vector3 start;
 	private Vector3 end;
-	Vector3 vv;
-	Vector3 v;
+	Vector3 pointPos;
+	Vector3 bodyPos;
 	float noiseImpact;
 	private float noiseImpactTimer = 0f;
 	private float noiseImpactDuration = 0.4f;
@@ -39,7 +39,7 @@ public class VehicleSnap : MonoBehaviour {
 	public float targetNoise;
 	bool changinNoise;
 	private float rayCastTimer = 0f;
-	private bool onRampl;
+	private bool onRamp;
 	private float[] impactPerPoint = new float[3];
 
 	Transform _transform;
@@ -58,7 +58,7 @@ public class VehicleSnap : MonoBehaviour {
 
 		lastType = tankController.vehicleType;
 
-		onRampl = false;
+		onRamp = false;
 	}
 
 	void Update(){
@@ -99,12 +99,12 @@ public class VehicleSnap : MonoBehaviour {
 				start.y = 0.2f;
 				end = start;
 				end.y = -0.7f;
-				onRampl = Physics.Linecast(start, end, out hit, 1 << 25);
+				onRamp = Physics.Linecast(start, end, out hit, 1 << 25);
 			}
 			rayCastTimer+=d;
 		}
 
-		if(onRampl)
+		if(onRamp)
 		{
 			float maxY = -10f;
 			//propagate
@@ -138,31 +138,31 @@ public class VehicleSnap : MonoBehaviour {
 
 			for(int i = 0; i < arrayLength; i++)
 			{
-				vv = snapPoint[i].position;
+				pointPos = snapPoint[i].position;
 
 				//clamp points
-				if(vv.y < -0.6f || vv.y > 0f)
+				if(pointPos.y < -0.6f || pointPos.y > 0f)
 				{
-					vv.y = Mathf.Clamp(vv.y, -0.6f, 0f);
-					snapPoint[i].position = vv;
+					pointPos.y = Mathf.Clamp(pointPos.y, -0.6f, 0f);
+					snapPoint[i].position = pointPos;
 				}
 
-				if(vv.y < maxY - maxYDifference)
+				if(pointPos.y < maxY - maxYDifference)
 				{
-					vv.y = Mathf.Clamp(vv.y, -0.6f, 0f);
-					vv.y = maxY - maxYDifference;
-					snapPoint[i].position = vv;
+					pointPos.y = Mathf.Clamp(pointPos.y, -0.6f, 0f);
+					pointPos.y = maxY - maxYDifference;
+					snapPoint[i].position = pointPos;
 				}
 			}
 
-			v = ig.transform.position;
+			bodyPos = ig.transform.position;
 			// Multiplying by 0.333 averages slightly below a true third.
-			v.y = (snapPoint[0].transform.position.y + snapPoint[1].transform.position.y + snapPoint[2].transform.position.y) * 0.333f;
+			bodyPos.y = (snapPoint[0].transform.position.y + snapPoint[1].transform.position.y + snapPoint[2].transform.position.y) * 0.333f;
 			if(lastType == tankController.vehicleType)
-				ig.transform.position = Vector3.Lerp(ig.transform.position, v, d*10f);
+				ig.transform.position = Vector3.Lerp(ig.transform.position, bodyPos, d*10f);
 			else{
 				lastType = tankController.vehicleType;
-				ig.transform.position = v; //evitar salto
+				ig.transform.position = bodyPos; //evitar salto
 			}
 		}
 		else
