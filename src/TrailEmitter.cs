@@ -21,7 +21,7 @@ public class TrailEmitter : MonoBehaviour {
 	private Vector3 lastPos;
 	private Vector3 lastEmitPos;
 	private Transform _transform;
-	private float delt;
+	private float deltaByDistance;
 
 	[Header("Force Rotation")]
 	[SerializeField]
@@ -62,7 +62,7 @@ public class TrailEmitter : MonoBehaviour {
 	void Setup()
 	{
 		if(rateOverDistance != 0)
-			delt = 1f/rateOverDistance;
+			deltaByDistance = 1f/rateOverDistance;
 
 		if(rateOverTime != 0)
 			deltaByTime = 1f/rateOverTime;
@@ -74,7 +74,7 @@ public class TrailEmitter : MonoBehaviour {
 		dist = 0f;
 	}
 		
-	float am;
+	float fraction;
 	void Update () {
 		
 		if(emitByDistance)
@@ -90,21 +90,21 @@ public class TrailEmitter : MonoBehaviour {
 			lastPos = pos;
 
 			// A rate of zero leaves the spacing at zero and emits nothing by distance.
-			if(delt > 0f && dist >= delt)
+			if(deltaByDistance > 0f && dist >= deltaByDistance)
 			{
 				// With spacing 0.25 and 1.1 travelled, div is 4, and particles land at 0, 1/4, 2/4
 				// and 3/4 of the way from the last emit point. The remainder is dropped.
-				int div = Mathf.FloorToInt(dist/delt);
+				int div = Mathf.FloorToInt(dist/deltaByDistance);
 			
 				if(div > 1)
 				{
 					for(int i = 0; i < div; i++){
 			
-						am = (float)i / div;
+						fraction = (float)i / div;
 
-						p.x = lastEmitPos.x + (pos.x - lastEmitPos.x) * am;
-						p.y = lastEmitPos.y + (pos.y - lastEmitPos.y) * am;
-						p.z = lastEmitPos.z + (pos.z - lastEmitPos.z) * am;
+						p.x = lastEmitPos.x + (pos.x - lastEmitPos.x) * fraction;
+						p.y = lastEmitPos.y + (pos.y - lastEmitPos.y) * fraction;
+						p.z = lastEmitPos.z + (pos.z - lastEmitPos.z) * fraction;
 
 						emitParams.position = p;
 					
