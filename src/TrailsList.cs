@@ -135,13 +135,13 @@ public class TrailsList : MonoBehaviour {
         }
         currentType = type;
     }
-    private void SwitchTrails(TrailEmitter[] emo, bool enabled)
+    private void SwitchTrails(TrailEmitter[] emitters, bool enabled)
     {
-        if (emo != null)
+        if (emitters != null)
         {
-            for (int j = 0; j < emo.Length; j++)
+            for (int j = 0; j < emitters.Length; j++)
             {
-                emo[j].enabled = enabled;
+                emitters[j].enabled = enabled;
             }
         }
     }
