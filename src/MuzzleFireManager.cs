@@ -38,7 +38,7 @@ public class MuzzleFireManager : MonoBehaviour
         if (i >= muzzleFire.Length)
             return;
 
-        GameObject pool = null;
+        GameObject flash = null;
 
         if (muzzleFire [i].pool == null)
             muzzleFire [i].pool = new List<GameObject> ();
@@ -47,25 +47,25 @@ public class MuzzleFireManager : MonoBehaviour
             // A destroyed pooled object is replaced in place instead of growing the list.
             if (muzzleFire [i].pool [j]) {
                 if (!muzzleFire [i].pool [j].activeSelf) {
-                    pool = muzzleFire [i].pool [j];
+                    flash = muzzleFire [i].pool [j];
                     break;
                 }
             } else {
-                pool = Instantiate (muzzleFire [i].pSystem);
-                muzzleFire [i].pool [j] = pool;
+                flash = Instantiate (muzzleFire [i].pSystem);
+                muzzleFire [i].pool [j] = flash;
                 break;
             }
         }
 
-        if (pool == null) {
-            pool = Instantiate (muzzleFire [i].pSystem);
-            muzzleFire [i].pool.Add (pool);
+        if (flash == null) {
+            flash = Instantiate (muzzleFire [i].pSystem);
+            muzzleFire [i].pool.Add (flash);
         }
-        pool.transform.position = trans.position;
-        pool.transform.rotation = trans.rotation;
+        flash.transform.position = trans.position;
+        flash.transform.rotation = trans.rotation;
         // Parented to the muzzle so the flash follows the turret; the effect must deactivate
         // itself to be reused.
-        pool.transform.parent = trans;
-        pool.SetActive (true);
+        flash.transform.parent = trans;
+        flash.SetActive (true);
     }
 }
