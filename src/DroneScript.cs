@@ -287,7 +287,7 @@ public class DroneScript : Photon.MonoBehaviour
 	}
 
 	[PunRPC]
-	private void DroneAction(byte id, byte extra)
+	private void DroneAction(byte action, byte extra)
 	{
 		switch (type)
 		{
@@ -298,7 +298,7 @@ public class DroneScript : Photon.MonoBehaviour
 					follow.MedKitHeal((short)-(int)attack);
 				break;
 			case Tech.droneSuicide:
-				switch (id)
+				switch (action)
 				{
 					case 0:
 						for (int i = 0; i < GamePool.Instance.networkTank.Count; i++)
