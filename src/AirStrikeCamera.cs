@@ -88,9 +88,9 @@ public class AirStrikeCamera : MonoBehaviour
 		}
 	}
 	
-	public void Activate(int i, Tech type)
+	public void Activate(int playerId, Tech type)
 	{
-		id = i;
+		id = playerId;
 		superWeaponType = type;
 
 		if (id >= 100)
@@ -217,9 +217,9 @@ public class AirStrikeCamera : MonoBehaviour
 			reference.z += Random.value - 0.5f;
 		}
 
-		NavMeshHit f;
-		NavMesh.SamplePosition(reference, out f, 5f, mask);
-		ret = f.position;
+		NavMeshHit navHit;
+		NavMesh.SamplePosition(reference, out navHit, 5f, mask);
+		ret = navHit.position;
 
 		if (onWater)
 			ret.y = -0.5f;
