@@ -73,11 +73,11 @@ public class SwitchVehicleBtn : MonoBehaviour
         MyProfile.epValues.vehicle_used = (int)MyProfile.Instance.profile.activeVehicle;
     }
 
-    void ChangeSwitchBtnSprite(int v)
+    void ChangeSwitchBtnSprite(int vehicleId)
     {
         // The lowercased vehicle name is used as the key for both the screenshot and the
         // localization term.
-        data = Catalog.Instance.GetVehicle(v);
+        data = Catalog.Instance.GetVehicle(vehicleId);
         string n = data.name.ToLower();
         AssetsDownloader.Instance.LoadVehicleScreenshot(n, vehicleImage);
         //A bit of cheating here, getting real name from locman, because I don't know a better way..
