@@ -75,7 +75,7 @@ public class MachineGunWeapon : WeaponBase {
 		}
 
 		if(NetworkManager.tutorial){
-			if(TutorialCanvas.Instance.current == TutorialState.secondary && !TutorialCanvas.Instance.secondaryFinish || (int)TutorialCanvas.Instance.current == 0){
+			if(TutorialCanvas.Instance.current == TutorialState.secondary && !TutorialCanvas.Instance.secondaryFinish || TutorialCanvas.Instance.current == TutorialState.movement){
 				return;
 			}
 		}
