@@ -220,7 +220,7 @@ public class MachineGunCollision : MonoBehaviour
 
                 // Fill is remaining shots over burst size; with burst 10, after 3 shots it is 0.7.
                 // The float cast keeps the division from truncating to 0.
-                if(networkTank.IsMineAndNotNpc)WeaponButtons.Instance.primaryCoolDownBar.SetFill((float)(weapon.burst-bulletCount)/(int)weapon.burst);
+                if(networkTank.IsMineAndNotNpc)WeaponButtons.Instance.primaryCoolDownBar.SetFill((float)(weapon.burst-bulletCount)/weapon.burst);
             }
 
             // Particles play muzzle fire
@@ -250,7 +250,7 @@ public class MachineGunCollision : MonoBehaviour
             // Spread widens linearly with time spent firing. With minError 1, maxError 5 and
             // errorTime 2, after 1 s the yaw falls within ±3.5°. A zero errorTime leaves no
             // spread, which also avoids dividing by zero.
-            if (weapon.errorTime!=0) error = ((weapon.maxError*(float)shootTime/weapon.errorTime) + weapon.minError) * (Random.value - 0.5f) * 2;
+            if (weapon.errorTime!=0) error = ((weapon.maxError*shootTime/weapon.errorTime) + weapon.minError) * (Random.value - 0.5f) * 2;
             if (Mathf.Abs(error)>weapon.maxError) error = weapon.maxError*Mathf.Sign(error); // get max error boundary
             // Spread is reapplied every frame while firing. For flak it replaces the last pellet's
             // random yaw once the volley is out.
