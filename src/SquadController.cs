@@ -253,7 +253,7 @@ public class SquadController : Photon.MonoBehaviour {
 			dir [u] = unit [u].rotDir == 1;
 		}
 
-		photonView.RPC ("SyncAllUnits", player, (object) positions, (object) alive, (object) dir, (object) targetId);
+		photonView.RPC ("SyncAllUnits", player, positions, alive, dir, targetId);
 	}
 
 	[PunRPC] private void SpawnSquad (Vector2 center, short seed) {
