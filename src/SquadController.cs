@@ -212,7 +212,7 @@ public class SquadController : Photon.MonoBehaviour {
 
 		for (int t = 0; t < 3; t ++) {
 			Vector3 possibleSpawn = center + offset;
-			bool valid = false;
+			bool rejected = false;
 
 			for (int c = 0; c < GamePool.Instance.networkTank.Count; c ++) {
 				if (!GamePool.Instance.networkTank [c].tankController.npc) {
@@ -220,18 +220,18 @@ public class SquadController : Photon.MonoBehaviour {
 					d.y = 0;
 
 					// 400 is 20 squared, so a human tank within 20 units horizontally forces a new
-					// offset; valid set to true means that rejection. After the third try the
+					// offset and marks the spawn rejected. After the third try the
 					// freshly drawn offset is returned without a check.
 					if (d.sqrMagnitude < 400) {
 						offset = UnityEngine.Random.onUnitSphere * 20;
-						valid = true;
+						rejected = true;
 						break;	
 					}
 				}
 			}
 
 
-			if (!valid) {
+			if (!rejected) {
 				break;
 			}
 		}
