@@ -99,10 +99,10 @@ public class QuickMatchManager : MonoBehaviour
             PhotonNetwork.autoJoinLobby = false;
             while (!PhotonNetwork.ConnectToRegion(region, Const.VERSION))
             {
-                var newInt = (int) region;
-                newInt++;
-                newInt %= (int) System.Enum.GetNames(typeof(CloudRegionCode)).Length;
-                region = (CloudRegionCode) newInt;
+                var regionIndex = (int) region;
+                regionIndex++;
+                regionIndex %= (int) System.Enum.GetNames(typeof(CloudRegionCode)).Length;
+                region = (CloudRegionCode) regionIndex;
                 if (region == startValue)
                 {
                     NetworkSetup.Instance.disconnectReason = DisconectReason.failedConnectPhoton;
@@ -218,10 +218,10 @@ public class QuickMatchManager : MonoBehaviour
     private string CreateSqlSearchString()
     {
         var strength = MyProfile.Instance.profile.GetStrongestVehicle();
-        var maxLeague = MyProfile.Instance.profile.division - TitleData.matchMaking.leagueRange > 0
+        var minLeague = MyProfile.Instance.profile.division - TitleData.matchMaking.leagueRange > 0
             ? MyProfile.Instance.profile.division - TitleData.matchMaking.leagueRange
             : 0;
-        var maxLeague2 = MyProfile.Instance.profile.division + TitleData.matchMaking.leagueRange <
+        var maxLeague = MyProfile.Instance.profile.division + TitleData.matchMaking.leagueRange <
                          TitleData.division.Length
             ? MyProfile.Instance.profile.division + TitleData.matchMaking.leagueRange
             : TitleData.division.Length - 1;
@@ -231,7 +231,7 @@ public class QuickMatchManager : MonoBehaviour
         var maxStrength = strength + TitleData.matchMaking.strengthRange;
         return $"{RoomProperties.map} = \"{mapName}\" AND " +
                $"{RoomProperties.mode} = {(int) matchType} AND " +
-               $"{RoomProperties.skillLevel} >= {maxLeague} AND {RoomProperties.skillLevel} <= {maxLeague2} AND " +
+               $"{RoomProperties.skillLevel} >= {minLeague} AND {RoomProperties.skillLevel} <= {maxLeague} AND " +
                $"{RoomProperties.strength} >= {minStrength} AND {RoomProperties.strength} <= {maxStrength} AND " +
                $"{RoomProperties.legion}= \"false\" AND " +
                $"{RoomProperties.type} = {(int) mapType} AND " +
