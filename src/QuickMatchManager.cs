@@ -20,10 +20,10 @@ public class QuickMatchManager : MonoBehaviour
         {
             var mapsArray = new List<MapData>(5);
             var maxChance = 0f;
-            int level = (int) Utils.GetLevel(MyProfile.Instance.profile.xp);
+            int level = Utils.GetLevel(MyProfile.Instance.profile.xp);
             for (int i = 0; i < AssetsDownloader.Instance.mapsData.Length; i++)
             {
-                if ((int) AssetsDownloader.Instance.mapsData[i].tier <= level && AssetsDownloader.Instance.mapsData[i].loaded)
+                if (AssetsDownloader.Instance.mapsData[i].tier <= level && AssetsDownloader.Instance.mapsData[i].loaded)
                 {
                     mapsArray.Add(AssetsDownloader.Instance.mapsData[i]);
                     maxChance += AssetsDownloader.Instance.mapsData[i].chance;
@@ -47,10 +47,10 @@ public class QuickMatchManager : MonoBehaviour
 
     void Awake()
     {
-        var level = (int) Utils.GetLevel(MyProfile.Instance.profile.xp);
+        var level = Utils.GetLevel(MyProfile.Instance.profile.xp);
         for (int i = 0; i < AssetsDownloader.Instance.mapsData.Length; i++)
         {
-            if ((int) AssetsDownloader.Instance.mapsData[i].tier <= level && AssetsDownloader.Instance.mapsData[i].loaded)
+            if (AssetsDownloader.Instance.mapsData[i].tier <= level && AssetsDownloader.Instance.mapsData[i].loaded)
             {
                 var mapName = AssetsDownloader.Instance.mapsData[i].name;
                 var events = TitleData.GetActiveEvents(mapName);
@@ -101,7 +101,7 @@ public class QuickMatchManager : MonoBehaviour
             {
                 var regionIndex = (int) region;
                 regionIndex++;
-                regionIndex %= (int) System.Enum.GetNames(typeof(CloudRegionCode)).Length;
+                regionIndex %= System.Enum.GetNames(typeof(CloudRegionCode)).Length;
                 region = (CloudRegionCode) regionIndex;
                 if (region == startValue)
                 {
