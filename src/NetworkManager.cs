@@ -280,7 +280,7 @@ public class NetworkManager : MonoBehaviour {
     //Common search request
     private string CreateSqlSearchString()
     {
-        int strongestVehicleCount = MyProfile.Instance.profile.GetStrongestVehicle();
+        int strength = MyProfile.Instance.profile.GetStrongestVehicle();
         // The league window is clamped to the valid division range. Example: division 1 with
         // leagueRange 2 gives minLeague 0 rather than -1. Division 9 with 10 divisions and range 2
         // gives maxLeague 9.
@@ -288,8 +288,8 @@ public class NetworkManager : MonoBehaviour {
         int maxLeague = (int)MyProfile.Instance.profile.division + (int)TitleData.matchMaking.leagueRange < TitleData.division.Length ? (int)MyProfile.Instance.profile.division + (int)TitleData.matchMaking.leagueRange : TitleData.division.Length - 1;
         // Strength is only clamped from below; maxStrength has no upper bound because any strength
         // above the player's own is allowed by the range.
-        int minStrength = strongestVehicleCount - (int)TitleData.matchMaking.strengthRange > 0 ? strongestVehicleCount - (int)TitleData.matchMaking.strengthRange : 0;
-        int maxStrength = strongestVehicleCount + (int)TitleData.matchMaking.strengthRange;
+        int minStrength = strength - (int)TitleData.matchMaking.strengthRange > 0 ? strength - (int)TitleData.matchMaking.strengthRange : 0;
+        int maxStrength = strength + (int)TitleData.matchMaking.strengthRange;
         // Only rooms whose legion property is "false" match here, so plain searches never join a
         // legion room. The properties tested must be listed in GetRoomProperties, because a lobby
         // filter can only see the properties that are exposed to the lobby.
