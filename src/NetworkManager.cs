@@ -750,7 +750,7 @@ public class NetworkManager : MonoBehaviour {
         //workaround if name is not set in OnConnectedToMaster
         if (MyProfile.Instance.profile.name != null)
         {
-            PhotonNetwork.player.NickName = (string)MyProfile.Instance.profile.name;
+            PhotonNetwork.player.NickName = MyProfile.Instance.profile.name;
         }
         else
         {
@@ -810,7 +810,7 @@ public class NetworkManager : MonoBehaviour {
         //workaround if name is not set in OnConnectedToMaster
         if (MyProfile.Instance.profile.name != null)
         {
-            PhotonNetwork.player.NickName = (string)MyProfile.Instance.profile.name;
+            PhotonNetwork.player.NickName = MyProfile.Instance.profile.name;
         }
         else
         {
