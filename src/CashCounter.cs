@@ -6,7 +6,7 @@ public class CashCounter : ScoreCounterBase
 		{
 			// Unity's bool conversion treats a destroyed counter as missing too, so this gives
 			// zero.
-			if ((bool)(UnityEngine.Object)Instance)
+			if (Instance)
 			{
 				return Instance.count;
 			}
@@ -14,7 +14,7 @@ public class CashCounter : ScoreCounterBase
 		}
 		set
 		{
-			if ((bool)(UnityEngine.Object)Instance)
+			if (Instance)
 			{
 				Instance.count = value;
 			}
