@@ -85,10 +85,10 @@ public class UILinkAccount : MonoBehaviour
 
             case LinkAccountOption.NotLoggedIn:
 
-                string address = "Android";
-                string owner = "Google+";
+                string platform = "Android";
+                string service = "Google+";
                 // Both names fill placeholders in the localized SyncFirst text.
-                descText.text = string.Format(LocalizationManager.GetTermTranslation("Popup/SyncFirst"), owner, address);
+                descText.text = string.Format(LocalizationManager.GetTermTranslation("Popup/SyncFirst"), service, platform);
                 topButton.gameObject.SetActive(false);
 
                 downButton.GetComponentInChildren<Text>(true).text = LocalizationManager.GetTermTranslation("OK");
