@@ -14,7 +14,7 @@ public class GameLeaderboard : MonoBehaviour
         public Image begin;
         public Text rank;
         public Image flag;
-        public Image range;
+        public Image rankIcon;
         public Text playerName;
         public Text score;
         public Text kills;
@@ -59,7 +59,7 @@ public class GameLeaderboard : MonoBehaviour
                 begin = t.GetChild(0).GetComponent<Image>(),
                 rank = t.GetChild(1).GetComponent<Text>(),
                 flag = t.GetChild(2).GetComponent<Image>(),
-                range = t.GetChild(3).GetComponent<Image>(),
+                rankIcon = t.GetChild(3).GetComponent<Image>(),
                 playerName = t.GetChild(4).GetComponent<Text>(),
                 score = t.GetChild(5).GetComponent<Text>(),
                 kills = t.GetChild(6).GetComponent<Text>(),
@@ -216,7 +216,7 @@ public class GameLeaderboard : MonoBehaviour
             if (key == PhotonNetwork.player.ID)
             {
                 c = Color.white;
-                row.range.color = selectedRowTextColor;
+                row.rankIcon.color = selectedRowTextColor;
                 row.score.color = selectedRowTextColor;
                 row.kills.color = selectedRowTextColor;
                 row.deaths.color = selectedRowTextColor;
@@ -225,7 +225,7 @@ public class GameLeaderboard : MonoBehaviour
             else
             {
                 c.a = defaultAlpha;
-                row.range.color = Color.white;
+                row.rankIcon.color = Color.white;
                 row.score.color = Color.white;
                 row.kills.color = Color.white;
                 row.deaths.color = Color.white;
@@ -237,7 +237,7 @@ public class GameLeaderboard : MonoBehaviour
             row.rank.text = (rowI + 1).ToString();
             row.flag.sprite = FlagsManager.Instance.GetFlag(p.countryCode);
             // Player rank is 1-based while the sprite list is 0-based.
-            row.range.sprite = UISpriteManager.Instance.sprites.GetRank(p.rank - 1);
+            row.rankIcon.sprite = UISpriteManager.Instance.sprites.GetRank(p.rank - 1);
             row.score.text = p.xp.ToString("N0");
             row.playerName.text = p.name;
             row.kills.text = p.kills.ToString();
@@ -401,7 +401,7 @@ public class GameLeaderboard : MonoBehaviour
             if (key == PhotonNetwork.player.ID)
             {
                 c = Color.white;
-                row.range.color = selectedRowTextColor;
+                row.rankIcon.color = selectedRowTextColor;
                 row.score.color = selectedRowTextColor;
                 row.kills.color = selectedRowTextColor;
                 row.deaths.color = selectedRowTextColor;
@@ -410,7 +410,7 @@ public class GameLeaderboard : MonoBehaviour
             else
             {
                 c.a = defaultAlpha;
-                row.range.color = Color.white;
+                row.rankIcon.color = Color.white;
                 row.score.color = Color.white;
                 row.kills.color = Color.white;
                 row.deaths.color = Color.white;
@@ -420,7 +420,7 @@ public class GameLeaderboard : MonoBehaviour
 
             row.rank.text = (rowI + 1).ToString();
             row.flag.sprite = FlagsManager.Instance.GetFlag(p.countryCode);
-            row.range.sprite = UISpriteManager.Instance.sprites.GetRank(p.rank - 1);
+            row.rankIcon.sprite = UISpriteManager.Instance.sprites.GetRank(p.rank - 1);
             row.score.text = p.xp.ToString("N0");
             row.playerName.text = p.name;
             row.kills.text = p.kills.ToString();
@@ -544,7 +544,7 @@ public class GameLeaderboard : MonoBehaviour
             if (key == PhotonNetwork.player.ID)
             {
                 c = Color.white;
-                row.range.color = selectedRowTextColor;
+                row.rankIcon.color = selectedRowTextColor;
                 row.score.color = selectedRowTextColor;
                 row.kills.color = selectedRowTextColor;
                 row.deaths.color = selectedRowTextColor;
@@ -553,7 +553,7 @@ public class GameLeaderboard : MonoBehaviour
             else
             {
                 c.a = defaultAlpha;
-                row.range.color = Color.white;
+                row.rankIcon.color = Color.white;
                 row.score.color = Color.white;
                 row.kills.color = Color.white;
                 row.deaths.color = Color.white;
@@ -563,7 +563,7 @@ public class GameLeaderboard : MonoBehaviour
 
             row.rank.text = (index + 1).ToString();
             row.flag.sprite = FlagsManager.Instance.GetFlag(p.countryCode);
-            row.range.sprite = UISpriteManager.Instance.sprites.GetRank(p.rank - 1);
+            row.rankIcon.sprite = UISpriteManager.Instance.sprites.GetRank(p.rank - 1);
             row.score.text = p.xp.ToString("N0");
             row.playerName.text = p.name;
             row.kills.text = p.kills.ToString();
