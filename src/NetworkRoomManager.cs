@@ -133,15 +133,15 @@ public class NetworkRoomManager : Photon.MonoBehaviour
 
     void UpdateFirstPlace()
     {
-        int kills = 0;
+        int bestXp = 0;
         int player = -1;
         bool equal = false;
         foreach (var item in matchInfo)
         {
-            if (item.Value.xp >= kills)
+            if (item.Value.xp >= bestXp)
             {
-                equal = (item.Value.xp == kills);
-                kills = item.Value.xp;
+                equal = (item.Value.xp == bestXp);
+                bestXp = item.Value.xp;
                 player = item.Key;
             }
         }
@@ -324,7 +324,7 @@ public class NetworkRoomManager : Photon.MonoBehaviour
         byte[] killStrike = new byte[count];
         byte[] lastKiller = new byte[count];
         byte[] ranks = new byte[count];
-        int[] ps = new int[count];
+        int[] xps = new int[count];
         StringBuilder st = new StringBuilder();
         int i = 0;
         foreach (var item in matchInfo)
@@ -332,7 +332,7 @@ public class NetworkRoomManager : Photon.MonoBehaviour
             ids[i] = (byte)item.Key;
             deads[i] = (byte)item.Value.deads;
             kills[i] = (byte)item.Value.kills;
-            ps[i] = item.Value.xp;
+            xps[i] = item.Value.xp;
             lastKiller[i] = (byte)item.Value.lastKiller;
             killStrike[i] = (byte)item.Value.killStrikeCount;
             st.Append(item.Value.countryCode);
@@ -341,7 +341,7 @@ public class NetworkRoomManager : Photon.MonoBehaviour
             ranks[i] = (byte)item.Value.rank;
             i++;
         }
-        photonView.RPC("UpdateInfo", player, ids, kills, ps, killStrike, lastKiller, deads, teams, ranks, st.ToString(), firstBlood);
+        photonView.RPC("UpdateInfo", player, ids, kills, xps, killStrike, lastKiller, deads, teams, ranks, st.ToString(), firstBlood);
     }
 
     public static Player GetPlayer(int playerId)
@@ -714,18 +714,18 @@ public class NetworkRoomManager : Photon.MonoBehaviour
             int id = ids[i];
             if (!matchInfo.ContainsKey(id))
             {
-                string term;
+                string playerName;
                 if (id < 100)
                 {
-                    term = PhotonPlayer.Find(id).NickName;
+                    playerName = PhotonPlayer.Find(id).NickName;
                 }
                 else if (id == Const.KaijuId)
-                    term = LocalizationManager.GetTermTranslation("Weapon/godzilla");
+                    playerName = LocalizationManager.GetTermTranslation("Weapon/godzilla");
                 else
-                    term = GamePool.NpcName(id % 100);
+                    playerName = GamePool.NpcName(id % 100);
                 matchInfo.Add(id, new Player
                 {
-                    name = term,
+                    name = playerName,
                     legionName = id < 100 ? PhotonPlayer.Find(id).CustomProperties["legionName"].ToString() : string.Empty,
                     kills = kills[i],
                     deads = deads[i],
