@@ -554,7 +554,7 @@ public class NetworkTank : Photon.MonoBehaviour {
 
             if (NetworkManager.tutorial) {
                 TutorialCanvas.Instance.TextDone();
-                if (weapon == 9 || weapon == 100) {
+                if (weapon == (byte)WeaponType.lightCannon || weapon == (byte)WeaponType.explosiveBarrel) {
                     TutorialCanvas.Instance.StopStateHud(TutorialHudState.secondaryShoot);
                 }
 

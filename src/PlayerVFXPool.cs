@@ -209,7 +209,7 @@ public class PlayerVFXPool : MonoBehaviour {
                 // Relies on these PlayerState values matching the equal PickUpList values.
                 return PickUps.pickups[(PickUpList)sta].time;
             case PlayerState.shieldMulti:
-                return (int)Catalog.Instance.GetTech(3).lifeTime;
+                return (int)Catalog.Instance.GetTech((int)Tech.shield).lifeTime;
             // Other states get 0, which makes the effect particle-driven.
             default:
                 return 0;
