@@ -77,7 +77,7 @@ public class GameLeaderboard : MonoBehaviour
     {
         // Hides the touch joystick while the board covers play; it comes back on disable only if
         // the match is still running.
-        if (!GameOverScript.Instance.gameOverScreen.activeSelf && !(bool)NetworkManager.matchOver)
+        if (!GameOverScript.Instance.gameOverScreen.activeSelf && !NetworkManager.matchOver)
         {
             TouchJoystick.Instance.gameObject.SetActive(false);
         }
@@ -88,7 +88,7 @@ public class GameLeaderboard : MonoBehaviour
 
     void OnDisable()
     {
-        if (!GameOverScript.Instance.gameOverScreen.activeSelf && !(bool)NetworkManager.matchOver)
+        if (!GameOverScript.Instance.gameOverScreen.activeSelf && !NetworkManager.matchOver)
         {
             TouchJoystick.Instance.gameObject.SetActive(true);
         }
@@ -243,7 +243,7 @@ public class GameLeaderboard : MonoBehaviour
             row.kills.text = p.kills.ToString();
             row.deaths.text = p.deads.ToString();
 
-            if ((bool)NetworkManager.matchOver && PhotonNetwork.player.ID == key)
+            if (NetworkManager.matchOver && PhotonNetwork.player.ID == key)
             {
                 MyProfile.Instance.inGameData.leaderboardPosition = rowI + 1;
             }
@@ -263,7 +263,7 @@ public class GameLeaderboard : MonoBehaviour
             blueTeamScore.text = blueTotalScore.ToString("N0");
         }
 
-        if ((bool)NetworkManager.matchOver)
+        if (NetworkManager.matchOver)
         {
             Team t = Team.blue;
             int winnerId = blueWinner;
@@ -426,7 +426,7 @@ public class GameLeaderboard : MonoBehaviour
             row.kills.text = p.kills.ToString();
             row.deaths.text = p.deads.ToString();
 
-            if ((bool)NetworkManager.matchOver && PhotonNetwork.player.ID == key)
+            if (NetworkManager.matchOver && PhotonNetwork.player.ID == key)
             {
                 MyProfile.Instance.inGameData.leaderboardPosition = rowI + 1;
             }
@@ -446,7 +446,7 @@ public class GameLeaderboard : MonoBehaviour
             blueTeamScore.text = DominationManager.blueScore.ToString("N0");
         }
 
-        if ((bool)NetworkManager.matchOver)
+        if (NetworkManager.matchOver)
         {
             Team t = Team.blue;
             int winnerId = blueWinner;
@@ -571,7 +571,7 @@ public class GameLeaderboard : MonoBehaviour
 
             // The match result is written only inside the local player's row, so nothing is
             // recorded if the local id is missing from the match info.
-            if ((bool)NetworkManager.matchOver && PhotonNetwork.player.ID == key)
+            if (NetworkManager.matchOver && PhotonNetwork.player.ID == key)
             {
                 for (int e = 0; e < GamePool.Instance.vehicles.Count; e++)
                 {
@@ -685,7 +685,7 @@ public class GameLeaderboard : MonoBehaviour
 
         // Once the match is over, the board freezes on this last update and offers the continue
         // button.
-        if (!getWinnerOnly && (bool)NetworkManager.matchOver)
+        if (!getWinnerOnly && NetworkManager.matchOver)
         {
             continueButton.SetActive(true);
             StopAllCoroutines();

@@ -32,7 +32,7 @@ public class GameOverContinueBtn : MonoBehaviour
     {
         // After the match the result screen replaces the board; during play only the top bar is
         // hidden.
-        if ((bool)NetworkManager.matchOver)
+        if (NetworkManager.matchOver)
         {
             ResultScreen.Instance.gameObject.SetActive(true);
             GameLeaderboard.Instance.gameObject.SetActive(false);

@@ -974,7 +974,7 @@ public class NPCVehicle : Photon.MonoBehaviour {
     {
 
         // Auto skill works only with a leaderboard present and the title flag on.
-        if (!(bool)GameLeaderboard.Instance || !TitleData.NPCUseAutoSkill)
+        if (!GameLeaderboard.Instance || !TitleData.NPCUseAutoSkill)
             return;
 
         //update bot skill

@@ -24,7 +24,7 @@ public class PickupsTimers : MonoBehaviour
 		for(int i = 0; i < arrayLenght; i++)
 		{
 			// Rotated 90 degrees on X so the ring lies flat on the ground.
-			GameObject go = Instantiate (prefab, points[i].transform.position, Quaternion.Euler (90,0,0)) as GameObject;
+			GameObject go = Instantiate (prefab, points[i].transform.position, Quaternion.Euler (90,0,0));
 			go.transform.SetParent(transform,true);
 			Image tmp = go.GetComponent<Image>();
 			tmp.fillAmount = 0;

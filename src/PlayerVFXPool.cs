@@ -147,7 +147,7 @@ public class PlayerVFXPool : MonoBehaviour {
             {
                 // Pre-warmed entries start inactive, and their -10 timeOut keeps them from
                 // fetching a ParticleSystem.
-                pool.Add(new PlayerVFX(Instantiate(prefabs[j]) as GameObject, null,(PlayerState)j, -10));
+                pool.Add(new PlayerVFX(Instantiate(prefabs[j]), null,(PlayerState)j, -10));
             }
         }
 	}
@@ -185,7 +185,7 @@ public class PlayerVFXPool : MonoBehaviour {
         }
 
         // When no entry matches, the pool grows by one.
-        pool.Add(new PlayerVFX(Instantiate(prefabs[((int)type)]) as GameObject, player, type, time == 0 ? GetTime(type) : time));
+        pool.Add(new PlayerVFX(Instantiate(prefabs[((int)type)]), player, type, time == 0 ? GetTime(type) : time));
     }
 
     public void StopVFX(NetworkTank player, PlayerState type)

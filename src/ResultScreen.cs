@@ -222,8 +222,8 @@ public class ResultScreen : MonoBehaviour
                 // Assumes GetVipLevel returns at least 1; a level of 0 would give index -1 and
                 // throw.
                 int index = (int)Utils.GetVipLevel(MyProfile.Instance.profile.vp) - 1;
-                rewardDiamondsVip.text = (((float)1f + TitleData.vipData.extraDm[index]) * ((int)data.diamond)).ToString("N0");
-                rewardMoneyVip.text = (((float)1f + TitleData.vipData.extraMn[index]) * ((int)data.money)).ToString("N0");
+                rewardDiamondsVip.text = ((1f + TitleData.vipData.extraDm[index]) * ((int)data.diamond)).ToString("N0");
+                rewardMoneyVip.text = ((1f + TitleData.vipData.extraMn[index]) * ((int)data.money)).ToString("N0");
             }
 
             int myDivision = (int)MyProfile.Instance.profile.division;
