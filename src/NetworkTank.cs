@@ -482,9 +482,8 @@ public class NetworkTank : Photon.MonoBehaviour {
         if (damage < 0) {
             damage = (short)(playerHp * damage / -100.0f);
         }
-        int calDmg = damage;
 
-        hp -= (int)((float)calDmg / (float)tankController.shieldMulti);
+        hp -= (int)((float)damage / (float)tankController.shieldMulti);
     
 
         if (NetworkManager.tutorial && hp <= 0 && !tankController.npc) {
