@@ -540,9 +540,9 @@ public class NPCMonster : Photon.MonoBehaviour {
 	
 	bool OnAngle(Transform t){
 		// Vector + vec normalized, shooter forward, vec + shooter pos
-		Vector3 right =  new Vector3(t.position.x - _transform.position.x, 0, t.position.z - _transform.position.z);
-		right.Normalize();
-		float f= Vector3.Angle (right, _transform.forward);
+		Vector3 toTarget =  new Vector3(t.position.x - _transform.position.x, 0, t.position.z - _transform.position.z);
+		toTarget.Normalize();
+		float f= Vector3.Angle (toTarget, _transform.forward);
 		return Mathf.Abs(f) < 10;
 	}
 	
@@ -560,13 +560,13 @@ public class NPCMonster : Photon.MonoBehaviour {
 		}
 		for(int i=0; i< GamePool.Instance.superWeapons.Count;i++){
 			Transform other = GamePool.Instance.superWeapons[i].transform;
-			DefenseTurret turretss = other.GetComponent<DefenseTurret>();
-			NPCMonster npcmons = other.GetComponent<NPCMonster>();
+			DefenseTurret turret = other.GetComponent<DefenseTurret>();
+			NPCMonster monster = other.GetComponent<NPCMonster>();
 			bool isDead = false;
-			if(npcmons && npcmons.dead){
+			if(monster && monster.dead){
 				isDead = true;
 			}
-			if(turretss && turretss.dead){
+			if(turret && turret.dead){
 				isDead = true;
 			}
 			if(!isDead){
@@ -646,13 +646,13 @@ public class NPCMonster : Photon.MonoBehaviour {
 		for(int i=0; i< GamePool.Instance.superWeapons.Count;i++){
 			Transform other = GamePool.Instance.superWeapons[i].transform;
 			if((other.position - _transform.position).sqrMagnitude < (range * range)){
-				DefenseTurret turretss = other.GetComponent<DefenseTurret>();
-				NPCMonster npcmons = other.GetComponent<NPCMonster>();
+				DefenseTurret turret = other.GetComponent<DefenseTurret>();
+				NPCMonster monster = other.GetComponent<NPCMonster>();
 				bool isDead = false;
-				if(npcmons && npcmons.dead){
+				if(monster && monster.dead){
 					isDead = true;
 				}
-				if(turretss && turretss.dead){
+				if(turret && turret.dead){
 					isDead = true;
 				}
 				if(!isDead){
@@ -876,19 +876,19 @@ public class NPCMonster : Photon.MonoBehaviour {
 	void OnPhotonSerializeView( PhotonStream stream, PhotonMessageInfo info){
 		if (stream.isWriting) {
 			Vector2 pos = new Vector2(_transform.position.x, _transform.position.z);
-			float bitAngle = _transform.rotation.eulerAngles.y;
+			float bodyAngle = _transform.rotation.eulerAngles.y;
 			float turretAngle = machineGun.turret.rotation.eulerAngles.y;
 			
 			stream.Serialize(ref pos);
-			stream.Serialize(ref bitAngle);
+			stream.Serialize(ref bodyAngle);
 			stream.Serialize(ref turretAngle);
 		}else{
 			Vector2 pos = Vector3.zero;
-			float bitAngle = 0;
+			float bodyAngle = 0;
 			float turretAngle = 0;
 			
 			stream.Serialize(ref pos);
-			stream.Serialize(ref bitAngle);
+			stream.Serialize(ref bodyAngle);
 			stream.Serialize(ref turretAngle);
 
 			State latest = m_BufferedState[0];
@@ -900,7 +900,7 @@ public class NPCMonster : Photon.MonoBehaviour {
 			state.pos = pos;
 			float t = (float)(1/(state.timestamp - latest.timestamp));
 			state.vel =  new Vector3(pos.x - latest.pos.x, 0, pos.y- latest.pos.y) * 0.7f * t;
-			state.rot = bitAngle;
+			state.rot = bodyAngle;
 			state.tRot = turretAngle;
 			m_BufferedState[0] = state;
 			m_TimestampCount = Mathf.Min(m_TimestampCount + 1, m_BufferedState.Length);
