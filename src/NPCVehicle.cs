@@ -633,30 +633,30 @@ public class NPCVehicle : Photon.MonoBehaviour {
 
                 if (NetworkManager.matchType == MatchType.domination && !inDominationPoint && !goinToPoint)
                 {
-                    int pos = -1;
+                    int pointIndex = -1;
                     switch (tankController.vehicleType)
                     {
                         case VehicleType.ground:
-                            pos = DominationManager.Instance.GetRandomGroundPoint();
+                            pointIndex = DominationManager.Instance.GetRandomGroundPoint();
                             break;
 
                         case VehicleType.water:
-                            pos = DominationManager.Instance.GetRandomWaterPoint();
+                            pointIndex = DominationManager.Instance.GetRandomWaterPoint();
                             break;
 
                         case VehicleType.sky:
                             // Sky vehicles may pick any domination point; other types ask the
                             // manager for one reachable by their medium, where -1 means none.
-                            pos = Random.Range(0, MapSettings.Instance.dominationPoints.Length);
+                            pointIndex = Random.Range(0, MapSettings.Instance.dominationPoints.Length);
                             break;
                     }
 
-                    if(pos != -1)
+                    if(pointIndex != -1)
                     {
                         //go to 1 domination point
                         networkTank.myLifeBar.DebugText("going to domination point");
                         sent = true;
-                        yield return StartCoroutine(GoToPoint(MapSettings.Instance.dominationPoints[pos].transform.position, TargetType.random, MapSettings.Instance.dominationPoints[pos].captureRadius));
+                        yield return StartCoroutine(GoToPoint(MapSettings.Instance.dominationPoints[pointIndex].transform.position, TargetType.random, MapSettings.Instance.dominationPoints[pointIndex].captureRadius));
                     }
                     
                 }
@@ -666,10 +666,10 @@ public class NPCVehicle : Photon.MonoBehaviour {
                     inDominationPoint = false;
                     for (int i = 0; i < MapSettings.Instance.dominationPoints.Length; i++)
                     {
-                        Vector3 newPos = _transform.position - MapSettings.Instance.dominationPoints[i].transform.position;
-                        newPos.y = 0;
+                        Vector3 offset = _transform.position - MapSettings.Instance.dominationPoints[i].transform.position;
+                        offset.y = 0;
 
-                        if (newPos.sqrMagnitude <= MapSettings.Instance.dominationPoints[i].captureRadiusSqr)
+                        if (offset.sqrMagnitude <= MapSettings.Instance.dominationPoints[i].captureRadiusSqr)
                         {
                             inDominationPoint = true;
                             dominationPointIndex = i;
