@@ -7,8 +7,8 @@ using UnityEngine.UI;
 /// </summary>
 public class FadeScript : MonoBehaviour
 {
-    UnityEngine.UI.Graphic[] grap;
-    float[] ori;
+    UnityEngine.UI.Graphic[] graphics;
+    float[] originalAlphas;
 
     [Header("Fade Script")]
     public bool disableOnOut = true; //we desactivate the ganeobject if is fadeOut to save drawcalls
@@ -16,11 +16,11 @@ public class FadeScript : MonoBehaviour
     protected virtual void Awake()
     {
         // Includes inactive children, so the alphas are saved even for graphics that start hidden.
-        grap = GetComponentsInChildren<Graphic>(true);
-        ori = new float[grap.Length];
-        for (int i = 0; i < grap.Length; i++)
+        graphics = GetComponentsInChildren<Graphic>(true);
+        originalAlphas = new float[graphics.Length];
+        for (int i = 0; i < graphics.Length; i++)
         {
-            ori[i] = grap[i].color.a;
+            originalAlphas[i] = graphics[i].color.a;
         }
     }
 
@@ -28,7 +28,7 @@ public class FadeScript : MonoBehaviour
     /// Progress reaches 1 after 1/speed seconds; at the default speed of 4 that takes a quarter of
     /// a second.
     /// </summary>
-    IEnumerator Fad(bool fadeIn, float speed)
+    IEnumerator FadeRoutine(bool fadeIn, float speed)
     {
         float startTime = Time.time;
         float start = 0f;
@@ -42,32 +42,32 @@ public class FadeScript : MonoBehaviour
         }
 
         Color c;
-        for (int i = 0; i < grap.Length; i++)
+        for (int i = 0; i < graphics.Length; i++)
         {
-            c = grap[i].color;
+            c = graphics[i].color;
             if (!fadeIn)
             {
-                c.a = ori[i]; //we need to set to ori in out because if object is disabled we need to init with ori opacity
+                c.a = originalAlphas[i]; //we need to set to originalAlphas in out because if object is disabled we need to init with originalAlphas opacity
             }
             else { c.a = start; }
-            grap[i].color = c;
+            graphics[i].color = c;
         }
 
         while (true)
         {
             // Uses Time.time, so the fade stalls while timeScale is zero.
             progress = (Time.time - startTime) * speed;
-            for (int i = 0; i < grap.Length; i++)
+            for (int i = 0; i < graphics.Length; i++)
             {
-                c = grap[i].color;
+                c = graphics[i].color;
                 if (fadeIn)
                 {
                     // Each graphic fades to or from its own saved alpha, not to full opacity.
-                    end = ori[i];
+                    end = originalAlphas[i];
                 }
-                else { start = ori[i]; }
+                else { start = originalAlphas[i]; }
                 c.a = Mathf.Lerp(start, end, progress);
-                grap[i].color = c;
+                graphics[i].color = c;
             }
 
             if (progress >= 1f)
@@ -93,7 +93,7 @@ public class FadeScript : MonoBehaviour
         {
             // Stops any running fade so two fades never fight over the same alphas.
             StopAllCoroutines();
-            StartCoroutine(Fad(fadeIn, speed));
+            StartCoroutine(FadeRoutine(fadeIn, speed));
         }
     }
 
@@ -110,18 +110,18 @@ public class FadeScript : MonoBehaviour
         }
 
         Color c;
-        for (int i = 0; i < grap.Length; i++)
+        for (int i = 0; i < graphics.Length; i++)
         {
-            c = grap[i].color;
+            c = graphics[i].color;
             if (fadeIn)
             {
-                c.a = ori[i];
+                c.a = originalAlphas[i];
             }
             else
             {
                 c.a = 0f;
             }
-            grap[i].color = c;
+            graphics[i].color = c;
         }
     }
 }
